@@ -1,0 +1,14 @@
+using ELREVEX.Parsing.Responses;
+
+namespace ELREVEX.Parsing.Responses.Syn;
+
+/// <summary>
+/// An on/off reply with no fields of its own.
+/// </summary>
+public class SynPowerRO : OnOffROBase, IDeviceRO
+{
+    public SynPowerRO()
+    {
+        ResponseName = GetType().Name;
+    }
+}

@@ -1,0 +1,39 @@
+using ELREVEX.Infrastructure.Mag;
+using ELREVEX.Infrastructure.VO;
+using Unity;
+
+namespace ELREVEX.Model.Export.Survey.SurfacePlot;
+
+public class AnalyticSignalCsvExporter(IUnityContainer container, IBaseStation baseStation, ISurveyLine surveyLine)
+    : SurfacePlotCsvExporter(container, baseStation, surveyLine)
+{
+    /// <summary>
+    /// Z source is chosen by slot priority; the first matching layout decides.
+    /// </summary>
+    protected override void SetZGetter()
+    {
+        // If slots 2 and 1 are present, get the average of mag1 and mag4
+        if (Mag.Structure.HasAll(new[] { 2, 1 }))
+        {
+            // Averages slots 4 and 1 even though the check above is for slots 2 and 1.
+            ZGetter = mr => (mr.GetMag(4).Field+mr.GetMag(1).Field) / 2;
+            return;
+        }
+        if (Mag.Structure.Has(4,SensorType.FieldMag) ||
+            Mag.Structure.Has(7,SensorType.FieldMag))
+        {
+            ZGetter = mr => mr.GetMag(4).Field;
+            return;
+        }
+        if (Mag.Structure.Has(5, SensorType.FieldMag)||
+            Mag.Structure.Has(6, SensorType.FieldMag))
+        {
+            ZGetter = mr => mr.GetMag(5).Field;
+            return;
+        }
+
+        // With none of the slots above present, the default mag is used.
+        ZGetter = mr => mr.GetMag().Field;
+    }
+
+}

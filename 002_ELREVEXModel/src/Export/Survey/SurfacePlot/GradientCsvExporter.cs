@@ -1,0 +1,39 @@
+using ELREVEX.Infrastructure.VO;
+using Unity;
+
+namespace ELREVEX.Model.Export.Survey.SurfacePlot;
+
+public class GradientCsvExporter(IUnityContainer container, IBaseStation baseStation, ISurveyLine surveyLine)
+    : SurfacePlotCsvExporter(container, baseStation, surveyLine)
+{
+
+    /// <summary>
+    /// Prefers total, then horizontal, then longitudinal, then vertical gradient. If none is
+    /// present, ZGetter is not set here.
+    /// </summary>
+    protected override void SetZGetter()
+    {
+        if (Mag.Structure.HasTotalGradient)
+        {
+            ZGetter = mr => mr.TotalGradient;
+            return;
+        }
+        if (Mag.Structure.HasHorizontalGradient)
+        {
+            ZGetter = mr => mr.HorizontalGradient;
+            return;
+        }
+        if (Mag.Structure.HasLongitudinalGradient)
+        {
+            ZGetter = mr => mr.LongitudinalGradient;
+            return;
+        }
+        if (Mag.Structure.HasVerticalGradient)
+        {
+            ZGetter = mr => mr.VerticalGradient;
+            return;
+        }
+
+    }
+
+}

@@ -1,0 +1,224 @@
+using System;
+using ELREVEX.Infrastructure;
+
+namespace ELREVEX.SerialCom;
+
+/// <summary>
+/// Generates a synthetic track that sweeps east and west between WestMost and EastMost, turning at
+/// a fixed radius at each edge.
+/// </summary>
+public class MockGPSPort : MockSerialPort
+{
+	public static DateTime RightNow;
+
+	public static DateTime StartDate;
+
+	public double AngularSpeed;
+
+	protected int GeneratedReadings;
+
+	private double HeadingDelta;
+
+	public double Speed_dps;
+
+	public static bool GenerateMode = false;
+
+	public static double TowSpeed = 20.0;
+
+	private static double kmPerDegree = 110.0;
+
+	private static double TurningRadius = 50.0;
+
+	protected DateTime LastTime;
+
+	public TimeSpan TimeOffset { get; set; }
+
+	protected double CurrentLatitude = 43.65744;
+
+
+	protected double CurrentLongitude = -79.270477;
+
+
+	public double EastMost = 0.005;
+
+
+	private double Heading = Math.PI;
+
+
+	public double WestMost = -0.005;
+
+
+	public MockGPSPort()
+	{
+		SamplePeriod = 100;
+		TimeOffset = TimeSpan.FromSeconds(double.Parse(Utils.SafeGetAppSetting("Simulator.TimeOffset", "0.0"), Utils.AppSettingsCulture));
+		HasRandomTimeErrors = bool.Parse(Utils.SafeGetAppSetting("GPS.MockPort.HasRandomTimeErrors", "false"));
+		Init();
+	}
+
+	private void Init()
+	{
+		PortName = "Simulated GPS";
+		// 20 km/h at 110 km per degree comes to about 5.05e-5 degrees per second.
+		Speed_dps = TowSpeed / kmPerDegree / 3600.0;
+		double num = TowSpeed / 3.6;
+		// 20 km/h is about 5.56 m/s; over a 50 m radius that is about 0.111 rad/s, or 0.011 rad
+		// per 100 ms tick.
+		AngularSpeed = num / TurningRadius;
+		HeadingDelta = AngularSpeed * (double)SamplePeriod / 1000.0;
+	}
+
+	protected virtual string RandomReading()
+	{
+		GotoNextPosition();
+		string text = "$GPGGA," + CreateReadingTime() + "," + CreateLatitude() + "," + CreateLongitude() + ",1,08,0.9,2.1,M,46.9,M,0,0*";
+		string str = CalcChecksum(text);
+		string text2 = text + str + EOL;
+		text = "$GPRMC," + CreateReadingTime() + ",A" + "," + CreateLatitude() + "," + CreateLongitude() + ",022.4,084.4" + "," + DateTime.UtcNow.ToString("ddMMyy") + ",003.1,W*";
+		str = CalcChecksum(text);
+		_ = text + str + EOL;
+		return text2;
+	}
+
+	public static string CalcChecksum(string sentence)
+	{
+		// The XOR runs over every character between '$' and '*', both excluded; the sentence must
+		// contain a '*' after '$'.
+		int num = sentence.IndexOf('$') + 1;
+		int num2 = sentence.IndexOf('*');
+		char[] array = sentence.ToCharArray();
+		int num3 = array[num];
+		for (int i = num + 1; i < num2; i++)
+		{
+			num3 ^= array[i];
+		}
+		return num3.ToString("X2");
+	}
+
+	protected virtual string CreateReadingTime()
+	{
+		if (GenerateMode)
+		{
+			// In generate mode, time advances one second per reading from StartDate, and an empty
+			// time string is returned once it would pass the present.
+			RightNow = StartDate.AddMilliseconds(GeneratedReadings++ * 1000);
+			if (RightNow >= DateTime.UtcNow)
+			{
+				return "";
+			}
+		}
+		else
+		{
+			RightNow = DateTime.UtcNow.Add(TimeOffset);
+			if (HasRandomTimeErrors)
+			{
+				// About one call in four repeats the previous timestamp, to simulate a stalled
+				// clock.
+				if (new Random().Next(1, 5) == 1)
+				{
+					RightNow = LastTime;
+				}
+				else
+				{
+					RightNow = ApplyRandomTimeError(RightNow);
+				}
+			}
+		}
+		LastTime = RightNow;
+		return RightNow.ToString("HHmmss.fff");
+	}
+
+	protected virtual void GotoNextPosition()
+	{
+		Random random = new Random();
+		double num = (double)SamplePeriod / 1000.0;
+		if (CurrentLongitude > EastMost)
+		{
+			Heading -= HeadingDelta;
+		}
+		else if (CurrentLongitude < WestMost)
+		{
+			Heading += HeadingDelta;
+		}
+		else
+		{
+			// Between the edges, the heading snaps to due east (0) or due west (-π), then gets up
+			// to ±0.5 rad of random jitter.
+			if (Heading < 1.0 && Heading > -1.0)
+			{
+				Heading = 0.0;
+			}
+			else
+			{
+				Heading = -Math.PI;
+			}
+			Heading += ((random.Next(0, 2) != 0) ? (random.NextDouble() / 2.0) : ((0.0 - random.NextDouble()) / 2.0));
+		}
+		if (Heading < -Math.PI * 2.0)
+		{
+			Heading += Math.PI * 2.0;
+		}
+		if (Heading > Math.PI * 2.0)
+		{
+			Heading -= Math.PI * 2.0;
+		}
+		CurrentLongitude += Speed_dps * num * Math.Cos(Heading);
+		CurrentLatitude += Speed_dps * num * Math.Sin(Heading);
+	}
+
+	protected string CreateLatitude()
+	{
+		string text = DegreesToGPSString(CurrentLatitude);
+		if (CurrentLatitude >= 0.0)
+		{
+			return text + ",N";
+		}
+		return text + ",S";
+	}
+
+	protected string CreateLongitude()
+	{
+		string text = DegreesToGPSString(CurrentLongitude);
+		if (CurrentLongitude >= 0.0)
+		{
+			return text + ",E";
+		}
+		return text + ",W";
+	}
+
+	/// <summary>
+	/// Builds ddd followed by mm.mmmmm; 43.5 becomes "04330.00000". The sign is dropped here, and
+	/// the hemisphere letter carries it.
+	/// </summary>
+	private string DegreesToGPSString(double decimalDegrees)
+	{
+		decimalDegrees = Math.Abs(decimalDegrees);
+		double num = Math.Truncate(decimalDegrees);
+		double num2 = (decimalDegrees - num) * 60.0;
+		string text = num.ToString("000");
+		string text2 = num2.ToString("00.00000");
+		return text + text2;
+	}
+
+	public override bool OpenPort()
+	{
+		base.OpenPort();
+		base.CycleTimer.Interval = SamplePeriod;
+		base.CycleTimer.Start();
+		return true;
+	}
+
+	protected override void cycleTimer_Tick(object sender, EventArgs e)
+	{
+		// The timer is stopped while the reading is built, so slow ticks cannot overlap.
+		base.CycleTimer.Stop();
+		string text = RandomReading();
+		OnDataReceived(text);
+		base.CycleTimer.Start();
+	}
+
+	protected override string RespondToCommand(string command)
+	{
+		return base.RespondToCommand(command);
+	}
+}

@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using ELREVEX.Infrastructure;
+using ELREVEX.Infrastructure.Mag;
+using Prism.Events;
+using Unity;
+
+namespace ELREVEX.SerialCom;
+
+/// <summary>
+/// Simulates a sensor array that answers text commands and streams one sample line covering every
+/// configured node.
+/// </summary>
+public class MockMagArray : MockSeaQuest2Port
+{
+	protected List<string> Nodes;
+
+	protected string InterruptingResponse = "This is an interruption, maybe a sample, or sync message.\r\n";
+
+	protected string MasterId { get; set; } = "10001";
+
+	protected double FirmwareVersion { get; set; } = 2.31;
+
+
+	protected List<string> NodeIds = new List<string> {
+		"10001", "10002", "10003", "10004", "10005", "10006", "10007", "10008", "10009", "10010"
+	};
+
+
+	/// <summary>
+	/// The hex digit after the slash selects which sensors the node reports; GetReading decodes the
+	/// last character of each entry.
+	/// </summary>
+	protected List<string> NodeWithAllFlags = new List<string> { "10001-F/F", "10002-F/F", "10003-F/F", "10004-F/F", "10005-F/F", "10006-F/F", "10007-F/F", "10008-F/F", "10009-F/F", "10010-F/F" };
+
+	public MockMagArray(IUnityContainer container, IEventAggregator eventAggregator, int nodeCount)
+		: base(container, eventAggregator)
+	{
+		NodeIds = NodeIds.Take(nodeCount).ToList();
+		NodeWithAllFlags = NodeWithAllFlags.Take(nodeCount).ToList();
+		Nodes = new List<string>(NodeWithAllFlags);
+	}
+
+	protected override bool SendToPort(string msg)
+	{
+		// Replies are queued as received data instead of being written out, so each command loops
+		// straight back as its response.
+		ReceivedDataQueue += RespondToCommand(msg);
+		return true;
+	}
+
+	protected override string GetReading()
+	{
+		string text = "";
+		string text2 = $"~{DateTime.UtcNow + TimeOffset:HHmmss.fff}";
+		text += text2;
+		for (int i = 0; i < Nodes.Count; i++)
+		{
+			string id = Nodes[i];
+			List<SensorType> sensorTypes = MagArraySensorFlag.GetSensorTypes(byte.Parse(id.Substring(id.Length - 1), System.Globalization.NumberStyles.HexNumber));
+			if (sensorTypes.Contains(SensorType.Magnetometer))
+			{
+				// Because of operator precedence this adds 0.2 times a random value and then
+				// subtracts 1, so the field shifts by between -1 and -0.8.
+				double field = GetField() + 0.1 * Random.NextDouble() * 2.0 - 1.0;
+				int num = int.Parse(SurveyFileSource.MeasurementTime) + Random.Next(10) - 5;
+				lastMagField = field;
+				// The node label comes from the id after its first two characters, so "10003" is
+				// shown as 003.
+				num = int.Parse(NodeIds[i].Substring(2));
+				text += $" {Math.Abs(num):000}G {field:00000.000}";
+			}
+			if (sensorTypes.Contains(SensorType.Depth))
+			{
+				double depth = GetDepth();
+				depth = Math.Floor(depth);
+				// Each node's depth gets i/10 added, so the nodes can be told apart in the output.
+				depth += (double)i / 10.0;
+				text += $" {depth:+0000.0;-0000.0}";
+			}
+			if (sensorTypes.Contains(SensorType.Altitude))
+			{
+				text += $" {createRandomAltitude():000.00 666 18.0 75}";
+			}
+			if (sensorTypes.Contains(SensorType.Attitude))
+			{
+				float num2 = 5f * (Random.NextSingle() - 0.5f);
+				float num3 = 5f * (Random.NextSingle() - 0.5f);
+				float num4 = 2f * Random.NextSingle();
+				text += $" {num3:+00.0;-00.0} {num2:+000.0;-000.0} {num4:000.0}";
+			}
+		}
+		text = text + "*" + MockSeaQuest2Port.CalcChecksum(text, 1) + EOL;
+		return text;
+	}
+
+	protected override string RespondToCommand(string command)
+	{
+		string[] array = command.Split(",");
+		string text = array[0];
+		if (string.IsNullOrWhiteSpace(text))
+		{
+			return "";
+		}
+		if (!text.StartsWith('$'))
+		{
+			return "Don't understand command " + text;
+		}
+		text = text.Trim('$');
+		string text2 = "#" + text;
+		string text3 = "";
+		if (array.Length > 1)
+		{
+			text3 = array[1];
+			text2 = text2 + "," + text3 + ",";
+		}
+		// The ack/nack suffix depends only on whether the second field is a known node id.
+		text2 += (NodeIds.Contains(text3) ? "ack\r\n" : "nack\r\n");
+		return text switch
+		{
+			"fver" => RespondToVersionCommand(text3),
+			"cksm" => text2, 
+			"copy" => RespondToCopyCommand(text3),
+			"eras" => RespondToEraseCommand(text3),
+			"load" => RespondToLoadCommand(text3),
+			"rstr" => "#rstr," + text3 + EOL, 
+			"smpl" => RespondToSampleCommand(command, array), 
+			"dzro" => RespondToZeroDepthCommand(array), 
+			"sled" => RespondToSetLedCommand(array), 
+			"sync" => RespondToSyncCommand(), 
+			"clst" => RespondToGetListCommand(), 
+			"cmds" => RespondToSetMasterCommand(array), 
+			"cmdx" => RespondToClearMasterCommand(), 
+			"cons" => RespondToConfigSensorsCommand(array), 
+			_ => base.RespondToCommand(command), 
+		};
+	}
+
+	private static string RespondToLoadCommand(string nodeId)
+	{
+		string text = "#load," + nodeId;
+		bool flag = new Random().Next(20) > 1;
+		return text + (flag ? ",ack\r\n" : ",nack\r\n");
+	}
+
+	private static string RespondToEraseCommand(string nodeId)
+	{
+		string result = "#eras," + nodeId + ",DE,ack\r\n";
+		Thread.Sleep(3000);
+		return result;
+	}
+
+	private string RespondToCopyCommand(string nodeId)
+	{
+		Thread.Sleep(2000);
+		return "#copy," + nodeId + ",ack,0ABBABAD\r\n";
+	}
+
+	private string RespondToVersionCommand(string nodeId)
+	{
+		Thread.Sleep(100);
+		return $"#fver,{nodeId},{FirmwareVersion},DADBEBAD\r\n";
+	}
+
+	private string RespondToConfigSensorsCommand(string[] parms)
+	{
+		string text = "";
+		// Replaces the last flag character of the node's entry with the requested value; First
+		// throws if no entry contains the id.
+		text = NodeWithAllFlags.First((string n) => n.Contains(parms[1]));
+		text = text.Remove(text.Length - 1);
+		text += parms[2];
+		string item = Nodes.FirstOrDefault((string x) => x.Contains(parms[1]));
+		int index = Nodes.IndexOf(item);
+		Nodes.Remove(item);
+		Nodes.Insert(index, text);
+		string text2 = "#cons," + parms[1] + "," + parms[2];
+		if (MasterId == parms[1])
+		{
+			text2 = text2 + EOL + RespondToGetListCommand();
+		}
+		return text2;
+	}
+
+	private string RespondToClearMasterCommand()
+	{
+		return "#cmdx,1\r\n";
+	}
+
+	private string RespondToSetMasterCommand(string[] parms)
+	{
+		if (parms.Length > 1)
+		{
+			string newMasterId = parms[1];
+			string node = NodeIds.FirstOrDefault((string n) => n == newMasterId);
+			string item = Nodes.FirstOrDefault((string n) => n.StartsWith(newMasterId));
+			if (item == null || node == null)
+			{
+				return "#cmds," + MasterId + ",1\r\n";
+			}
+			MasterId = newMasterId;
+			// Sorting before moving the new master to the front keeps the other nodes in ascending
+			// order.
+			NodeIds.Sort();
+			NodeIds.Remove(newMasterId);
+			NodeIds.Insert(0, newMasterId);
+			Nodes.Sort();
+			Nodes.Remove(item);
+			Nodes.Insert(0, item);
+		}
+		return "#cmds," + MasterId + ",1\r\n" + RespondToGetListCommand();
+	}
+
+	private string RespondToSyncCommand()
+	{
+		return "#sync,1\r\n" + RespondToGetListCommand();
+	}
+
+	private string RespondToGetListCommand()
+	{
+		string text = Nodes.Aggregate($"#clst,00,{Nodes.Count:00}", (string sum, string n) => sum + "," + n);
+		text = text + "*" + MockSeaQuest2Port.CalcChecksum(text, 0);
+		text += EOL;
+		return text;
+	}
+
+	private static string RespondToSetLedCommand(string[] parms)
+	{
+		if (parms.Length < 3)
+		{
+			return "Led command missing parameters: Please specify node id and state (1/0 for on/off)";
+		}
+		string text = parms[1];
+		string text2 = parms[2];
+		return "#sled," + text + "," + text2;
+	}
+
+	private string RespondToZeroDepthCommand(string[] parms)
+	{
+		if (parms.Length < 3)
+		{
+			return "Zero depth command missing parameters: Please specify node id and 1";
+		}
+		lastDepth = 0.0;
+		string text = parms[1];
+		string text2 = parms[2];
+		return "#dzro," + text + "," + text2;
+	}
+
+	private string RespondToSampleCommand(string command, string[] parms)
+	{
+		if (parms.Length < 2)
+		{
+			return "Sample command missing parameters: Please specify sample rate in Hz and '1'";
+		}
+		if (double.TryParse(parms[1], out var result))
+		{
+			if (result == 0.0)
+			{
+				base.CycleTimer.Stop();
+			}
+			else
+			{
+				// A 50 Hz request is run at 10 Hz, which gives a 100 ms period.
+				double num = ((result == 50.0) ? 10.0 : result);
+				SamplePeriod = (int)(1000.0 / num);
+				DelayedCycleTimerStart(1000);
+			}
+			// The reply echoes the requested rate, not the rate actually used.
+			return $"#smpl,{result:00}\r\n";
+		}
+		return "Can't interpret command " + command;
+	}
+}

@@ -1,0 +1,12 @@
+namespace ELREVEX.Views.Dialogs.SetPressureSensor
+{
+    /// <summary>
+    /// Modal dialog for setting up the pressure sensor.
+    /// </summary>
+    public interface ISetPressureSensorDialog
+    {
+        ISetPressureSensorDialogVM Model { get; set; }
+
+        bool? ShowDialog();
+    }
+}

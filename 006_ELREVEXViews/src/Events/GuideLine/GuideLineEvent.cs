@@ -1,0 +1,15 @@
+using Prism.Events;
+
+namespace ELREVEX.Views.Events.GuideLine
+{
+    class GuidelGridEvent
+    {
+    }
+
+    /// <summary>
+    /// Show/Hide guidelines
+    /// </summary>
+    public class GuideLinesVisibilityChangedEvent : PubSubEvent<bool>
+    {
+    }
+}

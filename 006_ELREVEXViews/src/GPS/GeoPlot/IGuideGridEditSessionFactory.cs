@@ -1,0 +1,13 @@
+using Microsoft.Extensions.DependencyInjection;
+using ELREVEX.Model;
+using ELREVEX.Model.Products;
+
+namespace ELREVEX.Views.GPS.GeoPlot;
+
+/// <summary>
+/// Creates one edit session per model and control pair.
+/// </summary>
+public interface IGuideGridEditSessionFactory
+{
+    IGuideGridEditSession Create(IGeoPlotPresentationModel model, GuideGridControl control);
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace ELREVEX.Views.GPS.GeoPlot.Tools;
+
+public partial class ZoomControl : UserControl
+{
+	/// <summary>
+	/// Builds the control from its XAML, which declares no content.
+	/// </summary>
+	public ZoomControl()
+	{
+		InitializeComponent();
+	}
+}

@@ -1,0 +1,19 @@
+using ELREVEX.Views.MagView.MagStatus.MagArray.BOB;
+using ELREVEX.Views.MagView.MagStatus.MagArray.MonitorNode;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ELREVEX.Views.MagView.MagStatus.MagArray;
+
+/// <summary>
+/// Node states, listed in the usual order of start-up up to normal running.
+/// </summary>
+public enum NodeStatus
+{
+	Off,
+	Error,
+	StartUp,
+	HeatStabling,
+	Scanning,
+	Ok
+}

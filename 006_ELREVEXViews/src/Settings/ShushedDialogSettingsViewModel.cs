@@ -1,0 +1,73 @@
+using Prism.Commands;
+using System.Collections.ObjectModel;
+using System.Configuration;
+using ELREVEX.Infrastructure.Properties;
+using System.Linq;
+
+namespace ELREVEX.Views.Settings
+{
+	public class ShushedDialogSettingsViewModel : BaseViewModel
+	{
+		private ObservableCollection<BindableSettingsProperty> _settingsCollection = new ObservableCollection<BindableSettingsProperty>();
+
+		public ObservableCollection<BindableSettingsProperty> SettingsCollection
+		{
+			get => _settingsCollection;
+			set => this.SetValue(ref _settingsCollection, value, nameof(SettingsCollection));
+		}
+
+		public DelegateCommand SelectAllCommand { get; private set; }
+
+		public DelegateCommand DeselectAllCommand { get; private set; }
+
+		public DelegateCommand SaveCommand { get; private set; }
+
+		public ShushedDialogSettingsViewModel()
+		{
+			this.SelectAllCommand = new DelegateCommand(this.selectAll);
+			this.DeselectAllCommand = new DelegateCommand(this.deselectAll);
+			this.SaveCommand = new DelegateCommand(this.save);
+			this.SetCollection(((ApplicationSettingsBase)UserSettings.Default).Properties);
+		}
+
+		private void selectAll()
+		{
+			if (!this.SettingsCollection.Any())
+				return;
+			// Every item is set to the boxed value true, so each listed setting is expected to
+			// hold a bool.
+			foreach (BindableSettingsProperty settingsProperty in (Collection<BindableSettingsProperty>)this.SettingsCollection)
+				settingsProperty.Value = (object)true;
+		}
+
+		private void deselectAll()
+		{
+			if (!this.SettingsCollection.Any())
+				return;
+			foreach (BindableSettingsProperty settingsProperty in (Collection<BindableSettingsProperty>)this.SettingsCollection)
+				settingsProperty.Value = (object)false;
+		}
+
+		/// <summary>
+		/// Save writes the whole UserSettings.Default store, not only the items shown here.
+		/// </summary>
+		private void save()
+		{
+			((ApplicationSettingsBase)UserSettings.Default).Save();
+		}
+
+		private void SetCollection(SettingsPropertyCollection properties)
+		{
+			if (properties == null)
+				return;
+			// Every property in the user settings store is listed, not only dialog flags. Each is
+			// wrapped so the view can bind to it, and the list is ordered by Key so the display
+			// order does not depend on store order.
+			var newList = (from SettingsProperty x in properties
+						   select new BindableSettingsProperty(x)).ToList();
+			// A new collection is assigned rather than the old one refilled, so the setter raises
+			// the change for SettingsCollection and bindings pick up the new list.
+			this.SettingsCollection = new ObservableCollection<BindableSettingsProperty>(newList.OrderBy(x => x.Key));
+		}
+	}
+}

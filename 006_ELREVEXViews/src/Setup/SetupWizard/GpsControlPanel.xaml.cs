@@ -1,0 +1,24 @@
+using System.Windows.Controls;
+using DecmalDegreesConverter = ELREVEX.Views.ValueConverters.DecmalDegreesConverter;
+
+namespace ELREVEX.Views.Setup.SetupWizard
+{
+	/// <summary>
+	/// Interaction logic for GpsControlPanel.xaml
+	/// </summary>
+	public partial class GpsControlPanel : UserControl
+	{
+		public GpsControlPanel()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Flashes the incoming data indicator once per call; callers pulse it for each GPS update.
+		/// </summary>
+		public void GPSDataPulse()
+		{
+			GPSIncomingDataIndicator.Pulse();
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace ELREVEX.Views.Shared;
+
+/// <summary>
+/// Horizontal direction, or None.
+/// </summary>
+internal enum Direction
+{
+    Left,
+    Right,
+    None,
+}

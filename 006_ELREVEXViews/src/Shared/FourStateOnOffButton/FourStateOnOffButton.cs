@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+
+namespace ELREVEX.Views.Shared.FourStateOnOffButton
+{
+	public partial class SampleControl    : UserControl
+	{}
+
+	public partial class SampleStateButton : UserControl
+	{}
+}

@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace ELREVEX.Infrastructure.Events
+{
+    /// <summary>
+    /// No payload; it only signals that the layback recalculation has finished.
+    /// </summary>
+    public class RecalculateLaybackCompletedEvent : PubSubEvent { }
+}

@@ -1,0 +1,19 @@
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Runtime.CompilerServices;
+using Microsoft.Data.SqlClient;
+using Microsoft.Extensions.Primitives;
+using ELREVEX.DataAccess.EFCore.Entities.Tables;
+using ELREVEX.DataAccess.Extensions;
+using ELREVEX.Infrastructure;
+using ELREVEX.Infrastructure.VO;
+
+namespace ELREVEX.DataAccess.EFCore.Entities.Keyless
+{
+	/// <summary>
+	/// Keyless entity with no columns.
+	/// </summary>
+	public class StoredProcedure
+	{
+		public StoredProcedure()	{}
+	}
+}
