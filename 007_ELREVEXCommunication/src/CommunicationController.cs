@@ -162,6 +162,8 @@ namespace ELREVEX.Communication
             SurveyCommands.CancelImportBaseStationDataCommand.RegisterCommand(new DelegateCommand<string>(CancelLoadBaseStationCorrection));
             SurveyCommands.CancelImportGpsReadingCommand.RegisterCommand(new DelegateCommand<object>(CancelImportGpsReadings));
             SurveyCommands.CancelImportMagReadingCommand.RegisterCommand(new DelegateCommand<object>(CancelImportMagReadings));
+            SurveyCommands.CancelGuideLineImportCommand.RegisterCommand(new DelegateCommand<object>(CancelImportGuideLine));
+            SurveyCommands.CancelGuideGridImportCommand.RegisterCommand(new DelegateCommand<string>(CancelImportGuideGrid));
 
             SurveyCommands.CSVGuideLineImportCommand.RegisterCommand(new DelegateCommand<string>(ImportCSVGuideLine));
             SurveyCommands.GuideGridImportCommand.RegisterCommand(new DelegateCommand<string>(ImportGuideGrid));
@@ -232,7 +234,7 @@ namespace ELREVEX.Communication
 
         public void ImportCSVGuideLine(string fileName)
         {
-            Container.Resolve<ICsvImporter<GuideLineVO>>().Import(fileName);
+            Container.Resolve<CSVGuideLineImporter>().Import(fileName);
         }
 
         public void CancelImportGuideLine(object obj)
@@ -324,7 +326,10 @@ namespace ELREVEX.Communication
             ProxyCommands.Connect.RegisterCommand(new DelegateCommand<object>(RepeaterProxy.Connect));
             ProxyCommands.Disconnect.RegisterCommand(new DelegateCommand<object>(RepeaterProxy.Disconnect));
 
-            ProxyCommands.SendText.RegisterCommand(new DelegateCommand<string>(SendToRepeater));
+            RepeaterCommands.SetSerialPortCommand.RegisterCommand(SetRepeaterSerialPortCommand);
+            RepeaterCommands.ConnectCommand.RegisterCommand(new DelegateCommand<object>(RepeaterProxy.Connect));
+            RepeaterCommands.DisconnectCommand.RegisterCommand(new DelegateCommand<object>(_ => RepeaterProxy.Disconnect(RepeaterProxy.DeviceDescriptor)));
+            RepeaterCommands.SendCommand.RegisterCommand(new DelegateCommand<string>(SendToRepeater));
         }
 
         private void RegisterGpsSerialPortCommands()

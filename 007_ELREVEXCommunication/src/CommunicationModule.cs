@@ -70,6 +70,7 @@ namespace ELREVEX.Communication
             // shared across the app.
             containerRegistry.Register<IImportReporter, ImportReporter>();
             containerRegistry.RegisterSingleton<IGuideLineImporter, OasisGuideLineImporter>();
+            containerRegistry.RegisterSingleton<CSVGuideLineImporter>();
             containerRegistry.RegisterSingleton<ICsvImporter<TargetVO>, TargetCsvImporter>();
             containerRegistry.RegisterSingleton<ICsvImporter<MarkerVO>, MarkerCsvImporter>();
             containerRegistry.RegisterSingleton<ICsvImporter<SurveyLineVO>, SurveyLineCsvImporter>();

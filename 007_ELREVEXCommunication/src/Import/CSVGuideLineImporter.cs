@@ -28,6 +28,17 @@ namespace ELREVEX.Communication.Import
 	    private readonly char _separator = ',';
 
 		/// <summary>
+		/// Builds a guide line from the fields of one line: name, start latitude and longitude, end
+		/// latitude and longitude. Gives null when a position is invalid.
+		/// </summary>
+		protected override GuideLineVO LoadObject(string[] fields)
+		{
+			var p1 = ParseGeoPoint(fields[1], fields[2]);
+			var p2 = ParseGeoPoint(fields[3], fields[4]);
+			return p1 == null || p2 == null ? null : new GuideLineVO(fields[0], p1, p2);
+		}
+
+		/// <summary>
 		/// Returns true only when a guide line or tie was parsed. A non-blank residue is used
 		/// before the next line is read; unknown prefixes are dropped and give false.
 		/// </summary>

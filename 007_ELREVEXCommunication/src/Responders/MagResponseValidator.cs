@@ -12,7 +12,7 @@ using Parsing.Responses;
 
 using Parsing.Responses.Original;
 
-using static Infrastructure.Events.Errors;
+using Infrastructure.Events.Errors;
 
 /// <summary>
 /// Rejects device readings whose response type does not fit the selected mag's model, telling the
