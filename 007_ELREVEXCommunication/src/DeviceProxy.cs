@@ -8,7 +8,6 @@ using ELREVEX.Communication.Responders;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Commands.Connection;
-using ELREVEX.Infrastructure.Domain;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;

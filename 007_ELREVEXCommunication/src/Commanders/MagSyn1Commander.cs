@@ -4,12 +4,9 @@ using System.Linq;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.GEO;
 using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Parameters;
 using ELREVEX.Model;
-using ELREVEX.Model.Constants;
 
 namespace ELREVEX.Communication.Commanders;
 

@@ -4,13 +4,10 @@ using System.Linq;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.GEO;
 using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Parameters;
 using ELREVEX.Model;
 using ELREVEX.Model.Annotations;
-using ELREVEX.Model.Constants;
 using Prism.Commands;
 
 namespace ELREVEX.Communication.Commanders;

@@ -6,7 +6,6 @@ using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Parsing;
 using ELREVEX.Parsing.BaseStation;
-using ELREVEX.Parsing.Parsers;
 using Prism.Events;
 using System.Windows;
 using Unity;

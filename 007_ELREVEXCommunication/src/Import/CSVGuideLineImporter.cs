@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Linq;
-using ELREVEX.CommBase.Protocol;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Import;
-using ELREVEX.Infrastructure.ImportExport;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using Unity;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CsvHelper;
 using CsvHelper.Configuration;
-using ELREVEX.CommBase.Protocol;
 using ELREVEX.Infrastructure.Import;
-using ELREVEX.Infrastructure.ImportExport;
 using ELREVEX.Infrastructure.VO;
 using Prism.Events;
 

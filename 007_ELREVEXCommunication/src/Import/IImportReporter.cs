@@ -14,7 +14,7 @@ public interface IImportReporter
     void Write(string msg);
 
     void StartReport(string header);
-    void ReportLineError(string errormsg, int currentLineNumber);
+    void ReportLineError(string errormsg, int currentLineNumber = -1);
     /// <summary>
     /// Reports a bad column by its index, together with the raw line.
     /// </summary>

@@ -5,7 +5,6 @@ using System.Windows;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Import;
-using ELREVEX.Infrastructure.ImportExport;
 
 namespace ELREVEX.Communication.Import
 {

@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using CsvHelper;
 using CsvHelper.Configuration;
-using ELREVEX.Communication.Import.Actions;
+using ELREVEX.Communication.Responders;
 using ELREVEX.DataAccess;
 using ELREVEX.DataAccess.Storages;
 using ELREVEX.Infrastructure;

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using CsvHelper.Configuration;
+using ELREVEX.Communication.Responders;
 using ELREVEX.DataAccess;
 using ELREVEX.DataAccess.EFCore;
 using ELREVEX.Infrastructure;

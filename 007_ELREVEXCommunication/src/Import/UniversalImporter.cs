@@ -19,7 +19,6 @@ using System.Threading;
 using System.Windows;
 using static ELREVEX.Infrastructure.Commands.ModelCommands;
 using System.Data.Common;
-using static ELREVEX.DataAccess.Config.Settings;
 
 namespace ELREVEX.Communication.Import;
 

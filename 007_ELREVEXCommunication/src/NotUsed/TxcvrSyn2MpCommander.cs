@@ -1,6 +1,3 @@
-using ELREVEX.Parsing.Commands;
-using ELREVEX.Parsing.Commands.Syn;
-
 namespace ELREVEX.Communication.NotUsed
 {
     /// <summary>

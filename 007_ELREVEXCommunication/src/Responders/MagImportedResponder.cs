@@ -1,12 +1,9 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows;
-using ELREVEX.CommBase.Protocol;
-using ELREVEX.CommBase.Responder;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.ImportExport;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Parsing.Responses;

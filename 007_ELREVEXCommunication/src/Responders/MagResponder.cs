@@ -17,7 +17,6 @@ using ELREVEX.Parsing.Responses;
 using ELREVEX.Parsing.Responses.Gps;
 using ELREVEX.Parsing.Responses.Original;
 using ELREVEX.Parsing.Responses.Syn;
-using SerialCommunication.Framework;
 using Unity;
 
 namespace ELREVEX.Communication.Responders

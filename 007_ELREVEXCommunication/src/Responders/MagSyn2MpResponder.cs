@@ -2,7 +2,6 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Models;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Parsing.Responses;

@@ -1,6 +1,5 @@
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Device;
-using ELREVEX.Infrastructure.Events.MagEvents;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Parsing.Responses;

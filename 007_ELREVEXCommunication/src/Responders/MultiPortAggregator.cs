@@ -1,10 +1,8 @@
 using System.Collections.Concurrent;
 using ELREVEX.Infrastructure.Buffer;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Models;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
-using ELREVEX.Model.Interfaces;
 using ELREVEX.Parsing.Responses.Syn;
 using Unity;
 using Node = ELREVEX.Infrastructure.Mag.Node;

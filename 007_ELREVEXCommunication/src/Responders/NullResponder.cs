@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
-using ELREVEX.Infrastructure.Models;
 using ELREVEX.Model;
 using ELREVEX.Parsing.Responses;
 

@@ -1,4 +1,3 @@
-using ELREVEX.Infrastructure.Models;
 using ELREVEX.Parsing.Responses;
 
 namespace ELREVEX.Communication.Responders;

@@ -4,7 +4,6 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Help;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Model;
-using ELREVEX.Parsing.Parsers;
 using ELREVEX.Parsing.Responses;
 using ELREVEX.Parsing.Responses.Original;
 using ELREVEX.Parsing.Responses.Syn;
