@@ -348,7 +348,7 @@ namespace ELREVEX.Infrastructure
             }
             catch
             {
-                User.Tell("Mag Structure for this survey failed to load.", alert: false);
+                User.Tell("Mag Structure for this survey failed to load.", isOnlyCounted: true);
             }
             return new MagStructure();
         }
@@ -373,7 +373,7 @@ namespace ELREVEX.Infrastructure
             }
             catch (Exception)
             {
-                User.Tell("Mag Structure for this survey failed to load.", alert: false);
+                User.Tell("Mag Structure for this survey failed to load.", isOnlyCounted: true);
             }
             return new MagStructure();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Threading;
-using Application.Facade;
 
 namespace ELREVEX.Infrastructure.BGConsumer
 {

@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
-using Geodesy;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
-using ELREVEX.Infrastructure.Events.Message;
 using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.VO;
 using static System.Math;
@@ -183,7 +181,7 @@ namespace ELREVEX.Infrastructure.Commands
             }
             catch (Exception)
             {
-                User.Tell($"Could not save surface plot options to {filePath}", MessageTypes.Error, showExceptionAlertOnScreen: false);
+                User.Tell($"Could not save surface plot options to {filePath}", MessageTypes.Error, isOnlyCounted: true);
             }
         }
 

@@ -625,7 +625,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                             // platforms; reversing the whole six-byte block flips
                                             // every field to big-endian and also reverses the
                                             // field order, so altitude comes first in the output.
-                                            sensorData.AddRange(altitudeValues.Reverse());
+                                            sensorData.AddRange(Enumerable.Reverse(altitudeValues));
                                         }
                                     }
 
@@ -647,7 +647,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                             // Depths under -5.0 m give a negative sum that wraps
                                             // in the ushort cast.
                                             var magBytes = BitConverter.GetBytes((ushort)(boundDepth + 50));
-                                            sensorData.AddRange(magBytes.Reverse());
+                                            sensorData.AddRange(Enumerable.Reverse(magBytes));
                                         }
 
 
@@ -680,7 +680,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                             // Reversing the six bytes makes each value big-endian
                                             // and puts the values in the order roll, pitch,
                                             // heading.
-                                            sensorData.AddRange(orientationValues.Reverse());
+                                            sensorData.AddRange(Enumerable.Reverse(orientationValues));
                                         }
                                     }
 
@@ -710,7 +710,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                             // markers in swapped order.
                                             BitConverter.GetBytes((uint)(magField * 1000)).CopyTo(fieldBytes, 2);
 
-                                            sensorData.AddRange(fieldBytes.Reverse());
+                                            sensorData.AddRange(Enumerable.Reverse(fieldBytes));
                                         }
                                     }
 

@@ -7,7 +7,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
         /// <summary>
         /// NaN returns 0 here; Math.Sign would throw ArithmeticException on NaN.
         /// </summary>
-        public static int SafeSign(double d)
+        public static int SafeSign(this double d)
         {
             if (d.IsNaN())
                 return 0;

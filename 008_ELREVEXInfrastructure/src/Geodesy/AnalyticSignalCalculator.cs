@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Geodesy;
 using MathNet.Numerics;
 using MathNet.Numerics.IntegralTransforms;
 using System.IO;

@@ -9,15 +9,6 @@ using System.Windows;
 
 namespace ELREVEX.Infrastructure.Licensing
 {
-    public interface ILicence
-    {
-        bool HasPermission(LicenceFeature feature);
-        string Information();
-        string Release();
-        void Activate(string activationKey, string computerKey, ref string licenseMessage);
-        bool Validate(ref string msg);
-    }
-
     /// <summary>
     /// Licence state is static and shared by all instances; Initialize builds the validator only
     /// once per process.

@@ -59,7 +59,7 @@ public static class FramePreset
         Description = "Single Node frame used for synapse",
         Slots = new List<Slot>()
         {
-            new Slot(0, 0, 0) { Name = "A", Id = MagArraySensorFlag.AuxLeftChannelId },
+            new Slot(0, 0, 0) { Name = "A", Id = SlotId.A },
         }
     };
     /// <summary>
@@ -73,8 +73,8 @@ public static class FramePreset
         Description = "Two node frame used for synapse, or explorer horizontal gradiometer.",
         Slots = new List<Slot>()
         {
-            new Slot( .75,  5.0, 0) { Name = "A", Id = MagArraySensorFlag.AuxLeftChannelId },
-            new Slot(-.75, 5.0, 0) { Name = "B", Id = MagArraySensorFlag.AuxRightChannelId },
+            new Slot( .75,  5.0, 0) { Name = "A", Id = SlotId.A },
+            new Slot(-.75, 5.0, 0) { Name = "B", Id = SlotId.B },
         }
     };
     /// <summary>
@@ -89,11 +89,11 @@ public static class FramePreset
         Description = "Five node frame used for synapse.",
         Slots = new List<Slot>()
         {
-            new Slot(1.5, 6.300, 0) { Name = "A", Id = MagArraySensorFlag.AuxLeftChannelId },
-            new Slot(0.5, 6.300, 0) { Name = "B", Id = MagArraySensorFlag.AuxRightChannelId },
-            new Slot(0.0, 6.300, 0) { Name = "C", Id = MagArraySensorFlag.AuxCenterChannelId },
-            new Slot(-.5, 6.300, 0) { Name = "D", Id = MagArraySensorFlag.Aux4ChannelId },
-            new Slot(-1.5, 6.300, 0) { Name = "E", Id = MagArraySensorFlag.Aux5ChannelId },
+            new Slot(1.5, 6.300, 0) { Name = "A", Id = SlotId.A },
+            new Slot(0.5, 6.300, 0) { Name = "B", Id = SlotId.B },
+            new Slot(0.0, 6.300, 0) { Name = "C", Id = SlotId.C },
+            new Slot(-.5, 6.300, 0) { Name = "D", Id = SlotId.D },
+            new Slot(-1.5, 6.300, 0) { Name = "E", Id = SlotId.E },
         }
     };
     /// <summary>
@@ -108,17 +108,17 @@ public static class FramePreset
         Description = "Ten node frame used for synapse.",
         Slots = new List<Slot>()
         {
-            new Slot(2.5, 0.000, 0) { Name = "A", Id = MagArraySensorFlag.AuxLeftChannelId },
-            new Slot(1.25, 0.000, 0) { Name = "B", Id = MagArraySensorFlag.AuxRightChannelId },
-            new Slot(0.0, 0.000, 0) { Name = "C", Id = MagArraySensorFlag.AuxCenterChannelId },
-            new Slot(-1.25, 0.000, 0) { Name = "D", Id = MagArraySensorFlag.Aux4ChannelId },
-            new Slot(-2.5, 0.000, 0) { Name = "E", Id = MagArraySensorFlag.Aux5ChannelId },
+            new Slot(2.5, 0.000, 0) { Name = "A", Id = SlotId.A },
+            new Slot(1.25, 0.000, 0) { Name = "B", Id = SlotId.B },
+            new Slot(0.0, 0.000, 0) { Name = "C", Id = SlotId.C },
+            new Slot(-1.25, 0.000, 0) { Name = "D", Id = SlotId.D },
+            new Slot(-2.5, 0.000, 0) { Name = "E", Id = SlotId.E },
 
-            new Slot( 2.5, 0.000, -.5) { Name = "F", Id = MagArraySensorFlag.Aux6ChannelId },
-            new Slot( 1.25, 0.000, -.5) { Name = "G", Id = MagArraySensorFlag.Aux7ChannelId },
-            new Slot( 0.0, 0.000, -.5) { Name = "H", Id = MagArraySensorFlag.Aux8ChannelId },
-            new Slot(-1.25, 0.000, -.5) { Name = "I", Id = MagArraySensorFlag.Aux9ChannelId },
-            new Slot(-2.5, 0.000, -.5) { Name = "J", Id = MagArraySensorFlag.Aux10ChannelId },
+            new Slot( 2.5, 0.000, -.5) { Name = "F", Id = SlotId.F },
+            new Slot( 1.25, 0.000, -.5) { Name = "G", Id = SlotId.G },
+            new Slot( 0.0, 0.000, -.5) { Name = "H", Id = SlotId.H },
+            new Slot(-1.25, 0.000, -.5) { Name = "I", Id = SlotId.I },
+            new Slot(-2.5, 0.000, -.5) { Name = "J", Id = SlotId.J },
         }
     };
     /// <summary>
@@ -146,8 +146,8 @@ public static class FramePreset
         Description = "SeaSpy horizontal gradiometer frame, custom width allowed",
         Slots = new List<Slot>()
         {
-            new Slot( .75, 0, 0) { Name = "Starboard", Id = MagArraySensorFlag.StarboardChannelId, ShortName = "Strb" },
-            new Slot(-.75, 0, 0) { Name = "Port", Id = MagArraySensorFlag.PortChannelId },
+            new Slot( .75, 0, 0) { Name = "Starboard", Id = SlotId.Starboard, ShortName = "Strb" },
+            new Slot(-.75, 0, 0) { Name = "Port", Id = SlotId.Port },
         }
     };
     [XmlIgnore]
@@ -158,8 +158,8 @@ public static class FramePreset
         Description = "SeaSpy longitudinal gradiometer",
         Slots = new List<Slot>()
         {
-            new Slot(0, 0,  0) { Name = "Fore", Id = MagArraySensorFlag.ForeChannelId },
-            new Slot(0, 10, 0) { Name = "Aft", Id = MagArraySensorFlag.AftChannelId },
+            new Slot(0, 0,  0) { Name = "Fore", Id = SlotId.Fore },
+            new Slot(0, 10, 0) { Name = "Aft", Id = SlotId.Aft },
         }
     };
     /// <summary>
@@ -173,9 +173,9 @@ public static class FramePreset
         Description = "SeaSpy longitudinal gradiometer with vector mag",
         Slots = new List<Slot>()
         {
-            new Slot(0, 0, 0) { Id = MagArraySensorFlag.ForeChannelId, Name = "Fore" },
-            new Slot(0, 10, 0) { Id = MagArraySensorFlag.MiddleChannelId, Name = "Middle", ShortName = "Mid" },
-            new Slot(0, 20, 0) { Id = MagArraySensorFlag.AftChannelId, Name = "Aft" },
+            new Slot(0, 0, 0) { Id = SlotId.Fore, Name = "Fore" },
+            new Slot(0, 10, 0) { Id = SlotId.Middle, Name = "Middle", ShortName = "Mid" },
+            new Slot(0, 20, 0) { Id = SlotId.Aft, Name = "Aft" },
         }
     };
 
@@ -191,10 +191,10 @@ public static class FramePreset
         Description = "SeaQuest with Large horizontal wings",
         Slots = new List<Slot>()
         {
-            new Slot( 1, 0, 0) { Name = "Starboard", Id = MagArraySensorFlag.StarboardChannelId, ShortName = "Strb" },
-            new Slot( -1, 0, 0) { Name = "Port", Id = MagArraySensorFlag.PortChannelId },
-            new Slot( 0, 1.2, 0) { Name = "Aft", Id = MagArraySensorFlag.AftChannelId },
-            new Slot(0, 0, -.75) { Name = "Vertical", Id = MagArraySensorFlag.VertChannelId, ShortName = "Vert" },
+            new Slot( 1, 0, 0) { Name = "Starboard", Id = SlotId.Starboard, ShortName = "Strb" },
+            new Slot( -1, 0, 0) { Name = "Port", Id = SlotId.Port },
+            new Slot( 0, 1.2, 0) { Name = "Aft", Id = SlotId.Aft },
+            new Slot(0, 0, -.75) { Name = "Vertical", Id = SlotId.Vertical, ShortName = "Vert" },
             new Slot(0, 0, 0) { Name = "Center", Id = 0, ShortName = "" },
         }
     };
@@ -211,10 +211,10 @@ public static class FramePreset
         Description = "SeaQuest with short vertical wing",
         Slots = new List<Slot>()
         {
-            new Slot(.75, 0, 0) { Name = "Starboard", Id = MagArraySensorFlag.StarboardChannelId, ShortName = "Strb" },
-            new Slot(-.75, 0, 0) { Name = "Port", Id = MagArraySensorFlag.PortChannelId },
-            new Slot( 0, 1.2, 0) { Name = "Aft", Id = MagArraySensorFlag.AftChannelId },
-            new Slot(0, 0, -.50) { Name = "Vertical", Id = MagArraySensorFlag.VertChannelId, ShortName = "Vert" },
+            new Slot(.75, 0, 0) { Name = "Starboard", Id = SlotId.Starboard, ShortName = "Strb" },
+            new Slot(-.75, 0, 0) { Name = "Port", Id = SlotId.Port },
+            new Slot( 0, 1.2, 0) { Name = "Aft", Id = SlotId.Aft },
+            new Slot(0, 0, -.50) { Name = "Vertical", Id = SlotId.Vertical, ShortName = "Vert" },
             new Slot(0, 0, 0) { Name = "Center", Id = 0, ShortName = "" },
         }
     };
@@ -226,10 +226,10 @@ public static class FramePreset
         Description = "SeaQuest Standard",
         Slots = new List<Slot>()
         {
-            new Slot(.75, 0, 0) { Name = "Starboard", Id = MagArraySensorFlag.StarboardChannelId, ShortName = "Strb" },
-            new Slot(-.75, 0, 0) { Name = "Port", Id = MagArraySensorFlag.PortChannelId },
-            new Slot( 0, 1.2, 0) { Name = "Aft", Id = MagArraySensorFlag.AftChannelId },
-            new Slot(0, 0, -.750) { Name = "Vertical", Id = MagArraySensorFlag.VertChannelId, ShortName = "Vert" },
+            new Slot(.75, 0, 0) { Name = "Starboard", Id = SlotId.Starboard, ShortName = "Strb" },
+            new Slot(-.75, 0, 0) { Name = "Port", Id = SlotId.Port },
+            new Slot( 0, 1.2, 0) { Name = "Aft", Id = SlotId.Aft },
+            new Slot(0, 0, -.750) { Name = "Vertical", Id = SlotId.Vertical, ShortName = "Vert" },
             new Slot(0, 0, 0) { Name = "Center", Id = 0, ShortName = "" },
         }
     };
@@ -244,10 +244,10 @@ public static class FramePreset
         Description = "SeaQuest2 Standard",
         Slots = new List<Slot>()
         {
-            new Slot(.75, 0, 0) { Name = "Starboard", Id = MagArraySensorFlag.StarboardChannelId, ShortName = "Strb" },
-            new Slot(-.75, 0, 0) { Name = "Port", Id = MagArraySensorFlag.PortChannelId },
-            new Slot( 0, 0.81, 0) { Name = "Aft", Id = MagArraySensorFlag.AftChannelId },
-            new Slot(0, 0, -.750) { Name = "Vertical", Id = MagArraySensorFlag.VertChannelId, ShortName = "Vert" },
+            new Slot(.75, 0, 0) { Name = "Starboard", Id = SlotId.Starboard, ShortName = "Strb" },
+            new Slot(-.75, 0, 0) { Name = "Port", Id = SlotId.Port },
+            new Slot( 0, 0.81, 0) { Name = "Aft", Id = SlotId.Aft },
+            new Slot(0, 0, -.750) { Name = "Vertical", Id = SlotId.Vertical, ShortName = "Vert" },
             new Slot(0, 0, 0) { Name = "Center", Id = 0, ShortName = "" },
         }
     };
@@ -259,8 +259,8 @@ public static class FramePreset
         Description = "Two node frame used for explorer horizontal gradiometer.",
         Slots = new List<Slot>()
         {
-            new Slot( .75,  5.0, 0) { Name = "Starboard", Id = MagArraySensorFlag.StarboardChannelId },
-            new Slot(-.75, 5.0, 0) { Name = "Port", Id = MagArraySensorFlag.PortChannelId },
+            new Slot( .75,  5.0, 0) { Name = "Starboard", Id = SlotId.Starboard },
+            new Slot(-.75, 5.0, 0) { Name = "Port", Id = SlotId.Port },
         }
     };
 
@@ -276,8 +276,8 @@ public static class FramePreset
         Description = "Two node frame used with AUV for explorer horizontal gradiometer.",
         Slots = new List<Slot>()
         {
-            new Slot( .75,  5.0, 0) { Name = "Starboard", Id = MagArraySensorFlag.StarboardChannelId },
-            new Slot(-.75, 5.0, 0) { Name = "Port", Id = MagArraySensorFlag.PortChannelId },
+            new Slot( .75,  5.0, 0) { Name = "Starboard", Id = SlotId.Starboard },
+            new Slot(-.75, 5.0, 0) { Name = "Port", Id = SlotId.Port },
             new Slot(0, 0, 0) { Name = "Auv", Id = 0 }
         }
     };
@@ -293,10 +293,10 @@ public static class FramePreset
         Description = "Katria frame with 4 node synapse.",
         Slots = new List<Slot>()
         {
-            new Slot(2.5, 5, 0) { Name = "A", Id = MagArraySensorFlag.AuxLeftChannelId },
-            new Slot(0.83, 5, 0) { Name = "B", Id = MagArraySensorFlag.AuxRightChannelId },
-            new Slot(-0.83, 5, 0) { Name = "C", Id = MagArraySensorFlag.AuxCenterChannelId },
-            new Slot(-2.5, 5, 0) { Name = "D", Id = MagArraySensorFlag.Aux4ChannelId },
+            new Slot(2.5, 5, 0) { Name = "A", Id = SlotId.A },
+            new Slot(0.83, 5, 0) { Name = "B", Id = SlotId.B },
+            new Slot(-0.83, 5, 0) { Name = "C", Id = SlotId.C },
+            new Slot(-2.5, 5, 0) { Name = "D", Id = SlotId.D },
         }
     };
 }

@@ -1,5 +1,4 @@
 using System;
-using ELREVEX.Infrastructure.Interfaces;
 
 namespace ELREVEX.Infrastructure.VO;
 

@@ -1,7 +1,5 @@
 using System;
 using ELREVEX.Infrastructure.Geodesy;
-using ELREVEX.Infrastructure.Interfaces;
-using ELREVEX.Infrastructure.Readings;
 
 namespace ELREVEX.Infrastructure.VO;
 

@@ -1,6 +1,5 @@
 namespace ELREVEX.Infrastructure.VO
 {
-    using DO;
     using System;
     using System.Runtime.CompilerServices;
     using System.Xml.Serialization;

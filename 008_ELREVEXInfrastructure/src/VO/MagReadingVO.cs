@@ -1,10 +1,8 @@
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Utils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using ELREVEX.Infrastructure.DAO;
 
 namespace ELREVEX.Infrastructure.VO
 {

@@ -1,4 +1,3 @@
-using ELREVEX.Infrastructure.DAO;
 
 namespace ELREVEX.Infrastructure.VO
 {

@@ -1,0 +1,13 @@
+using System;
+
+namespace ELREVEX.Infrastructure.Annotations
+{
+    /// <summary>
+    /// Indicates that the value of the marked element can never be <c>null</c>.
+    /// </summary>
+    [AttributeUsage(
+        AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+        AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event |
+        AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.GenericParameter)]
+    public sealed class NotNullAttribute : Attribute { }
+}
