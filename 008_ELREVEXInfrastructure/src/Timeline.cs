@@ -445,8 +445,7 @@ namespace ELREVEX.Infrastructure
 			else if (segment.End < this.Segments.First().Start)
 			{
 				this.Segments.Insert(0, segment);
-				// Adds an entry to the end of the cached sums without shifting earlier entries.
-				this.CumulativeLoggedDuration.Add(this.LoggedDuration + segment.Duration);
+				this.InvalidateSums();
 				return true;
 			}
 			else 
