@@ -6,7 +6,7 @@ namespace ELREVEX.Infrastructure.Mag.Legacy.SensorsToSensorList
 
     /// <summary>
     /// Converts a structure that lists its sensors as old sensor kinds (&lt;Sensors&gt;) into one with a
-    /// &lt;SensorList&gt; of sensors, each with a type and a position.
+    /// &lt;SensorList&gt; of sensors, each with a type and a position, in place of the old list.
     /// </summary>
     public static class MagStructure_SensorToSensorList
     {
@@ -61,6 +61,8 @@ namespace ELREVEX.Infrastructure.Mag.Legacy.SensorsToSensorList
                     new XElement("SlotId", (int)position)));
             }
 
+            // The old kinds are not sensor types any more, so the list they stood in is replaced.
+            sensors.Remove();
             xmlStructure.Add(sensorList);
             return xmlStructure;
         }
