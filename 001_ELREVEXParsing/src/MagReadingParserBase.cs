@@ -74,7 +74,7 @@ namespace ELREVEX.Parsing
             }
             catch
             {
-                Logger.WriteLine("Fixed Length Mag Reading Importer failed to parse line: \n     " + line, LogCategory.WARNING);
+                Logger.WriteLine("Fixed Length Mag Reading Importer failed to parse line: \n     " + line, LogCategory.Warning);
                 return columnIndex;
             }
             

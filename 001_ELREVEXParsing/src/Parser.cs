@@ -221,7 +221,7 @@ namespace ELREVEX.Parsing
 
         private void LogError(string errorMessage, string errorInput)
         {
-            Logger.WriteLine(errorMessage + " - " + errorInput, LogCategory.WARNING);
+            Logger.WriteLine(errorMessage + " - " + errorInput, LogCategory.Warning);
         }
 
         private Template FindMatchingTemplate(string line)

@@ -394,7 +394,7 @@ namespace ELREVEX.Parsing
                 if (!IsOptional)
                 {
                     // we should have matched so log the failure
-                    Logger.WriteLine("Failed to Match field " + ResponseField.FieldName + " in " + input, LogCategory.Exception);
+                    Logger.WriteLine("Failed to Match field " + ResponseField.FieldName + " in " + input, LogCategory.Error);
                 }
             }
             else

@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Mag.Responses;
 using ELREVEX.Parsing.Responses.Original;
 
 namespace ELREVEX.Parsing.Templates;
@@ -46,8 +45,8 @@ public class MagTemplateList
         string[] allSensors =
         [
             "Vertical", "Port", "Starboard", "Aft",
-            SensorType.Altimeter.ToString(), SensorType.Depth.ToString(),
-            SensorType.Gradient.ToString(), SensorType.Fore.ToString()
+            SensorType.Altimeter.ToString(), SensorType.Pressure.ToString(),
+            SensorType.Tilt.ToString(), "Fore"
         ];
 
         // Except keeps the remaining order, so fields are still added in the fixed slot order
@@ -275,7 +274,7 @@ public class MagTemplateList
             currentIndex++;
         }
 
-        if (sensors.Contains(SensorType.Depth.ToString()))
+        if (sensors.Contains(SensorType.Pressure.ToString()))
         {
             // The depth block is located by position, so it only decodes correctly when every
             // earlier block has its exact fixed width.
@@ -285,7 +284,7 @@ public class MagTemplateList
             currentIndex = template.AddFixedLengthField("Depth", "double", currentIndex, 7);
         }
 
-        if (sensors.Contains(SensorType.Gradient.ToString()))
+        if (sensors.Contains(SensorType.Tilt.ToString()))
         {
             // Pitch, roll and heading are tagged. Heading may be tagged 'h' or 'y'. The line must
             // end with '*' and two checksum characters.
@@ -370,7 +369,7 @@ public class MagTemplateList
             template.TemplateFields.Add(altimeterSignalStrengthField);
         }
 
-        if (sensors.Contains(SensorType.Depth.ToString()))
+        if (sensors.Contains(SensorType.Pressure.ToString()))
         {
             // Depth is the only free-length block here. It ends either before a pitch tag or
             // before the closing "*" and checksum, so it works with and without gradient data.
@@ -387,7 +386,7 @@ public class MagTemplateList
 
         // This block adds no pattern for pitch, roll and heading. These optional fields are simply
         // tried against any matched line.
-        if (sensors.Contains(SensorType.Gradient.ToString()))
+        if (sensors.Contains(SensorType.Tilt.ToString()))
         {
             var pitchField = new TemplateField("Pitch", "double", false)
             {
@@ -454,14 +453,14 @@ public class MagTemplateList
             currentIndex++;
         }
 
-        if (sensors.Contains(SensorType.Depth.ToString()))
+        if (sensors.Contains(SensorType.Pressure.ToString()))
         {
             template.IdentifyingPattern += " D.*";
             currentIndex++;
             currentIndex = template.AddFixedLengthField("Depth", "double", currentIndex, 7);
         }
 
-        if (sensors.Contains(SensorType.Gradient.ToString()))
+        if (sensors.Contains(SensorType.Tilt.ToString()))
         {
             var pitchField = new TemplateField("Pitch", "double", false)
             {
@@ -1752,7 +1751,7 @@ public class MagTemplateList
                     { StartString = "Output ", EndString = "V" },
                 new(nameof(TransceiverStatusRO.Amperage), "int", false) { StartString = "V.", EndString = "mA" },
                 new(nameof(TransceiverStatusRO.Wattage), "double", false) { StartString = "mA.", EndString = "W" },
-                new(nameof(TransceiverStatusRO.SyncState), "string", false)
+                new("SyncState", "string", false)
                     { StartString = @"W (int\:|ext\:)(Lock\(|No)", EndString = @"ms|$" },
             },
         };

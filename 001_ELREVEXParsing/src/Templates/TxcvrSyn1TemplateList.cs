@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Templates = System.Collections.Generic.List<ELREVEX.Parsing.Templates.Template>;
+using Templates = System.Collections.Generic.List<ELREVEX.Parsing.Template>;
 using Protocol = ELREVEX.Infrastructure.Mag.Protocol;
 using SynVersionRO = ELREVEX.Parsing.Responses.Syn.SynVersionRO;
 using SynPowerAndGpsStatusRO = ELREVEX.Parsing.Responses.Transceiver.SynPowerAndGpsStatusRO;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Templates = System.Collections.Generic.List<ELREVEX.Parsing.Templates.Template>;
+using Templates = System.Collections.Generic.List<ELREVEX.Parsing.Template>;
 using Protocol = ELREVEX.Infrastructure.Mag.Protocol;
 using Syn2VersionRO = ELREVEX.Parsing.Responses.Syn.Syn2VersionRO;
 using SynTxcvrGpsStatusRO = ELREVEX.Parsing.Responses.Transceiver.SynTxcvrGpsStatusRO;

@@ -114,7 +114,7 @@ namespace ELREVEX.Parsing.Responses.Gps
                 // Unknown fields are logged and not passed to the base class, unlike the other GPS
                 // responses.
                 default:
-                    Logger.WriteLine("Unexpected field was parsed. Template doesn't match expected GPS Response", LogCategory.IncomingBytes);
+                    Logger.WriteLine("Unexpected field was parsed. Template doesn't match expected GPS Response", LogCategory.GpsError);
                     return;
             }
         }

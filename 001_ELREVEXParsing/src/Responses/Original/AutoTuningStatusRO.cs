@@ -16,7 +16,7 @@ public class AutoTuningStatusRO : DeviceRO, IDeviceRO
         // The field name is Autotuning with a lower-case t, unlike the property name.
         if (responseField.FieldName == "Autotuning")
         {
-            AutoTuning = Responses.Parser.BoolParse(responseField.StringValue);
+            AutoTuning = Parser.BoolParse(responseField.StringValue);
         }
         else
         {

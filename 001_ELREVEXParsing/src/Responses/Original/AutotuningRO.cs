@@ -21,7 +21,7 @@ public class AutotuningRO : DeviceRO, IDeviceRO
         {
             if (rFields.FieldName == "Autotuning")
             {
-                Autotuning = Responses.Parser.BoolParse(rFields.StringValue);
+                Autotuning = Parser.BoolParse(rFields.StringValue);
             }
             else
             {

@@ -23,10 +23,10 @@ public class BaseStationRO : DeviceRO, IDeviceRO
         switch (responseField.FieldName)
         {
             case "ReadingTime":
-                ReadingTime = Responses.Parser.ConvertMagDateStringToDateTime(responseField.StringValue);
+                ReadingTime = Parser.ConvertMagDateStringToDateTime(responseField.StringValue);
                 break;
             case "MagneticField":
-                MagneticField = Responses.Parser.DoubleParse(responseField.StringValue);
+                MagneticField = Parser.DoubleParse(responseField.StringValue);
                 break;
             case "WeakSignal":
                 // The flags are true only for the exact letters W and G.

@@ -24,7 +24,7 @@ namespace ELREVEX.Parsing.Responses.Original
                         && !string.IsNullOrEmpty(responseField.StringValue));
                     break;
                 case "SampleRate":
-                    SampleRate = Responses.Parser.DoubleParse(responseField.StringValue);
+                    SampleRate = Parser.DoubleParse(responseField.StringValue);
                     break;
                 default:
                     base.Load(responseField);

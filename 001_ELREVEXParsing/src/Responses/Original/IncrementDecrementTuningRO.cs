@@ -1,6 +1,5 @@
 using System;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Frequency;
 using ELREVEX.Infrastructure.Mag;
 
 namespace ELREVEX.Parsing.Responses.Original

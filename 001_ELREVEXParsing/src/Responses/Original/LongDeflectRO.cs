@@ -1,5 +1,4 @@
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Frequency;
 using ELREVEX.Infrastructure.Mag;
 
 namespace ELREVEX.Parsing.Responses.Original

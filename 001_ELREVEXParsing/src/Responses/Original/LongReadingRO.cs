@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Frequency;
 using ELREVEX.Infrastructure.Mag;
 
 namespace ELREVEX.Parsing.Responses.Original

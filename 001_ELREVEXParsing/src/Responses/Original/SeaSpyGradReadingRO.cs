@@ -17,7 +17,7 @@ namespace ELREVEX.Parsing.Responses.Original
         public SeaSpyGradReadingRO ()
         {
             ResponseName = GetType().Name;
-            MagType = MagType.SeaSpyGrad;
+            MagType = MagType.Gradiometer;
             MagName = "SeaSPY Gradiometer";
             // Must run after the base setup so that the NaN defaults are not overwritten before
             // any field is loaded.

@@ -16,7 +16,7 @@ namespace ELREVEX.Parsing.Responses.Syn
         {
             if (responseField.FieldName == "IsOn")
             {
-                IsOn = Parsing.Responses.Parser.BoolParse(responseField.StringValue);
+                IsOn = Parsing.Parser.BoolParse(responseField.StringValue);
                 return;
             }
             base.Load(responseField);

@@ -15,7 +15,7 @@ public class SynIsMasterRO : OnOffROBase, IDeviceRO
         // IsSetAfterReboot is handled here and IsOn in OnOffROBase.
         if (responseField.FieldName == "IsSetAfterReboot")
         {
-            IsSetAfterReboot = Responses.Parser.BoolParse(responseField.StringValue);
+            IsSetAfterReboot = Parser.BoolParse(responseField.StringValue);
             return;
         }
         base.Load(responseField);

@@ -12,7 +12,7 @@ public class SynReadingRO : MagReadingRO, IDeviceRO
     public SynReadingRO() : base()
     {
         ResponseName = GetType().Name;
-        MagType = Infrastructure.MagType.SynMag;
+        MagType = Infrastructure.MagType.PodArray;
         MagName = "MagArray";
     }
 
