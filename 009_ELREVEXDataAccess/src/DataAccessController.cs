@@ -15,7 +15,7 @@ using ELREVEX.DataAccess.EFCore;
 using ELREVEX.DataAccess.Legacy;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
-using ELREVEX.Infrastructure.Commands.DatabaseCommands;
+using static ELREVEX.Infrastructure.Commands.DatabaseCommands;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Database;
 using ELREVEX.Infrastructure.Events.Errors;

@@ -1,6 +1,5 @@
 using ELREVEX.DataAccess.EFCore;
 using ELREVEX.Infrastructure.Commands;
-using ELLEDEX.GBOB.Infrastructure.Commands;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;

@@ -1,6 +1,5 @@
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Progress;
-using ELLEDEX.GBOB.Infrastructure.Commands;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using Prism.Events;

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text;
 using System.Windows;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.Progress;
 using ELREVEX.Infrastructure.VO;

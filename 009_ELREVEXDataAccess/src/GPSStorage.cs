@@ -57,7 +57,7 @@ namespace ELREVEX.DataAccess
 
         public static List<GeoPlotPoint> ReadGeoPlotPoints(out GeoBounds bounds, bool isSecondary = false)
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             var gpsPlotPoints = new List<GeoPlotPoint>();
             GeoBounds geoBounds = new GeoBounds();
 
@@ -125,7 +125,7 @@ namespace ELREVEX.DataAccess
         {
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             var entity = EntityFromVO(gpsReadingVo, flag);
             context.GpsReading.Add(entity);
             try
@@ -148,7 +148,7 @@ namespace ELREVEX.DataAccess
         {
             try
             {
-                var context = Container.Resolve<EFCore.MELVAZODbContext>();
+                var context = Container.Resolve<EFCore.BOBDbContext>();
                 var entity = EntityFromVO(gpsReadingVo, flag);
                 context.GpsReading.Add(entity);
                 int returnValue = await context.SaveChangesAsync();
@@ -166,7 +166,7 @@ namespace ELREVEX.DataAccess
         private List<GPSReadingVO> ReadPrimaryGPSReadings()
 
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             var returnList = new List<GPSReadingVO>();
             try
             {
@@ -182,7 +182,7 @@ namespace ELREVEX.DataAccess
 
         private bool UpdatePrimaryReading(ref GPSReadingVO gpsReadingVo, int flag = 0, bool ensureCreated = true)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             try
             {
                 UpdatePrimaryReading(ref gpsReadingVo, flag, ensureCreated, context);
@@ -197,7 +197,7 @@ namespace ELREVEX.DataAccess
             }
         }
 
-        private bool UpdatePrimaryReading(ref GPSReadingVO gpsReadingVo, int flag, bool ensureCreated, EFCore.MELVAZODbContext context)
+        private bool UpdatePrimaryReading(ref GPSReadingVO gpsReadingVo, int flag, bool ensureCreated, EFCore.BOBDbContext context)
         {
             var readingTime = gpsReadingVo.ReadingTime;
             // Rows are matched by ReadingTime, not by ReadingId. A missing row gives a new
@@ -227,7 +227,7 @@ namespace ELREVEX.DataAccess
         {
             try
             {
-                var context = Container.Resolve<EFCore.MELVAZODbContext>();
+                var context = Container.Resolve<EFCore.BOBDbContext>();
                 var gpsReading = await context.GpsReading.FirstOrDefaultAsync(x => x.ReadingTime == gpsReadingVo.ReadingTime);
                 // The GGA update only modifies an existing row matched by ReadingTime and never
                 // inserts one. It returns false when no row matches.
@@ -260,7 +260,7 @@ namespace ELREVEX.DataAccess
 
         private bool CreateSecondaryGPSReading(ref GPSReadingVO gpsReadingVo, int flag = 0)
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             var entity = SecondaryReadingFromVO(gpsReadingVo, flag);
             context.SecondaryGpsReading.Add(entity);
             try
@@ -282,7 +282,7 @@ namespace ELREVEX.DataAccess
         {
             try
             {
-                var context = Container.Resolve<EFCore.MELVAZODbContext>();
+                var context = Container.Resolve<EFCore.BOBDbContext>();
                 var entity = SecondaryReadingFromVO(gpsReadingVo, flag);
                 context.SecondaryGpsReading.Add(entity);
                 var returnValue = await context.SaveChangesAsync()>0;
@@ -304,7 +304,7 @@ namespace ELREVEX.DataAccess
         private List<GPSReadingVO> ReadSecondaryGPSReadings()
 
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var returnList = new List<GPSReadingVO>();
             try
             {
@@ -322,7 +322,7 @@ namespace ELREVEX.DataAccess
         private List<GPSReadingVO> ReadSecondaryGpsReadings(GeoBounds bounds)
 
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var returnList = new List<GPSReadingVO>();
             try
             {
@@ -340,7 +340,7 @@ namespace ELREVEX.DataAccess
 
         private bool UpdateSecondaryReading(ref GPSReadingVO gpsReadingVo, int flag = 0, bool ensureCreated = true)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var readingTime = gpsReadingVo.ReadingTime;
             var gsi = context.SecondaryGpsReading.FirstOrDefault(gr => gr.ReadingTime == readingTime) ?? new EFCore.SecondaryGpsReading();
             try
@@ -375,7 +375,7 @@ namespace ELREVEX.DataAccess
         {
             try
             {
-                var context = Container.Resolve<MELVAZODbContext>();
+                var context = Container.Resolve<BOBDbContext>();
                 var gpsReading = await context.GpsReading.FirstOrDefaultAsync(x => x.ReadingTime == gpsReadingVo.ReadingTime);
                 if (gpsReading == null)
                     return false;
@@ -499,7 +499,7 @@ namespace ELREVEX.DataAccess
 
         public static DateTime GetLastModifiedTime()
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             try
             {
                 // Max over an empty table throws, so the current UTC time is returned in that
@@ -518,7 +518,7 @@ namespace ELREVEX.DataAccess
         {
             Stopwatch sw = new Stopwatch();
             sw.Start();
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             var transaction = context.Database.BeginTransaction();
             try
             {
@@ -581,7 +581,7 @@ namespace ELREVEX.DataAccess
 
         public GPSReadingVO GetLastValidReading()
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             // An empty table returns null before Max is tried, since Max over no rows throws.
             if (!context.GpsReading.Any())
                 return null;
@@ -602,7 +602,7 @@ namespace ELREVEX.DataAccess
 
         public List<GPSReadingVO> FetchFirstNReadings(int n, bool validFix = false)
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             var returnList = new List<GPSReadingVO>();
             try
             {
@@ -620,7 +620,7 @@ namespace ELREVEX.DataAccess
 
         public int FetchLastId(bool isMainGPS = true)
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             try
             {
                 // This returns 0 when the table is empty.
@@ -649,7 +649,7 @@ namespace ELREVEX.DataAccess
         {
             // Only fixes with Flag 0 or NULL and nonzero FixQuality count. The bounds use receiver
             // positions, not fish positions.
-            var q = Container.Resolve<EFCore.MELVAZODbContext>().GpsReading.Where(g => (g.Flag == 0 || g.Flag == null) && g.FixQuality != 0);
+            var q = Container.Resolve<EFCore.BOBDbContext>().GpsReading.Where(g => (g.Flag == 0 || g.Flag == null) && g.FixQuality != 0);
             try
             {
                 // With no qualifying fix this returns false and leaves bounds as passed in.
@@ -672,7 +672,7 @@ namespace ELREVEX.DataAccess
 
         public GeoBounds GetGeoBounds(DateRange range)
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             var boundary = new GeoBounds();
             var q = context.GpsReading.Where(gr => gr.ReadingTime >= range.Start && gr.ReadingTime <= range.End && (gr.Flag == 0 || gr.Flag == null ) && gr.FixQuality != 0  );
             try
@@ -765,7 +765,7 @@ namespace ELREVEX.DataAccess
 
         public void RejoinMagAndGpsReadings()
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             // When either set is null, nothing is linked.
             if (context.DeviceReading == null || context.GpsReading == null)
             {
@@ -788,7 +788,7 @@ namespace ELREVEX.DataAccess
 
         public static int GetZoneOfFirstValidReading()
         {
-            var context = Container.Resolve<EFCore.MELVAZODbContext>();
+            var context = Container.Resolve<EFCore.BOBDbContext>();
             // This returns 0 when there are no readings; otherwise it gives the zone of the fish
             // position of the first row returned.
             var first = context.GpsReading.FirstOrDefault();

@@ -30,7 +30,7 @@ namespace ELREVEX.DataAccess
             double scaleX = 1.0,
             double scaleY = 1.0,
             byte[] pixels = null,
-            ProjectionTypes projection = ProjectionTypes.none,
+            ProjectionTypes projection = ProjectionTypes.None,
             string encoding = "png",
             string exportOptions = "",
             string paletteXml = ""
@@ -70,7 +70,7 @@ namespace ELREVEX.DataAccess
              GeoBounds bounds, 
              double scaleX, 
              double scaleY, 
-             ProjectionTypes projection = ProjectionTypes.none, 
+             ProjectionTypes projection = ProjectionTypes.None, 
              string encoding = "png", 
              string exportOptions = "",
              string paletteXml = ""

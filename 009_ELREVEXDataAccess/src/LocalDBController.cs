@@ -12,7 +12,7 @@ namespace ELREVEX.DataAccess
     /// </summary>
     public static class LocalDBController
     {
-        private const string _legacyServerName = "MSSQLLocalDB";
+        internal const string _legacyServerName = "MSSQLLocalDB";
 
         private static string _localDbVersion = "2022";
 

@@ -27,7 +27,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         public static bool Create(ref SurveyLineVO surveyLineVo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             // Only the name and times are copied, so start and end positions are not stored on
             // create.
             var entity = EntityFromVO(surveyLineVo);
@@ -54,7 +54,7 @@ namespace ELREVEX.DataAccess
 
         public static List<SurveyLineVO> ReadAll()
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             List<SurveyLineVO> returnList = new List<SurveyLineVO>();
 
             try
@@ -79,7 +79,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         public static bool Update(SurveyLineVO surveyLineVo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var surveyLine = context.SurveyLines.FirstOrDefault(x => x.SurveyLineId == surveyLineVo.Id);
             if (surveyLine == null)
                 return false;
@@ -111,7 +111,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         public static bool Delete(SurveyLineVO surveyLineVo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var surveyLine = context.SurveyLines.FirstOrDefault(x => x.SurveyLineId == surveyLineVo.Id);
             if (surveyLine == null)
                 return false;

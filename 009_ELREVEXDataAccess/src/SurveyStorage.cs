@@ -27,7 +27,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         public bool CreateSurvey(SurveyVO surveyVo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var survey = EntityFromVO(surveyVo);
 
             context.Survey.Add(survey);
@@ -49,7 +49,7 @@ namespace ELREVEX.DataAccess
 
         public SurveyVO ReadSurveyVO()
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             // Only the first survey row is read, so one survey per database is assumed.
             var survey = context.Survey.FirstOrDefault();
             var dbName = context.Database.GetDbConnection().Database;
@@ -70,7 +70,7 @@ namespace ELREVEX.DataAccess
         {
             SurveyVO returnVo = new SurveyVO();
 
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             context.Database.SetConnectionString(BOBDBConnection.GetDatabaseConnectionString(dbName, false));
             // Only the header columns are selected, so the remaining Survey columns are never
             // read.
@@ -113,7 +113,7 @@ namespace ELREVEX.DataAccess
         {
             try
             {
-                var context = Container.Resolve<MELVAZODbContext> ();
+                var context = Container.Resolve<BOBDbContext> ();
                 // Updates the single survey row; if none exists a new Survey is filled in, but it
                 // is never added to the context, so nothing is saved for it.
                 var survey = context.Survey.FirstOrDefault() ?? new Survey();
@@ -145,7 +145,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         public bool DeleteSurvey(SurveyVO surveyVo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var survey = context.Survey.FirstOrDefault();
 
             if (survey != null)

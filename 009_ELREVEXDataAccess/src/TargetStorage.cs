@@ -27,7 +27,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         public static bool Create(TargetVO vo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var target = TargetFromVO(vo);
 
             if (target == null)
@@ -57,7 +57,7 @@ namespace ELREVEX.DataAccess
 
         public static List<TargetVO> ReadAll()
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var returnList = new List<TargetVO>();
             try
             {
@@ -78,7 +78,7 @@ namespace ELREVEX.DataAccess
 
         public static bool Update(TargetVO vo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var target = context.Target.FirstOrDefault(x => x.Id == vo.Id);
 
             if (target == null)
@@ -108,7 +108,7 @@ namespace ELREVEX.DataAccess
 
         public static bool Delete(TargetVO vo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             // Looks up the tracked row by id; when none exists a new, untracked Target is passed
             // to Remove.
             var target = TargetFromVO(vo);
@@ -131,7 +131,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         public static bool DeleteAll()
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var target = context.Target;
 
             try
@@ -157,7 +157,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         private static Target TargetFromVO(TargetVO vo)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var target = context.Target.FirstOrDefault(x => x.Id == vo.Id) ?? new Target();
             target.Name = vo.Name;
             target.StartTime = vo.Start;
@@ -170,7 +170,7 @@ namespace ELREVEX.DataAccess
 
         private static TargetVO TargetToVO(Target target)
         {
-            var context = Container.Resolve<MELVAZODbContext>();
+            var context = Container.Resolve<BOBDbContext>();
 
             var returnVO = new TargetVO
             {

@@ -462,3 +462,80 @@ public class VectorMagStatus
     public double? TiltY { get;  set; }
     public double? TiltX { get;  set; }
 }
+
+/// <summary>
+/// The survey's own row; DatabaseName and MagReadingCount are filled by the storage and have no
+/// columns.
+/// </summary>
+public class Survey
+{
+    public int Id { get;  set; }
+    public string SurveyName { get;  set; }
+    public string Location { get;  set; }
+    public DateTime? StartDate { get;  set; }
+    public DateTime? EndDate { get;  set; }
+    public string Surveyor { get;  set; }
+    public string Notes { get;  set; }
+    public int? MagId { get;  set; }
+    public string DatabaseName { get;  set; }
+    public int MagReadingCount { get;  set; }
+}
+
+/// <summary>
+/// Survey line between two times; the start and end coordinates have no columns.
+/// </summary>
+public class SurveyLines
+{
+    public int SurveyLineId { get;  set; }
+    public string LineName { get;  set; }
+    public DateTime? StartDateTime { get;  set; }
+    public DateTime? EndDateTime { get;  set; }
+    public double StartLatitude { get;  set; }
+    public double StartLongitude { get;  set; }
+    public double EndLatitude { get;  set; }
+    public double EndLongitude { get;  set; }
+}
+
+/// <summary>
+/// Target over a time span; TargetTime defaults to 1800-01-01 in the database.
+/// </summary>
+public class Target
+{
+    public int Id { get;  set; }
+    public string Name { get;  set; }
+    public string Notes { get;  set; }
+    public DateTime? StartTime { get;  set; }
+    public DateTime? EndTime { get;  set; }
+    public DateTime TargetTime { get;  set; }
+}
+
+/// <summary>
+/// Guide line from start to end point; GridId links it to the GuideGrid that made it.
+/// </summary>
+public class GuideLine
+{
+    public int Id { get;  set; }
+    public string LineName { get;  set; }
+    public double StartLatitude { get;  set; }
+    public double StartLongitude { get;  set; }
+    public double EndLatitude { get;  set; }
+    public double EndLongitude { get;  set; }
+    public int? GridId { get;  set; }
+    public bool? IsTie { get;  set; }
+}
+
+/// <summary>
+/// Guide grid laid out from a start point along a bearing.
+/// </summary>
+public class GuideGrid
+{
+    public int Id { get;  set; }
+    public string Name { get;  set; }
+    public double StartLatitude { get;  set; }
+    public double StartLongitude { get;  set; }
+    public double LineSpacing { get;  set; }
+    public double TieSpacing { get;  set; }
+    public double Width { get;  set; }
+    public double Height { get;  set; }
+    public double Bearing { get;  set; }
+}

@@ -2,8 +2,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.CompilerServices;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Primitives;
-using ELREVEX.DataAccess.EFCore.Entities.Tables;
-using ELREVEX.DataAccess.Extensions;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.VO;
 
