@@ -321,7 +321,14 @@ public class BaseStationReadingStorage(IUnityContainer? container) : StorageBase
       return false;
     }
 
-    return Unhide(new DateRange(time!.Value, time.Value));
+    // The batch is the rows hidden at that time; Unhide(DateRange) would match reading times.
+    BOBDbContext context = Container!.Resolve<BOBDbContext>();
+    context.BaseStationReading.Where(x => x.Deleted == time).ForEach(x =>
+    {
+      x.Deleted = null;
+    });
+
+    return context.SaveChanges() > 0;
   }
 
   public static bool HideRange(DateRange dateRange)

@@ -274,6 +274,74 @@ namespace ELREVEX.DataAccess
       }
     }
 
+    /// <summary>
+    /// Marks the readings hidden with one shared Deleted time, so the batch can be found again as
+    /// the one with the largest Deleted value.
+    /// </summary>
+    public bool HideReadings( IEnumerable<MagReadingVO> readings )
+    {
+      return SetDeleted( readings, DateTime.UtcNow );
+    }
+
+    /// <summary>
+    /// Clears Deleted on the readings of the most recent hide, those sharing the largest Deleted
+    /// value.
+    /// </summary>
+    public bool UnhideLastHiddenReadings()
+    {
+      return UpdateDeleted( dbContext =>
+      {
+        var deleteTime = dbContext.DeviceReading.Max( x => x.Deleted );
+        return dbContext.DeviceReading.Where( mr => deleteTime != null && mr.Deleted == deleteTime );
+      }, null );
+    }
+
+    public bool UnhideReadings( IEnumerable<MagReadingVO> readings )
+    {
+      return SetDeleted( readings, null );
+    }
+
+    /// <summary>
+    /// Both range bounds are inclusive.
+    /// </summary>
+    public bool UnhideReadings( DateRange range )
+    {
+      return UpdateDeleted( dbContext => dbContext.DeviceReading.Where( mr => mr.ReadingTime >= range.Start && mr.ReadingTime <= range.End && mr.Deleted != null ), null );
+    }
+
+    /// <summary>
+    /// Sets Deleted on the passed objects and on their rows, matched by ReadingId.
+    /// </summary>
+    private bool SetDeleted( IEnumerable<MagReadingVO> readings, DateTime? deleted )
+    {
+      var ids = readings.Select( r =>
+      {
+        r.Deleted = deleted;
+        return r.ReadingId;
+      } ).ToList();
+
+      return UpdateDeleted( dbContext => dbContext.DeviceReading.Where( mr => ids.Contains( mr.ReadingId ) ), deleted );
+    }
+
+    /// <summary>
+    /// One UPDATE of the selected rows' Deleted column; true when any row changed, false after
+    /// logging on failure.
+    /// </summary>
+    private bool UpdateDeleted( Func<BOBDbContext, IQueryable<MagReadingVO>> select, DateTime? deleted )
+    {
+      BOBDbContext dbContext = Container.Resolve<BOBDbContext>();
+      try
+      {
+        return select( dbContext ).ExecuteUpdate( s => s.SetProperty( mr => mr.Deleted, deleted ) ) > 0;
+      }
+      catch( Exception ex )
+      {
+        LogException( ex );
+      }
+
+      return false;
+    }
+
     public MagReadingVO ReadLastMagReading()
     {
       BOBDbContext dbContext = Container.Resolve<BOBDbContext>();
