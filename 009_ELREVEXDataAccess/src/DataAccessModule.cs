@@ -4,6 +4,7 @@ using Prism.Events;
 using Prism.Ioc;
 using Prism.Modularity;
 using Unity;
+using Unity.Injection;
 using Unity.Lifetime;
 
 namespace ELREVEX.DataAccess
@@ -25,11 +26,15 @@ namespace ELREVEX.DataAccess
         {
             // Registered with no lifetime manager, so each resolve gets a new context; only the
             // mag and reading storages below are single shared instances.
-            _container.RegisterType<BOBDbContext>();
+            _container.RegisterType<BOBDbContext>(new InjectionConstructor());
             _container.RegisterType<IMagStorage, MagStorage>(new ContainerControlledLifetimeManager());
             _container.RegisterType<IMagReadingStorage, MagReadingStorage>(new ContainerControlledLifetimeManager());
             _container.RegisterType<IMarkerStorage, MarkerStorage>();
             _container.RegisterType<IGPSStorage, GPSStorage>();
+            // One controller: the one Run registers the database commands in is the one resolved
+            // as IDataAccessController.
+            _container.RegisterType<DataAccessController>(new ContainerControlledLifetimeManager());
+            _container.RegisterType<IDataAccessController, DataAccessController>();
         }
     }
 }
