@@ -7,6 +7,7 @@ using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using System.Data;
 using System.Windows;
+using ConnectionSettings = ELREVEX.Infrastructure.ConnectionSettings;
 // ReSharper disable StringLiteralTypo
 
 namespace ELREVEX.DataAccess

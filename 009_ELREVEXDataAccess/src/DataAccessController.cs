@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml.Linq;
@@ -977,9 +978,9 @@ public class DataAccessController : IDataAccessController
             var structure = db.Structure.FirstOrDefault();
             // Only Synapse structures change IMU sensors to Tilt. Names are derived again after
             // the type changes, because the name depends on the type.
-            if (structure == null || structure.MagType != MagType.Synapse) return;
+            if (structure == null || structure.MagType != MagType.PodArray) return;
 
-            foreach (var s in db.Sensor.Where(s => s.Type == SensorType.IMU))
+            foreach (var s in db.Sensor.Where(s => s.Type == SensorType.Imu))
             {
                 s.Type = SensorType.Tilt;
                 s.Name = s.DeriveName();

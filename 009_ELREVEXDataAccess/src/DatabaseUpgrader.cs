@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Geodesy;
+using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.Progress;
 using ELREVEX.Infrastructure.VO;
 using Microsoft.Data.SqlClient;

@@ -132,7 +132,7 @@ namespace ELREVEX.DataAccess
             {
                 bool returnValue = context.SaveChanges() > 0;
                 sw.Stop();
-                Logger.WriteLine($"Time taken to insert GPS: {sw.ElapsedMilliseconds}", LogCategory.Info);
+                Logger.WriteLine($"Time taken to insert GPS: {sw.ElapsedMilliseconds}", LogCategory.Information);
                 //update the VO with entity id: for sensor readings, row index == reading id
                 gpsReadingVo.ReadingId = entity.ReadingId;
                 return returnValue;

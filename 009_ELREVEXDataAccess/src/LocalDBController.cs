@@ -24,7 +24,7 @@ namespace ELREVEX.DataAccess
         {
             if (!TryFindExecutable())
             {
-                Logger.WriteLine($"{ConnectionSettings.LocalDbExeDir} missing {ConnectionSettings.LocalDbExeName}", LogCategory.Fatal);
+                Logger.WriteLine($"{ConnectionSettings.LocalDbExeDir} missing {ConnectionSettings.LocalDbExeName}", LogCategory.Critical);
                 return false;
             }
             if (!TryCreateNewServerInstance())
@@ -72,7 +72,7 @@ namespace ELREVEX.DataAccess
             }
             catch (Exception ex)
             {
-                Logger.WriteLine("Error creating server instance " + ConnectionSettings.ServerInstance + ", " + ex.Message, LogCategory.Fatal);
+                Logger.WriteLine("Error creating server instance " + ConnectionSettings.ServerInstance + ", " + ex.Message, LogCategory.Critical);
             }
 
             return false;

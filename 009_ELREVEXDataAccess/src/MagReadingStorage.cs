@@ -45,7 +45,7 @@ namespace ELREVEX.DataAccess
       }
       catch( Exception ex )
       {
-        User.Tell( "An error occurred while creating the reading.", Events.Errors.MessageTypes.Error );
+        User.Tell( "An error occurred while creating the reading.", Infrastructure.Events.Errors.MessageTypes.Error );
         LogException( ex );
       }
 

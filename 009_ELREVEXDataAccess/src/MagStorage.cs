@@ -19,7 +19,7 @@ namespace ELREVEX.DataAccess
         {
             try
             {
-                var result = Container.Resolve<BOB.DataAccess.EFCore.BOBDbContext>().Structure.FirstOrDefault();
+                var result = Container.Resolve<BOBDbContext>().Structure.FirstOrDefault();
                 if (result == null)
                 {
                     return null;
@@ -31,7 +31,7 @@ namespace ELREVEX.DataAccess
                 result.UpdateSensorListFromOnlineNodes();
                 // A boom magnetometer takes its slot usages from recorded readings; every other
                 // type takes them from the sensors currently on nodes that have a slot.
-                if (result.MagType == MagType.MagBoom)
+                if (result.MagType == MagType.PodArray)
                 {
                     result.SensorSlotUsages = this.GetSensorHistoryList();
                 }
@@ -54,7 +54,7 @@ namespace ELREVEX.DataAccess
         {
             if (context == null)
             {
-                context = Container.Resolve<BOB.DataAccess.EFCore.BOBDbContext>();
+                context = Container.Resolve<BOBDbContext>();
             }
             try
             {
@@ -69,18 +69,18 @@ namespace ELREVEX.DataAccess
                 result.AddRange(distinctList);
 
                 distinctList = context!.DepthReading.AsNoTracking()
-                    .Select(r => r.SlotId).Distinct().ToList().Select(sid => new SensorTypeSlotUsageDto(sid) { SensorType = SensorType.Depth }).DistinctBy(sid => sid).ToList();
+                    .Select(r => r.SlotId).Distinct().ToList().Select(sid => new SensorTypeSlotUsageDto(sid) { SensorType = SensorType.Pressure }).DistinctBy(sid => sid).ToList();
                 result.AddRange(distinctList);
 
                 distinctList = context!.FluxGateSensorReading.AsNoTracking()
-                    .Select(r => r.SlotId).Distinct().ToList().Select(sid => new SensorTypeSlotUsageDto(sid) { SensorType = SensorType.FluxGate }).DistinctBy(sid => sid).ToList();
+                    .Select(r => r.SlotId).Distinct().ToList().Select(sid => new SensorTypeSlotUsageDto(sid) { SensorType = SensorType.FluxGateMag }).DistinctBy(sid => sid).ToList();
                 result.AddRange(distinctList);
 
                 distinctList = context!.TiltReading.AsNoTracking().Select(r => r.SlotId).Distinct().ToList().Select(sid => new SensorTypeSlotUsageDto(sid) { SensorType = SensorType.Tilt }).DistinctBy(sid => sid).ToList();
                 result.AddRange(distinctList);
 
                 distinctList = context!.MagSensorReading.AsNoTracking()
-                    .Select(r => r.SlotId).Distinct().ToList().Select(sid => new SensorTypeSlotUsageDto(sid) { SensorType = SensorType.MagnetoResistive }).DistinctBy(sid => sid).ToList();
+                    .Select(r => r.SlotId).Distinct().ToList().Select(sid => new SensorTypeSlotUsageDto(sid) { SensorType = SensorType.Mag }).DistinctBy(sid => sid).ToList();
                 result.AddRange(distinctList);
 
                 stopwatch.Stop();
@@ -112,7 +112,7 @@ namespace ELREVEX.DataAccess
 
         public SensorList? GetMasterSensorList()
         {
-            var context = Container.Resolve<BOB.DataAccess.EFCore.BOBDbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             try
             {
                 return new SensorList(context.Sensor.ToList());
@@ -132,7 +132,7 @@ namespace ELREVEX.DataAccess
                 // stored row.
                 structure.Modified = DateTime.UtcNow;
 
-                var context = Container.Resolve<BOB.DataAccess.EFCore.BOBDbContext>();
+                var context = Container.Resolve<BOBDbContext>();
                 var storedStructure= context.Structure.FirstOrDefault();
                 if (storedStructure is null)
                 {
@@ -205,7 +205,7 @@ namespace ELREVEX.DataAccess
             try
             {
                 structure.DeepCopy();
-                var context = Container.Resolve<BOB.DataAccess.EFCore.BOBDbContext>();                
+                var context = Container.Resolve<BOBDbContext>();                
                 var nodeList = context.Node.ToList();
                 // One change record is written per sensor per node, using the nodes as stored in
                 // the database rather than the passed structure.
@@ -230,7 +230,7 @@ namespace ELREVEX.DataAccess
 
         public bool DeleteMagnetometer()
         {
-            var context = Container.Resolve<BOB.DataAccess.EFCore.BOBDbContext>();
+            var context = Container.Resolve<BOBDbContext>();
             var rowsToRemove = context.Magnetometer;
             context.Magnetometer.RemoveRange(rowsToRemove);
             try

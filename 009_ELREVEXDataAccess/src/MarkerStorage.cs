@@ -107,8 +107,8 @@ namespace ELREVEX.DataAccess
                                 Label = marker.Label,
                                 Location = new GeoPoint
                                 {
-                                    Latitude = marker.Latitude,
-                                    Longitude = marker.Longitude
+                                    Latitude = marker.Latitude ?? double.NaN,
+                                    Longitude = marker.Longitude ?? double.NaN
                                 },
                                 GroupColorCode = Convert.ToUInt32(group.MarkerGroupColor),
                                 GroupColor = (Convert.ToUInt32(group.MarkerGroupColor)).ToColor(),
@@ -160,8 +160,8 @@ namespace ELREVEX.DataAccess
                             Label = marker.Label,
                             Location = new GeoPoint
                             {
-                                Latitude = marker.Latitude,
-                                Longitude = marker.Longitude
+                                Latitude = marker.Latitude ?? double.NaN,
+                                Longitude = marker.Longitude ?? double.NaN
                             },
                             GroupColorCode = Convert.ToUInt32(group.MarkerGroupColor),
                             GroupColor = (Convert.ToUInt32(group.MarkerGroupColor)).ToColor(),

@@ -50,7 +50,7 @@ namespace ELREVEX.DataAccess
         /// <summary>
         /// Maps NaN to a null that can be stored in a nullable column.
         /// </summary>
-        public static double? DoubleOrEFCoreNull(double value)
+        public static double? DoubleOrEFCoreNull(this double value)
         {
             if (value.IsNaN())
             {
@@ -60,9 +60,9 @@ namespace ELREVEX.DataAccess
             return value;
         }
 
-        public static double DoubleOrNaN(object value)
+        public static double DoubleOrNaN(this object value)
         {
-            if (!(value == DBNull.Value))
+            if (!(value == DBNull.Value || value == null))
             {
 
                 return Convert.ToDouble(value);
@@ -211,7 +211,7 @@ namespace ELREVEX.DataAccess
                 }
                 catch (Exception ex)
                 {
-                    Logger.WriteLine("Exception raised in SQLUtils.ExecuteNonQueryCommand()" + ex.Message + "\n SQL: " + command.CommandText, LogCategory.Real);
+                    Logger.WriteLine("Exception raised in SQLUtils.ExecuteNonQueryCommand()" + ex.Message + "\n SQL: " + command.CommandText, LogCategory.DbError);
 
                     throw new Exception("Exception raised in SQLUtils.ExecuteNonQueryCommand()", ex);
                 }
@@ -367,7 +367,7 @@ namespace ELREVEX.DataAccess
             }
             catch (Exception ex)
             {
-                Logger.WriteLine("Exception raised in SQLUtils.ExecuteQuery() - " + ex.Message + "\n SQL: " + sqlQuery, LogCategory.Real);
+                Logger.WriteLine("Exception raised in SQLUtils.ExecuteQuery() - " + ex.Message + "\n SQL: " + sqlQuery, LogCategory.DbError);
                 throw new Exception("Exception raised in SQLUtils.ExecuteQuery()", ex);
             }
 

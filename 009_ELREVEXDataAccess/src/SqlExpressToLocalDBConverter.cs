@@ -11,6 +11,8 @@ using Microsoft.Data.SqlClient;
 using System.Windows;
 using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.Progress;
+using User = ELREVEX.Infrastructure.User;
+using ConnectionSettings = ELREVEX.Infrastructure.ConnectionSettings;
 
 namespace ELREVEX.DataAccess
 {

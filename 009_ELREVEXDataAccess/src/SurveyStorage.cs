@@ -86,7 +86,7 @@ namespace ELREVEX.DataAccess
             if (context.GetSchemaNumber() < 100)
             {
                 magReadingCount = context.LegacyMagReadings.Count();
-                returnVo.IsMelvazo4Survey = true;
+                returnVo.IsBob4Survey = true;
             }
             else
             {

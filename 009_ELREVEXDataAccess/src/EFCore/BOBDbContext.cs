@@ -659,7 +659,8 @@ namespace ELREVEX.DataAccess.EFCore
 
             modelBuilder.Entity<MagStructure>(entity =>
             {
-                entity.Navigation(e => e.Magnetometer).AutoInclude();
+                entity.Navigation(e => e.Frame).AutoInclude();
+                entity.Navigation(e => e.NodeList).AutoInclude();
             });
 
             modelBuilder.Entity<Mag.Node>(entity =>
