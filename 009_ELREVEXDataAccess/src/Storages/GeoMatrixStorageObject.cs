@@ -84,12 +84,13 @@ namespace ELREVEX.DataAccess.Storages
                 var bytes = Convert.FromBase64String(storageObject.B64Matrix);
                 var newMatrix =
                     Matrix<double>.Build
-                        .Dense(jGm.RowCount, jGm.ColumnCount);
-                // Loop bounds come from the embedded object, not from the stored counts; a
-                // mismatch with the byte length throws and ends up in the catch.
-                for (var i = 0; i < jGm.RowCount; i++)
+                        .Dense(storageObject.RowCount, columns);
+                // Loop bounds come from the stored counts, as the embedded object's matrix was
+                // cleared when written; a mismatch with the byte length throws and ends up in the
+                // catch.
+                for (var i = 0; i < storageObject.RowCount; i++)
                 {
-                    for (var j = 0; j < jGm.ColumnCount; j++)
+                    for (var j = 0; j < columns; j++)
                     {
                         var value = BitConverter.ToDouble(bytes, (i * columns + j) * sizeof(double));
                         newMatrix[i, j] = value;
