@@ -243,7 +243,20 @@ public class BaseStationReadingStorage(IUnityContainer? container) : StorageBase
       );
   }
 
+  /// <summary>
+  /// One shared timestamp marks the whole batch, as in HideRange.
+  /// </summary>
+  public static void HideReadings(IEnumerable<MagReadingVO>? readings)
+  {
+    SetDeleted(readings, DateTime.UtcNow);
+  }
+
   public static void Unhide(IEnumerable<MagReadingVO>? readings)
+  {
+    SetDeleted(readings, null);
+  }
+
+  private static void SetDeleted(IEnumerable<MagReadingVO>? readings, DateTime? deleted)
   {
     if (readings == null)
     {
@@ -255,8 +268,8 @@ public class BaseStationReadingStorage(IUnityContainer? container) : StorageBase
 
     readings.ForEach(r =>
     {
-      // This clears Deleted on the caller's objects as well as on the entities built from them.
-      r.Deleted = null;
+      // This sets Deleted on the caller's objects as well as on the entities built from them.
+      r.Deleted = deleted;
       entities.Add(ConvertFromVO(r));
     });
 
