@@ -82,7 +82,7 @@ namespace ELREVEX.DataAccess
 
             int magReadingCount = 0;
             // Schema numbers below 100 mark the older layout, whose readings live in
-            // LegacyMagReadings and which is flagged as a Melvazo 4 survey.
+            // LegacyMagReadings and which is flagged as a BOB 4 survey.
             if (context.GetSchemaNumber() < 100)
             {
                 magReadingCount = context.LegacyMagReadings.Count();
