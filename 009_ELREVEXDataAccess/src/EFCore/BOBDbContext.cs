@@ -12,9 +12,8 @@ using Unity;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Mag;
+using Mag = ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Infrastructure.Messaging;
-using ELREVEX.Infrastructure.Texts;
 using System.Data.Common;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.EntityFrameworkCore.SqlServer.Storage.Internal;
@@ -660,7 +659,8 @@ namespace ELREVEX.DataAccess.EFCore
 
             modelBuilder.Entity<MagStructure>(entity =>
             {
-                entity.Navigation(e => e.Magnetometer).AutoInclude();
+                entity.Navigation(e => e.Frame).AutoInclude();
+                entity.Navigation(e => e.NodeList).AutoInclude();
             });
 
             modelBuilder.Entity<Mag.Node>(entity =>
