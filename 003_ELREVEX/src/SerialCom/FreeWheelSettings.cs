@@ -20,7 +20,7 @@ namespace ELREVEX.SerialCom
         public string PortName { get; set; }
         public int UDPPortNumber { get; set; }
         public int TCPPortNumber { get; set; }
-        public IPAddress IpAddress { get; set; }
+        public IPAddress IpAddress { get; set; } = IPAddress.Parse(Utils.SafeGetAppSetting("FreeWheel.IpAddress", "127.0.0.1"));
         public TimeSpan PollInterval { get; set; }
         public TimeSpan SendInterval { get; set; }
 

@@ -130,8 +130,8 @@ namespace ELREVEX.SerialCom
 		/// <returns>The async result of the receive operation.</returns>
         public IAsyncResult GetHostInfo()
         {
-			//will listen on all IPaddresses 
-            RemoteIpEndPoint = new IPEndPoint(IPAddress.Broadcast, ListenPort); 
+			// the host's address comes from the same setting as FreeWheelSettings.IpAddress
+            RemoteIpEndPoint = new IPEndPoint(IPAddress.Parse(Utils.SafeGetAppSetting("FreeWheel.IpAddress", "127.0.0.1")), ListenPort);
 
             //start listen loop on an async callback
             ReadAsyncResult = Client.BeginReceive(ReceiveCompleted, new UdpState(Client, RemoteIpEndPoint));

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Timers;
+using Timer = System.Timers.Timer;
 
 namespace ELREVEX.SerialCom
 {

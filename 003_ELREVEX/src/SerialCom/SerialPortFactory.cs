@@ -20,15 +20,15 @@ namespace ELREVEX.SerialCom
 			// come fully from the container registrations made in SerialComModule.
 			switch (serialPortType)
 			{
-				case SerialPortType.FreeWheel:
+				case SerialPortType.WiFi:
 					serialPort = new FreeWheelPort();
 					((FreeWheelPort) serialPort).Settings = container.Resolve<IFreeWheelSettings>(proxyId.ToString());
 					break;
-				case SerialPortType.COMPort:
+				case SerialPortType.COM:
 					serialPort = new COMPort();
 					((COMPort)serialPort).Settings = container.Resolve<ICOMPortSettings>(deviceDescriptor.GetRegistrationName());
 					break;
-				case SerialPortType.USBPort:
+				case SerialPortType.USB:
 					serialPort = new USBPort();
 					((USBPort)serialPort).Settings = (USBPortSettings)container.Resolve<IUSBPortSettings>(proxyId.ToString());
 					break;
@@ -41,7 +41,7 @@ namespace ELREVEX.SerialCom
 				case SerialPortType.MockGPSPort:
 					serialPort = container.Resolve<ISerialPort>("MockGPSPort");
 					break;
-				case SerialPortType.Unassigned:
+				case SerialPortType.None:
 					// Unassigned yields null, so callers must handle ports with no type assigned.
 					serialPort = null;
 					break;

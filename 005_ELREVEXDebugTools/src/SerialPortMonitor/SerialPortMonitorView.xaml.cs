@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
-using ELREVEX.Infrastructure.Devices;
 using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using Microsoft.Win32;
