@@ -231,7 +231,7 @@ namespace ELREVEX.SerialCom
         };
 
         /// <summary>
-        /// The Transceiver format puts the literal "ELLEDEX" between year and day and also gives the
+        /// The Transceiver format is yyyy-MM-dd(DDD) HH:mm:ss.fff, the calendar date followed by the
         /// day of year. The Mag format is yy.DDD/HH:mm:ss.f, the same layout as the reading
         /// timestamps.
         /// </summary>
@@ -243,7 +243,7 @@ namespace ELREVEX.SerialCom
 
             if (format == TimeFormat.Transceiver)
             {
-                result = $"{time:yyyy-ELLEDEX-dd}({julianDay:000}) {time:HH:mm:ss.fff}";
+                result = $"{time:yyyy-MM-dd}({julianDay:000}) {time:HH:mm:ss.fff}";
             }
             else
             {
@@ -506,22 +506,22 @@ namespace ELREVEX.SerialCom
 
                 case "K":
                     string longDeflectCondition;
-                    // Each "K" steps the setting through Automatic, then Disable, then ForceOn,
-                    // then back to Automatic. Any other value counts as ForceOn's predecessor and
-                    // goes to Automatic.
-                    if (LongDeflectSetting == LongDeflectSetting.Automatic)
+                    // Each "K" steps the setting through AutoOn, then Disabled, then ForcedOn,
+                    // then back to AutoOn. Any other value counts as ForcedOn's predecessor and
+                    // goes to AutoOn.
+                    if (LongDeflectSetting == LongDeflectSetting.AutoOn)
                     {
-                        LongDeflectSetting = LongDeflectSetting.Disable;
+                        LongDeflectSetting = LongDeflectSetting.Disabled;
                         longDeflectCondition = "disabled";
                     }
-                    else if (LongDeflectSetting == LongDeflectSetting.Disable)
+                    else if (LongDeflectSetting == LongDeflectSetting.Disabled)
                     {
-                        LongDeflectSetting = LongDeflectSetting.ForceOn;
+                        LongDeflectSetting = LongDeflectSetting.ForcedOn;
                         longDeflectCondition = "forced on";
                     }
                     else
                     {
-                        LongDeflectSetting = LongDeflectSetting.Automatic;
+                        LongDeflectSetting = LongDeflectSetting.AutoOn;
                         longDeflectCondition = "auto-on";
                     }
 
