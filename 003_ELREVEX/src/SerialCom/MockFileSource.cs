@@ -127,11 +127,17 @@ public class MockFileSource : IMockFileSource
 		}
 		catch (Exception ex)
 		{
-			MessageBox.Show("Couldn't open the Survey Simulation file");
-			MessageBox.Show(ex.Message);
+			ShowOpenError(ex);
 			return false;
 		}
 		return true;
+
+		// In a method of its own, so opening a file that opens runs where WPF is not loaded.
+		static void ShowOpenError(Exception ex)
+		{
+			MessageBox.Show("Couldn't open the Survey Simulation file");
+			MessageBox.Show(ex.Message);
+		}
 	}
 
 	public void SetSampleFilePath(string surveyFilePath)

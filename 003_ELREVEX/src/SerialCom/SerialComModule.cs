@@ -28,7 +28,7 @@ namespace ELREVEX.SerialCom
 					break;
 				case "SeaSpyWithImu":
 				case "LongMag":
-					_container.RegisterType<ISerialPort, MockMagImuPort>("MockMagPort");
+					_container.RegisterType<ISerialPort, MockMagFilePort>("MockMagPort");
 					break;
 				
 				case "SeaSpyCapture":
