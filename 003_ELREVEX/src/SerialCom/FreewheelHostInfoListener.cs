@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Net;
 
 
+using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Logging;
 
 

@@ -66,7 +66,7 @@ namespace ELREVEX.SerialCom
             readingString += bs;
 
 
-            readingString += this.EOL;
+            readingString += EOL;
             return readingString;
         }
     }

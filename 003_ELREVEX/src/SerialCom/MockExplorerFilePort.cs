@@ -30,7 +30,7 @@ namespace ELREVEX.SerialCom
             {
                 SetExplorerTimeOffset(TimeSetting);
                 StopWaitingForTime();
-                return number.ToString() + this.EOL + "Time: " + GetCurrentMagTime(TimeFormat.Mag) + lineBreak;
+                return number.ToString() + EOL + "Time: " + GetCurrentMagTime(TimeFormat.Mag) + lineBreak;
             }
             else
             {

@@ -60,7 +60,7 @@ public class MockMagArray : MockSeaQuest2Port
 		{
 			string id = Nodes[i];
 			List<SensorType> sensorTypes = MagArraySensorFlag.GetSensorTypes(byte.Parse(id.Substring(id.Length - 1), System.Globalization.NumberStyles.HexNumber));
-			if (sensorTypes.Contains(SensorType.Magnetometer))
+			if (sensorTypes.Contains(SensorType.Mag))
 			{
 				// Because of operator precedence this adds 0.2 times a random value and then
 				// subtracts 1, so the field shifts by between -1 and -0.8.
@@ -72,7 +72,7 @@ public class MockMagArray : MockSeaQuest2Port
 				num = int.Parse(NodeIds[i].Substring(2));
 				text += $" {Math.Abs(num):000}G {field:00000.000}";
 			}
-			if (sensorTypes.Contains(SensorType.Depth))
+			if (sensorTypes.Contains(SensorType.Pressure))
 			{
 				double depth = GetDepth();
 				depth = Math.Floor(depth);
@@ -80,11 +80,11 @@ public class MockMagArray : MockSeaQuest2Port
 				depth += (double)i / 10.0;
 				text += $" {depth:+0000.0;-0000.0}";
 			}
-			if (sensorTypes.Contains(SensorType.Altitude))
+			if (sensorTypes.Contains(SensorType.Altimeter))
 			{
 				text += $" {createRandomAltitude():000.00 666 18.0 75}";
 			}
-			if (sensorTypes.Contains(SensorType.Attitude))
+			if (sensorTypes.Contains(SensorType.Tilt))
 			{
 				float num2 = 5f * (Random.NextSingle() - 0.5f);
 				float num3 = 5f * (Random.NextSingle() - 0.5f);
