@@ -432,9 +432,9 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
                 .ResolveAll<IDeviceDescriptor>()
                 .Where(di => di.DeviceType == deviceType)
                 .ToList();
-            // A single-port structure offers only the first Emv descriptor, even when several are
+            // A single-port structure offers only the first Mag descriptor, even when several are
             // registered.
-            if (deviceType == DeviceType.Emv && 
+            if (deviceType == DeviceType.Mag && 
                 !_isMultiportMag && 
                 nonEmvStringDeviceDescriptors.Count() > 1)
             {
