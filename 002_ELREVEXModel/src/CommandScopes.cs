@@ -1,7 +1,6 @@
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Logging;
-using ELREVEX.Infrastructure.Utilities;
 using System;
 
 namespace ELREVEX.Model
