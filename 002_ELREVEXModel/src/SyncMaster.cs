@@ -9,7 +9,6 @@ using ELREVEX.Infrastructure.Extensions;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.Touchstone;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Model.Survey;
 using Prism.Commands;
 using Prism.Events;
 using System;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml.Serialization;
-using Infrastructure;
+using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Mag;
 
 namespace ELREVEX.Model.Export

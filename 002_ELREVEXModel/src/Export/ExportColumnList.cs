@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Xml.Serialization;
-using Infrastructure;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Mag;
 
