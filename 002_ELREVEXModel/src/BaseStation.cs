@@ -44,7 +44,7 @@ namespace ELREVEX.Model
             // reference lets this object be collected without unsubscribing. Only "Base Station"
             // imports reach it.
             EventAggregator.GetEvent<FileImportProgressEvent>()
-                .Subscribe(OnBaseStationDataLoaded, options: ThreadOption.UIThread,
+                .Subscribe(OnBaseStationDataLoaded, threadOption: ThreadOption.UIThread,
                     keepSubscriberReferenceAlive: false,
                     filter: args => args.FileType == "Base Station");
             // This subscription uses Prism's default publisher thread. Initialize sets dependency

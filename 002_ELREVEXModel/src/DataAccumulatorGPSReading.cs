@@ -85,7 +85,7 @@ namespace ELREVEX.Model
             }
             catch (Exception ae)
             {
-                Logger.WriteLine("Exception raised in DataAccumulator.Add() for GPS; " + ae.Message, LogCategory.Exception);
+                Logger.WriteLine("Exception raised in DataAccumulator.Add() for GPS; " + ae.Message, LogCategory.Error);
 
                 User.Tell("Error recording gps reading.", Infrastructure.Events.Errors.MessageTypes.Error);
                 // Failures are reported to the user rather than thrown, and the caller still gets

@@ -260,7 +260,7 @@ namespace ELREVEX.Model
             }
             catch (Exception e)
             {
-                Logger.WriteLine("Exception raised in DataAccumulator.Append() for Mag; " + e.Message, LogCategory.Exception);
+                Logger.WriteLine("Exception raised in DataAccumulator.Append() for Mag; " + e.Message, LogCategory.Error);
 
                 User.Tell("Error recording mag reading.", MessageTypes.Error);
                 return Readings;

@@ -13,7 +13,7 @@ namespace ELREVEX.Model
         /// With no descriptor, ProxyId falls back to Guid.Empty instead of throwing.
         /// </summary>
         public Guid ProxyId => DeviceDescriptor?.ProxyId ?? Guid.Empty;
-        private SerialPortType _selectedPortType = SerialPortType.Not_Applicable;
+        private SerialPortType _selectedPortType = SerialPortType.None;
         public SerialPortType SelectedPortType
         {
             get => _selectedPortType;
@@ -68,7 +68,7 @@ namespace ELREVEX.Model
                 // that change already read the matching IsConnected value. Both Connected and
                 // SimulatedConnection count as connected.
                 IsConnected = ConnectionStatus == DeviceConnectionStatus.Connected 
-                    || ConnectionStatus == DeviceConnectionStatus.SimulatedConnection;
+                    || ConnectionStatus == DeviceConnectionStatus.Connected;
                 
                 OnPropertyChanged(nameof(ConnectionStatus));                
             }

@@ -27,7 +27,7 @@ namespace ELREVEX.Model
             // A reading that fails the time check is only handed to the out-of-sequence handler
             // and never updates position or time.
             ReadingTimeValidator.CheckReadingTime(ggaReading, out TimeSpan difference, out TimeErrorFlag flag);            
-            if (flag != TimeErrorFlag.NoTimeError)
+            if (flag != TimeErrorFlag.Ok)
             {                
                 HandleOutOfSequenceReading(this, ggaReading, flag);
                 return;

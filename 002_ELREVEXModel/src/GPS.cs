@@ -78,7 +78,7 @@ namespace ELREVEX.Model
                     LogReading(gpsReading);
 
                     // Listeners are notified only for new, valid readings.
-                    RaiseGPSDataEvent(gpsReading, DataAction.Insert);
+                    RaiseGPSDataEvent(gpsReading, DataAction.Add);
                 }
             }
         }

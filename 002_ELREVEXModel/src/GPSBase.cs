@@ -8,7 +8,6 @@ using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using Microsoft.VisualBasic;
-using ELREVEX.DataAccess.Comparers;
 using ELREVEX.Infrastructure.Geodesy;
 using Prism.Events;
 using Unity;
@@ -136,13 +135,13 @@ namespace ELREVEX.Model
                     case DeviceConnectionStatus.Disconnected:
                         // After a port error the user has already been warned, so no second
                         // disconnect message is shown.
-                        if (Connection.PreviousConnectionStatus != DeviceConnectionStatus.PortError)
+                        if (Connection.PreviousConnectionStatus != DeviceConnectionStatus.NoResponse)
                         {
                             User.Tell("GPS disconnected.", Infrastructure.Events.Errors.MessageTypes.Warning);
                         }
                         IsSampling = false;
                         return;
-                    case DeviceConnectionStatus.TimedOut:
+                    case DeviceConnectionStatus.NoResponse:
                         User.Tell("Timed out waiting for response from GPS.", Infrastructure.Events.Errors.MessageTypes.Error);
                         IsSampling = false;
                         break;
@@ -671,11 +670,11 @@ namespace ELREVEX.Model
             {
                 duration = this.ReadingTimeValidator.CalculateLag(
                     readingTime: gpsReading.ReadingTime,
-                    previousReadingTime: GPSReadings.LastReading.ReadingTime,
-                    timeofPreviousReading: GPSReadings.LastReading.SystemTime);
+                    lastReadingTime: GPSReadings.LastReading.ReadingTime,
+                    lastSystemTime: GPSReadings.LastReading.SystemTime);
             }
 
-            EventAggregator.GetEvent<ReadingTimeErrorEvent>().Publish(new ReadingTimeErrorEventArgs(gpsReading.ReadingTime, DeviceType.BottomProfiler, flag, duration));
+            EventAggregator.GetEvent<ReadingTimeErrorEvent>().Publish(new ReadingTimeErrorEventArgs(gpsReading.ReadingTime, DeviceType.Gps, flag, duration));
 
             // The reading is saved with ReadingFlags.Error rather than dropped. Missing fish
             // coordinates are filled from the boat position first, so stored rows never hold NaN
@@ -763,7 +762,7 @@ namespace ELREVEX.Model
 
         public bool GetFirstUtmZone(out int? firstZone)
         {
-            var firstReadingVO = GpsStorage.FetchFirstNReadings(numReadings: 1);
+            var firstReadingVO = GpsStorage.FetchFirstNReadings(n: 1);
             // The zone comes from the fish position of the first stored reading. It is null and
             // false is returned when storage is empty.
             if (firstReadingVO.Count > 0)

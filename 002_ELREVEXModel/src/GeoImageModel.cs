@@ -26,7 +26,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Unity;
-using Microsoft.VisualBasic.Devices;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace ELREVEX.Model
@@ -73,7 +72,7 @@ namespace ELREVEX.Model
 		public Matrix<float> Mask { get; set; }
 
 		public ProjectionTypes ProjectionType { get; set; }
-		public bool IsProjected => ProjectionType != ProjectionTypes.Geographic;
+		public bool IsProjected => ProjectionType != ProjectionTypes.Naive;
 		public List<AnalysisSeries> SeriesList { get; set; }
 		public SurfacePlotArgs SurfacePlotOptions { get; set; }
 
@@ -384,26 +383,26 @@ namespace ELREVEX.Model
 			var yscaleDiff = (double)newHeight / ImageHeight;
 			byte[] data;
 
-			if (format == GeoImageFormats.JPEG)
+			if (format == GeoImageFormats.jpg)
 			{
 				var encoder = new JpegBitmapEncoder() { QualityLevel = 90 };
 				data = ToByteArray(encoder, ImageSource);
 			}
-			else if (format == GeoImageFormats.BMP)
+			else if (format == GeoImageFormats.bmp)
 			{
 				var encoder = new BmpBitmapEncoder();
 				data = ToByteArray(encoder, ImageSource);
 			}
-			else if (format == GeoImageFormats.PNG)
+			else if (format == GeoImageFormats.png)
 			{
 				var encoder = new PngBitmapEncoder();
 				data = ToByteArray(encoder, ImageSource);
 			}
-			else if (format == GeoImageFormats.GEOTIFF)
+			else if (format == GeoImageFormats.tif)
 			{
-				data = ToGeoTiffByteArray(ProjectionType == ProjectionTypes.Universal, ImageSource, Bounds, ScaleX / xscaleDiff, ScaleY / yscaleDiff, newWidth, newHeight);
+				data = ToGeoTiffByteArray(ProjectionType == ProjectionTypes.Utm, ImageSource, Bounds, ScaleX / xscaleDiff, ScaleY / yscaleDiff, newWidth, newHeight);
 			}
-			else if (format == GeoImageFormats.XYZ)
+			else if (format == GeoImageFormats.none)
 			{
 				data = [];
 			}
@@ -433,7 +432,7 @@ namespace ELREVEX.Model
 
 		public byte[] ToGeoTiffByteArray()
 		{
-			return ToGeoTiffByteArray(ProjectionType == ProjectionTypes.Universal, ImageSource, Bounds, ScaleX, ScaleY);
+			return ToGeoTiffByteArray(ProjectionType == ProjectionTypes.Utm, ImageSource, Bounds, ScaleX, ScaleY);
 		}
 
 		public static byte[] ToGeoTiffByteArray(bool isUtm, BitmapSource imageSource, GeoBounds bounds, double scaleX, double scaleY, int newWidth = 0, int newHeight = 0)
@@ -631,7 +630,7 @@ namespace ELREVEX.Model
 
 		protected virtual void SetScaleFromDimensions()
 		{
-			if (ProjectionType == ProjectionTypes.Universal)
+			if (ProjectionType == ProjectionTypes.Utm)
 			{
 				ScaleY = Bounds.UtmHeight / ImageHeight;
 				ScaleX = Bounds.UtmWidth / ImageWidth;

@@ -19,8 +19,8 @@ namespace ELREVEX.Model
         {
             // Settings are parsed with the current culture here but written with InvariantCulture,
             // so a comma-decimal culture can misread them.
-            double cableLength = double.Parse(Utils.SafeGetAppSetting(key: "Mag.CableLength", "10.0"));
-            double offset = double.Parse(Utils.SafeGetAppSetting(key: "Mag.LaybackOffset", "0.0"));
+            double cableLength = double.Parse(Utils.SafeGetAppSetting(settingKey: "Mag.CableLength", "10.0"));
+            double offset = double.Parse(Utils.SafeGetAppSetting(settingKey: "Mag.LaybackOffset", "0.0"));
             // SQLMinDate marks this as the starting layback rather than a timed change.
             SetLayback(new LaybackChangeVO(Utils.SQLMinDate, cableLength, offset));
         }

@@ -40,7 +40,7 @@ namespace ELREVEX.Model
             CablePoints = new List<GeoPoint>();
             // Setting SegmentCount also recomputes SegmentLength, while CableLength is still 0 at
             // this point.
-            SegmentCount = int.Parse(Utils.SafeGetAppSetting(key: "LaybackPrecision", "10"), Utils.AppSettingsCulture);
+            SegmentCount = int.Parse(Utils.SafeGetAppSetting(settingKey: "LaybackPrecision", "10"), Utils.AppSettingsCulture);
         }
         
         public bool UseCurrentDepth { get; set; }

@@ -107,7 +107,7 @@ namespace ELREVEX.Model
             // Changes should be in change time order already thanks to db
 
             EventAggregator.GetEvent<LaybackChangeDataEvent>().Publish(
-                new LaybackChangeDataEventArgs(null, DataAction.Reset));
+                new LaybackChangeDataEventArgs(null, DataAction.Load));
 
             return this;
         }
@@ -194,9 +194,9 @@ namespace ELREVEX.Model
         private void RestoreDeleted(LaybackChangeVO existingLbc)
         {
             existingLbc.Deleted = null;
-            // keepModified keeps the stored Modified time; clearing Deleted is what brings the
+            // setModifiedTimestamp false keeps the stored Modified time; clearing Deleted is what brings the
             // change back into the live list.
-            LaybackStorage.UpdateLaybackChange(existingLbc, keepModified: true);
+            LaybackStorage.UpdateLaybackChange(existingLbc, setModifiedTimestamp: false);
             InsertChange(existingLbc);
 
             EventAggregator.GetEvent<LaybackChangeDataEvent>().Publish(
@@ -223,10 +223,10 @@ namespace ELREVEX.Model
             }
 
 
-            var result = LaybackStorage.UpdateLaybackChange(laybackChangeVO, keepModified: true);
+            var result = LaybackStorage.UpdateLaybackChange(laybackChangeVO, setModifiedTimestamp: false);
             
             EventAggregator.GetEvent<LaybackChangeDataEvent>().Publish(
-                new LaybackChangeDataEventArgs(laybackChangeVO, DataAction.Change));
+                new LaybackChangeDataEventArgs(laybackChangeVO, DataAction.Edit));
             return result;
         }
 
@@ -248,7 +248,7 @@ namespace ELREVEX.Model
             Changes.RemoveAll(lbc => lbc.Id == laybackChangeVO.Id);
         
             EventAggregator.GetEvent<LaybackChangeDataEvent>().Publish(
-                new LaybackChangeDataEventArgs(laybackChangeVO, DataAction.Remove));
+                new LaybackChangeDataEventArgs(laybackChangeVO, DataAction.Delete));
             
             return result;
         }

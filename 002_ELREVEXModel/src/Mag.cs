@@ -172,7 +172,7 @@ namespace ELREVEX.Model
 
     private void SetSampleRates()
     {
-      if (Structure.MagType == MagType.BobArray)
+      if (Structure.MagType == MagType.PodArray)
       {
         SampleRateList = _magArraySampleRates;
       }
@@ -249,8 +249,8 @@ namespace ELREVEX.Model
       var result = Container.Resolve<IMultiDeviceConnection>();
       result.DeviceDescriptor = Container.Resolve<IDeviceDescriptor>();
       result.DeviceDescriptor.DeviceType = DeviceType.Mag;
-      result.ConnectionStatus = DeviceConnectionStatus.NotConnected;
-      result.AvailableSerialPortTypes = new List<SerialPortType>(new[] { SerialPortType.System, SerialPortType.FTDI, SerialPortType.BOB });
+      result.ConnectionStatus = DeviceConnectionStatus.Disconnected;
+      result.AvailableSerialPortTypes = new List<SerialPortType>(new[] { SerialPortType.COM, SerialPortType.USB, SerialPortType.Internal });
       return result;
     }
 
@@ -291,7 +291,7 @@ namespace ELREVEX.Model
       // counts as complete straight away.
       int magCount = Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Mag));
       int altCount = Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Altimeter));
-      int depthCount = Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Depth));
+      int depthCount = Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Pressure));
       int tiltCount = Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Tilt));
 
       bool IsComplete(MagReadingVO mr) =>
@@ -381,7 +381,7 @@ namespace ELREVEX.Model
         // The handler may replace ReadingTime on the reading. The flag is Error only when every
         // correction attempt failed.
         timeError = HandleOutOfSequenceReading(ref magReading, timeError, errorSpan);
-        flags = (timeError == TimeErrorFlag.None)
+        flags = (timeError == TimeErrorFlag.Ok)
             ? ReadingFlags.Ok 
             : ReadingFlags.Error;
       }
@@ -433,8 +433,8 @@ namespace ELREVEX.Model
 
       Structure.SensorSlotUsages.AddRange(GetNewUsagesFromSensorReadings(mr.Mags, SensorType.Mag));
       Structure.SensorSlotUsages.AddRange(GetNewUsagesFromSensorReadings(mr.Altimeters, SensorType.Altimeter));
-      Structure.SensorSlotUsages.AddRange(GetNewUsagesFromSensorReadings(mr.DepthSensors, SensorType.Depth));
-      Structure.SensorSlotUsages.AddRange(GetNewUsagesFromSensorReadings(mr.FluxGateMags, SensorType.FluxGate));
+      Structure.SensorSlotUsages.AddRange(GetNewUsagesFromSensorReadings(mr.DepthSensors, SensorType.Pressure));
+      Structure.SensorSlotUsages.AddRange(GetNewUsagesFromSensorReadings(mr.FluxGateMags, SensorType.FluxGateMag));
       Structure.SensorSlotUsages.AddRange(GetNewUsagesFromSensorReadings(mr.TiltSensors, SensorType.Tilt));
 
       MagStorage.CreateSensorSlotChangeAsync(Structure);
@@ -815,9 +815,9 @@ namespace ELREVEX.Model
     private TimeErrorFlag HandleOutOfSequenceReading(ref MagReadingVO reading, TimeErrorFlag timeError, TimeSpan errorSpan)
     {
       // A failed check with no specific error flag is treated as acceptable.
-      if (timeError == TimeErrorFlag.None)
+      if (timeError == TimeErrorFlag.Ok)
       {
-        return TimeErrorFlag.None;
+        return TimeErrorFlag.Ok;
       }
 
       TimeErrorFlag postAdjustmentFlag;
@@ -826,13 +826,13 @@ namespace ELREVEX.Model
       // stays on the reading.
       if (CorrectWithClockOffset(reading, timeError, errorSpan, out postAdjustmentFlag, out TimeSpan _))
       {
-        return TimeErrorFlag.None;
+        return TimeErrorFlag.Ok;
       }
 
       if (CorrectTopsideWithGps(reading, timeError, errorSpan, out postAdjustmentFlag)
           || CorrectTopsideWithComputer(reading, timeError, errorSpan, out postAdjustmentFlag))
       {
-        return TimeErrorFlag.None;
+        return TimeErrorFlag.Ok;
       }
 
       // When every correction fails, the reading keeps the last attempted time and the original
@@ -869,7 +869,7 @@ namespace ELREVEX.Model
       if (SyncMaster.CanGpsSync(LastReading))
       {
         reading.ReadingTime = SyncMaster.ConvertFromMagToGpsTime(reading.MagReadingTime);
-        syncDevice = SyncDevices.Gps;
+        syncDevice = SyncDevices.GPS;
       }
       else
       {
@@ -884,7 +884,7 @@ namespace ELREVEX.Model
         afterDelta = delta;
         string reason = $"Auto-correcting time to {syncDevice} time";
         NotifyAutoCorrect(reading, timeErrorFlag, errorSpan, reason);
-        postAdjustmentFlag = TimeErrorFlag.None;
+        postAdjustmentFlag = TimeErrorFlag.Ok;
         return true;
       }
 
@@ -902,7 +902,7 @@ namespace ELREVEX.Model
       if (ReadingTimeValidator.CheckReadingTime(reading, out TimeSpan _, out TimeErrorFlag _))
       {
         NotifyAutoCorrectTopside(reading, timeError, errorSpan);
-        postAdjFlag = TimeErrorFlag.None;
+        postAdjFlag = TimeErrorFlag.Ok;
         return true;
       }
 
@@ -916,7 +916,7 @@ namespace ELREVEX.Model
       {
         // The system time is shifted back 550 ms before conversion to GPS time.
         reading.ReadingTime = SyncMaster.ConvertToGpsTime(reading.SystemTime - TimeSpan.FromMilliseconds(550));
-        SyncMaster.AutoCorrectDevice = SyncDevices.Gps;
+        SyncMaster.AutoCorrectDevice = SyncDevices.GPS;
       }
       else
       {
@@ -926,7 +926,7 @@ namespace ELREVEX.Model
       if (ReadingTimeValidator.CheckReadingTime(reading, out TimeSpan _, out TimeErrorFlag _))
       {
         NotifyAutoCorrectTopside(reading, timeError, errorSpan);
-        postAdjFlag = TimeErrorFlag.None;
+        postAdjFlag = TimeErrorFlag.Ok;
         return true;
       }
 
@@ -1171,7 +1171,7 @@ namespace ELREVEX.Model
             "LastSyncDevice",
             typeof(SyncDevices),
             typeof(Mag),
-            new FrameworkPropertyMetadata(SyncDevices.None, OnLastSyncDeviceChanged));
+            new FrameworkPropertyMetadata(SyncDevices.Nothing, OnLastSyncDeviceChanged));
 
     private static void OnLastSyncDeviceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
@@ -1270,13 +1270,13 @@ namespace ELREVEX.Model
         // A fresh connect resets the date converter and, for arrays, asks for node IDs. Multiport
         // arrays are also made master first. This happens only when automatic commands are
         // allowed.
-        if (Connection.PreviousConnectionStatus == DeviceConnectionStatus.NotConnected
+        if (Connection.PreviousConnectionStatus == DeviceConnectionStatus.Disconnected
             && Connection.ConnectionStatus == DeviceConnectionStatus.Connected)
         {
           if (Structure.AllowAutomaticCommands)
           {
             MagJulianDateConverter.Reset();
-            if (Structure.MagType == MagType.BobArray)
+            if (Structure.MagType == MagType.PodArray)
             {
               if (Structure.IsMultiport)
               {
@@ -1291,9 +1291,9 @@ namespace ELREVEX.Model
 
         // Reconnecting after a timeout queries array node IDs again, whatever
         // AllowAutomaticCommands is set to.
-        if (Connection.PreviousConnectionStatus == DeviceConnectionStatus.ConnectionPending
+        if (Connection.PreviousConnectionStatus == DeviceConnectionStatus.NoResponse
             && Connection.ConnectionStatus == DeviceConnectionStatus.Connected 
-            && Structure.MagType == MagType.BobArray)
+            && Structure.MagType == MagType.PodArray)
         {
           MagCommands.GetMagArrayNodeIds.Execute(null);
         }
@@ -1301,22 +1301,22 @@ namespace ELREVEX.Model
 
         switch (Connection.ConnectionStatus)
         {
-          case DeviceConnectionStatus.NotConnected:
+          case DeviceConnectionStatus.Disconnected:
             // A quiet disconnect suppresses the user warning. RF state becomes unknown (null),
             // which is not logged.
-            if (Connection.PreviousConnectionStatus != DeviceConnectionStatus.NotConnectedQuietly)
+            if (Connection.PreviousConnectionStatus != DeviceConnectionStatus.Disconnecting)
             {
               User.Tell("Mag disconnected.", MessageTypes.Warning);
             }
 
             IsRfOn = null;
 
-            SetSamplingState(SamplingState.NotSampling);
+            SetSamplingState(SamplingState.Off);
             break;
-          case DeviceConnectionStatus.ConnectionPending:
+          case DeviceConnectionStatus.NoResponse:
             User.Tell("Timed out waiting for response from mag.", MessageTypes.Warning);
 
-            SetSamplingState(SamplingState.NotSampling);
+            SetSamplingState(SamplingState.Off);
             break;
         }
       }
@@ -1369,8 +1369,8 @@ namespace ELREVEX.Model
       // Logging runs only while it is wanted and the mag is sampling, whether that sampling was
       // started here or externally.
       bool newLogValue = IsLoggingWanted
-                         && (SamplingState == SamplingState.Sampling 
-                             || SamplingState == SamplingState.SamplingExternallyStarted);
+                         && (SamplingState == SamplingState.On 
+                             || SamplingState == SamplingState.Starting);
       IsLogging = newLogValue;
     }
 

@@ -119,7 +119,7 @@ namespace ELREVEX.Model
             // Disconnected and Connecting both force Off immediately, whatever the current state.
             if (e.PropertyName == "ConnectionStatus" &&
                 (Connection?.ConnectionStatus == DeviceConnectionStatus.Disconnected ||
-                 Connection?.ConnectionStatus == DeviceConnectionStatus.Connecting))
+                 Connection?.ConnectionStatus == DeviceConnectionStatus.NoResponse))
             {
                 SetSamplingState(SamplingState.Off);
             }
@@ -203,7 +203,7 @@ namespace ELREVEX.Model
                     // is read without a null check here.
                     if (((DateTime.UtcNow - TimeStopRequested).TotalSeconds) > MaxAcceptableSecondsDelay ||
                         Connection.ConnectionStatus == DeviceConnectionStatus.Disconnected ||
-                            Connection.ConnectionStatus == DeviceConnectionStatus.Connecting)
+                            Connection.ConnectionStatus == DeviceConnectionStatus.NoResponse)
                     {
                         SetSamplingState(SamplingState.Off);
                         return IsSampling;

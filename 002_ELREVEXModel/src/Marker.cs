@@ -120,7 +120,7 @@ namespace ELREVEX.Model
                 AddSamplingMarker();
             }
             // we want to make sure we're not adding a duplicate mark when switching from pulse to continuous mode
-            else if (e.PropertyName == "SamplingState" && Mag.SamplingState == SamplingState.SendData)
+            else if (e.PropertyName == "SamplingState" && Mag.SamplingState == SamplingState.On)
             {
                 // only add a marker when sample rate changed
                 if (Mag.SampleRateOfLastReading != Mag.SampleRate)
@@ -281,7 +281,7 @@ namespace ELREVEX.Model
 
             // Subscribers, including this class, reload everything on this action, so no marker is
             // passed.
-            EventAggregator.GetEvent<MarkerDataEvent>().Publish(new MarkerDataEventArgs(null!, MarkerDataAction.RecalculateLayback));
+            EventAggregator.GetEvent<MarkerDataEvent>().Publish(new MarkerDataEventArgs(null!, MarkerDataAction.BackgroundUpdates));
             return true;
         }
 
@@ -352,7 +352,7 @@ namespace ELREVEX.Model
 
             SetLocation(existingVo);
             MarkerStorage.UpdateMarker(existingVo);
-            EventAggregator.GetEvent<MarkerDataEvent>().Publish(new MarkerDataEventArgs(existingVo, MarkerDataAction.Update));
+            EventAggregator.GetEvent<MarkerDataEvent>().Publish(new MarkerDataEventArgs(existingVo, MarkerDataAction.Edit));
         }
 
         public void DeleteMarker(MarkerVO markerVo)
@@ -395,10 +395,10 @@ namespace ELREVEX.Model
             // The lists are replaced wholesale, so references to the old lists no longer see
             // changes.
             _markers = markers;
-            EventAggregator.GetEvent<MarkerDataEvent>().Publish(new MarkerDataEventArgs(new MarkerVO(), MarkerDataAction.LoadAll));
+            EventAggregator.GetEvent<MarkerDataEvent>().Publish(new MarkerDataEventArgs(new MarkerVO(), MarkerDataAction.Load));
             MarkerGroup = this.Container.Resolve<IMarkerGroup>();
             _markerGroups = MarkerStorage.ReadMarkerGroupVOs().ToList();
-            EventAggregator.GetEvent<MarkerGroupDataEvent>().Publish(new MarkerGroupDataEventArgs(new MarkerGroupVO(), MarkerGroupDataAction.LoadAll));
+            EventAggregator.GetEvent<MarkerGroupDataEvent>().Publish(new MarkerGroupDataEventArgs(new MarkerGroupVO(), MarkerGroupDataAction.Load));
         }
 
         public List<MarkerVO> CopyMarkerList()
@@ -434,7 +434,7 @@ namespace ELREVEX.Model
         protected void OnMarkerDataEvent(MarkerDataEventArgs args)
         {
             // Load all marker if data has changed, e.g. recalculated
-            if (args.Action == MarkerDataAction.RecalculateLayback)
+            if (args.Action == MarkerDataAction.BackgroundUpdates)
             {
                 this.Load();
             }

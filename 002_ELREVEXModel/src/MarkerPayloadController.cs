@@ -74,16 +74,16 @@ namespace ELREVEX.Model
         {
             switch (args.Action)
             {
-                case MarkerDataAction.LoadData:
+                case MarkerDataAction.Load:
                     JoinMarkerPayloads();
                     break;
-                case MarkerDataAction.AddMarker:
+                case MarkerDataAction.Add:
                     AddMarkerPayloadToList(args.Marker);
                     break;
-                case MarkerDataAction.UpdateMarker:
+                case MarkerDataAction.Edit:
                     CascadeUpdateFromMarkerToPayload(args.Marker);
                     break;
-                case MarkerDataAction.DeleteMarker:
+                case MarkerDataAction.Delete:
                     DeletePayloadFromMarker(args.Marker);
                     break;
 
@@ -127,7 +127,7 @@ namespace ELREVEX.Model
         {
             switch (args.Action)
             {
-                case DataAction.LoadData:
+                case DataAction.Load:
                     JoinMarkerPayloads();
                     break;
                 case DataAction.Add:

@@ -50,14 +50,14 @@ public class MultiGeoImageModel : IMultiGeoImageModel
                 CommonPalette = null;
                 break;
 
-            case DataAction.Remove:
+            case DataAction.Delete:
                 ImageModels.Remove((IGeoImageModel)eventArgs.GeoImageModel);
                 CommonPalette = null;
                 break;
 
             // AllRemoved returns before NotifyChanged. DeleteAll already publishes this action
             // itself.
-            case DataAction.AllRemoved:
+            case DataAction.MultipleDeletes:
                 return;
         }
 
@@ -267,7 +267,7 @@ public class MultiGeoImageModel : IMultiGeoImageModel
         GeoImageStorage.DeleteAll(ImageType.Name);
         ImageModels.Clear();
         CommonPalette = null;
-        NotifyChanged(DataAction.AllRemoved);
+        NotifyChanged(DataAction.MultipleDeletes);
     }
 
     public void Delete(int imageId)
@@ -381,7 +381,7 @@ public class MultiGeoImageModel : IMultiGeoImageModel
     {
         Palette.Delete(ImageType.Name);
         CommonPalette = null;
-        NotifyChanged(DataAction.PaletteChanged);
+        NotifyChanged(DataAction.Edit);
     }
 
     /// <summary>
@@ -435,14 +435,14 @@ public class MultiGeoImageModel : IMultiGeoImageModel
         }
 
         CommonPalette.Save(ImageType.Name);
-        NotifyChanged(DataAction.PaletteChanged);
+        NotifyChanged(DataAction.Edit);
         return CommonPalette;
     }
 
     public List<double> GetSortedZValues()
     {
         var zValues = new List<double>();
-        Logger.WriteLine("Get all field.xyz files...", LogCategory.Importing);
+        Logger.WriteLine("Get all field.xyz files...", LogCategory.TraceSurfacePlot);
         foreach (var gim in ImageModels)
         {
             if (gim.SourceData?.Matrix == null)
@@ -456,7 +456,7 @@ public class MultiGeoImageModel : IMultiGeoImageModel
             zValues.AddRange(gim.SourceData.AsEnumerable().Where(z => !double.IsNaN(z) && !double.IsInfinity(z)));
         }
 
-        Logger.WriteLine("Sorting xyz values...", LogCategory.Importing);
+        Logger.WriteLine("Sorting xyz values...", LogCategory.TraceSurfacePlot);
         zValues.Sort();
         return zValues;
     }

@@ -70,7 +70,7 @@ public class PowerMonitor : IPowerMonitor, IDeviceConnection, INotifyPropertyCha
                 _connectionStatus = value;
                 // IsConnected is derived here, and setting it directly raises no change
                 // notification.
-                IsConnected = _connectionStatus == DeviceConnectionStatus.ConnectionEstablished;
+                IsConnected = _connectionStatus == DeviceConnectionStatus.Connected;
                 OnPropertyChanged(nameof(ConnectionStatus));
                 OnPropertyChanged(nameof(IsConnected));
 
@@ -79,14 +79,14 @@ public class PowerMonitor : IPowerMonitor, IDeviceConnection, INotifyPropertyCha
                     case DeviceConnectionStatus.Disconnected:
                         // No warning is shown when the status drops from AwaitingPingResponse,
                         // meaning a ping went unanswered. Sampling stops either way.
-                        if (prevValue != DeviceConnectionStatus.AwaitingPingResponse)
+                        if (prevValue != DeviceConnectionStatus.NoResponse)
                         {
                             User.Tell("Power monitor disconnected.", messageType: MessageTypes.Warning);
                         }
 
                         IsSampling = false;
                         break;
-                    case DeviceConnectionStatus.TimedOut:
+                    case DeviceConnectionStatus.NoResponse:
                         User.Tell("Timed out waiting for response from power monitor.", messageType: MessageTypes.Warning);
                         IsSampling = false;
                         break;

@@ -107,7 +107,7 @@ public class ReadingTimeValidator
             elapsedΔt = readingTime - LastReading.ReadingTime;
             if (elapsedΔt < TimeSpan.Zero)
             {
-                var severeAheadFlag = TimeErrorFlag.ReadingIsTooOld;
+                var severeAheadFlag = TimeErrorFlag.Behind;
                 timeErrorFlag = severeAheadFlag;
                 return false;
             }
@@ -117,7 +117,7 @@ public class ReadingTimeValidator
         elapsedΔt = SyncMaster.SurveyTime - readingTime;
         if (elapsedΔt > BehindThreshold)
         {
-            TimeErrorFlag aheadFlag = TimeErrorFlag.ReadingIsTooOld;
+            TimeErrorFlag aheadFlag = TimeErrorFlag.Behind;
             timeErrorFlag = aheadFlag;
             return false;
         }
@@ -126,21 +126,21 @@ public class ReadingTimeValidator
         elapsedΔt = readingTime - SyncMaster.SurveyTime;
         if (elapsedΔt > AheadThreshold)
         {
-            TimeErrorFlag aheadFlag = TimeErrorFlag.ReadingIsFromFuture;
+            TimeErrorFlag aheadFlag = TimeErrorFlag.Ahead;
             timeErrorFlag = aheadFlag;
             return false;
         }
 
         AcceptReading(reading);
-        timeErrorFlag = TimeErrorFlag.OK;
+        timeErrorFlag = TimeErrorFlag.Ok;
         return true;
     }
 
     private void HandleError(TimeErrorFlag flag, string reason)
     {
         User.Tell(reason, MessageTypes.TimeError);
-        TallyError(TimeErrorFlag.ReadingIsFromFuture);
-        ReportIfTooManyErrors(TimeErrorFlag.ReadingIsFromFuture);
+        TallyError(TimeErrorFlag.Ahead);
+        ReportIfTooManyErrors(TimeErrorFlag.Ahead);
     }
 
     private void AcceptReading(ReadingVO reading)
@@ -165,14 +165,14 @@ public class ReadingTimeValidator
     {
         switch (error)
         {
-            case TimeErrorFlag.OK:
+            case TimeErrorFlag.Ok:
                 ClearErrorCount();
                 break;
-            case TimeErrorFlag.ReadingIsTooOld:
+            case TimeErrorFlag.Behind:
                 ++BehindErrorCount;
                 AheadErrorCount = 0;
                 break;
-            case TimeErrorFlag.ReadingIsFromFuture:
+            case TimeErrorFlag.Ahead:
                 ++AheadErrorCount;
                 BehindErrorCount = 0;
                 break;
@@ -181,7 +181,7 @@ public class ReadingTimeValidator
 
     private void ReportIfTooManyErrors(TimeErrorFlag error)
     {
-        if (error == TimeErrorFlag.ReadingIsTooOld)
+        if (error == TimeErrorFlag.Behind)
         {
             // The counts are cleared after the event is raised, so the event fires again only
             // after another full run of MaximumSequentialTimeErrors errors.

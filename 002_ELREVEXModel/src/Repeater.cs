@@ -39,7 +39,7 @@ public class Repeater : IDeviceConnection, INotifyPropertyChanged
 
         AvailableSerialPortTypes = new List<SerialPortType>
         {
-            SerialPortType.Communication,
+            SerialPortType.COM,
             SerialPortType.USB
         };
 
@@ -205,7 +205,7 @@ public class Repeater : IDeviceConnection, INotifyPropertyChanged
                 OnPropertyChanged(nameof(IsConnected));
                 // Moving from CommunicationError to Disconnected skips the warning, so the user is
                 // not told again about a connection already reported lost.
-                if (previousConnectionStatus == DeviceConnectionStatus.CommunicationError && _connectionStatus == DeviceConnectionStatus.Disconnected) return;
+                if (previousConnectionStatus == DeviceConnectionStatus.NoResponse && _connectionStatus == DeviceConnectionStatus.Disconnected) return;
                 if (value == DeviceConnectionStatus.Disconnected)
                     User.Tell($"Repeater disconnected.", MessageTypes.Warning);
             }

@@ -156,7 +156,7 @@ public class SeriesController : ISeriesController {
       switch(series.SensorType) {
       case SensorType.Altimeter:
          return mr => mr.GetAltimeter(series.SlotId).Altitude;
-      case SensorType.Depth:
+      case SensorType.Pressure:
          return mr => mr.GetDepth(series.SlotId).Depth;
       case SensorType.Mag:
          return series.PropertyName switch {

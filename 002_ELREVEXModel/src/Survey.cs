@@ -4,8 +4,6 @@ using System.Windows;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
-using ELREVEX.Infrastructure.Events.Legacy;
-using ELREVEX.Infrastructure.Events.Proxy;
 using ELREVEX.Infrastructure.VO;
 using Prism.Events;
 using Unity;

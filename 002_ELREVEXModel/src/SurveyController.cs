@@ -14,7 +14,6 @@ using System.Windows;
 using Unity;
 using Microsoft.SqlServer.Management.Smo;
 using ELREVEX.DataAccess;
-using ELREVEX.Infrastructure.Events.Legacy;
 using System.Threading;
 using ELREVEX.Model;
 using System.Diagnostics;

@@ -301,7 +301,7 @@ namespace ELREVEX.Model
         public void Load()
         {
             SurveyLines = GetSurveyLineList();
-            EventAggregator.GetEvent<SurveyLineDataEvent>().Publish(new SurveyLineDataEventArgs(null, DataAction.DataLoaded));
+            EventAggregator.GetEvent<SurveyLineDataEvent>().Publish(new SurveyLineDataEventArgs(null, DataAction.Load));
         }
 
         public void AddDelegate(SurveyLineVO vo) { Add(vo); }
@@ -408,7 +408,7 @@ namespace ELREVEX.Model
             }
 
             SurveyLines = GetSurveyLineList();
-            SurveyLineDataEventArgs args = new SurveyLineDataEventArgs(null, DataAction.DeleteMulti);
+            SurveyLineDataEventArgs args = new SurveyLineDataEventArgs(null, DataAction.MultipleDeletes);
             EventAggregator.GetEvent<SurveyLineDataEvent>().Publish(args);
         }
 

@@ -7,7 +7,6 @@ using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Extensions;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Touchstone;
 using ELREVEX.Infrastructure.VO;
 using Prism.Commands;
 using Prism.Events;
@@ -69,7 +68,7 @@ namespace ELREVEX.Model
         public void Initialize()
         {
             MagCommands.SynchronizeMag.RegisterCommand(new DelegateCommand<object>(Synchronize));
-            AvailableSyncDevices = new ObservableCollection<SyncDevices>() { SyncDevices.GPS, SyncDevices.PC, SyncDevices.Sentry};
+            AvailableSyncDevices = new ObservableCollection<SyncDevices>() { SyncDevices.GPS, SyncDevices.Computer, SyncDevices.IntegratedGPS};
             // The setting must hold an integer number of milliseconds; Convert.ToInt32 throws on
             // any other text.
             setTimeCommandDelay = TimeSpan.FromMilliseconds(Convert.ToInt32(Utils.SafeGetAppSetting("SetTimeCommandDelay", "2500")));
@@ -106,7 +105,7 @@ namespace ELREVEX.Model
         private void OnSurveyLoaded(ReloadSurveyEventArgs evArgs)
         {
             // A survey load turns an unset device into GPS.
-            if (SyncDevice == SyncDevices.None)
+            if (SyncDevice == SyncDevices.Nothing)
             {
                 SyncDevice = SyncDevices.GPS;
             }
@@ -330,7 +329,7 @@ namespace ELREVEX.Model
 
             if (SyncDevice == SyncDevices.IntegratedGPS)
             {
-                if (Mag.Structure.Has(SensorType.Gps))
+                if (Mag.Structure.Has(SensorType.GPS))
                 {
                     MagCommands.SyncToInternalGps.Execute(null);
                     User.Tell("Syncing mag with integrated GPS...", MessageTypes.Information);
@@ -354,7 +353,7 @@ namespace ELREVEX.Model
                         switch (MessageBox.Show("GPS is disconnected. Do you want to sync with Computer instead? ", "Synchronizing to GPS", MessageBoxButton.YesNoCancel, MessageBoxImage.Error))
                         {
                             case MessageBoxResult.Yes:
-                                SyncDevice = SyncDevices.PC;
+                                SyncDevice = SyncDevices.Computer;
                                 break;
                             case MessageBoxResult.No:
                                 User.Tell("Synchronizing to estimate of GPS time because its disconnected");
@@ -438,7 +437,7 @@ namespace ELREVEX.Model
             GpsLag = Mag.UseTopsideTimestamp ? SurveyTimeOffset - GPSTimeOffset : MagTimeOffset - GPSTimeOffset;
             // Sentry always counts as in step. GPS also needs fresh data, and any other device
             // needs only the mag offset within tolerance.
-            if (SyncDevice == SyncDevices.Sentry || (SyncDevice == SyncDevices.GPS && Gps.HasFreshData && IsMagSynchronized) || (SyncDevice != SyncDevices.GPS && IsMagSynchronized))
+            if (SyncDevice == SyncDevices.IntegratedGPS || (SyncDevice == SyncDevices.GPS && Gps.HasFreshData && IsMagSynchronized) || (SyncDevice != SyncDevices.GPS && IsMagSynchronized))
             {
                 AreMagAndSyncDeviceSynchronized = true;
             }
@@ -521,21 +520,21 @@ namespace ELREVEX.Model
 
         private void MaybeAutoselectSyncDevice()
         {
-            if (AutoSelectSyncDevice || SyncDevice == SyncDevices.None)
+            if (AutoSelectSyncDevice || SyncDevice == SyncDevices.Nothing)
             {//If IGPS is available, use it. Next use GPS if it is connected with fresh data. Otherwise use PC
                 // An integrated GPS wins only while auto-sync is off, since auto-sync is not
                 // allowed for the integrated GPS.
-                if (Mag.Structure.Has(SensorType.Gps) && !AutoSynchronize)
+                if (Mag.Structure.Has(SensorType.GPS) && !AutoSynchronize)
                 {
                     SyncDevice = SyncDevices.IntegratedGPS;
                 }
-                else if (SyncDevice != SyncDevices.PC && Gps.HasFreshData && Gps.Connection.IsConnected)
+                else if (SyncDevice != SyncDevices.Computer && Gps.HasFreshData && Gps.Connection.IsConnected)
                 {
                     SyncDevice = SyncDevices.GPS;
                 }
                 else
                 {
-                    SyncDevice = SyncDevices.PC;
+                    SyncDevice = SyncDevices.Computer;
                 }
             }
         }
@@ -543,7 +542,7 @@ namespace ELREVEX.Model
         private void GPSConnection_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // With Sentry selected, GPS connection changes never trigger a sync.
-            if (SyncDevice == SyncDevices.Sentry)
+            if (SyncDevice == SyncDevices.IntegratedGPS)
             {
                 return;
             }
@@ -559,7 +558,7 @@ namespace ELREVEX.Model
                 {
                     // When the GPS drops during auto-sync, the mag is resynced to the PC clock
                     // straight away.
-                    MagCommands.SynchronizeMag.Execute(new SyncMagArgs(SyncDevices.PC, true));
+                    MagCommands.SynchronizeMag.Execute(new SyncMagArgs(SyncDevices.Computer, true));
                 }
             }
         }
@@ -571,7 +570,7 @@ namespace ELREVEX.Model
         /// <param name="e"></param>
         private void Gps_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (SyncDevice == SyncDevices.Sentry)
+            if (SyncDevice == SyncDevices.IntegratedGPS)
             {
                 return;
             }
@@ -586,7 +585,7 @@ namespace ELREVEX.Model
                 // This sync happens at most once per connect: the flag is cleared even when the
                 // mag was already in step. A mag with its own GPS, or one that does not allow
                 // automatic commands, is never synced from here.
-                if (_syncAfterConnectGPS && Gps.IsReadingValid && !Mag.Structure.Has(SensorType.Gps) && Mag.Structure.AllowAutomaticCommands && Mag.Connection.IsConnected)
+                if (_syncAfterConnectGPS && Gps.IsReadingValid && !Mag.Structure.Has(SensorType.GPS) && Mag.Structure.AllowAutomaticCommands && Mag.Connection.IsConnected)
                 {
                     if (!IsMagSynchronized)
                     {
@@ -602,7 +601,7 @@ namespace ELREVEX.Model
 
             // With auto-selection on, valid GPS time pulls the sync device over to GPS from any
             // other device.
-            if (AutoSynchronize && e.PropertyName == "GPSTimeOffset" && Gps.IsReadingValid && SyncDevice != SyncDevices.GPS && AutoSelectSyncDevice && !Mag.Structure.Has(SensorType.Gps))
+            if (AutoSynchronize && e.PropertyName == "GPSTimeOffset" && Gps.IsReadingValid && SyncDevice != SyncDevices.GPS && AutoSelectSyncDevice && !Mag.Structure.Has(SensorType.GPS))
             {
                 MagCommands.SynchronizeMag.Execute(new SyncMagArgs(SyncDevices.GPS, true));
             }
@@ -619,7 +618,7 @@ namespace ELREVEX.Model
             {
                 UpdateAvailableSyncDevices();
                 // A fixed internal GPS replaces the user's choice unless Sentry is selected.
-                if (SyncDevice != SyncDevices.Sentry && Mag.Structure.HasInternalGPS) //if fixed GPS, override user selection
+                if (SyncDevice != SyncDevices.IntegratedGPS && Mag.Structure.HasInternalGPS) //if fixed GPS, override user selection
                     SyncDevice = SyncDevices.IntegratedGPS;
 
                 if (Mag.Structure.HasInternalGPS)
@@ -633,7 +632,7 @@ namespace ELREVEX.Model
             {
                 // Each mag offset update that falls outside tolerance starts a new sync while
                 // auto-sync is on.
-                if (!IsMagSynchronized && AutoSynchronize && SyncDevice != SyncDevices.Sentry)
+                if (!IsMagSynchronized && AutoSynchronize && SyncDevice != SyncDevices.IntegratedGPS)
                 {
                     MagCommands.SynchronizeMag.Execute(new SyncMagArgs(SyncDevice, true));
                 }
@@ -697,7 +696,7 @@ namespace ELREVEX.Model
         #endregion //Device we sync to
 
         #region AutoCorrectDevice
-        public static readonly DependencyProperty AutoCorrectDeviceProperty = DependencyProperty.Register("AutoCorrectDevice", typeof(SyncDevices), typeof(SyncMaster), new FrameworkPropertyMetadata(SyncDevices.PC, FrameworkPropertyMetadataOptions.None, OnAutoCorrectDeviceChanged));
+        public static readonly DependencyProperty AutoCorrectDeviceProperty = DependencyProperty.Register("AutoCorrectDevice", typeof(SyncDevices), typeof(SyncMaster), new FrameworkPropertyMetadata(SyncDevices.Computer, FrameworkPropertyMetadataOptions.None, OnAutoCorrectDeviceChanged));
         public SyncDevices AutoCorrectDevice
         {
             get { return (SyncDevices)GetValue(AutoCorrectDeviceProperty); }
@@ -720,7 +719,7 @@ namespace ELREVEX.Model
         #endregion
 
         #region SyncDevice
-        public static readonly DependencyProperty SyncDeviceProperty = DependencyProperty.Register("SyncDevice", typeof(SyncDevices), typeof(SyncMaster), new FrameworkPropertyMetadata(SyncDevices.PC, FrameworkPropertyMetadataOptions.None, OnSyncDeviceChanged));
+        public static readonly DependencyProperty SyncDeviceProperty = DependencyProperty.Register("SyncDevice", typeof(SyncDevices), typeof(SyncMaster), new FrameworkPropertyMetadata(SyncDevices.Computer, FrameworkPropertyMetadataOptions.None, OnSyncDeviceChanged));
         /// <summary>
         /// Primary time to which we are synchronizing
         /// </summary>
@@ -755,10 +754,10 @@ namespace ELREVEX.Model
                 case SyncDevices.GPS:
                     SurveyTimeOffset = GPSTimeOffset;
                     break;
-                case SyncDevices.PC:
+                case SyncDevices.Computer:
                     SurveyTimeOffset = TimeSpan.Zero;
                     break;
-                case SyncDevices.None:
+                case SyncDevices.Nothing:
                     SurveyTimeOffset = MagTimeOffset;
                     break;
                 case SyncDevices.IntegratedGPS:

@@ -189,7 +189,7 @@ namespace ELREVEX.Model
 
             // After a deletion the zone is worked out again from the remaining data; with none
             // left it stays as it is but becomes overridable.
-            if (args.Action == DataAction.Delete || args.Action == DataAction.DeleteAll) {
+            if (args.Action == DataAction.Delete || args.Action == DataAction.MultipleDeletes) {
                 int? zone = GetUtmZoneFromModel();
                 if (!zone.HasValue) {
                     IsUtmZoneDeterminedByData = false;

@@ -1,4 +1,3 @@
-using MathNet.Numerics;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Analysis;
 using ELREVEX.Infrastructure.ExtensionMethods;
@@ -19,7 +18,7 @@ namespace ELREVEX.Model.Analysis {
         public AnalysisSeries(GetMagReadingValueDelegate getValueFunc) {
             SetDefaults();
             SlotId = 0;
-            SensorType = SensorType.Unspecified;
+            SensorType = SensorType.None;
             GetValue = getValueFunc;
             // NaN readings are skipped rather than poisoning the sum. The sum starts as NaN until
             // the first real value, so an all-NaN range still sums to NaN.

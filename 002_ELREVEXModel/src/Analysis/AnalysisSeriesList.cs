@@ -26,7 +26,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
     public IEnumerable<AnalysisSeries> Positions => this.Where(series => !series.IsDerived && series.Units == AnalysisSeries.PositionUnits);
     public IEnumerable<AnalysisSeries> Attitude => this.Where(series => !series.IsDerived && series.Units == AnalysisSeries.AttitudeUnits);
     public IEnumerable<AnalysisSeries> MetaDataSeries => this.Where(series => !series.IsDerived && series.Units == AnalysisSeries.NoUnits);
-    public IEnumerable<AnalysisSeries> BottomSeries => this.Where(series => series.SensorType == SensorType.Fix && series.PropertyName == BottomSeriesPropertyName);
+    public IEnumerable<AnalysisSeries> BottomSeries => this.Where(series => series.SensorType == SensorType.None && series.PropertyName == BottomSeriesPropertyName);
     public AnalysisSeries? BaseStationCorrectionSeries => this.FirstOrDefault(series => series.PropertyName == BaseStationCorrectionName);
 
     public AnalysisSeries BaseStationMagSeries = new();
@@ -56,9 +56,9 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
 
         foreach (var ssu in sensorSlotUsages.Where(s => s.SensorType == SensorType.Altimeter))
             AddAltimeterSeries(ssu.Slot);
-        foreach (var ssu in sensorSlotUsages.Where(s => s.SensorType == SensorType.Depth))
+        foreach (var ssu in sensorSlotUsages.Where(s => s.SensorType == SensorType.Pressure))
             AddPressureSeries(ssu.Slot);
-        foreach (var ssu in sensorSlotUsages.Where(s => s.SensorType == SensorType.FluxGate))
+        foreach (var ssu in sensorSlotUsages.Where(s => s.SensorType == SensorType.FluxGateMag))
             AddFluxGateSeries(ssu.Slot, ref id);
         foreach (var ssu in sensorSlotUsages.Where(s => s.SensorType == SensorType.Tilt))
             AddTiltSeries(ssu.Slot, ref id);
@@ -71,7 +71,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
             AddDistinct(new AnalysisSeries(mr => mr.BaseStationCorrection) { DisplayName = "Base", UniqueName = BaseStationCorrectionName, PropertyName = BaseStationCorrectionName, Units = AnalysisSeries.FieldUnits, PenBrush = BrushSets.BaseStationPenBrush, SlotId = -1 });
         // Gradiometers other than single-mag ones use the structure's own gradient channels. In
         // every other case a gradient between the lowest and highest mag slot is tried.
-        if (struc.IsGradiometer && struc.MagType != MagType.OneMag)
+        if (struc.IsGradiometer && struc.MagType != MagType.SeaSPY)
             AddGradientSeries(struc);
         else
             AddDefaultGradientSeries(sensorSlotUsages);
@@ -198,7 +198,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
     {
         AnalysisSeries series = new(mr => mr.GetDepth(slot.Id)?.Depth ?? Double.NaN)
         {
-            SensorType = SensorType.Depth,
+            SensorType = SensorType.Pressure,
             SlotId = slot.Id,
             FormatString = "F1",
             Units = AnalysisSeries.PositionUnits,
@@ -221,7 +221,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
     {
         // The variable names are the reverse of their filters: this list holds Depth slots and the
         // next one holds Altimeter slots. The join result does not depend on which is which.
-        var sortedAltSlotList = sensorSlotList.Where(s => (s.SensorType == SensorType.Depth) && (s.Slot != null)).OrderBy(s => s.Slot.Id);
+        var sortedAltSlotList = sensorSlotList.Where(s => (s.SensorType == SensorType.Pressure) && (s.Slot != null)).OrderBy(s => s.Slot.Id);
         var sortedPressSlotList = sensorSlotList.Where(s => (s.SensorType == SensorType.Altimeter) && (s.Slot != null)).OrderBy(s => s.Slot.Id);
         // The join keeps only slots that carry both a depth sensor and an altimeter, since the
         // bottom is computed as altitude plus depth on the same slot. A slot with only one of the
@@ -236,7 +236,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
                 return alt + depth;
             })
             {
-                SensorType = SensorType.Fix,
+                SensorType = SensorType.None,
                 SlotId = slot.Id,
                 UniqueName = slot.Name + BottomSeriesPropertyName,
                 PropertyName = BottomSeriesPropertyName,
@@ -304,7 +304,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
     {
         AddDistinct(new AnalysisSeries(mr => mr.GetFluxGateMag(slot.Id).Magnitude)
         {
-            SensorType = SensorType.Fix,
+            SensorType = SensorType.None,
             SlotId = slot.Id,
             DisplayName = "Flux Gate",
             UniqueName = "FluxGateMagnitude",
@@ -313,7 +313,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
 
         AddDistinct(new AnalysisSeries(mr => mr.GetFluxGateMag(slot.Id).MagX)
         {
-            SensorType = SensorType.Fix,
+            SensorType = SensorType.None,
             SlotId = slot.Id,
             DisplayName = "Flux Gate X",
             UniqueName = "FluxGateX",
@@ -322,7 +322,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
 
         AddDistinct(new AnalysisSeries(mr => mr.GetFluxGateMag(slot.Id).MagY)
         {
-            SensorType = SensorType.Fix,
+            SensorType = SensorType.None,
             SlotId = slot.Id,
             DisplayName = "Flux Gate Y",
             UniqueName = "FluxGateY",
@@ -331,7 +331,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
 
         AddDistinct(new AnalysisSeries(mr => mr.GetFluxGateMag(slot.Id).MagZ)
         {
-            SensorType = SensorType.Fix,
+            SensorType = SensorType.None,
             SlotId = slot.Id,
             DisplayName = "Flux Gate Z",
             UniqueName = "FluxGateZ",
@@ -464,7 +464,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
         switch (series.SensorType)
         {
             case SensorType.Altimeter: func = mr => mr.GetAltimeter(series.SlotId).Altitude; break;
-            case SensorType.Depth: func = mr => mr.GetDepth(series.SlotId).Depth; break;
+            case SensorType.Pressure: func = mr => mr.GetDepth(series.SlotId).Depth; break;
             case SensorType.Mag: switch (series.PropertyName)
                 {
                     case "Field": func = mr => mr.GetMag(series.SlotId).Field; break;
@@ -480,7 +480,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
                     case "Heading": func = mr => mr.GetTilt(series.SlotId).Heading; break;
                     default: func = (mr => Double.NaN); break;
                 }; break;
-            // Bottom (SensorType.Fix), base station and gradient series come here because the
+            // Bottom (SensorType.None), base station and gradient series come here because the
             // switch only matches their property names.
             default: switch (series.PropertyName)
                 {

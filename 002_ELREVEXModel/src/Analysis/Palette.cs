@@ -191,7 +191,7 @@ public class Palette
 		// onto single values.
 		var range = (max - min) / ColorCount;
 
-		Logger.WriteLine($"Writing out color palette in {ColorCount} stops...", LogCategory.Graphic);
+		Logger.WriteLine($"Writing out color palette in {ColorCount} stops...", LogCategory.TraceSurfacePlot);
 
 		var startHue = double.MinValue;
 		var endHue = 0.0d;

@@ -138,7 +138,7 @@ namespace ELREVEX.Model.Analysis
             double minZ = 0.0;
             double linearStep = 100.0 / ColorStops.Count;
             int step = 10;
-            Logger.WriteLine("Get all field.xyz files...", LogCategory.Model);
+            Logger.WriteLine("Get all field.xyz files...", LogCategory.TraceSurfacePlot);
             List<double> zValues = new List<double>();
 
             foreach (IGeoImageModel model in mgim.ImageModels)
@@ -148,7 +148,7 @@ namespace ELREVEX.Model.Analysis
 
             zValues.AddRange(currentGeoMatrix.AsEnumerable());
 
-            Logger.WriteLine("Sorting xyz values...", LogCategory.Model);
+            Logger.WriteLine("Sorting xyz values...", LogCategory.TraceSurfacePlot);
             // With no values the palette falls back to even steps of 100 / stop count from zero.
             if (zValues.Count == 0)
             {
@@ -175,7 +175,7 @@ namespace ELREVEX.Model.Analysis
                 // band are not covered; for example, 1000 values and 40 stops give a step of 25,
                 // so indices 0 to 975 are used.
                 step = (maxIndex - minIndex) / (ColorStops.Count -1);
-                Logger.WriteLine($"Writing out color palette in {ColorStops.Count} stops...", LogCategory.Model);
+                Logger.WriteLine($"Writing out color palette in {ColorStops.Count} stops...", LogCategory.TraceSurfacePlot);
             }            
 
             using (FileStream eraseStream = new FileStream(paletteFileName, FileMode.Create))
@@ -200,14 +200,14 @@ namespace ELREVEX.Model.Analysis
 
         internal void CreateCptFromXyzFiles(List<string> filePaths, string paletteFileName, bool isLinearScale = false)
         {
-            Logger.WriteLine("Get all field.xyz files...", LogCategory.Model);
+            Logger.WriteLine("Get all field.xyz files...", LogCategory.TraceSurfacePlot);
             // Files are read as longitude and latitude inside Bounds, and the current file as UTM
             // inside CurrentFileBounds.
             List<double> zValues = GetZValuesFromXyzFiles(filePaths, Bounds);
 
             AddZValuesFromXyzFile(ref zValues, CurrentFilePath, CurrentFileBounds, true);
 
-            Logger.WriteLine("Sorting xyz values...", LogCategory.Model);
+            Logger.WriteLine("Sorting xyz values...", LogCategory.TraceSurfacePlot);
             zValues.Sort();
             // With no values at all, zValues[0] throws.
             double minZ = IsConstrained ? MinZ : zValues[0];
@@ -221,7 +221,7 @@ namespace ELREVEX.Model.Analysis
                 minIndex = ~minIndex;
 
             int step = (maxIndex - minIndex) / (ColorStops.Count - 1);
-            Logger.WriteLine($"Writing out color palette in {ColorStops.Count} stops...", LogCategory.Model);
+            Logger.WriteLine($"Writing out color palette in {ColorStops.Count} stops...", LogCategory.TraceSurfacePlot);
 
             using (FileStream eraseStream = new FileStream(paletteFileName, FileMode.Create))
             {

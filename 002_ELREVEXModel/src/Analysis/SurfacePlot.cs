@@ -4,7 +4,6 @@ using System.Threading;
 using System.Diagnostics;
 using Color = System.Windows.Media.Color;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Utilities;
 using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using MathNet.Numerics.LinearAlgebra;
@@ -519,7 +518,7 @@ namespace ELREVEX.Model.Analysis
         /// </summary>
         private void NotifyProgress(string message, double? percentComplete)
         {
-            Logger.WriteLine(System.DateTime.UtcNow.ToString(", HH:mm:ss.fff, ") + message, LogCategory.Status);
+            Logger.WriteLine(System.DateTime.UtcNow.ToString(", HH:mm:ss.fff, ") + message, LogCategory.TraceSurfacePlot);
             if (percentComplete is not null) {
                 PercentComplete = percentComplete.Value;
             }

@@ -42,11 +42,11 @@ namespace ELREVEX.Model.Export
             AddReadingColumns(ref columnId);
             AddGradientColumns(struc, ref columnId);
 
-            foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.Fluxgate)) AddMagSensorColumns(struc.MagType, sensor, ref columnId);
+            foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.Mag)) AddMagSensorColumns(struc.MagType, sensor, ref columnId);
             foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.Altimeter)) AddAltimeterColumns(sensor, ref columnId);
             foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.Pressure)) AddPressureColumns(sensor, ref columnId);
-            foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.VectorMagnetometer)) AddFluxGateColumns(sensor, ref columnId);
-            foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.FluxGateMagnetometer)) { }
+            foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.FluxGateMag)) AddFluxGateColumns(sensor, ref columnId);
+            foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.FluxGateMag)) { }
             foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.Imu)) AddImuColumns(sensor, ref columnId);
             foreach (var sensor in struc.SensorList.Where(s => s.Type == SensorType.Tilt)) AddTiltColumns(sensor, ref columnId);
             AddMetaDataColumns(ref columnId);
@@ -142,14 +142,14 @@ namespace ELREVEX.Model.Export
 
             Add(new ExportColumn(i++, $"{label} Field",  "F3", 13, true, true) { Sensor = sensor });
             Add(new ExportColumn(i++, $"{label} Measurement Time", "F0", 0) { Sensor = sensor });
-            if (magType != MagType.Vector)
+            if (magType != MagType.VectorMag)
             {
                 Add(new ExportColumn(i++, $"{label} Signal Strength",  "F0", 0) { Sensor = sensor });
                 Add(new ExportColumn(i++, $"{label} Gradient Condition",  "X",  0, true, false, SourceTables.MagReading, false, "", false, true) { Sensor = sensor });
                 
             }
             // The three status flag columns are added only for slot 0 of a Scintrex structure.
-            if (sensor.SlotId == 0 && magType == MagType.Scintrex)
+            if (sensor.SlotId == 0 && magType == MagType.Gradiometer)
             {
                 Add(new ExportColumn(i++, "Weak Signal", "X", 0, true, false, SourceTables.MagReading, false, "", false, true) { Sensor = sensor });
                 Add(new ExportColumn(i++, "Poor Reading", "X", 0, true, false, SourceTables.MagReading, false, "", false, true) { Sensor = sensor });

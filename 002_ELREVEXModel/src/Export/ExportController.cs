@@ -2,6 +2,7 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
+using Errors = ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.Progress;

@@ -77,7 +77,7 @@ namespace ELREVEX.Model.Export
                 case ExportFormat.Kml:
                     ExportAsKml(filepath, gridxos);
                     break;
-                case ExportFormat.Geo:
+                case ExportFormat.GeoJson:
                     ExportAsGeoJson(filepath, gridxos);
                     break;
 

@@ -1,5 +1,6 @@
 using System.Dynamic;
 using System.Globalization;
+using System.IO;
 using CsvHelper;
 using GeoJSON.Text.Feature;
 using GeoJSON.Text.Geometry;
@@ -17,7 +18,6 @@ using Point = GeoJSON.Text.Geometry.Point;
 
 using static ELREVEX.Infrastructure.ExtensionMethods.StringExtensions;
 
-using static ELREVEX.Infrastructure.EnsureHelper;
 using System.Text.Json;
 
 namespace ELREVEX.Model.Export;

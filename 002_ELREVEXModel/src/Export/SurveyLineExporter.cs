@@ -1,3 +1,4 @@
+using System.IO;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;

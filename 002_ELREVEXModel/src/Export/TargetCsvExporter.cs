@@ -2,7 +2,6 @@ using ELREVEX.Infrastructure.VO;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Model.Analysis;
-using static ELREVEX.Infrastructure.EnsureHelper;
 
 namespace ELREVEX.Model.Export;
 

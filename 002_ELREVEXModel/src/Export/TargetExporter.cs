@@ -1,5 +1,7 @@
 using System.Globalization;
+using System.IO;
 using System.Text;
+using Errors = ELREVEX.Infrastructure.Events.Errors;
 using System.Text.Json;
 
 using CsvHelper;
@@ -244,7 +246,7 @@ namespace ELREVEX.Model.Export
             var records = new List<object>();
             switch (exportArgs.CsvDetailLevel)
             {
-                case CsvDetailLevel.Essential:
+                case CsvDetailLevel.Basic:
                     ExportAsEssentialCsv(exportArgs.Objects.ToList(), records);
                     break;
                 case CsvDetailLevel.Detailed:
@@ -293,7 +295,7 @@ namespace ELREVEX.Model.Export
                 // as the Start and End columns.
                 expandoDict.Add(_targetTimeHeader, target.TargetTime.ToString(_dateTimeFormat) ?? string.Empty);
 
-                AppendPropertiesByDetailLevel(Analysis.CalculateByDate(target.DateRange), target, expandoDict, CsvDetailLevel.Essential);
+                AppendPropertiesByDetailLevel(Analysis.CalculateByDate(target.DateRange), target, expandoDict, CsvDetailLevel.Basic);
 
                 records.Add(expObj);
             }
@@ -309,7 +311,7 @@ namespace ELREVEX.Model.Export
             {
                 // The Essential level leaves out depth, path length, duration, separation and
                 // heading.
-                case CsvDetailLevel.Essential:
+                case CsvDetailLevel.Basic:
                     AppendMagAmpProps(result, expandoDict);
                     AppendGradientMeanProps(result, expandoDict);
                     AppendPositionProps(result, expandoDict);
@@ -404,7 +406,7 @@ namespace ELREVEX.Model.Export
 
         private static void AppendAltProps(AnalysisResult result, IDictionary<string, object> expandoDict, bool exportAllStats = false)
         {
-            var analysisSeriesResults = result.SeriesResultList.Where(sr => sr.Series.SensorType == SensorType.Alt);
+            var analysisSeriesResults = result.SeriesResultList.Where(sr => sr.Series.SensorType == SensorType.Altimeter);
             foreach (var analysisSeriesResult in analysisSeriesResults)
             {
                 if (exportAllStats)
@@ -423,7 +425,7 @@ namespace ELREVEX.Model.Export
 
         private static void AppendDepthProps(AnalysisResult result, IDictionary<string, object> expandoDict, bool exportAllStats = false)
         {
-            var analysisSeriesResults = result.SeriesResultList.Where(sr => sr.Series.SensorType == SensorType.Depth);
+            var analysisSeriesResults = result.SeriesResultList.Where(sr => sr.Series.SensorType == SensorType.Pressure);
             foreach (var analysisSeriesResult in analysisSeriesResults)
             {
                 if (exportAllStats)

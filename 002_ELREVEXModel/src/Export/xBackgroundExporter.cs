@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using Infrastructure;
-using Infrastructure.ExportOptionsBase;
 using Prism.Events;
 using Unity;
 using ELREVEX.Infrastructure.Events;
@@ -9,11 +7,6 @@ using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.GPS;
 using ELREVEX.Infrastructure.Mag;
-using Infrastructure.ExportOptionsBase.SourceTables;
-using DataAccess.DAL;
-using DataAccess.DAL.BOB_DataSetTableAdapters;
-using DataAccess;
-using BOB_DataAccess;
 using ELREVEX.Infrastructure;
 
 namespace ELREVEX.Model.Export

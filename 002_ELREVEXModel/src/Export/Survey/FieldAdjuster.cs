@@ -112,7 +112,7 @@ namespace ELREVEX.Model.Export.Survey
 		/// </summary>
 		public double GetMagLineLevellingCorrection(MagReadingVO mr, int slotId)
 		{
-			if ((SurveyLineLeveler == null) || (Options.ReadingFilter != ReadingFilter.ReadingsInSurveyLine) || (Mag.Structure.MagType != MagType.TotalField))
+			if ((SurveyLineLeveler == null) || (Options.ReadingFilter != ReadingFilter.LinesOnly) || (Mag.Structure.MagType != MagType.SeaSPY))
 				{
 				return 0.0;
 				}
@@ -164,14 +164,14 @@ namespace ELREVEX.Model.Export.Survey
 				+ (Options.IsHeadingBiasWanted ? CalculateHeadingBias(mr.ReadingTime) : 0.0);
 
 			// SurveyLineStats
-			if ((SurveyLineLeveler == null) || (Options.ReadingFilter != ReadingFilter.ReadingsInSurveyLine))
+			if ((SurveyLineLeveler == null) || (Options.ReadingFilter != ReadingFilter.LinesOnly))
 				{
 				// Levelling stats only apply when readings were filtered by survey line, so other
 				// exports stop after the base station and heading terms.
 				return adj;
 				}
 
-			if (Options.IsMagLineLevellingWanted && (Mag.Structure.MagType == MagType.TotalField))
+			if (Options.IsMagLineLevellingWanted && (Mag.Structure.MagType == MagType.SeaSPY))
 				{
 				SurveyLineStats lineStats = SurveyLineLeveler.FirstOrDefault(sls => sls.Line.Contains(mr.ReadingTime));
 				if (lineStats != null)
@@ -245,7 +245,7 @@ namespace ELREVEX.Model.Export.Survey
 		/// </summary>
 		public void CollectSurveyLineStats()
 		{
-			if (!Options.IsMagLineLevellingWanted || (Mag.Structure.MagType != MagType.TotalField))
+			if (!Options.IsMagLineLevellingWanted || (Mag.Structure.MagType != MagType.SeaSPY))
 				{
 				return;
 				}

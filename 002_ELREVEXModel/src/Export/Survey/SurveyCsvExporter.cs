@@ -185,7 +185,7 @@ namespace ELREVEX.Model.Export.Survey
 					MaybeAutoLaunch();
 
 					benchmark.Stop();
-					Logger.WriteLine($"Survey export took {benchmark.ElapsedMilliseconds}ms", LogCategory.Performance);
+					Logger.WriteLine($"Survey export took {benchmark.ElapsedMilliseconds}ms", LogCategory.Profile);
 				}
 			}
 			
@@ -247,17 +247,17 @@ namespace ELREVEX.Model.Export.Survey
 
 			switch (Options.ReadingFilter)
 				{
-				case ReadingFilter.None:
+				case ReadingFilter.All:
 					if (Options.ShowErrors)
 						{
 						magReadings = _container.Resolve<MagReadingStorage>()
-							.ReadMagReadings(readFull: true, pruneErrorReadings: false);
+							.ReadMagReadings(includeErrors: true, includeDeleted: true);
 						}
 					break;
-				case ReadingFilter.ReadingsForTargets:
+				case ReadingFilter.TargetsOnly:
 					magReadings = _container.Resolve<ExportStorage>().GetMagReadings(Options.Targets, Options.ShowErrors, false);
 					break;
-				case ReadingFilter.ReadingsInSurveyLine:
+				case ReadingFilter.LinesOnly:
 					// This must run before the filter below so that edits made to lines in the
 					// tool are used.
 					UpdateSurveyLines(Options); //overrides tool settings because we use a command line parameters to get surveyline or SL

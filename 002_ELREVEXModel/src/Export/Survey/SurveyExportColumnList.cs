@@ -10,9 +10,7 @@ using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model.Analysis;
 using ELREVEX.Model.Annotations;
-using ELREVEX.Model.Constants;
 using ELREVEX.Model.Export.Base;
-using ELREVEX.Model.Helpers;
 
 namespace ELREVEX.Model.Export.Survey
 {
@@ -131,7 +129,7 @@ namespace ELREVEX.Model.Export.Survey
             AddDerivedColumns(struc, ref colNo);
 
             foreach (var sen in struc.SensorList
-                .Where(s => s.Type == SensorType.MagSensor)
+                .Where(s => s.Type == SensorType.Mag)
                 .OrderBy(s => s.SlotId))
             {
                 AddMagSensorColumns(struc.MagType, sen, ref colNo);
@@ -152,7 +150,7 @@ namespace ELREVEX.Model.Export.Survey
             }
 
             foreach (var sen in struc.SensorList
-                .Where(s => s.Type == SensorType.AccelMag)
+                .Where(s => s.Type == SensorType.Imu)
                 .OrderBy(s => s.SlotId))
             {
                 AddImuColumns(sen, ref colNo);
@@ -197,7 +195,7 @@ namespace ELREVEX.Model.Export.Survey
             // Add location columns for each mag sensor individually
 
             foreach (Sensor sensor in struc.SensorList
-                .Where(s => s.Type == SensorType.MagSensor)
+                .Where(s => s.Type == SensorType.Mag)
                 .OrderBy(s => s.SlotId))
             {
                 // Sensor location columns are ordered by slot, matching the order of the mag
@@ -452,7 +450,7 @@ namespace ELREVEX.Model.Export.Survey
 
             // For a mag array the gradient runs between the lowest and highest slot mag sensors,
             // so a single-sensor array gives a gradient of a sensor against itself.
-            if (struc.MagType == MagType.MagArray)
+            if (struc.MagType == MagType.PodArray)
             {
                 var col = CreateMagArrayGradientColumn(struc, ref columnId);
                 if (col != null)
@@ -467,7 +465,7 @@ namespace ELREVEX.Model.Export.Survey
         private SurveyExportColumn CreateMagArrayGradientColumn(MagStructure struc, ref int columnId)
         {
             var sensorIdList = struc.SensorList
-                .Where(s => s.SlotId != -1 && s.Type == SensorType.MagSensor)
+                .Where(s => s.SlotId != -1 && s.Type == SensorType.Mag)
                 .OrderBy(s => s.SlotId)
                 .ToList();
 
@@ -488,8 +486,8 @@ namespace ELREVEX.Model.Export.Survey
         /// </summary>
         private SurveyExportColumn CreateGradientColumn(MagStructure struc, ref int columnId, int slotId1, int slotId2)
         {
-            var sen1 = struc.SensorList.FirstOrDefault(s => s.SlotId == slotId1 && s.Type == SensorType.MagSensor);
-            var sen2 = struc.SensorList.FirstOrDefault(s => s.SlotId == slotId2 && s.Type == SensorType.MagSensor);
+            var sen1 = struc.SensorList.FirstOrDefault(s => s.SlotId == slotId1 && s.Type == SensorType.Mag);
+            var sen2 = struc.SensorList.FirstOrDefault(s => s.SlotId == slotId2 && s.Type == SensorType.Mag);
 
             if (sen1 != null && sen2 != null)
             {
@@ -555,7 +553,7 @@ namespace ELREVEX.Model.Export.Survey
 
             // Mag arrays get only field and signal strength; measurement time and gradient
             // condition are added for every other mag type.
-            if (magType != MagType.MagArray)
+            if (magType != MagType.PodArray)
             {
                 Add(new SurveyExportColumn
                 {
@@ -580,7 +578,7 @@ namespace ELREVEX.Model.Export.Survey
             }
 
             // SOUN-67: Only the first mag should be handling this
-            if (sensor.SlotId == 0 && magType == MagType.MagGrad)
+            if (sensor.SlotId == 0 && magType == MagType.Gradiometer)
             {
                 Add(new SurveyExportColumn
                 {

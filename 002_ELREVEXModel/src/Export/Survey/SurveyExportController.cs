@@ -33,7 +33,7 @@ public class SurveyExportController
         if (exportArgs.SurfacePlotArgs.ImageType == GeoImageTypes.CustomSeries) return _container.Resolve<SurfacePlot.SurfacePlotMultiSeriesXyzExporter>().Export(exportArgs);
 
         // Split surveys, other than partial gradient images, use the XYZ exporter
-        if (_mag.Structure.MagType == MagType.Split  &&  exportArgs.SurfacePlotArgs.ImageType != GeoImageTypes.PartialGradient) 
+        if (_mag.Structure.MagType == MagType.PodArray  &&  exportArgs.SurfacePlotArgs.ImageType != GeoImageTypes.PartialGradient) 
             return _container.Resolve<SurfacePlot.SurfacePlotMultisensorXyzExporter>().Export(exportArgs);
 
         // Every remaining case, including partial gradient images on split surveys, falls back to

@@ -44,7 +44,7 @@ public class SurveyLineLeveler : List<SurveyLineStats>
     public List<SurveyLineStats> CollectSurveyLineStats()
     {
         if (!ExportOptions.IsMagLineLevellingWanted || 
-             ExportOptions.ReadingFilter != ReadingFilter.OutlierFree ||  
+             ExportOptions.ReadingFilter != ReadingFilter.LinesOnly ||  
              ExportOptions.SurveyLines.Count <= 0)
             return null;
         // Reset so that a repeated call does not keep the previous overall mean.

@@ -24,7 +24,7 @@ public class SurveyLineStats
         MagSlotIds = new List<int>();
 
         // Only FieldMag sensors get an entry; other sensor types have no slot here.
-        var mags = stru.SensorList.Where(s=>s.Type == SensorType.FieldMag);
+        var mags = stru.SensorList.Where(s=>s.Type == SensorType.Mag);
         foreach (var mag in mags)
         {
             MagSlotIds.Add(mag.SlotId);

@@ -3,7 +3,6 @@ using System.Linq;
 using ELREVEX.DataAccess;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Text;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model.Export.Base;
 using Unity;
@@ -86,7 +85,7 @@ public class UserConfiguredSurveyCsvExporter : SurveyCsvExporter
         }
 
         // Line leveling only for Split surveys
-        if (Options.IsMagLineLevellingWanted && Mag.Structure.MagType == MagType.Split)
+        if (Options.IsMagLineLevellingWanted && Mag.Structure.MagType == MagType.PodArray)
         {
             // Add the leveling columns
 
@@ -160,7 +159,7 @@ public class UserConfiguredSurveyCsvExporter : SurveyCsvExporter
 
     protected  void AddCorrectedGradColumns()
     {
-        if (Mag.Structure.MagType != MagType.Split)
+        if (Mag.Structure.MagType != MagType.PodArray)
             return;
         if (!Options.ApplyBaseStationCorrection &&
             !Options.IsHeadingBiasWanted &&
@@ -170,12 +169,12 @@ public class UserConfiguredSurveyCsvExporter : SurveyCsvExporter
         MagStructure stru = Mag.Structure;
 
         // A gradient needs at least two field sensors.
-        if (stru.SensorList.Count(s => s.Type == SensorType.FieldMag) < 2)
+        if (stru.SensorList.Count(s => s.Type == SensorType.Mag) < 2)
             return;
 
         // max is the FieldMag with the lowest SlotId and min is the one with the highest.
-        Sensor max = stru.SensorList.OrderBy(s => s.SlotId).FirstOrDefault(s => s.Type == SensorType.FieldMag);
-        Sensor min = stru.SensorList.OrderBy(s => s.SlotId).LastOrDefault(s => s.Type == SensorType.FieldMag);
+        Sensor max = stru.SensorList.OrderBy(s => s.SlotId).FirstOrDefault(s => s.Type == SensorType.Mag);
+        Sensor min = stru.SensorList.OrderBy(s => s.SlotId).LastOrDefault(s => s.Type == SensorType.Mag);
 
         // The column is added only if a column for max with format F3 is already present.
         bool anyFieldSensor = ExportColumnList.Any(c => 

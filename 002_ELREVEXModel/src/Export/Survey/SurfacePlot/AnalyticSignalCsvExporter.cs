@@ -19,14 +19,14 @@ public class AnalyticSignalCsvExporter(IUnityContainer container, IBaseStation b
             ZGetter = mr => (mr.GetMag(4).Field+mr.GetMag(1).Field) / 2;
             return;
         }
-        if (Mag.Structure.Has(4,SensorType.FieldMag) ||
-            Mag.Structure.Has(7,SensorType.FieldMag))
+        if (Mag.Structure.Has(4,SensorType.Mag) ||
+            Mag.Structure.Has(7,SensorType.Mag))
         {
             ZGetter = mr => mr.GetMag(4).Field;
             return;
         }
-        if (Mag.Structure.Has(5, SensorType.FieldMag)||
-            Mag.Structure.Has(6, SensorType.FieldMag))
+        if (Mag.Structure.Has(5, SensorType.Mag)||
+            Mag.Structure.Has(6, SensorType.Mag))
         {
             ZGetter = mr => mr.GetMag(5).Field;
             return;

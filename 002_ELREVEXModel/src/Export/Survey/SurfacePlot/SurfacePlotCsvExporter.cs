@@ -131,7 +131,7 @@ public class SurfacePlotCsvExporter( IUnityContainer container, IBaseStation bas
     {
         var imageType = Args.SurfacePlotArgs.ImageType;
         var isGradientAndAnalytic = imageType == GeoImageTypes.AnalyticSignal
-                                    && Mag.Structure.MagType is MagType.ThreeAxis or MagType.Gradient;
+                                    && Mag.Structure.MagType is MagType.VectorMag or MagType.Gradiometer;
 
         // Analytic signal is read straight from the stored total gradient, but only for three-axis
         // or gradient mags; other mag types fall through to the branches below.
@@ -161,11 +161,11 @@ public class SurfacePlotCsvExporter( IUnityContainer container, IBaseStation bas
         else if ( Mag.Structure.HasAll( 2, 1 ) )
             ZGetter = mr => ( mr.GetMag( 2, false ).Field + mr.GetMag( 1, false )
                 .Field ) / 2;
-        else if ( Mag.Structure.Has( 4, SensorType.Magnetometer )
-                  || Mag.Structure.Has( 7, SensorType.Magnetometer ) )
+        else if ( Mag.Structure.Has( 4, SensorType.Mag )
+                  || Mag.Structure.Has( 7, SensorType.Mag ) )
             ZGetter = mr => mr.GetMag( 4, false ).Field;
-        else if ( Mag.Structure.Has( 5, SensorType.Magnetometer )
-                  || Mag.Structure.Has( 6, SensorType.Magnetometer ) )
+        else if ( Mag.Structure.Has( 5, SensorType.Mag )
+                  || Mag.Structure.Has( 6, SensorType.Mag ) )
             ZGetter = mr => mr.GetMag( 5, false ).Field;
         else
             ZGetter = mr => mr.GetMag( 0, false ).Field;

@@ -63,7 +63,7 @@ public class SurfacePlotMultiSeriesXyzExporter : SurfacePlotMultisensorXyzExport
                                   Series = series,
                                   GetValue = mr => series.IsDerived
                                                         ? series.GetValueAsString( mr )
-                                                        : series.SensorType != SensorType.Magnetometer
+                                                        : series.SensorType != SensorType.Mag
                                                         || !series.PropertyName.Contains( "Field" )
                                                             ? series.GetValueAsString( mr )
                                                             : FieldAdjuster.AdjustForSlot( mr, series.SlotId )

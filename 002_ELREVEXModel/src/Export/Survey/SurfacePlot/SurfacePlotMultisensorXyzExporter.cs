@@ -51,7 +51,7 @@ public class SurfacePlotMultisensorXyzExporter( IUnityContainer container,IBaseS
         // columnId is passed by value, so every sensor's columns start their ids at 0 and ids
         // repeat across sensors.
         var columnId = 0;
-        foreach ( var sensor in Mag.Structure.SensorList.Where( s => s.Type == SensorType.Magnetometer ) )
+        foreach ( var sensor in Mag.Structure.SensorList.Where( s => s.Type == SensorType.Mag ) )
             SetSensorColumns( sensor, columnId );
     }
 
