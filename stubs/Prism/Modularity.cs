@@ -62,7 +62,11 @@ namespace Prism.Modularity
       void Run();
    }
 
-   /// <summary>Builds each module of the catalog through the container, in catalog order.</summary>
+   /// <summary>
+   /// Builds each module of the catalog through the container, in catalog order, and lets it register
+   /// its types; only when every module has registered are they initialised, in the same order, so a
+   /// module may resolve what a later one registers.
+   /// </summary>
    public class ModuleManager : IModuleManager
    {
       private readonly IModuleCatalog _catalog;
@@ -77,10 +81,15 @@ namespace Prism.Modularity
       public void Run()
       {
          _catalog.Initialize();
-         foreach (var info in _catalog.Modules.Where(m => m.InitializationMode == InitializationMode.WhenAvailable && !m.IsInitialized))
+         var modules = new List<(ModuleInfo Info, IModule Module)>();
+         foreach (var info in _catalog.Modules.Where(m => m.InitializationMode == InitializationMode.WhenAvailable && !m.IsInitialized).ToList())
          {
             var module = (IModule)_container.Resolve(info.ModuleType);
             module.RegisterTypes(_container);
+            modules.Add((info, module));
+         }
+         foreach (var (info, module) in modules)
+         {
             module.OnInitialized(_container);
             info.IsInitialized = true;
          }
