@@ -21,8 +21,6 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
-using ELREVEX.Infrastructure.Events.Project;
-using ELREVEX.Infrastructure.Events.Serial;
 using ELREVEX.Infrastructure.Update;
 using ELREVEX.DataAccess;
 using ELREVEX.Model;
