@@ -128,7 +128,7 @@ namespace ELREVEX
          // Runs after the modules load and before the setup view opens, so an old install can be
          // removed before the user starts working.
          CheckForOldVersions();
-         ViewCommands.ShowSetupViewCommand.Execute(null);
+         ((Shell)MainWindow).Presenter.Show();
 
          AppPath.InitFromConfigFile();
 
