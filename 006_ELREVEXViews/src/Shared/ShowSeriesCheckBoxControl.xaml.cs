@@ -1,4 +1,3 @@
-using FENLEVEL.Common;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
