@@ -287,7 +287,7 @@ namespace ELREVEX.Communication
             foreach (var dd in Container.ResolveAll<IDeviceDescriptor>())
             {
                 // Only the position receiver and the main sensor also get a second, raw log.
-                var logRaw = dd.DeviceType == DeviceType.GPS || dd.DeviceType == DeviceType.MainMag;
+                var logRaw = dd.DeviceType == DeviceType.Gps || dd.DeviceType == DeviceType.Mag;
 
                 if (Container.IsRegistered<ISerialPortMonitor>(dd.GetRegistrationName()))
                 {
@@ -351,7 +351,7 @@ namespace ELREVEX.Communication
 
         private void CreateGpsProxy()
         {
-            GPSProxy = ProxyFactory.CreateDeviceProxy(DeviceType.GPS);
+            GPSProxy = ProxyFactory.CreateDeviceProxy(DeviceType.Gps);
             // The position receiver is only read from, and its connection is handed to the GPS
             // model so that model receives the incoming data.
             GPSProxy.AccessMode = DeviceProxyAccessMode.ReadOnly;
@@ -365,7 +365,7 @@ namespace ELREVEX.Communication
         {
             // Rebuilds from the current descriptor so its identity and port registration are kept;
             // a fresh descriptor is used only if no proxy exists.
-            var deviceDescriptor = GPSProxy?.DeviceDescriptor ?? new DeviceDescriptor(DeviceType.GPS);
+            var deviceDescriptor = GPSProxy?.DeviceDescriptor ?? new DeviceDescriptor(DeviceType.Gps);
             return ProxyFactory.BuildDeviceProxy(deviceDescriptor);
         }
 
@@ -388,7 +388,7 @@ namespace ELREVEX.Communication
 
         private void CreateMainMagProxy()
         {
-            var mainMagProxy = ProxyFactory.CreateDeviceProxy(DeviceType.MainMag);
+            var mainMagProxy = ProxyFactory.CreateDeviceProxy(DeviceType.Mag);
 
             // The main connection always sits in slot 0 of a multi-device connection: an existing
             // first entry is replaced and an empty list is appended to.
@@ -407,7 +407,7 @@ namespace ELREVEX.Communication
 
         private IDeviceProxy GetMainMagProxy()
         {
-            return MainMagProxy == null ? ProxyFactory.CreateDeviceProxy(DeviceType.MainMag)
+            return MainMagProxy == null ? ProxyFactory.CreateDeviceProxy(DeviceType.Mag)
                                         : ProxyFactory.BuildDeviceProxy(MainMagProxy.DeviceDescriptor);
         }
 
@@ -440,7 +440,7 @@ namespace ELREVEX.Communication
                 // to keep their port settings; new proxies are created only for indexes past the
                 // existing count.
                 proxy = index < existingMagProxies.Count() ? ProxyFactory.BuildDeviceProxy(existingMagProxies[index].DeviceDescriptor)
-                             : ProxyFactory.CreateDeviceProxy(DeviceType.MainMag);
+                             : ProxyFactory.CreateDeviceProxy(DeviceType.Mag);
 
                 multiDevConn.Add(proxy.DeviceConnection);
 
@@ -454,7 +454,7 @@ namespace ELREVEX.Communication
         private List<IDeviceProxy> GetExistingMagProxies()
         {
             return Container.ResolveAll<IDeviceProxy>()
-                            .Where(p => p.DeviceDescriptor?.DeviceType == DeviceType.MainMag)
+                            .Where(p => p.DeviceDescriptor?.DeviceType == DeviceType.Mag)
                             .OrderBy(p => p.Id == MainMagProxy.Id).ToList();
         }
 
@@ -518,8 +518,8 @@ namespace ELREVEX.Communication
             var ct = (SerialPortType)Enum.Parse(typeof(SerialPortType), connType, true);
 
             // Dummy and line-simulation types are reported as RS232.
-            if (ct == SerialPortType.Dummy || ct == SerialPortType.LineSimulation)
-                ct = SerialPortType.RS232;
+            if (ct == SerialPortType.MockMagPort || ct == SerialPortType.MockGPSPort)
+                ct = SerialPortType.COM;
 
             return ct;
         }

@@ -102,7 +102,7 @@ namespace ELREVEX.Communication
         public void Disable()
         {
             // A SlotId of -1 tells viewmodels to drop the device from their lists.
-            DeviceConnection.ConnectionStatus = DeviceConnectionStatus.NotConfigured;
+            DeviceConnection.ConnectionStatus = DeviceConnectionStatus.Disconnected;
             DeviceDescriptor.SlotId = -1;
             Commander?.ReleaseResources();
             SetCommander(null);
@@ -460,7 +460,7 @@ namespace ELREVEX.Communication
             // connected, so it does not interleave with a pending command.
             if (!IgnoreDevicePrompts
                 && !IsWaitingForResponse   
-                && SerialPort != null && SerialPortType != SerialPortType.NoSerialPort
+                && SerialPort != null && SerialPortType != SerialPortType.None
                 && DeviceConnection.IsConnected)
             {
                 // A ping is sent only when nothing has been received for at least one full timer
@@ -525,7 +525,7 @@ namespace ELREVEX.Communication
             TimedOut = false;
             if (SerialPort == null)
             {
-                SerialPortType = SerialPortType.NoSerialPort;
+                SerialPortType = SerialPortType.None;
             }
             else if (SerialPort.OpenPort())
             {
@@ -545,7 +545,7 @@ namespace ELREVEX.Communication
                 {
                     MessageBox.Show($"Could not open device on {SerialPort.PortName}.");
                 }
-                SerialPortType = SerialPortType.NoSerialPort;
+                SerialPortType = SerialPortType.None;
             }
 
             // Any pending wait is cleared before the long 11 s initial wait starts.
@@ -634,7 +634,7 @@ namespace ELREVEX.Communication
             // NotResponding instead of Connected.
             if (IsTimedOutWaitingForResponse()) 
             {
-                DeviceConnection.ConnectionStatus = DeviceConnectionStatus.NotResponding;
+                DeviceConnection.ConnectionStatus = DeviceConnectionStatus.NoResponse;
             }
             else if (IsPortOpen)
             {
@@ -642,11 +642,11 @@ namespace ELREVEX.Communication
             }
             else if (!IsPortOpen)
             {
-                DeviceConnection.ConnectionStatus = DeviceConnectionStatus.NotConfigured;
+                DeviceConnection.ConnectionStatus = DeviceConnectionStatus.Disconnected;
             }
 
             // Only RS232 shows the port name; other port types show their type name.
-            DeviceConnection.ConnectionName = DeviceConnection.SelectedPortType == SerialPortType.RS232 && SerialPort != null ? SerialPort.PortName : 
+            DeviceConnection.ConnectionName = DeviceConnection.SelectedPortType == SerialPortType.COM && SerialPort != null ? SerialPort.PortName : 
                 DeviceConnection.SelectedPortType.ToString();
         }
 

@@ -47,7 +47,7 @@ namespace ELREVEX.Communication
 
             switch (devDescriptor.DeviceType)
             {
-                case DeviceType.Magnetometer:
+                case DeviceType.Mag:
                     proxy = SetupMagProxy(proxy);
                     break;
                 case DeviceType.Gps:
@@ -133,8 +133,8 @@ namespace ELREVEX.Communication
                 AvailableSerialPortTypes = new List<SerialPortType>
                 {
                     SerialPortType.None,
-                    SerialPortType.Standard,
-                    SerialPortType.UsbLoggingCable
+                    SerialPortType.COM,
+                    SerialPortType.USB
                 }
             };
             return connection;
@@ -162,7 +162,7 @@ namespace ELREVEX.Communication
         protected IDeviceProxy SetupProxy(IDeviceProxy proxy, Api api, Api txApi)
         {
             // Create the connection if we don't have one
-            var connection = proxy.DeviceConnection ?? GetDeviceConnection(proxy.DeviceDescriptor);
+            var connection = proxy.DeviceConnection ?? CreateConnection(proxy.DeviceDescriptor);
             // The connection is set before the reader is resolved and configured.
             proxy.SetDeviceConnection(connection);
 

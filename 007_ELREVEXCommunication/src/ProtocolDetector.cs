@@ -91,7 +91,7 @@ namespace ELREVEX.Communication
 
 		private void OnDeviceConnectionChanged(DeviceConnectionChangedEventArgs args)
 		{
-			if (args.DeviceDescriptor.DeviceType != DeviceType.Serial)
+			if (args.DeviceDescriptor.DeviceType != DeviceType.Mag)
 			{
 				return;
 			}
@@ -130,10 +130,7 @@ namespace ELREVEX.Communication
 				RequestProtocol();
 
 				// If Serial port opens, mag and txcvr are assume compatible protocols. So Txcvr detection implies Mag detection also.
-				if (_mag.Structure.MagType != MagType.Pager)
-				{
-					LastTimeMagProtocolDetected = DateTime.UtcNow;
-				}
+				LastTimeMagProtocolDetected = DateTime.UtcNow;
 
 				return;
 			}
@@ -316,7 +313,7 @@ namespace ELREVEX.Communication
 			{
 				User.ShowHelpfulMessage(
 					"Check the transceiver status and mag type.\r\nThe detected transceiver is not compatible with the current mag type.\r\n",
-					"Incompatible transceiver-mag combo?", Help.HelpId.MagTxcvrCompatibility);
+					"Incompatible transceiver-mag combo?", Infrastructure.Help.HelpId.MagTxcvrCompatibility);
 			}
 		}
 

@@ -403,7 +403,7 @@ namespace ELREVEX.Communication.Commanders
             TimeSettingParameter = givenTime;
             // A manual time turns off automatic synchronization, so that the entered clock is not
             // overwritten.
-            SyncMaster.SyncDevice = SyncDevices.BobManualTimeSync;
+            SyncMaster.SyncDevice = SyncDevices.Manual;
             SyncMaster.AutoSynchronize = false;
             LegacySendCommand("Set Time");
             Proxy.WaitForPrompt(TimeSpan.FromMilliseconds(2000));
@@ -420,7 +420,7 @@ namespace ELREVEX.Communication.Commanders
                 return;
             }
 
-            if (Mag.Structure.MagType == MagType.Array)
+            if (Mag.Structure.MagType == MagType.PodArray)
             {
                 // Only array nodes that have an enabled pressure sensor are zeroed. If there are
                 // no such nodes, nothing is sent and no message is shown.
@@ -443,21 +443,11 @@ namespace ELREVEX.Communication.Commanders
                 // response from the mag. FinishZeroDepth warns if the state is still unknown when
                 // it runs.
                 Mag.IsRfOn = null;
-                if (Mag.Structure.MagType == MagType.PolSea)
-                {
-                    // A PolSea mag has no RF toggle, so RF is switched on directly, and zeroing
-                    // follows after a fixed 200 ms.
-                    TurnRfOn();
-                    FinishZeroDepthAfter(200);
-                }
-                else
-                {
-                    ToggleRf();
-                    // If RF did not come on, CheckRfAndZero toggles it once more and waits again
-                    // before zeroing. If RF is still off or unknown, the zeroing goes ahead anyway
-                    // with a warning.
-                    CheckRfAndZeroAfter(AppSettings.CheckRfResponseTimeOut);
-                }
+                ToggleRf();
+                // If RF did not come on, CheckRfAndZero toggles it once more and waits again
+                // before zeroing. If RF is still off or unknown, the zeroing goes ahead anyway
+                // with a warning.
+                CheckRfAndZeroAfter(AppSettings.CheckRfResponseTimeOut);
             }
         }
         private void TurnRfOffAfter(TimeSpan delay)
@@ -658,13 +648,6 @@ namespace ELREVEX.Communication.Commanders
                 int delay = (int)param;
                 TurnRfOffAfter(TimeSpan.FromMilliseconds(delay));
             }
-            else if (Mag.Structure.MagType == MagType.PolSea && !(Mag.IsRfOn ?? false))
-            {
-                //poleseas don't have a Toggle RF command. if RF off is commanded while RF is already off, a syntax error
-                //in firmware is triggered requiring power cycling the unit.
-                LegacySendCommandLine("R", "Turn RF on", 1000, true);
-            }
-            //else normal fluxgates, echo, and polsea when rf is on
             else LegacySendCommandLine("r", "Toggle RF or off", 1000, true);
         }
         protected void ToggleOverhauserConnection(object param)
@@ -736,14 +719,14 @@ namespace ELREVEX.Communication.Commanders
             if (Proxy.IsWaitingForPrompt) return false;
             // UnResponsive still counts as connected here, so these commands can be used to wake
             // an unresponsive mag.
-            return ((Connection.ConnectionStatus == DeviceConnectionStatus.Responsive) || (Connection.ConnectionStatus == DeviceConnectionStatus.UnResponsive));
+            return ((Connection.ConnectionStatus == DeviceConnectionStatus.Connected) || (Connection.ConnectionStatus == DeviceConnectionStatus.NoResponse));
         }
         protected bool CanExecuteIfMagIsResponsive<T>(T o)
         {
             if (Mag == null || Proxy == null) return false;
             if (Proxy.IsWaitingForPrompt) return false;
             // Only a Responsive status passes here, unlike the connected check above.
-            return (Connection.ConnectionStatus == DeviceConnectionStatus.Responsive);
+            return (Connection.ConnectionStatus == DeviceConnectionStatus.Connected);
         }
         protected bool CanExecuteIfMagIsNotSampling<T>(T o)
         {
@@ -752,7 +735,7 @@ namespace ELREVEX.Communication.Commanders
             // Unlike the other checks, this does not test Proxy for null.
             if (Proxy.IsWaitingForPrompt) return false;
             // Any status other than DisConnected passes, as long as the mag is not sampling.
-            return (!Mag.IsSampling) && (Connection.ConnectionStatus != DeviceConnectionStatus.DisConnected);
+            return (!Mag.IsSampling) && (Connection.ConnectionStatus != DeviceConnectionStatus.Disconnected);
         }
         protected override void StartSampling(object param)
         {
@@ -768,7 +751,7 @@ namespace ELREVEX.Communication.Commanders
             {
                 // If a prompt is already pending, the request is dropped. The warning is shown
                 // only when the mag is not already sampling.
-                if (Mag.SamplingState != SamplingState.Sampling)
+                if (Mag.SamplingState != SamplingState.On)
                 {
                     User.Tell("Bob is waiting for a prompt from the mag.\n Try again later.", MessageTypes.Warning);
                 }
@@ -784,7 +767,7 @@ namespace ELREVEX.Communication.Commanders
             string sampleCmdText = ConvertSampleRateToCommandText(Mag.SampleRate);
             LegacySendCommand(sampleCmdText);
             // A Restarting state is kept as it is. Otherwise the state is set to Starting.
-            if (Mag.SamplingState != SamplingState.Restarting)
+            if (Mag.SamplingState != SamplingState.Starting)
                 Mag.SetSamplingState(SamplingState.Starting);
             double step = 1 / Mag.SampleRate;
             //we've got to wait till it times out and responds with prompt
@@ -794,7 +777,7 @@ namespace ELREVEX.Communication.Commanders
         }
         protected bool IsOkayToSample(bool isLoggingWanted)
         {
-            if (Mag.Connection.ConnectionStatus == DeviceConnectionStatus.DisConnected)
+            if (Mag.Connection.ConnectionStatus == DeviceConnectionStatus.Disconnected)
             {
                 User.Tell("Mag is disconnected. Can't start sampling");
                 return false;
@@ -861,7 +844,7 @@ namespace ELREVEX.Communication.Commanders
         {
             LegacySendCommand("Stop Cycling");
             // The state is set to Idle right away, without waiting for the mag to confirm.
-            Mag.SetSamplingState(SamplingState.Idle);
+            Mag.SetSamplingState(SamplingState.Off);
             //we've got to wait till it times out and responds with prompt
             Proxy.WaitForResponse(TimeSpan.FromMilliseconds(2000));
         }
@@ -897,10 +880,10 @@ namespace ELREVEX.Communication.Commanders
             }
             // An onboard GPS sensor takes priority over the transceiver. The sync time is recorded
             // only on the onboard path.
-            if (Mag.Structure.Has(SensorType.Gps))
+            if (Mag.Structure.Has(SensorType.GPS))
             {
                 LegacySendCommand("Sync with internal gps", 1000);
-                Mag.LastSyncDevice = SyncDevices.MagInternalGps;
+                Mag.LastSyncDevice = SyncDevices.IntegratedGPS;
                 SyncMaster.TimeSynchronized = DateTime.UtcNow;
             }
             else if (Txcvr.HasGps == true)

@@ -131,13 +131,6 @@ public abstract class MagCommanderBase : CommanderBase
 
     protected override void PrefaceWithCancelCodes(ref string commandCode)
     {
-        // A Mag102 gets no cancel prefix at all.
-        if (Mag.Structure.MagType == MagType.Mag102)
-        {
-            //Commands have no effect on the 102
-            return;
-        }
-
         // The prefixes are prepended in reverse of the order they go out: no-op, then cancel, then
         // "n", then the command.
         if (Mag.Structure.IsMagnetometer)

@@ -7,6 +7,8 @@ using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Model;
+using ELREVEX.Model.Constants;
+using static ELREVEX.Model.Constants.Constants;
 
 namespace ELREVEX.Communication.Commanders;
 
@@ -84,7 +86,7 @@ public class MagSyn1Commander : MagCommander
     {
         Send("$smpl," + Constants.ZeroPadding00 + Cr);
 
-        Mag.SetSamplingState(Device.SamplingState.WillStopSoon);
+        Mag.SetSamplingState(Infrastructure.Device.SamplingState.Stopping);
     }
 
     protected override void StartSampling()
@@ -103,9 +105,9 @@ public class MagSyn1Commander : MagCommander
 
         var commandLine = $"$smpl,{sampleRate:00}\r";
         Send(commandLine);
-        if (Mag.SamplingState != Device.SamplingState.AlreadySampling)
+        if (Mag.SamplingState != Infrastructure.Device.SamplingState.On)
         {
-            Mag.SetSamplingState(Device.SamplingState.WillStartSoon);
+            Mag.SetSamplingState(Infrastructure.Device.SamplingState.Starting);
         }
 
         //The +0.2 is concerned with setting the timeout several milliseconds past the final sample.

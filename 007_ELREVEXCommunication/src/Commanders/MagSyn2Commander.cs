@@ -7,6 +7,8 @@ using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Model;
+using ELREVEX.Model.Constants;
+using static ELREVEX.Model.Constants.Constants;
 using ELREVEX.Model.Annotations;
 using Prism.Commands;
 
@@ -78,7 +80,7 @@ internal class MagSyn2Commander : MagSyn1Commander
     {
         var result = false;
         // Any status other than Closed counts as open, including a null connection.
-        if (Connection?.ConnectionStatus != ConnectionStatus.Closed)
+        if (Connection?.ConnectionStatus != DeviceConnectionStatus.Disconnected)
         {
             if (string.IsNullOrEmpty(commandLine))
             {
@@ -117,7 +119,7 @@ internal class MagSyn2Commander : MagSyn1Commander
     protected override void StopSampling()
     {
         Send("$smpl,,0\r\n");
-        Mag.SetSamplingState(Device.SamplingState.WillStopSoon);
+        Mag.SetSamplingState(Infrastructure.Device.SamplingState.Stopping);
         // Blocks up to two seconds for the stop to be acknowledged.
         Proxy.WaitForResponse(TimeSpan.FromMilliseconds(2000));
     }
@@ -136,9 +138,9 @@ internal class MagSyn2Commander : MagSyn1Commander
             : 10;
 
         Send($"$smpl,,{sampleRate:00}{Cr}");
-        if (Mag.SamplingState != Device.SamplingState.AlreadySampling)
+        if (Mag.SamplingState != Infrastructure.Device.SamplingState.On)
         {
-            Mag.SetSamplingState(Device.SamplingState.WillStartSoon);
+            Mag.SetSamplingState(Infrastructure.Device.SamplingState.Starting);
         }
 
         //The +0.2 is concerned with setting the timeout several milliseconds past the final sample.

@@ -6,6 +6,7 @@ using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Parsing;
 using ELREVEX.Parsing.BaseStation;
+using Microsoft.EntityFrameworkCore;
 using Prism.Events;
 using System.Windows;
 using Unity;

@@ -12,6 +12,7 @@ using ELREVEX.Infrastructure.Import;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Parsing;
+using IParser = ELREVEX.Parsing.IParser;
 using ELREVEX.Parsing.Responses;
 using ELREVEX.Parsing.Templates;
 using Prism.Events;

@@ -260,7 +260,7 @@ public class MagReadingImporter : MagReadingImporterBase, IMagReadingImporter
             case GaviaAuvParser:
             {
                 errorColumn = SelectedParser.Parse(line);
-                if (Mag.Structure.MagType == MagType.MdlArray)
+                if (Mag.Structure.MagType == MagType.PodArray)
                 {
                     errorColumn = HandleMagArrayResponse(line, out magReading, out gpsReading, errorColumn);
 

@@ -13,6 +13,7 @@ using Prism.Events;
 using Unity;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using CsvHelper.Configuration.Attributes;
 using System.Threading;

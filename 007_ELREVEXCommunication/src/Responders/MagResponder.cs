@@ -131,7 +131,7 @@ namespace ELREVEX.Communication.Responders
 
                     // Returning false tells the caller the response was not handled.
                     // Mag.CheckSamplingState is not called on this path.
-                    Logger.WriteLine("Unexpected mag response \"" + response.ResponseName + "\"", LogCategory.CommWarning);
+                    Logger.WriteLine("Unexpected mag response \"" + response.ResponseName + "\"", LogCategory.Warning);
                     return false;
                 // Unrecognized responses are accepted silently and still fall through to
                 // CheckSamplingState.
@@ -227,7 +227,7 @@ namespace ELREVEX.Communication.Responders
 
         protected void HandleZeroPressurePrompt()
         {
-            if (Mag.Structure.MagType == MagType.SeaSpyExplorer || Mag.Structure.MagType == MagType.MagArrayExplorer)
+            if (Mag.Structure.MagType == MagType.SeaSPY || Mag.Structure.MagType == MagType.PodArray)
             {
                 // The timer is started only for the Explorer-type mags.
                 // HandleZeroPressureDoneResponse ignores a done reply unless this timer is still
@@ -272,7 +272,7 @@ namespace ELREVEX.Communication.Responders
             var desiredTime = DateTime.UtcNow +
                                 Proxy.Commander.TimeSettingOffset;
 
-            if (SyncMaster.SyncDevice == SyncDevices.Clock)
+            if (SyncMaster.SyncDevice == SyncDevices.Computer)
             {
                 // In clock mode the time is sent at once with no alignment to the second. The
                 // device gets whatever sub-second part the time had when the prompt arrived.
@@ -372,8 +372,8 @@ namespace ELREVEX.Communication.Responders
 
             // Explorer-type mags finish zeroing in HandleZeroPressureDoneResponse, so here only
             // the zero level and time are recorded.
-            if (Mag.Structure.MagType == MagType.SeaSpyExplorer ||
-                Mag.Structure.MagType == MagType.MagArrayExplorer)
+            if (Mag.Structure.MagType == MagType.SeaSPY ||
+                Mag.Structure.MagType == MagType.PodArray)
             {
                 return;
             }
@@ -406,8 +406,8 @@ namespace ELREVEX.Communication.Responders
 
             // Only Explorer-type mags start the timer, so other types reach this branch only if
             // the timer was started some other way.
-            if (Mag.Structure.MagType != MagType.SeaSpyExplorer &&
-                Mag.Structure.MagType != MagType.MagArrayExplorer)
+            if (Mag.Structure.MagType != MagType.SeaSPY &&
+                Mag.Structure.MagType != MagType.PodArray)
             {
                 User.Tell("Depth sensor set to zero.", MessageTypes.Confirmation);
                 return;
@@ -842,7 +842,7 @@ namespace ELREVEX.Communication.Responders
             }
             else
             {
-                Mag.SetSamplingState(SamplingState.Idle);
+                Mag.SetSamplingState(SamplingState.Off);
             }
             
             // A non-zero rate marks the mag as sampling even when cycling is off, which undoes the
@@ -851,7 +851,7 @@ namespace ELREVEX.Communication.Responders
             {
                 Mag.ActualSampleRate = crvo.SampleRate;
                 // The Collecting state is kept, and any other state is raised to Sampling.
-                Mag.SetSamplingState(Mag.SamplingState == SamplingState.Collecting ? SamplingState.Collecting : SamplingState.Sampling);
+                Mag.SetSamplingState(Mag.SamplingState == SamplingState.On ? SamplingState.On : SamplingState.On);
             }
         }
 
@@ -885,7 +885,7 @@ namespace ELREVEX.Communication.Responders
                 {
                     Mag.ActualSampleRate = (1 / sirvo.SampleInterval);
                 }
-                Mag.SetSamplingState(Mag.SamplingState == SamplingState.Collecting ? SamplingState.Collecting : SamplingState.Sampling);
+                Mag.SetSamplingState(Mag.SamplingState == SamplingState.On ? SamplingState.On : SamplingState.On);
             }
         }
     }

@@ -12,6 +12,8 @@ using Parsing.Responses;
 
 using Parsing.Responses.Original;
 
+using Parsing.Responses.Syn;
+
 using Infrastructure.Events.Errors;
 
 /// <summary>
@@ -58,7 +60,7 @@ public class MagResponseValidator(IMag mag)
                 var rso = (SeaQuest2ReadingRO)response;
                 // SeaQuest2 readings are accepted for both the SeaQuest and SeaQuestDigital
                 // models; older SeaQuest readings only for SeaQuest.
-                if (Mag.Structure.MagType != MagType.SeaQuest && Mag.Structure.MagType != MagType.SeaQuestDigital)
+                if (Mag.Structure.MagType != MagType.SeaQuest && Mag.Structure.MagType != MagType.SeaQuest2)
                 {
                     User.Tell($"Reading from {rso?.MagName} doesn't match selected mag. Select a {rso?.MagName}.", MessageTypes.Error);
                     return false;
@@ -85,12 +87,12 @@ public class MagResponseValidator(IMag mag)
                 }
                 // Empty slots are ignored in all counts, e.g. 2 sensors plus 2 Empty slots on each
                 // side count as equal.
-                if (Mag.Structure.SensorList.Count(s => s.Type != SensorType.Empty) < rsq.SensorSlotList.Count(s => s.Type != SensorType.Empty))
+                if (Mag.Structure.SensorList.Count(s => s.Type != SensorType.None) < rsq.SensorSlotList.Count(s => s.Type != SensorType.None))
                 {
                     User.Tell("Reading has more sensors than selected mag. Select a different SeaQuest.", MessageTypes.Error);
                     return false;
                 }
-                if (rsq.SensorSlotList.Count(s => s.Type != SensorType.Empty) < Mag.Structure.SensorList.Count(s => s.Type != SensorType.Empty))
+                if (rsq.SensorSlotList.Count(s => s.Type != SensorType.None) < Mag.Structure.SensorList.Count(s => s.Type != SensorType.None))
                 {
                     User.Tell("Reading has fewer sensors than selected mag. Select a different SeaQuest.", MessageTypes.Error);
                     return false;
@@ -98,7 +100,7 @@ public class MagResponseValidator(IMag mag)
                 // Counts are already equal here, so each selected sensor needing a reading slot
                 // with the same type and SlotId means the sets match; a sensor in the wrong slot
                 // fails.
-                if (Mag.Structure.SensorList.Where(s => s.Type != SensorType.Empty).Any(sensor => !rsq.SensorSlotList.Any(ss => ss.Type == sensor.Type && ss.SlotId == sensor.SlotId)))
+                if (Mag.Structure.SensorList.Where(s => s.Type != SensorType.None).Any(sensor => !rsq.SensorSlotList.Any(ss => ss.Type == sensor.Type && ss.SlotId == sensor.SlotId)))
                 {
                     User.Tell("Reading has different sensors than selected mag. Select a different SeaQuest.", MessageTypes.Error);
                     return false;

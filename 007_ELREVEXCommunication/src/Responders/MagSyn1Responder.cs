@@ -356,14 +356,14 @@ namespace ELREVEX.Communication.Responders
                 var newAltSlot = Mag.Structure.NodeList.FirstWith(SensorType.Altimeter, true)?.SlotId;
                 Mag.MainAltimeterSlotId = newAltSlot ?? Mag.MainAltimeterSlotId;
                 Mag.MainDepthSensorSlotId = Mag.Structure.SensorList.FirstOrDefault(
-                        s => s.Type == SensorType.Depth && s.IsEnabled && s.SlotId == newAltSlot)?.SlotId
+                        s => s.Type == SensorType.Pressure && s.IsEnabled && s.SlotId == newAltSlot)?.SlotId
                     ?? Mag.MainDepthSensorSlotId;
             }
 
             // Runs after the altimeter step so that a depth slot moved there is checked too.
-            if (!Mag.Structure.HasEnabled(Mag.MainDepthSensorSlotId, SensorType.Depth))
+            if (!Mag.Structure.HasEnabled(Mag.MainDepthSensorSlotId, SensorType.Pressure))
             {
-                var newDepthSlot = Mag.Structure.NodeList.FirstWith(SensorType.Depth, true)?.SlotId;
+                var newDepthSlot = Mag.Structure.NodeList.FirstWith(SensorType.Pressure, true)?.SlotId;
                 Mag.MainDepthSensorSlotId = newDepthSlot ?? Mag.MainDepthSensorSlotId;
             }
 
@@ -536,7 +536,7 @@ namespace ELREVEX.Communication.Responders
                     mr1.SetStatus(quality);
                 }
 
-                if (sensorTypes.Contains(SensorType.Depth))
+                if (sensorTypes.Contains(SensorType.Pressure))
                 {
                     var depth = BytesToUint16(block, j);
                     j += 2;
@@ -564,7 +564,7 @@ namespace ELREVEX.Communication.Responders
                     mr.SetAltitude(id, altitude, tof);
                 }
 
-                if (sensorTypes.Contains(SensorType.Attitude))
+                if (sensorTypes.Contains(SensorType.Tilt))
                 {
                     // Next is IMU & compass data
                     var pitch = BytesToInt16(block, j);
@@ -632,15 +632,15 @@ namespace ELREVEX.Communication.Responders
                     alt = alt == 599.99 || alt == 599.9 ? double.NaN : alt;
                     mr.SetAltitude(slotId, alt, tof);
                     break;
-                case SensorType.Depth:
+                case SensorType.Pressure:
                     if (!double.TryParse(rspColumns[i++], out double depth))
                     {
                         depth = double.NaN;
                     }
                     mr.SetDepth(slotId, depth);
                     break;
-                case SensorType.Attitude:
-                case SensorType.AttitudeAvg:
+                case SensorType.Tilt:
+                case SensorType.Imu:
                     var pit = double.NaN;
                     var rol = double.NaN;
                     var hdg = double.NaN;
@@ -694,7 +694,7 @@ namespace ELREVEX.Communication.Responders
                 default:
                     throw new ArgumentOutOfRangeException();
                 // Gradiometer uses no columns, so i is not advanced.
-                case SensorType.Gradiometer:
+                case SensorType.None:
                     break;
             }
         }
@@ -727,15 +727,15 @@ namespace ELREVEX.Communication.Responders
                     i++; // short term avg
                     i++; // long term avg
                     break;
-                case SensorType.Depth:
+                case SensorType.Pressure:
                     if (!double.TryParse(rspColumns[i++], out double depth))
                     {
                         depth = double.NaN;
                     }
                     mr.SetDepth(slotId, depth);
                     break;
-                case SensorType.Attitude:
-                case SensorType.AttitudeAvg:
+                case SensorType.Tilt:
+                case SensorType.Imu:
                     var pit = double.NaN;
                     var rol = double.NaN;
                     var hdg = double.NaN;
@@ -796,7 +796,7 @@ namespace ELREVEX.Communication.Responders
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
-                case SensorType.Gradiometer:
+                case SensorType.None:
                     break;
             }
         }

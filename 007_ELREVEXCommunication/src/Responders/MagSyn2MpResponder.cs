@@ -105,7 +105,7 @@ public class MagSyn2MpResponder : MagSyn2Responder, IDeviceResponder
             // reset after any good reading, so the next failure is reported at once.
             if (!errorTimer.IsRunning || errorTimer.ElapsedMilliseconds >= 10000)  // limit errors, but don't suppress them entirely
             {
-                User.Tell(exc.Message, MessageTypes.Error, tellVia: true);
+                User.Tell(exc.Message, MessageTypes.Error);
                 errorTimer.Reset();
                 errorTimer.Start();
                 // a mag structure change... 
@@ -136,7 +136,7 @@ public class MagSyn2MpResponder : MagSyn2Responder, IDeviceResponder
 
         string[] rspColumns = rsp.Line.Trim().Split(" ");
         // A single-column line also takes this branch, where rspColumns[1] does not exist.
-        if (ReadingFormat.Id == (int)ReadingFormatType.Base64 || rspColumns.Length == 1)
+        if (ReadingFormat.Id == MagArrayReadingFormat.Base64Id || rspColumns.Length == 1)
         {
             string base64 = rspColumns[1].Trim();
             ParseMagArrayBase64Line( base64, mr);
@@ -148,8 +148,8 @@ public class MagSyn2MpResponder : MagSyn2Responder, IDeviceResponder
             {
                 switch (ReadingFormat.Id)
                 {
-                    case ((int)ReadingFormatType.MagArray): HandleSynReadingResponse( node.SlotId, sensorType, rspColumns, mr, ref i); break;
-                    case ((int)ReadingFormatType.Compact): ParseMagArrayCompactLine( node.SlotId, sensorType, rspColumns, mr, ref i); break;
+                    case (MagArrayReadingFormat.NormalId): HandleSynReadingResponse( node.SlotId, sensorType, rspColumns, mr, ref i); break;
+                    case (MagArrayReadingFormat.CompactId): ParseMagArrayCompactLine( node.SlotId, sensorType, rspColumns, mr, ref i); break;
                     default: HandleSynReadingResponse( node.SlotId, sensorType, rspColumns, mr, ref i); break;
                 }
             }

@@ -84,7 +84,7 @@ public class MultiPortAggregator : IMultiPortAggregator
 
         int magCount = Mag.Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Mag));
         int altCount = Mag.Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Altimeter));
-        int depthCount = Mag.Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Depth));
+        int depthCount = Mag.Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Pressure));
         int tiltCount = Mag.Structure.NodeList.OnlineNodes.Count(n => n.EnabledSensorTypes.Contains(SensorType.Tilt));
 
         Func<MagReadingVO, bool> searchCondition = mr => 
@@ -227,14 +227,14 @@ public class MultiPortAggregator : IMultiPortAggregator
         // are kept.
         if (!Mag.Structure.HasEnabled(Mag.MainAltimeterSlotId, SensorType.Altimeter))
         {
-            int? newAltSlot = Mag.Structure.NodeList.FirstWith(SensorType.Altimeter, includingMaster: true)?.SlotId;
+            int? newAltSlot = Mag.Structure.NodeList.FirstWith(SensorType.Altimeter, true)?.SlotId;
             Mag.MainAltimeterSlotId = newAltSlot ?? Mag.MainAltimeterSlotId;
-            Mag.MainDepthSensorSlotId = (int?)Mag.Structure.SensorList.FirstOrDefault(s => s.Type == SensorType.Depth && s.IsEnabled && s.SlotId == newAltSlot)?.SlotId ?? Mag.MainDepthSensorSlotId;
+            Mag.MainDepthSensorSlotId = (int?)Mag.Structure.SensorList.FirstOrDefault(s => s.Type == SensorType.Pressure && s.IsEnabled && s.SlotId == newAltSlot)?.SlotId ?? Mag.MainDepthSensorSlotId;
         }
 
-        if (!Mag.Structure.HasEnabled(Mag.MainDepthSensorSlotId, SensorType.Depth))
+        if (!Mag.Structure.HasEnabled(Mag.MainDepthSensorSlotId, SensorType.Pressure))
         {
-            int? newDepthSlot = Mag.Structure.NodeList.FirstWith(SensorType.Depth, includingMaster: true)?.SlotId;
+            int? newDepthSlot = Mag.Structure.NodeList.FirstWith(SensorType.Pressure, true)?.SlotId;
             Mag.MainDepthSensorSlotId = newDepthSlot ?? Mag.MainDepthSensorSlotId;
         }
 

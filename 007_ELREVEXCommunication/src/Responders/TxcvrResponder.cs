@@ -82,7 +82,7 @@ namespace ELREVEX.Communication.Responders
             // The commander's offset lets the sent time differ from the PC clock.
             DateTime sendTime = DateTime.UtcNow + Proxy.Commander.TimeSettingOffset;
 
-            if (SyncMaster.SyncDevice == SyncDevices.GpsTransceiver)
+            if (SyncMaster.SyncDevice == SyncDevices.Transceiver)
             {
                 // With a GPS transceiver as the sync source the time is sent at once, without
                 // aligning to a second boundary.
