@@ -51,7 +51,7 @@ namespace ELREVEX.Model
                 LogReading(ggaReading);
             }
 
-            RaiseGPSDataEvent(ggaReading);
+            RaiseGPSDataEvent(ggaReading, DataAction.Add);
         }
 
         public double GetDistanceBetweenRecentFixes(DateTime t1, DateTime t2)

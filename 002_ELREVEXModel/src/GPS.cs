@@ -138,7 +138,7 @@ namespace ELREVEX.Model
         {
             // Only GGA readings are written back, and only while logging and when the fix quality
             // is not Invalid.
-            if (gpsReading == null || !IsLogging || gpsReading.FixQuality == GpsFixQuality.Invalid) { return; }
+            if (gpsReading == null || !IsLogging || gpsReading.FixQuality == (int)GpsFixQuality.Invalid) { return; }
             // This overwrites the newest accumulator entry, which is assumed to be the reading
             // that shares this reading's time.
             GPSReadings[GPSReadings.Count - 1] = gpsReading;

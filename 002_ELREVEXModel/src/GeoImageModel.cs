@@ -26,6 +26,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Unity;
+using Microsoft.VisualBasic.Devices;
 using MathNet.Numerics.LinearAlgebra;
 
 namespace ELREVEX.Model
@@ -468,7 +469,7 @@ namespace ELREVEX.Model
 		/// </summary>
 		public IGeoImageModel LoadCachedData()
 		{
-			var dbContext = Container.Resolve<MELVAZODbContext>();
+			var dbContext = Container.Resolve<BOBDbContext>();
 			var imageWithGrids = dbContext.GeoImage
 				.Where(gi => gi.Id == ImageId)
 				.Select(o => new
@@ -859,7 +860,7 @@ namespace ELREVEX.Model
 				}
 			}
 
-			Logger.WriteLine("Sorting xyz values...");
+			Logger.WriteLine("Sorting xyz values...", LogCategory.TraceSurfacePlot);
 			sortedU.Sort();
 			return sortedU;
 		}

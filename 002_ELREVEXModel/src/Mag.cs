@@ -282,7 +282,7 @@ namespace ELREVEX.Model
       // Readings forced out of the bounded buffer (capacity 100) are added before the completeness
       // check. This keeps the buffer from growing when nodes stop reporting. Such readings may be
       // incomplete.
-      while (BufferedReadings.DequeueOverflow(ref overflow))
+      while (BufferedReadings.DequeueOverflow(out overflow))
       {
         AddReading(overflow, 0);
       }

@@ -276,7 +276,7 @@ public class MultiGeoImageModel : IMultiGeoImageModel
         if (gim == null) return;
         // This is read before the delete, because RerenderAll rebuilds CommonPalette.
         bool paletteExists = CommonPalette != null;
-        gim.Delete(deleteFileAndWavelengths: true);
+        gim.Delete(withNotification: true);
         ImageModels.Remove(gim);
         if (paletteExists)
         {

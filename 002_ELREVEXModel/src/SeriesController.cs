@@ -10,6 +10,7 @@ using ELREVEX.Model.Analysis;
 using Prism.Commands;
 using Prism.Events;
 using Unity;
+using MagArray = ELREVEX.Infrastructure.Events.MagArray;
 
 namespace ELREVEX.Model;
 

@@ -13,6 +13,7 @@ using System.Linq;
 using System.Windows;
 using Unity;
 using Microsoft.SqlServer.Management.Smo;
+using User = ELREVEX.Infrastructure.User;
 using ELREVEX.DataAccess;
 using System.Threading;
 using ELREVEX.Model;

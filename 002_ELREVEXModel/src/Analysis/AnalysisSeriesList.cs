@@ -468,7 +468,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
             case SensorType.Mag: switch (series.PropertyName)
                 {
                     case "Field": func = mr => mr.GetMag(series.SlotId).Field; break;
-                    case "SignalStrength": func = mr => mr.GetMag(series.SlotId).SignalStrength?? Double.NaN; break;
+                    case "SignalStrength": func = mr => mr.GetMag(series.SlotId)?.SignalStrength ?? Double.NaN; break;
                     // An unknown property name yields a series that always returns NaN rather than
                     // throwing.
                     default: func = (mr => Double.NaN); break;

@@ -7,6 +7,7 @@ using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.VO;
+using Microsoft.VisualBasic.Logging;
 using ELREVEX.Model.Export.Survey;
 using System.Text.Json;
 

@@ -4,8 +4,8 @@ using Unity;
 
 namespace ELREVEX.Model.Export.Survey.SurfacePlot;
 
-public class AnalyticSignalCsvExporter(IUnityContainer container, IBaseStation baseStation, ISurveyLine surveyLine)
-    : SurfacePlotCsvExporter(container, baseStation, surveyLine)
+public class AnalyticSignalCsvExporter(IUnityContainer container, IBaseStation baseStation, ISurveyLine surveyLine, ISeriesController seriesController)
+    : SurfacePlotCsvExporter(container, baseStation, surveyLine, seriesController)
 {
     /// <summary>
     /// Z source is chosen by slot priority; the first matching layout decides.
@@ -33,7 +33,7 @@ public class AnalyticSignalCsvExporter(IUnityContainer container, IBaseStation b
         }
 
         // With none of the slots above present, the default mag is used.
-        ZGetter = mr => mr.GetMag().Field;
+        ZGetter = mr => mr.GetMag(0).Field;
     }
 
 }

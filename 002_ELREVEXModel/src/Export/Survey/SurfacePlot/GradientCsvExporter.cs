@@ -3,8 +3,8 @@ using Unity;
 
 namespace ELREVEX.Model.Export.Survey.SurfacePlot;
 
-public class GradientCsvExporter(IUnityContainer container, IBaseStation baseStation, ISurveyLine surveyLine)
-    : SurfacePlotCsvExporter(container, baseStation, surveyLine)
+public class GradientCsvExporter(IUnityContainer container, IBaseStation baseStation, ISurveyLine surveyLine, ISeriesController seriesController)
+    : SurfacePlotCsvExporter(container, baseStation, surveyLine, seriesController)
 {
 
     /// <summary>

@@ -158,7 +158,7 @@ public class SurfacePlotCsvExporter( IUnityContainer container, IBaseStation bas
             AnalysisSeries aSeries = Args.SurfacePlotArgs.Series as AnalysisSeries;
             ZGetter = mr => aSeries?.GetValue( mr ) ?? Double.NaN;
         }
-        else if ( Mag.Structure.HasAll( 2, 1 ) )
+        else if ( Mag.Structure.HasAll( new[] { 2, 1 } ) )
             ZGetter = mr => ( mr.GetMag( 2, false ).Field + mr.GetMag( 1, false )
                 .Field ) / 2;
         else if ( Mag.Structure.Has( 4, SensorType.Mag )
