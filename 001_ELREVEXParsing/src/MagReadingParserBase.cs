@@ -94,14 +94,14 @@ namespace ELREVEX.Parsing
 
         protected virtual void InitResultObjects()
         {
-            MagReading = new MagReadingVO(toUpdateSensorLists:true);
+            MagReading = new MagReadingVO(initSensors:true);
             GpsReading = new GPSGGAReadingVO();
 
         }
 
         protected virtual void InitBasestationReading()
         {
-            MagReading = new MagReadingVO(toUpdateSensorLists: false);
+            MagReading = new MagReadingVO(initSensors: false);
             MagReading.InitSensorLists(MagStructure.GetBaseStation());
         }
 
@@ -125,10 +125,11 @@ namespace ELREVEX.Parsing
         {
             MagReading.MagReadingTime = MagReading.ReadingTime;
             MagReading.GPSTime = MagReading.ReadingTime;
-            GpsReading.ReadingTime = MagReading.ReadingTime;
+            // Base station parsers build no GPS reading.
+            GpsReading?.ReadingTime = MagReading.ReadingTime;
             // System time is the moment of parsing, not a time taken from the line.
             MagReading.SystemTime = DateTime.UtcNow;
-            GpsReading.SystemTime = DateTime.UtcNow;
+            GpsReading?.SystemTime = DateTime.UtcNow;
         }
 
         public bool SetMagField(double magField)

@@ -171,7 +171,7 @@ namespace ELREVEX.Parsing.Base
             DateTime value;
             // Parsing uses the exact format string shown with en-US culture and allows surrounding
             // whitespace; anything else in the column is rejected.
-            if (DateTime.TryParseExact(s, "ELLEDEX/dd/yyyy", culture, dateTimeStyles, out value))
+            if (DateTime.TryParseExact(s, "MM/dd/yyyy", culture, dateTimeStyles, out value))
             {
                 return Apply(value);
             }

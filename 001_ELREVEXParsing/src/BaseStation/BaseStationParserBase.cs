@@ -10,7 +10,7 @@ namespace ELREVEX.Parsing.BaseStation
         {
             // A base-station reading is always a single-sensor, non-gradient reading, and its
             // sensor lists follow the base-station layout.
-            parser.MagReading = new MagReadingVO(isGrad: false);
+            parser.MagReading = new MagReadingVO(initSensors: false);
             parser.MagReading.InitSensorLists(MagStructure.GetBaseStation());
         }
     }

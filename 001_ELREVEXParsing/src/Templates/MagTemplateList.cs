@@ -1532,7 +1532,7 @@ public class MagTemplateList
 
     private static Template SetTimeTemplate2()
     {
-        // Line format "yyyy-ELLEDEX-dd(ddd) HH:mm:ss.fff": 10 + 5 + 1 + 12 = 28 characters, read
+        // Line format "yyyy-MM-dd(ddd) HH:mm:ss.fff": 10 + 5 + 1 + 12 = 28 characters, read
         // from index 0.
         var timeObject = new Template(new TransceiverTimeRO())
         {
