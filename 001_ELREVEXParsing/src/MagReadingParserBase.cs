@@ -126,10 +126,10 @@ namespace ELREVEX.Parsing
             MagReading.MagReadingTime = MagReading.ReadingTime;
             MagReading.GPSTime = MagReading.ReadingTime;
             // Base station parsers build no GPS reading.
-            GpsReading?.ReadingTime = MagReading.ReadingTime;
+            if (GpsReading != null) GpsReading.ReadingTime = MagReading.ReadingTime;
             // System time is the moment of parsing, not a time taken from the line.
             MagReading.SystemTime = DateTime.UtcNow;
-            GpsReading?.SystemTime = DateTime.UtcNow;
+            if (GpsReading != null) GpsReading.SystemTime = DateTime.UtcNow;
         }
 
         public bool SetMagField(double magField)
