@@ -1,0 +1,94 @@
+using System.Globalization;
+using System.Reflection;
+using System.Xml.Linq;
+using ELREVEX.Infrastructure;
+using ELREVEX.Infrastructure.VO;
+using ELREVEX.Model.Export;
+using Prism.Events;
+using Unity;
+using Xunit;
+using static ELREVEX.Model.Export.GuideGridExporter;
+
+namespace ELREVEX.Tests.Model;
+
+/// <summary>
+/// J14 for guide lines: KML, GPX and CSV read back. GuideGridExporter.Export reads the grids and
+/// lines from SQL Server, so the format writers are called with the grids it would have built.
+/// The GeoJSON writers open their file through Utils.GetFileStream, which shows a WPF message box
+/// on failure; target exports carry AnalysisSeries (WPF brushes) and markers a WPF Color, so those
+/// paths load WPF and are not run here.
+/// </summary>
+public class ExportTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("bob-export-").FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    private static readonly XNamespace Kml = "http://www.opengis.net/kml/2.2";
+    private static readonly XNamespace Gpx = "http://www.topografix.com/GPX/1/1";
+
+    private static void Invoke(object exporter, string method, params object[] args) =>
+        exporter.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(exporter, args);
+
+    private static (double lat, double lon) ParseKmlCoordinate(string text)
+    {
+        var parts = text.Trim().Split(',');
+        return (double.Parse(parts[1], CultureInfo.InvariantCulture), double.Parse(parts[0], CultureInfo.InvariantCulture));
+    }
+
+    private static GuideGridExporter GuideGridExporter() =>
+        new(new EventAggregator(), new UnityContainer());
+
+    private static List<GuideGridXO> Grid() => new()
+    {
+        new GuideGridXO
+        {
+            Grid = new GuideGridVO { Id = 3, Name = "G1" },
+            Lines = new List<GuideLineVO>
+            {
+                new() { LineName = "L2", StartLatitude = 10.002, StartLongitude = 20.0, EndLatitude = 10.002, EndLongitude = 20.01 },
+                new() { LineName = "L1", StartLatitude = 10.001, StartLongitude = 20.0, EndLatitude = 10.001, EndLongitude = 20.01, IsTie = true },
+            }
+        }
+    };
+
+    [Fact]
+    public void GuideLines_Kml_ReadBack_SortedByLineName()
+    {
+        var path = Path.Combine(_dir, "g.kml");
+
+        Invoke(GuideGridExporter(), "ExportAsKml", path, Grid());
+
+        var placemarks = XDocument.Load(path).Descendants(Kml + "Placemark").ToList();
+        Assert.Equal(new[] { "G1/L1", "G1/L2" }, placemarks.Select(p => p.Element(Kml + "name")!.Value));
+        var ends = placemarks[0].Descendants(Kml + "coordinates").Single().Value.Split(' ').Select(ParseKmlCoordinate).ToList();
+        Assert.Equal(new[] { (10.001, 20.0), (10.001, 20.01) }, ends);
+    }
+
+    [Fact]
+    public void GuideLines_Gpx_ReadBack_OneRouteALine()
+    {
+        var path = Path.Combine(_dir, "g.gpx");
+
+        GuideGridExporter().ExportAsGpx(path, Grid());
+
+        var routes = XDocument.Load(path).Descendants(Gpx + "rte").ToList();
+        Assert.Equal(new[] { "G1/L1", "G1/L2" }, routes.Select(r => r.Element(Gpx + "name")!.Value));
+        var points = routes[0].Elements(Gpx + "rtept").ToList();
+        Assert.Equal(new[] { "L1 start", "L1 end" }, points.Select(p => p.Element(Gpx + "name")!.Value));
+        Assert.Equal(20.01, (double)points[1].Attribute("lon")!);
+    }
+
+    [Fact]
+    public void GuideLines_Csv_ReadBack_InStorageOrderWithTheGridId()
+    {
+        var path = Path.Combine(_dir, "g.csv");
+
+        GuideGridExporter().ExportAsCsv(path, Grid());
+
+        var lines = File.ReadAllLines(path);
+        Assert.Equal("GridId,LineName,StartLatitude,StartLongitude,EndLatitude,EndLongitude,IsTie", lines[0]);
+        Assert.Equal("3,L2,10.002,20,10.002,20.01,False", lines[1]);
+        Assert.Equal("3,L1,10.001,20,10.001,20.01,True", lines[2]);
+    }
+}
