@@ -475,6 +475,13 @@ namespace ELREVEX.Communication
                 var com_settings = CreateComPortSettingsFromConfig(deviceDescriptor, connectionIndex);
                 Container.RegisterInstance(deviceDescriptor.GetRegistrationName(), com_settings, new ContainerControlledLifetimeManager());
             }
+
+            // SerialPortFactory finds the USB and FreeWheel settings under the proxy's id.
+            var proxyKey = deviceDescriptor.ProxyId.ToString();
+            if (!Container.IsRegistered(typeof(IUSBPortSettings), proxyKey))
+                Container.RegisterInstance(proxyKey, CreateUSBPortSettingsFromConfig(deviceDescriptor, connectionIndex), new ContainerControlledLifetimeManager());
+            if (!Container.IsRegistered(typeof(IFreeWheelSettings), proxyKey))
+                Container.RegisterInstance(proxyKey, CreateFreeWheelSettingsFromConfig(deviceDescriptor, connectionIndex), new ContainerControlledLifetimeManager());
         }
 
         private void DisableMagProxies(IMultiDeviceConnection mdc)
