@@ -766,7 +766,7 @@ namespace ELREVEX.Communication.Commanders
             }
             string sampleCmdText = ConvertSampleRateToCommandText(Mag.SampleRate);
             LegacySendCommand(sampleCmdText);
-            // A Restarting state is kept as it is. Otherwise the state is set to Starting.
+            // A Starting state is kept as it is. Otherwise the state is set to Starting.
             if (Mag.SamplingState != SamplingState.Starting)
                 Mag.SetSamplingState(SamplingState.Starting);
             double step = 1 / Mag.SampleRate;
@@ -843,7 +843,7 @@ namespace ELREVEX.Communication.Commanders
         protected override void StopSampling()
         {
             LegacySendCommand("Stop Cycling");
-            // The state is set to Idle right away, without waiting for the mag to confirm.
+            // The state is set to Off right away, without waiting for the mag to confirm.
             Mag.SetSamplingState(SamplingState.Off);
             //we've got to wait till it times out and responds with prompt
             Proxy.WaitForResponse(TimeSpan.FromMilliseconds(2000));

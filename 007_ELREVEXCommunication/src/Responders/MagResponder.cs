@@ -846,12 +846,12 @@ namespace ELREVEX.Communication.Responders
             }
             
             // A non-zero rate marks the mag as sampling even when cycling is off, which undoes the
-            // Idle state set just above. A rate of 0 changes nothing.
+            // Off state set just above. A rate of 0 changes nothing.
             if (crvo.SampleRate != 0)
             {
                 Mag.ActualSampleRate = crvo.SampleRate;
-                // The Collecting state is kept, and any other state is raised to Sampling.
-                Mag.SetSamplingState(Mag.SamplingState == SamplingState.On ? SamplingState.On : SamplingState.On);
+                // Any state is raised to On.
+                Mag.SetSamplingState(SamplingState.On);
             }
         }
 
@@ -885,7 +885,7 @@ namespace ELREVEX.Communication.Responders
                 {
                     Mag.ActualSampleRate = (1 / sirvo.SampleInterval);
                 }
-                Mag.SetSamplingState(Mag.SamplingState == SamplingState.On ? SamplingState.On : SamplingState.On);
+                Mag.SetSamplingState(SamplingState.On);
             }
         }
     }
