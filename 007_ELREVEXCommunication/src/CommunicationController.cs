@@ -524,7 +524,7 @@ namespace ELREVEX.Communication
             var connType = Utils.SafeGetAppSetting(deviceDescriptor?.ToString() + ".SerialPortType", "None");
             var ct = (SerialPortType)Enum.Parse(typeof(SerialPortType), connType, true);
 
-            // Dummy and line-simulation types are reported as RS232.
+            // The simulated mag and GPS port types are reported as COM.
             if (ct == SerialPortType.MockMagPort || ct == SerialPortType.MockGPSPort)
                 ct = SerialPortType.COM;
 

@@ -645,7 +645,7 @@ namespace ELREVEX.Communication
                 DeviceConnection.ConnectionStatus = DeviceConnectionStatus.Disconnected;
             }
 
-            // Only RS232 shows the port name; other port types show their type name.
+            // Only a COM port shows the port name; other port types show their type name.
             DeviceConnection.ConnectionName = DeviceConnection.SelectedPortType == SerialPortType.COM && SerialPort != null ? SerialPort.PortName : 
                 DeviceConnection.SelectedPortType.ToString();
         }

@@ -693,7 +693,7 @@ namespace ELREVEX.Communication.Responders
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();
-                // Gradiometer uses no columns, so i is not advanced.
+                // A slot with no sensor type uses no columns, so i is not advanced.
                 case SensorType.None:
                     break;
             }
