@@ -55,6 +55,18 @@ namespace ELREVEX.SerialCom
 				case "Null":
 					_container.RegisterType<ISerialPort, NullPort>("MockMagPort");
 					break;
+				case "Explorer":
+					_container.RegisterType<ISerialPort, MockExplorerFilePort>("MockMagPort");
+					break;
+				case "ExplorerGrad":
+					_container.RegisterType<ISerialPort, MockExplorerGrad>("MockMagPort");
+					break;
+				case "MagArray":
+					_container.RegisterType<ISerialPort, MockMagArray>("MockMagPort");
+					break;
+				case "MagArrayFile":
+					_container.RegisterType<ISerialPort, MockMagArrayFilePort>("MockMagPort");
+					break;
 				default:
 					User.Tell($"Unknown simulator type in config file \"{simType}\". Using SeaSpy", false);
 					// An unknown type from the configuration falls back to the SeaSpy simulator
@@ -70,9 +82,17 @@ namespace ELREVEX.SerialCom
 			// the containerRegistry argument.
 			_container.RegisterType<ISerialPort, COMPort>("COMPort");
 			_container.RegisterType<ISerialPort, USBPort>("USBPort");
-			_container.RegisterType<ISerialPort, MockGPSFilePort>("MockGPSPort");
+			// The GPS and vector mag simulators replay the survey file or, as set, a generated
+			// track and their sample logs.
+			if (Utils.SafeGetAppSetting("GPSSimulatorType", "File") == "Generated")
+				_container.RegisterType<ISerialPort, MockGPSPort>("MockGPSPort");
+			else
+				_container.RegisterType<ISerialPort, MockGPSFilePort>("MockGPSPort");
 			_container.RegisterType<IMockFileSource, MockFileSource>();
-			_container.RegisterType<ISerialPort, MockVectorMagPort>("MockVectorMagPort");
+			if (Utils.SafeGetAppSetting("VectorMagSimulatorType", "Survey") == "SampleLogs")
+				_container.RegisterType<ISerialPort, MockVectorMagFilePort>("MockVectorMagPort");
+			else
+				_container.RegisterType<ISerialPort, MockVectorMagPort>("MockVectorMagPort");
 
 			// magnetometer
 			var simType = Utils.SafeGetAppSetting("SimulatorType", "SeaSpy");
