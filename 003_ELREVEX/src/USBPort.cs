@@ -28,7 +28,7 @@ namespace ELREVEX
             {
                 // Code page 1252 maps each byte to one char both ways, so command text and replies
                 // keep a one-byte-per-character length.
-                DefaultEncoding = System.Text.Encoding.GetEncoding(1252); // latin 1
+                DefaultEncoding = System.Text.CodePagesEncodingProvider.Instance.GetEncoding(1252); // latin 1
             }
             #endregion
             #region Properties.
