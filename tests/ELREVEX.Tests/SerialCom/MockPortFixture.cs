@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using ELREVEX.Infrastructure;
+using ELREVEX.Parsing;
 
 using ELREVEX.SerialCom;
 using Prism.Events;
@@ -64,9 +65,24 @@ namespace ELREVEX.Tests.SerialCom
             Assert.True(received.TryTake(out var data, TimeSpan.FromSeconds(5)), "the port reported nothing");
             return data;
         }
+
+        /// <summary>
+        /// Parses what the port reports until a response of type T turns up.
+        /// </summary>
+        public static T ParseUntil<T>(Parser parser, BlockingCollection<string> received)
+        {
+            while (true)
+            {
+                var found = parser.Parse(DateTime.UtcNow, Next(received)).OfType<T>().ToList();
+                if (found.Count > 0)
+                    return found[0];
+            }
+        }
     }
 
-    [CollectionDefinition("Mock ports")]
+    // Run apart from the other tests: the ports read and save app settings (one shared config
+    // file) from their timer threads.
+    [CollectionDefinition("Mock ports", DisableParallelization = true)]
     public class MockPortCollection : ICollectionFixture<MockPortFixture>
     {
     }
