@@ -27,11 +27,8 @@ namespace ELREVEX.Tests.SerialCom
         [Fact]
         public void GpsMockSendsRmcAndGgaSentencesAlongTheFileTrackFromTheStartLocation()
         {
-            var port = _fixture.GetPort(SerialPortType.MockGPSPort);
-            var received = MockPortFixture.Listen(port);
             var parser = new Parser { Templates = GPSTemplateList.GetTemplateList() };
-            Assert.True(port.OpenPort());
-            try
+            _fixture.WithOpenPort(SerialPortType.MockGPSPort, (port, received) =>
             {
                 var start = AppSettings.GpsStartLocation;
                 var first = MockPortFixture.SurveyLines[0].Split(',');
@@ -53,11 +50,7 @@ namespace ELREVEX.Tests.SerialCom
                         Assert.InRange(sentence.Time, DateTime.UtcNow.AddSeconds(-3), DateTime.UtcNow.AddSeconds(1));
                     }
                 }
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
     }
 }

@@ -30,11 +30,8 @@ namespace ELREVEX.Tests.SerialCom
         [Fact]
         public void ReplayPortFeedsTheSurveyFileLineByLineAndStartsOverAtItsEnd()
         {
-            var port = _fixture.GetPort(SerialPortType.MockMagPort);
-            var received = MockPortFixture.Listen(port);
             var parser = MagParser();
-            Assert.True(port.OpenPort());
-            try
+            _fixture.WithOpenPort(SerialPortType.MockMagPort, (port, received) =>
             {
                 // The file source reads the first line when it is made, so "F" (one reading) gives
                 // the second line, then the third, then the first again.
@@ -53,11 +50,7 @@ namespace ELREVEX.Tests.SerialCom
                     // Stamped one second before now.
                     Assert.InRange(DateTime.UtcNow - reading.ReadingTime, TimeSpan.Zero, TimeSpan.FromSeconds(3));
                 }
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
 
         [Theory]
@@ -65,31 +58,21 @@ namespace ELREVEX.Tests.SerialCom
         [InlineData(" ", typeof(TransceiverTimeRO))]
         public void TimeCommandsAnswerTheTimeTheParserReads(string command, Type responseType)
         {
-            var port = _fixture.GetPort(SerialPortType.MockMagPort);
-            var received = MockPortFixture.Listen(port);
-            Assert.True(port.OpenPort());
-            try
+            _fixture.WithOpenPort(SerialPortType.MockMagPort, (port, received) =>
             {
                 Assert.True(port.Send(command));
                 var response = MockPortFixture.ParseUntil<ITimeRO>(MagParser(), received);
 
                 Assert.IsType(responseType, response);
                 Assert.InRange(response.Time, DateTime.UtcNow.AddSeconds(-3), DateTime.UtcNow.AddSeconds(1));
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
 
         [Fact]
         public void ATwelveDigitTimeAfterTSetsTheClockTheMagReportsFrom()
         {
-            var port = _fixture.GetPort(SerialPortType.MockMagPort);
-            var received = MockPortFixture.Listen(port);
             var parser = MagParser();
-            Assert.True(port.OpenPort());
-            try
+            _fixture.WithOpenPort(SerialPortType.MockMagPort, (port, received) =>
             {
                 Assert.True(port.Send("T"));
                 MockPortFixture.ParseUntil<TxcvrTimePromptRO>(parser, received);
@@ -100,11 +83,7 @@ namespace ELREVEX.Tests.SerialCom
 
                 Assert.InRange(MockPortFixture.ParseUntil<TransceiverTimeRO>(parser, received).Time, newTime, newTime.AddSeconds(3));
                 Assert.InRange(MockPortFixture.ParseUntil<MagTimeRO>(parser, received).Time, newTime, newTime.AddSeconds(3));
-            }
-            finally
-            {
-                port.ClosePort();
-            }
+            });
         }
     }
 }

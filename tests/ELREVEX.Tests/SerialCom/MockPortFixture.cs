@@ -51,13 +51,23 @@ namespace ELREVEX.Tests.SerialCom
             => SerialPortFactory.GetSerialPort(Container, type, null, Guid.NewGuid());
 
         /// <summary>
-        /// Collects what the port reports through DataReceived, as DeviceReader takes it.
+        /// Opens the port of a type and hands it on with what it reports through DataReceived, as
+        /// DeviceReader takes it; closes it after.
         /// </summary>
-        public static BlockingCollection<string> Listen(ISerialPort port)
+        public void WithOpenPort(SerialPortType type, Action<ISerialPort, BlockingCollection<string>> use)
         {
+            var port = GetPort(type);
             var received = new BlockingCollection<string>();
             port.DataReceived += (_, e) => received.Add(((DataEventArgs)e).Data);
-            return received;
+            Assert.True(port.OpenPort());
+            try
+            {
+                use(port, received);
+            }
+            finally
+            {
+                port.ClosePort();
+            }
         }
 
         public static string Next(BlockingCollection<string> received)
