@@ -44,7 +44,7 @@ namespace ELREVEX.Tests.SerialCom
             Container.RegisterInstance<IEventAggregator>(eventAggregator);
             new InfrastructureModule(Container, eventAggregator).RegisterTypes(null);
             AppSettings.Load();
-            new ELREVEX.SerialCom.SerialComModule(Container).RegisterTypes(null);
+            new SerialComModule(Container).RegisterTypes(null);
         }
 
         public ISerialPort GetPort(SerialPortType type)
