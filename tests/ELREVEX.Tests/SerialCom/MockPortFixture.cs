@@ -17,7 +17,7 @@ namespace ELREVEX.Tests.SerialCom
     /// SerialComModule register into one container, AppSettings are loaded, and SerialPortFactory
     /// makes the port of a type. The simulators replay a survey file written here.
     /// </summary>
-    public class MockPortFixture
+    public class MockPortFixture : IDisposable
     {
         // time, field, signal, depth, altitude, leak, measurement time, quality, flags, latitude,
         // longitude, aft, starboard, port, vertical, pitch, roll, heading
@@ -30,11 +30,12 @@ namespace ELREVEX.Tests.SerialCom
 
         public IUnityContainer Container { get; } = new UnityContainer();
 
+        private readonly string _surveyFile = Path.Combine(Path.GetTempPath(), $"ELREVEX-survey-{Guid.NewGuid():N}.txt");
+
         public MockPortFixture()
         {
-            var surveyFile = Path.Combine(Path.GetTempPath(), $"ELREVEX-survey-{Guid.NewGuid():N}.txt");
-            File.WriteAllLines(surveyFile, SurveyLines);
-            Utils.SaveAppSetting("SurveyFilePath", surveyFile);
+            File.WriteAllLines(_surveyFile, SurveyLines);
+            Utils.SaveAppSetting("SurveyFilePath", _surveyFile);
             Utils.SaveAppSetting("SimulatorType", "SeaSpy");
             Utils.SaveAppSetting("GPS.Simulator.StartLatitude", "45.0");
             Utils.SaveAppSetting("GPS.Simulator.StartLongitude", "-63.0");
@@ -46,6 +47,8 @@ namespace ELREVEX.Tests.SerialCom
             AppSettings.Load();
             new SerialComModule(Container).RegisterTypes(null);
         }
+
+        public void Dispose() => File.Delete(_surveyFile);
 
         public ISerialPort GetPort(SerialPortType type)
             => SerialPortFactory.GetSerialPort(Container, type, null, Guid.NewGuid());
