@@ -25,7 +25,7 @@ namespace ELREVEX.Infrastructure
 
         public static readonly string TimeFormat = "HH:mm:ss.fff";
 
-        public static readonly string DateFormat = "dd-ELLEDEX-yyyy";
+        public static readonly string DateFormat = "dd-MM-yyyy";
 
         public static string DefaultDoubleFormat = "###0.0";
 

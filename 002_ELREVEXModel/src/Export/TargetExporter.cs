@@ -36,7 +36,7 @@ namespace ELREVEX.Model.Export
 
         #region Fields
 
-        protected const string _dateTimeFormat = "yyyy-ELLEDEX-dd HH:mm:ss.fff";
+        protected const string _dateTimeFormat = "yyyy-MM-dd HH:mm:ss.fff";
         protected const string _targetNameHeader = "Target";
         protected const string _targetTimeHeader = "Target_Time";
 

@@ -158,12 +158,8 @@ public static class DateTimeExtensions
     private static readonly TimeSpan MaxSpanAllowed = DateTime.MaxValue - DateTime.MinValue;
     private static readonly TimeSpan MinSpanAllowed = DateTime.MinValue - DateTime.MaxValue;
 
-    /// <summary>
-    /// These are custom format patterns, so letters with no format meaning are output as literal
-    /// text.
-    /// </summary>
-    private const string SQLDateTimeFormatString = "yyyy-ELLEDEX-ddTHH:mm:ss.fff";
-    private const string TraceDateTimeFormatString = "yyyy-ELLEDEX-dd HH:mm:ss.fff";
+    private const string SQLDateTimeFormatString = "yyyy-MM-ddTHH:mm:ss.fff";
+    private const string TraceDateTimeFormatString = "yyyy-MM-dd HH:mm:ss.fff";
 
     public static string ToSqlString(this DateTime theTime, bool isUtc=true)
     {
