@@ -187,7 +187,8 @@ namespace Prism.Regions
             PendingTargets.RemoveAll(r => !r.TryGetTarget(out _));
             targets = PendingTargets.Select(r => r.TryGetTarget(out var t) ? t : null).Where(t => t != null).ToList();
          }
-         foreach (var target in targets)
+         // An element is only looked at on its own thread; the others wait for a call there.
+         foreach (var target in targets.Where(t => t.CheckAccess()))
          {
             if (!(FindRegionManager(target) is RegionManager manager)) continue;
             lock (PendingTargets)
