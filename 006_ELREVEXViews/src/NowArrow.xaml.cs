@@ -9,12 +9,9 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 
-using ELREVEX.ViewModels;
-
-
 namespace ELREVEX.Views
 {
-	public class NowArrow : UserControl, IComponentConnector
+	public partial class NowArrow : UserControl
 	{
 		public static readonly DependencyProperty HasShadowProperty = DependencyProperty.Register(
 				"HasShadow",
@@ -82,57 +79,5 @@ namespace ELREVEX.Views
 
 		DropShadowEffect? ArrowDropShadowEffect;
 
-		internal NowArrow UserControl;
-
-		internal Grid LayoutRoot;
-
-		internal Canvas Arrow;
-
-		internal Path Arrow_Body;
-
-		internal Path Arrow_Accent;
-
-		private bool _contentLoaded;
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Views;component/shared/nowarrow.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-				case 1:
-					UserControl = (NowArrow)target;
-					return;
-				case 2:
-					LayoutRoot = (Grid)target;
-					return;
-				case 3:
-					Arrow = (Canvas)target;
-					return;
-				case 4:
-					Arrow_Body = (Path)target;
-					return;
-				case 5:
-					Arrow_Accent = (Path)target;
-					return;
-				default:
-					_contentLoaded = true;
-					return;
-			}
-		}
 	}
 }

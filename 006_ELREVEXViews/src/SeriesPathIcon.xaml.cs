@@ -10,7 +10,7 @@ using System.Windows.Shapes;
 
 namespace ELREVEX.Views
 {
-	public class SeriesPathIcon : UserControl, IComponentConnector
+	public partial class SeriesPathIcon : UserControl
 	{
 		public static readonly DependencyProperty PathBrushProperty = DependencyProperty.Register(
 				"PenBrush",
@@ -39,47 +39,6 @@ namespace ELREVEX.Views
 		{
 		}
 		
-		internal SeriesPathIcon UserControl;
 
-		internal Grid LayoutRoot;
-
-		internal Path ThePath;
-
-		private bool _contentLoaded;
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Views;component/shared/seriespathicon.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-				case 1:
-					UserControl = (SeriesPathIcon)target;
-					return;
-				case 2:
-					LayoutRoot = (Grid)target;
-					return;
-				case 3:
-					ThePath = (Path)target;
-					return;
-				default:
-					_contentLoaded = true;
-					return;
-			}
-		}
 	}
 }

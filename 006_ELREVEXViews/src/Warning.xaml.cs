@@ -10,19 +10,11 @@ using System.Windows.Shapes;
 
 namespace ELREVEX.Views
 {
-	public class Warning : UserControl, IComponentConnector
+	public partial class Warning : UserControl
 	{
 		public static readonly DependencyProperty IsHighlightedProperty;
 
 		public static readonly DependencyProperty SeverityProperty;
-
-		internal Warning UserControl;
-
-		internal Grid LayoutRoot;
-
-		internal Path trianglePath;
-
-		private bool _contentLoaded;
 
 		static Warning()
 		{
@@ -35,40 +27,6 @@ namespace ELREVEX.Views
 			InitializeComponent();
 		}
 		
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-		public void InitializeComponent()
-		{
-			if (_contentLoaded)
-			{
-				return;
-			}
-			_contentLoaded = true;
-			Uri resourceLocator = new Uri("/Views;component/shared/icons/warning.xaml", UriKind.Relative);
-			Application.LoadComponent(this, resourceLocator);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "10.0.14.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-				case 1:
-					UserControl = (Warning)target;
-					return;
-				case 2:
-					LayoutRoot = (Grid)target;
-					return;
-				case 3:
-					trianglePath = (Path)target;
-					return;
-				default:
-					_contentLoaded = true;
-					return;
-			}
-		}
 
 		public bool IsHighlighted
 		{

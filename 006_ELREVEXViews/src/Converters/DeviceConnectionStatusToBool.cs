@@ -22,7 +22,7 @@ namespace ELREVEX.Views.Converters
 			{
 				DeviceConnectionStatus deviceConnectionStatus = (DeviceConnectionStatus)value;
 
-				if (deviceConnectionStatus == DeviceConnectionStatus.Disconnected || deviceConnectionStatus == DeviceConnectionStatus.Connecting)
+				if (deviceConnectionStatus == DeviceConnectionStatus.Disconnected || deviceConnectionStatus == DeviceConnectionStatus.NoResponse)
 				{
 					ret = false;
 				}

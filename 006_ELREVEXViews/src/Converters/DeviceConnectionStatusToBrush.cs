@@ -24,9 +24,7 @@ namespace ELREVEX.Views.Converters
 			{
 				case DeviceConnectionStatus.Disconnected:
 					return Brushes.Red;
-				case DeviceConnectionStatus.Ready:
-					return Brushes.Green;
-				case DeviceConnectionStatus.Connecting:
+				case DeviceConnectionStatus.NoResponse:
 					return Brushes.DarkOrange;
 				case DeviceConnectionStatus.Connected:
 					return Brushes.DarkOrange;

@@ -5,7 +5,6 @@ using System.Xml;
 using Unity;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
-using ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.Dialogs;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
@@ -16,19 +15,13 @@ using ELREVEX.Infrastructure.Licensing;
 using ELREVEX.DebugTools.SerialPortMonitor;
 using ELREVEX.Model;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Infrastructure.EventAggregation;
 using ELREVEX.Views.TimeScale;
 using ELREVEX.Views.AboutBox;
 using ELREVEX.Views.TimeView;
 using System.Windows;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using System.Windows.Input;
-using ELREVEX.Model.Preferences;
 using QlmLicenseLib;
-using ELREVEX.Model.EventAggregation;
-using ELREVEX.Model.EventAggregation.Tools;
-using ELREVEX.Model.EventAggregation.App;
-using ELREVEX.Model.EventAggregation.Survey;
 
 namespace ELREVEX.Views.Menu
 {

@@ -21,7 +21,7 @@ namespace ELREVEX.Views.Shared
             nameof(ConnectionStatus),
             typeof(DeviceConnectionStatus),
             typeof(ConnectionIndicator),
-            new FrameworkPropertyMetadata( DeviceConnectionStatus.NotConnected, new PropertyChangedCallback( OnConnectionStatusChanged ) ) );
+            new FrameworkPropertyMetadata( DeviceConnectionStatus.Disconnected, new PropertyChangedCallback( OnConnectionStatusChanged ) ) );
 
         #endregion
 
@@ -66,22 +66,19 @@ namespace ELREVEX.Views.Shared
                     GreenPlug.Visibility = Visibility.Visible;
                     TimeoutIndicator.Visibility = Visibility.Collapsed;
                     break;
-                case DeviceConnectionStatus.NotConnected:
+                case DeviceConnectionStatus.Disconnected:
                     TimeoutIndicator.Visibility = Visibility.Collapsed;
                     RedPlug.Visibility = Visibility.Visible;
                     GreenPlug.Visibility = Visibility.Collapsed;
                     break;
-                case DeviceConnectionStatus.Timeout:
-                // Communicating is shown the same way as Timeout: red plug plus the timeout
-                // overlay.
-                case DeviceConnectionStatus.Communicating:
+                case DeviceConnectionStatus.NoResponse:
                     RedPlug.Visibility = Visibility.Visible;
                     GreenPlug.Visibility = Visibility.Collapsed;
                     TimeoutIndicator.Visibility = Visibility.Visible;
                     break;
-                // Refusing and any unknown value leave all three elements as they were, so the
+                // Disconnecting and any unknown value leave all three elements as they were, so the
                 // previous state stays on screen; only the tooltip changes.
-                case DeviceConnectionStatus.Refusing:
+                case DeviceConnectionStatus.Disconnecting:
                 default:
                     break;
             }

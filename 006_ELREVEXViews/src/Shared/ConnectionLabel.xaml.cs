@@ -28,7 +28,7 @@ namespace ELREVEX.Views.Shared
             nameof(ConnectionStatus),
             typeof(DeviceConnectionStatus),
             typeof(ConnectionLabel),
-            new FrameworkPropertyMetadata( DeviceConnectionStatus.NotConnected, new PropertyChangedCallback( OnConnectionStatusChanged ) ) );
+            new FrameworkPropertyMetadata( DeviceConnectionStatus.Disconnected, new PropertyChangedCallback( OnConnectionStatusChanged ) ) );
 
         public static readonly DependencyProperty StatusLabelStyleProperty = DependencyProperty.Register(
             nameof(StatusLabelStyle),
@@ -174,7 +174,7 @@ namespace ELREVEX.Views.Shared
         {
             // A USB serial port shows its connection name, which can be empty or null when it was
             // never set. Every other type shows its enum name, so None appears as the text "None".
-            if( SelectedPortType == SerialPortType.UsbSerial )
+            if( SelectedPortType == SerialPortType.USB )
             {
                 ThePortLabel.Text = ConnectionName;
             }

@@ -34,14 +34,14 @@ namespace ELREVEX.Views.Shared
 
         #region SelectedPortType DependencyProperty
         /// <summary>
-        /// Unpopulated is the default, so until a port type is set the no-fix indicator shows and
-        /// the display name reads "Unpopulated".
+        /// None is the default, so until a port type is set the no-fix indicator shows and
+        /// the display name reads "None".
         /// </summary>
         public static readonly DependencyProperty SelectedPortTypeProperty =
             DependencyProperty.Register("SelectedPortType",
             typeof(SerialPortType), typeof(GPSLiveIcon),
             new FrameworkPropertyMetadata(
-                SerialPortType.Unpopulated,
+                SerialPortType.None,
                 OnSelectedPortTypeChanged
             )
         );
@@ -99,7 +99,7 @@ namespace ELREVEX.Views.Shared
         public static readonly DependencyProperty ConnectionStatusProperty =
             DependencyProperty.Register("ConnectionStatus",
             typeof(DeviceConnectionStatus), typeof(GPSLiveIcon),
-            new FrameworkPropertyMetadata(DeviceConnectionStatus.Unknown,
+            new FrameworkPropertyMetadata(DeviceConnectionStatus.Disconnected,
                 OnConnectionStatusChanged
             )
         );
@@ -114,12 +114,12 @@ namespace ELREVEX.Views.Shared
             ((GPSLiveIcon)d).OnConnectionStatusChanged(e);
 
         /// <summary>
-        /// Only Operational counts as connected; every other status, including Unknown, clears the
+        /// Only Connected counts as connected; every other status, including Disconnected, clears the
         /// checkbox.
         /// </summary>
         protected virtual void OnConnectionStatusChanged(DependencyPropertyChangedEventArgs e)
         {
-            IsConnected = ConnectionStatus == DeviceConnectionStatus.Operational;
+            IsConnected = ConnectionStatus == DeviceConnectionStatus.Connected;
         }
         #endregion
 
@@ -189,7 +189,7 @@ namespace ELREVEX.Views.Shared
         private void UpdateSimulatorWarningIndication()
         {
             if (FixQuality == (int)GpsFixQuality.Simulator ||
-                 SelectedPortType == SerialPortType.SIMULATOR)
+                 SelectedPortType == SerialPortType.MockGPSPort)
             {
                 SimulatorIndicator.Visibility = Visibility.Visible;
             }
@@ -205,7 +205,7 @@ namespace ELREVEX.Views.Shared
         public void IndicateFixQuality()
         {
             bool showNoFixIndicator = FixQuality == (int)GpsFixQuality.Faulted ||
-                                     SelectedPortType == SerialPortType.Unpopulated;
+                                     SelectedPortType == SerialPortType.None;
          
             NoFixIndicator.Visibility = showNoFixIndicator.ToVisibility();
 
@@ -241,13 +241,13 @@ namespace ELREVEX.Views.Shared
         /// </summary>
         private void UpdateGPSPortDisplayName()
         {
-            if (SelectedPortType == SerialPortType.ComPort) // Show COM port number if applicable
+            if (SelectedPortType == SerialPortType.COM) // Show COM port number if applicable
             {
                 GPSPortDisplayName = ConnectionName;
             }
             else
             {
-                // Non-COM ports show the enum name, e.g. SIMULATOR.
+                // Non-COM ports show the enum name, e.g. MockGPSPort.
                 GPSPortDisplayName = SelectedPortType.ToString();
             }
         }

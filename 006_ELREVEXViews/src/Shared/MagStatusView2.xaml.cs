@@ -1,3 +1,8 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using ELREVEX.Infrastructure.Commands;
+
 namespace ELREVEX.Views.Shared;
 
 public partial class MagStatusView2 : IMagStatusView

@@ -1,5 +1,4 @@
 using System.Windows;
-using ELREVEX.Infrastructure.Interfaces;
 
 namespace ELREVEX.Views.Shared
 {

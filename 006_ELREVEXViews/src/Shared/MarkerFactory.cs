@@ -4,8 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using ELREVEX.Infrastructure.Interfaces;
-using ELREVEX.Infrastructure.StateObjects;
 
 namespace ELREVEX.Views.Shared
 {

@@ -9,7 +9,6 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Device;
 using ELREVEX.Infrastructure.Events.Errors;
-using ELREVEX.Infrastructure.SharedObjects;
 using ELREVEX.Model;
 
 namespace ELREVEX.Views.Shared.FourStateOnOffButton;

@@ -1,5 +1,4 @@
 using System.Windows;
-using System.Windows.Effects;
 using System.Windows.Media.Animation;
 
 namespace ELREVEX.Views.Shared.FourStateOnOffButton;

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using DebugTools;
 using ELREVEX.Infrastructure.Device;
 
 namespace ELREVEX.Views.Shared.FourStateOnOffButton
@@ -167,8 +166,8 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 		{
 			switch( sampleState )
 			{
-			case SamplingState.NotSampling:
-				StopButton.SamplingState  = SamplingState.NotSampling;
+			case SamplingState.Off:
+				StopButton.SamplingState  = SamplingState.Off;
 				StartButton.SamplingState = SamplingState.Unknown;
 				RecButton.SamplingState   = SamplingState.Unknown;
 				ShowRecOff();
@@ -181,9 +180,9 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 				ShowRecState( IsLogging );
 				break;
 
-			case SamplingState.Sampling:
+			case SamplingState.On:
 				StopButton.SamplingState  = SamplingState.Unknown;
-				StartButton.SamplingState = SamplingState.Sampling;
+				StartButton.SamplingState = SamplingState.On;
 				ShowRecState( IsLogging );
 
 				break;
@@ -232,10 +231,10 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 
 		void ShowRecOn()
 		{
-			RecButton.SamplingState = SamplingState.Sampling;
+			RecButton.SamplingState = SamplingState.On;
 			RecIcon.Fill            = OffBrush;
 			Yoke.Fill               = OnBrush;
-			RecButton.SamplingState = SamplingState.Sampling;
+			RecButton.SamplingState = SamplingState.On;
 		}
 
 		void ShowRecOff()

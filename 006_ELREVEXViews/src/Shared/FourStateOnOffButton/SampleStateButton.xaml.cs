@@ -9,7 +9,7 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 	public partial class SampleStateButton
 	{
 		/// <summary>
-		/// Defaults to NotSampling, unlike SampleControl's Unknown, so a button that is never set
+		/// Defaults to Off, unlike SampleControl's Unknown, so a button that is never set
 		/// shows red.
 		/// </summary>
 		public static readonly DependencyProperty SamplingStateProperty = DependencyProperty.Register
@@ -17,7 +17,7 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 			"SamplingState",
 			typeof(SamplingState),
 			typeof(SampleStateButton),
-			new PropertyMetadata( SamplingState.NotSampling, OnSamplingStateChanged )
+			new PropertyMetadata( SamplingState.Off, OnSamplingStateChanged )
 		);
 
 		SamplingState _samplingState;
@@ -84,7 +84,7 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 		{
 			switch( SamplingState )
 			{
-			case SamplingState.NotSampling:
+			case SamplingState.Off:
 
 				TheBackLight.Fill = OffBrush;
 				TheDiscBg.Fill    = TheBackLight.Fill;
@@ -98,7 +98,7 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 				TheBusyArrow.Start();
 				break;
 
-			case SamplingState.Sampling:
+			case SamplingState.On:
 
 				TheBackLight.Fill = OnBrush;
 				TheDiscBg.Fill    = TheBackLight.Fill;
