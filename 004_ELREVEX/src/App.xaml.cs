@@ -21,8 +21,6 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
-using ELREVEX.Infrastructure.Events.Project;
-using ELREVEX.Infrastructure.Events.Serial;
 using ELREVEX.Infrastructure.Update;
 using ELREVEX.DataAccess;
 using ELREVEX.Model;
@@ -130,7 +128,7 @@ namespace ELREVEX
          // Runs after the modules load and before the setup view opens, so an old install can be
          // removed before the user starts working.
          CheckForOldVersions();
-         ViewCommands.ShowSetupViewCommand.Execute(null);
+         ((Shell)MainWindow).Presenter.Show();
 
          AppPath.InitFromConfigFile();
 
