@@ -5,6 +5,7 @@ using System.Xml;
 using Unity;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
+using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.Dialogs;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;

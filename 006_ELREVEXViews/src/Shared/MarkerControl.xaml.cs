@@ -7,6 +7,8 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
+using static ELREVEX.Infrastructure.Commands.SurveyCommands;
+using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.Dialogs;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
@@ -196,10 +198,10 @@ namespace ELREVEX.Views.Shared
             UpdateColorState();
             
             //Bubble to the front
-            int zIndex = GetZIndex(this);
+            int zIndex = Panel.GetZIndex(this);
             if (zIndex < double.MaxValue)
             {
-                SetZIndex(this, zIndex + 20);
+                Panel.SetZIndex(this, zIndex + 20);
             }
             SetLabelVisibility(true);
         }
