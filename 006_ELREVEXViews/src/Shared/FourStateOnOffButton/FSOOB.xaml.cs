@@ -75,8 +75,8 @@ public partial class FSOOB
    }
 
    /// <summary>
-   /// Only IsSampling and IsConnected trigger a refresh; the resulting state is always Sampling or
-   /// NotSampling, never Unknown.
+   /// Only IsSampling and IsConnected trigger a refresh; the resulting state is always On or
+   /// Off, never Unknown.
    /// </summary>
    private void _mag_PropertyChanged(object? sender, PropertyChangedEventArgs e)
    {
@@ -88,7 +88,7 @@ public partial class FSOOB
 
    private void SetSamplingStateFromMag()
    {
-      SamplingState = Mag.IsSampling ? SamplingState.Sampling : SamplingState.NotSampling; 
+      SamplingState = Mag.IsSampling ? SamplingState.On : SamplingState.Off; 
    }
 
    /// <summary>
@@ -135,7 +135,7 @@ public partial class FSOOB
    {
       switch (SamplingState)
       {
-         case SamplingState.NotSampling:
+         case SamplingState.Off:
             TheBackLight.Fill = OffBrush;
             TheTextBlock.Text = "OFF";
 
@@ -147,7 +147,7 @@ public partial class FSOOB
 
             TheBusyArrow.Start();
             break;
-         case SamplingState.Sampling:
+         case SamplingState.On:
             TheBackLight.Fill = OnBrush;
             TheTextBlock.Text = "ON";
 

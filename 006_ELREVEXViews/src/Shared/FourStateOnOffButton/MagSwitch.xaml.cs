@@ -249,7 +249,7 @@ public partial class MagSwitch
 
       switch (SamplingState)
       {
-         case SamplingState.NotSampling:
+         case SamplingState.Off:
             StopWaitingAnimation();
             OffTB.Foreground = Brushes.White;
             OffTB.Text = "OFF";
@@ -277,7 +277,7 @@ public partial class MagSwitch
 
             BeginWaitingAnimation();
             break;
-         case SamplingState.Sampling:
+         case SamplingState.On:
             StopWaitingAnimation();
             OnTB.Foreground = Brushes.White;
             OnTB.Text = "ON";
