@@ -209,6 +209,7 @@ namespace ELREVEX.Views {
       _container.RegisterType<IErrorNotificationView, WarningBadgeView>();
 
       _container.RegisterType<ISendDiagnosticsView, SendDiagnosticsView>();
+      _container.RegisterType<Settings.ISettingsWindow, Settings.SettingsWindow>();
 
       _container.RegisterType<IProjection, ProjectionUtm>();
       _container.RegisterType<IFirmwareFlasherPresentationModel, FirmwareFlasherPresentationModel>();
