@@ -88,10 +88,10 @@ namespace ELREVEX.Views
         /// Identifies the SelectedPortType dependency prroperty
         /// </summary>
         public static readonly DependencyProperty SelectedPortTypeProperty = DependencyProperty.Register(
-            nameof(SelectedPortType), typeof(SerialPortType), typeof(MagStatusPresentationModel), new FrameworkPropertyMetadata(SerialPortType.InternalUsb, OnSelectedPortTypeChanged));
+            nameof(SelectedPortType), typeof(SerialPortType), typeof(MagStatusPresentationModel), new FrameworkPropertyMetadata(SerialPortType.Internal, OnSelectedPortTypeChanged));
 
         /// <summary>
-        /// SelectedPortType starts at InternalUsb, so this fires only when a caller sets it to
+        /// SelectedPortType starts at Internal, so this fires only when a caller sets it to
         /// something else.
         /// </summary>
         static void OnSelectedPortTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -109,7 +109,7 @@ namespace ELREVEX.Views
         {
             // This keeps IsSimulatedMag in step with this model's own SelectedPortType. The
             // constructor and Mag_PropertyChanged set IsSimulatedMag from the connection instead.
-            this.IsSimulatedMag = newSelectedPortType == SerialPortType.Simulator;
+            this.IsSimulatedMag = newSelectedPortType == SerialPortType.MockMagPort;
         }
 
         /// <summary>
@@ -166,7 +166,7 @@ namespace ELREVEX.Views
 
             // Initialize local state.
             this.ConnectionStatus = Mag.Connection.ConnectionStatus;
-            this.IsSimulatedMag = Mag.Connection.SelectedPortType == SerialPortType.Simulator;
+            this.IsSimulatedMag = Mag.Connection.SelectedPortType == SerialPortType.MockMagPort;
 
             // The subscription uses Prism's default strong reference, so the aggregator keeps this
             // model alive.
@@ -291,7 +291,7 @@ namespace ELREVEX.Views
             // These are independent ifs, so each matching name updates only its own property.
             if (e.PropertyName == "Structure")
             {
-                this.IsMagArray = Mag.Structure.MagType == MagType.Array;
+                this.IsMagArray = Mag.Structure.MagType == MagType.PodArray;
             }
             if (e.PropertyName == "AutoTuning")
             {
@@ -306,7 +306,7 @@ namespace ELREVEX.Views
             {
                 // This keys on a "SelectedPortType" notification raised by Mag, but reads the
                 // value from Mag.Connection.
-                this.IsSimulatedMag = Mag.Connection.SelectedPortType == SerialPortType.Simulator;
+                this.IsSimulatedMag = Mag.Connection.SelectedPortType == SerialPortType.MockMagPort;
             }
         }
 

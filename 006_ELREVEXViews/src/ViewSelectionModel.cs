@@ -179,13 +179,13 @@ namespace ELREVEX.Views
 
                 // Round-trip both times through timeline positions so the stored selection lands
                 // on times the timeline itself produces. Other views then compare equal values.
-                // allowOutsideNow lets a range reaching past the logged data, such as a live "now"
+                // keepInBounds false lets a range reaching past the logged data, such as a live "now"
                 // end, survive the conversion.
-                double startPos = SurveyTimeline.CalcPosition(start, allowOutsideNow:true);
-                double endPos = SurveyTimeline.CalcPosition(end, allowOutsideNow: true);
+                double startPos = SurveyTimeline.CalcPosition(start, keepInBounds: false);
+                double endPos = SurveyTimeline.CalcPosition(end, keepInBounds: false);
 
-                start = SurveyTimeline.CalcTime(startPos, allowOutsideNow: true);
-                end = SurveyTimeline.CalcTime(endPos, allowOutsideNow: true);
+                start = SurveyTimeline.CalcTime(startPos, keepInBounds: false);
+                end = SurveyTimeline.CalcTime(endPos, keepInBounds: false);
 
                 SelectionStartTime = start;
                 SelectionEndTime = end;
@@ -347,7 +347,7 @@ namespace ELREVEX.Views
             // showing a stale or removed image.
             if (removedGim != null &&
                 removedGim.ImageId == SelectedGeoImage?.ImageId &&
-                (args.Action == DataAction.Deleted || args.Action == DataAction.Changed)
+                (args.Action == DataAction.Delete || args.Action == DataAction.Edit)
             )
             {
                 // SelectGeoImage(null) also publishes a Selected event with no image, so other
@@ -486,7 +486,7 @@ namespace ELREVEX.Views
         {
             // If the selected group is deleted, fall back to the default group so a group is
             // always selected.
-            if (args.Action == MarkerGroupDataAction.Deleted && args.MarkerGroup.ID == SelectedMarkerGroup.ID)
+            if (args.Action == MarkerGroupDataAction.Delete && args.MarkerGroup.ID == SelectedMarkerGroup.ID)
             {
                 SelectedMarkerGroup = MarkerGroup.GetDefaultMarkerGroup();
             }
@@ -522,10 +522,11 @@ namespace ELREVEX.Views
           DependencyProperty.Register("SelectedTerminalDevice", typeof(IDeviceDescriptor), typeof(ViewSelectionModel), new FrameworkPropertyMetadata(DeviceDescriptor.GetNullDescriptor()));
 
         /// <summary>
-        /// Write-only: views push the chosen device in, and this class never reads it back.
+        /// Views push the chosen terminal device in; the error monitor reads it back.
         /// </summary>
         public IDeviceDescriptor SelectedTerminalDevice
         {
+            get { return (IDeviceDescriptor)GetValue(SelectedTerminalDeviceProperty); }
             set { SetValue(SelectedTerminalDeviceProperty, value); }
         }
 
@@ -636,7 +637,7 @@ namespace ELREVEX.Views
 
             // Every assignment publishes, including the empty line set by ClearSelections.
             eventAggregator.GetEvent<SurveyLineDataEvent>()
-                .Publish(new SurveyLineDataEventArgs((SurveyLineVO)e.NewValue, DataAction.Selected));
+                .Publish(new SurveyLineDataEventArgs((SurveyLineVO)e.NewValue, DataAction.Select));
         }
         #endregion // SelectedSurveyLine
 
@@ -703,7 +704,7 @@ namespace ELREVEX.Views
         protected virtual void OnSelectedMarkerGroupChanged(MarkerGroupVO oldSelectedMarkerGroup, MarkerGroupVO newSelectedMarkerGroup)
         {
             // A null group is published as well, so listeners must accept a null group.
-            var args = new MarkerGroupDataEventArgs(newSelectedMarkerGroup, MarkerGroupDataAction.Selected);
+            var args = new MarkerGroupDataEventArgs(newSelectedMarkerGroup, MarkerGroupDataAction.Select);
             eventAggregator.GetEvent<MarkerGroupDataEvent>().Publish(args);
         }
         #endregion // SelectedMarkerGroup
@@ -743,12 +744,12 @@ namespace ELREVEX.Views
                 SelectedGeoImage = gim;
 
                 args = new GeoImageChangedEventArgs()
-                { Action = DataAction.Selected, GeoImageModel = gim, ImageId = gim.ImageId, ImageType = gim.ImageType };
+                { Action = DataAction.Select, GeoImageModel = gim, ImageId = gim.ImageId, ImageType = gim.ImageType };
             }
             else
             {
                 args = new GeoImageChangedEventArgs()
-                    { Action = DataAction.Selected, GeoImageModel = null};
+                    { Action = DataAction.Select, GeoImageModel = null};
 
                 SelectedGeoImage = null;
             }

@@ -98,7 +98,7 @@ namespace ELREVEX.Views.Menu
 
         private void SerialPortMonitorMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            Model.OpenDeviceTerminal(DeviceType.MagArray, "Mag");
+            Model.OpenDeviceTerminal(DeviceType.Mag, "Mag");
         }
 
         private void GpsSerialPortMonitorMenuItem_Click(object sender, RoutedEventArgs e)

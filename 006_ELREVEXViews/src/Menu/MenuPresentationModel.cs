@@ -57,8 +57,8 @@ namespace ELREVEX.Views.Menu
                 // IMU options need both an IMU sensor and a vector mag.
                 ShowImuOptions = Mag.Structure.Has(SensorType.Imu) && Mag.Structure.HasVectorMag;
                 ShowAuvOptions = Mag.Structure.Vehicle.IsAutonomous;
-                // IsMagArray is true only for the IpdstandBased mag type.
-                IsMagArray = Mag.Structure.MagType == MagType.IpdstandBased;
+                // IsMagArray is true only for the PodArray mag type.
+                IsMagArray = Mag.Structure.MagType == MagType.PodArray;
             }
         }
 
@@ -168,9 +168,9 @@ namespace ELREVEX.Views.Menu
             var presentationModel = Container.Resolve<ISerialPortMonitorPresentationModel>();
 
             presentationModel.DeviceType = device;
-            // Only the mag array terminal allows two-way traffic; the GPS terminal keeps the
+            // Only the mag terminal allows two-way traffic; the GPS terminal keeps the
             // monitor's default.
-            if (presentationModel.DeviceType == DeviceType.MagArray)
+            if (presentationModel.DeviceType == DeviceType.Mag)
             {
                 presentationModel.AllowTwoWay = true;
             }

@@ -80,7 +80,7 @@ public partial class FSOOB
    /// </summary>
    private void _mag_PropertyChanged(object? sender, PropertyChangedEventArgs e)
    {
-      if (e.PropertyName is nameof(ELREVEX.Model.IMag.IsSampling) or nameof(ELREVEX.Model.IMag.IsConnected))
+      if (e.PropertyName is nameof(ELREVEX.Model.IMag.IsSampling) or nameof(ELREVEX.Model.IDeviceConnection.IsConnected))
       {
          SetSamplingStateFromMag();
       }
