@@ -9,6 +9,7 @@ using CommunityToolkit.Mvvm.Input;
 using CsvHelper.Configuration;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.VO;
+using ELREVEX.Model;
 
 namespace ELREVEX.Views.Import;
 

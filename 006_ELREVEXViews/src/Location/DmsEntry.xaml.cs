@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.Settings;
 using ELREVEX.Views.Utilities;
 
 namespace ELREVEX.Views.Location

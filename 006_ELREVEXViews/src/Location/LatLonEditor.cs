@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.Settings;
 
 namespace ELREVEX.Views.Location
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.Settings;
 
 namespace ELREVEX.Views.Location
 {

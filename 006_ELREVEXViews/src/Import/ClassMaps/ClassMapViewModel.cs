@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
+using MemberTypes = System.Reflection.MemberTypes;
 using System.Text;
 
 namespace ELREVEX.Views.Import.ClassMaps
@@ -122,7 +123,7 @@ namespace ELREVEX.Views.Import.ClassMaps
         }
 
         // Default the VM with a Filter VM containing extra information for the Field and SignalStrength values.
-        if (member.Data.Member.Name == nameof(MagReadingVO.Field))
+        if (member.Data.Member.Name == nameof(MagSensorReadingVO.Field))
         {
           // Field values outside 40000 to 60000 are filtered by default.
           vm.Filter = new FilterVM("Mag Values") { Max = 60000, Min = 40000 };

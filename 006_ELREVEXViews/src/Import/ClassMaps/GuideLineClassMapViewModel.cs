@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Infrastructure.Help;
+using CsvHelper.Configuration;
 
 namespace ELREVEX.Views.Import.ClassMaps
 {

@@ -22,15 +22,15 @@ internal class UtmClassMapViewModel : ClassMapViewModel
             {
                 // All three members share the required "Position" filter; the trailing numbers
                 // show the typical size of easting and northing values.
-                Filter = new FilterVM("Position", isRequired:true)
+                Filter = new FilterVM("Position", defaultToDiscardLine:true)
             }, // ~537732
             new PropInfoVM(typeof(GPSReadingVO_UTM).GetProperty(nameof(GPSReadingVO_UTM.Northing))!){
-                Filter = new FilterVM("Position", isRequired:true)
+                Filter = new FilterVM("Position", defaultToDiscardLine:true)
             }, // ~7715587
             new PropInfoVM(typeof(GPSReadingVO_UTM).GetProperty(nameof(GPSReadingVO_UTM.Zone))!){
                 // Zone is the only member offering format converters, for hemisphere style or
                 // latitude band style zone text.
-                Filter = new FilterVM("Position", isRequired:true),
+                Filter = new FilterVM("Position", defaultToDiscardLine:true),
                 FormatOptions = new()
                 {
                     new FormatVM { Name = @"Hemisphere (+/-99 or 99N/S)", Converter = new HemisphereToUtmZoneConverter()},

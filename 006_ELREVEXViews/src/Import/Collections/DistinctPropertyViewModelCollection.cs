@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using ELREVEX.Views.Import.Properties;
 
 namespace ELREVEX.Views.Import.Collections
@@ -27,7 +28,7 @@ namespace ELREVEX.Views.Import.Collections
                 return;
             }
 
-            if (Contains(item, new PropertyInfoViewModelComparer()))
+            if (this.Contains(item, new PropertyInfoViewModelComparer()))
             {
                 return;
             }
@@ -40,7 +41,7 @@ namespace ELREVEX.Views.Import.Collections
         /// </summary>
         public void InsertDistinct(int index, PropInfoVM item)
         {
-            if (Contains(item, new PropertyInfoViewModelComparer()))
+            if (this.Contains(item, new PropertyInfoViewModelComparer()))
             {
                 return;
             }

@@ -113,7 +113,7 @@ namespace ELREVEX.Views.Import.DestinationOptions
                         dynamicType = typeof ( AltimeterReadingVO );
                         mapType = typeof ( AltimeterSensorReadingClassMap<> );
                         break;
-                    case SensorType.Depth:
+                    case SensorType.Pressure:
                         dynamicType = typeof ( DepthSensorReadingVO );
                         mapType = typeof ( DepthSensorReadingClassMap<> );
                         break;
@@ -126,13 +126,11 @@ namespace ELREVEX.Views.Import.DestinationOptions
                         dynamicType = typeof ( MagSensorReadingVO );
                         mapType = typeof ( MagSensorReadingMap<> );
                         break;
-                    // Gyro, Pqs1 and ATVMotor sensors get no column map and are skipped silently,
+                    // Imu and fluxgate sensors get no column map and are skipped silently,
                     // unlike unknown types, which are reported.
-                    case SensorType.Gyro:
+                    case SensorType.Imu:
                         continue;
-                    case SensorType.Pqs1:
-                        continue;
-                    case SensorType.ATVMotor:
+                    case SensorType.FluxGateMag:
                         continue;
 
                     default:

@@ -3,8 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using CsvHelper.TypeConversion;
 using ELREVEX.Views.Import.Columns;
 using ELREVEX.Views.Import.TypeConverters.LatLon;
-using ELREVEX.Views.Services;
-using BelsaFen;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;

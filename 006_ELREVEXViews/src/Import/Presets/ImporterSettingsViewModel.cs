@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Views.Import.Columns;
 using ELREVEX.Views.Import.TypeConverters.LatLon;
-using ELREVEX.Views.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;

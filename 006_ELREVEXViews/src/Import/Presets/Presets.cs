@@ -7,7 +7,6 @@ using ELREVEX.Views.Import.Columns;
 using ELREVEX.Views.Import.Properties;
 using ELREVEX.Views.Import.TypeConverters;
 using ELREVEX.Views.Import.TypeConverters.LatLon;
-using ELREVEX.Views.Services;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

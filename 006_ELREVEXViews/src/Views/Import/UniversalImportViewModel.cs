@@ -1,3 +1,5 @@
+namespace ELREVEX.Views.Import;
+
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.Dynamic;
@@ -15,7 +17,7 @@ using CsvHelper.Configuration.Attributes;
 using CsvHelper.TypeConversion;
 using Infrastructure;
 using Infrastructure.Commands;
-using Infrastructure.Commands.SurveyCommands;
+using static Infrastructure.Commands.SurveyCommands;
 using Infrastructure.Events;
 using Infrastructure.ExtensionMethods;
 using Infrastructure.Import;
@@ -36,14 +38,12 @@ using Views.Import.Filters;
 using Views.Import.Formats;
 using Views.Import.Presets;
 using Views.Import.Properties;
-using Views.Import.Settings;
 using Views.Import.TypeConverters;
 using Views.Import.Wizard;
 using Views.Layback;
 using File = System.IO.File;
 using StreamReader = System.IO.StreamReader;
 
-namespace Views.Import;
 
 public partial class UniversalImportViewModel : ObservableValidator
 {
