@@ -194,15 +194,15 @@ namespace ELREVEX.Views.Import.ClassMaps
       {
         foreach (var member in validList)
         {
-          // Names[0] is assumed to exist for every member reported.
-          sb.AppendLine($"{member.Data.Names[0]} is mapped.");
+          // A member mapped by expression has no header names; it is reported by its member name.
+          sb.AppendLine($"{member.Data.Names.FirstOrDefault() ?? member.Data.Member.Name} is mapped.");
         }
 
         sb.Append("but ");
 
         foreach (var member in invalidList)
         {
-          sb.AppendLine($"{member.Data.Names[0]} has not been mapped and no default value has been set.");
+          sb.AppendLine($"{member.Data.Names.FirstOrDefault() ?? member.Data.Member.Name} has not been mapped and no default value has been set.");
         }
 
         throw new ValidationException(sb.ToString());
