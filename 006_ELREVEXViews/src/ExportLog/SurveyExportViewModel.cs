@@ -12,10 +12,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
-using ELREVEX.Infrastructure.Commands.ViewCommands;
-using ELREVEX.Infrastructure.Conversion;
 using ELREVEX.Infrastructure.Dialogs;
-using ELREVEX.Infrastructure.DTO;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.ExtensionMethods;
@@ -27,7 +24,6 @@ using ELREVEX.Model.Export.Base;
 using ELREVEX.Model.Export.Survey;
 using ELREVEX.Views.Analysis;
 using ELREVEX.Views.Dialogs;
-using ELREVEX.Views.Legacy.Conductivity;
 using Prism.Events;
 
 namespace ELREVEX.Views.ExportLog {
