@@ -42,6 +42,7 @@ using Views.Import.TypeConverters;
 using Views.Import.Wizard;
 using Views.Layback;
 using File = System.IO.File;
+using ValidationException = System.ComponentModel.DataAnnotations.ValidationException;
 using StreamReader = System.IO.StreamReader;
 
 
@@ -1910,7 +1911,7 @@ public partial class UniversalImportViewModel : ObservableValidator
     {
         var magReadingCountBefore = _mag.MagReadings.Count;
         var gpsReadingCountBefore = _gps.GPSReadings.Count;
-        Logger.WriteLine($"Last reading time: {_mag.MagReadings.LastReading?.ReadingTime}");
+        Logger.WriteLine($"Last reading time: {_mag.MagReadings.LastReading?.ReadingTime}", LogCategory.Debug);
 
         var csvHelperConfig = CreateConfig();
         csvHelperConfig.BadDataFound = null;
@@ -1990,9 +1991,9 @@ public partial class UniversalImportViewModel : ObservableValidator
         }
 
         ResetAfterImportCompleted();
-        Logger.WriteLine($"Mag Readings imported: {_mag.MagReadings.Count - magReadingCountBefore}");
-        Logger.WriteLine($"Gps Readings imported: {_gps.GPSReadings.Count - gpsReadingCountBefore}");
-        Logger.WriteLine(string.Empty);
+        Logger.WriteLine($"Mag Readings imported: {_mag.MagReadings.Count - magReadingCountBefore}", LogCategory.Debug);
+        Logger.WriteLine($"Gps Readings imported: {_gps.GPSReadings.Count - gpsReadingCountBefore}", LogCategory.Debug);
+        Logger.WriteLine(string.Empty, LogCategory.Debug);
     }
 
     private void TestAll()
@@ -2034,7 +2035,7 @@ public partial class UniversalImportViewModel : ObservableValidator
         };
 
         var magResponseColumn = new ImportColumnViewModel();
-        magResponseColumn.VoPropertyInfo = new PropInfoVM(typeof(MagSensorReadingVO).GetProperty(nameof(MagReadingVO.Field)));
+        magResponseColumn.VoPropertyInfo = new PropInfoVM(typeof(MagSensorReadingVO).GetProperty(nameof(MagSensorReadingVO.Field)));
         magResponseColumn.FormatVM = magResponseColumn.FormatOptions[0];
         magResponseColumn.VoPropertyInfo.Filter.ApplyFilter = false;
         magResponseColumn.SourceCSVHeader = new CsvHeader
@@ -2074,9 +2075,9 @@ public partial class UniversalImportViewModel : ObservableValidator
                 newColumns.Clear();
                 GenerateTestFile(importColumnViewModel, out var fileName, out var expectedToPass);
                 FilePath = Path.Combine(AppPath.GetDefaultImportFolder(), fileName);
-                Logger.WriteLine($"Importing {type} format {importColumnViewModel.FormatVM.Name}");
-                Logger.WriteLine("From: " + FilePath);
-                Logger.WriteLine($"Expecting {expectedToPass} successes");
+                Logger.WriteLine($"Importing {type} format {importColumnViewModel.FormatVM.Name}", LogCategory.Debug);
+                Logger.WriteLine("From: " + FilePath, LogCategory.Debug);
+                Logger.WriteLine($"Expecting {expectedToPass} successes", LogCategory.Debug);
                 switch (type)
                 {
                     case not null when type == typeof(ReadingVO):
