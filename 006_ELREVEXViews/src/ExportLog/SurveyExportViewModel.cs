@@ -12,6 +12,7 @@ using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
+using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.Dialogs;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Export;
