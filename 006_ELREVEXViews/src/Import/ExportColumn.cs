@@ -60,7 +60,7 @@ public partial class ImportColumnViewModel : ObservableObject
                 List<string> YMDcombinations = new List<string>();
                 string[] separators = new string[] { "/", "-", "." };
                 string[] dayFormats = new string[] { "d", "dd" };
-                string[] monthFormats = new string[] { "M", "ELLEDEX", "MMM", "MMMM" };
+                string[] monthFormats = new string[] { "M", "MM", "MMM", "MMMM" };
                 string[] shortYearFormats = new string[] {  "yy", "yyy", "yyyy" }; // 2, 3 and 4 digit year formats of .NET
 
 
