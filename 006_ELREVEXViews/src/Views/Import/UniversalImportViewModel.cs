@@ -1,3 +1,5 @@
+namespace ELREVEX.Views.Import;
+
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.Dynamic;
@@ -13,37 +15,36 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
 using CsvHelper.TypeConversion;
-using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Commands;
-using static ELREVEX.Infrastructure.Commands.SurveyCommands;
-using ELREVEX.Infrastructure.Events;
-using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.Import;
-using ELREVEX.Infrastructure.Help;
-using ELREVEX.Infrastructure.Logging;
-using ELREVEX.Infrastructure.VO;
-using ELREVEX.Model;
+using Infrastructure;
+using Infrastructure.Commands;
+using static Infrastructure.Commands.SurveyCommands;
+using Infrastructure.Events;
+using Infrastructure.ExtensionMethods;
+using Infrastructure.Import;
+using Infrastructure.Help;
+using Infrastructure.Logging;
+using Infrastructure.VO;
+using Model;
 using Prism.Events;
 using Unity;
-using ELREVEX.Views.Dialogs;
-using ELREVEX.Views.Dialogs.LaybackDistance;
-using ELREVEX.Views.Import.ClassMaps;
-using ELREVEX.Views.Import.Collections;
-using ELREVEX.Views.Import.Columns;
-using ELREVEX.Views.Import.DestinationOptions;
-using ELREVEX.Views.Import.Exceptions;
-using ELREVEX.Views.Import.Filters;
-using ELREVEX.Views.Import.Formats;
-using ELREVEX.Views.Import.Presets;
-using ELREVEX.Views.Import.Properties;
-using ELREVEX.Views.Import.Settings;
-using ELREVEX.Views.Import.TypeConverters;
-using ELREVEX.Views.Import.Wizard;
-using ELREVEX.Views.Layback;
+using Views.Dialogs;
+using Views.Dialogs.LaybackDistance;
+using Views.Import.ClassMaps;
+using Views.Import.Collections;
+using Views.Import.Columns;
+using Views.Import.DestinationOptions;
+using Views.Import.Exceptions;
+using Views.Import.Filters;
+using Views.Import.Formats;
+using Views.Import.Presets;
+using Views.Import.Properties;
+using Views.Import.TypeConverters;
+using Views.Import.Wizard;
+using Views.Layback;
 using File = System.IO.File;
+using ValidationException = System.ComponentModel.DataAnnotations.ValidationException;
 using StreamReader = System.IO.StreamReader;
 
-namespace ELREVEX.Views.Import;
 
 public partial class UniversalImportViewModel : ObservableValidator
 {
@@ -1910,7 +1911,7 @@ public partial class UniversalImportViewModel : ObservableValidator
     {
         var magReadingCountBefore = _mag.MagReadings.Count;
         var gpsReadingCountBefore = _gps.GPSReadings.Count;
-        Logger.WriteLine($"Last reading time: {_mag.MagReadings.LastReading?.ReadingTime}");
+        Logger.WriteLine($"Last reading time: {_mag.MagReadings.LastReading?.ReadingTime}", LogCategory.Debug);
 
         var csvHelperConfig = CreateConfig();
         csvHelperConfig.BadDataFound = null;
@@ -1990,9 +1991,9 @@ public partial class UniversalImportViewModel : ObservableValidator
         }
 
         ResetAfterImportCompleted();
-        Logger.WriteLine($"Mag Readings imported: {_mag.MagReadings.Count - magReadingCountBefore}");
-        Logger.WriteLine($"Gps Readings imported: {_gps.GPSReadings.Count - gpsReadingCountBefore}");
-        Logger.WriteLine(string.Empty);
+        Logger.WriteLine($"Mag Readings imported: {_mag.MagReadings.Count - magReadingCountBefore}", LogCategory.Debug);
+        Logger.WriteLine($"Gps Readings imported: {_gps.GPSReadings.Count - gpsReadingCountBefore}", LogCategory.Debug);
+        Logger.WriteLine(string.Empty, LogCategory.Debug);
     }
 
     private void TestAll()
@@ -2034,7 +2035,7 @@ public partial class UniversalImportViewModel : ObservableValidator
         };
 
         var magResponseColumn = new ImportColumnViewModel();
-        magResponseColumn.VoPropertyInfo = new PropInfoVM(typeof(MagSensorReadingVO).GetProperty(nameof(MagReadingVO.Field)));
+        magResponseColumn.VoPropertyInfo = new PropInfoVM(typeof(MagSensorReadingVO).GetProperty(nameof(MagSensorReadingVO.Field)));
         magResponseColumn.FormatVM = magResponseColumn.FormatOptions[0];
         magResponseColumn.VoPropertyInfo.Filter.ApplyFilter = false;
         magResponseColumn.SourceCSVHeader = new CsvHeader
@@ -2074,9 +2075,9 @@ public partial class UniversalImportViewModel : ObservableValidator
                 newColumns.Clear();
                 GenerateTestFile(importColumnViewModel, out var fileName, out var expectedToPass);
                 FilePath = Path.Combine(AppPath.GetDefaultImportFolder(), fileName);
-                Logger.WriteLine($"Importing {type} format {importColumnViewModel.FormatVM.Name}");
-                Logger.WriteLine("From: " + FilePath);
-                Logger.WriteLine($"Expecting {expectedToPass} successes");
+                Logger.WriteLine($"Importing {type} format {importColumnViewModel.FormatVM.Name}", LogCategory.Debug);
+                Logger.WriteLine("From: " + FilePath, LogCategory.Debug);
+                Logger.WriteLine($"Expecting {expectedToPass} successes", LogCategory.Debug);
                 switch (type)
                 {
                     case not null when type == typeof(ReadingVO):
