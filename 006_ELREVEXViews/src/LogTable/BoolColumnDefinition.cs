@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using ELREVEX.Infrastructure.MagStructure;
+using static ELREVEX.Infrastructure.MagStructure;
 
 namespace ELREVEX.Views.LogTable
 {

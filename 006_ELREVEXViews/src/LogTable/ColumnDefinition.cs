@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using ELREVEX.Infrastructure.MagStructure;
+using static ELREVEX.Infrastructure.MagStructure;
 
 namespace ELREVEX.Views.LogTable
 {

@@ -1,5 +1,3 @@
-using Common.Debug;
-using Infrastructure;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Mag;
@@ -95,7 +93,7 @@ public class ColumnDefinitions
         // Heading is shown under the header YAW. Any other attitude series is skipped.
         foreach (var af in seriesList.Attitude)
         {
-            if (af.SensorType == SensorType.TiltSensor)
+            if (af.SensorType == SensorType.Tilt)
             {
                 switch (af.PropertyName)
                 {
@@ -150,13 +148,13 @@ public class ColumnDefinitions
         {
             switch (series.SensorType)
             {
-                case SensorType.Altimiter:
+                case SensorType.Altimeter:
                     AddAltitudeColumn(series);
                     break;
-                case SensorType.Depth:
+                case SensorType.Pressure:
                     AddDepthColumn(series);
                     break;
-                case SensorType.Position:
+                case SensorType.None:
                     AddBottomColumn(series);
                     break;
                 default:
@@ -201,7 +199,7 @@ public class ColumnDefinitions
     public void AddDepthColumn(AnalysisSeries series)
     {
         Columns.Add(new MagArrayColumnDefinition(
-            $"DEPTH {series.SlotId.ToShortString()}".ToUpper(),
+            $"DEPTH {SlotId.ToShortString(series.SlotId)}".ToUpper(),
             ColumnFormats.Distance,
             new MagStructure.Filter(s => true),
             CreateColumnConstructorWithVisibilityBinding<DataGridTextColumn>(series),
@@ -211,7 +209,7 @@ public class ColumnDefinitions
     public void AddAltitudeColumn(AnalysisSeries series)
     {
         Columns.Add(new MagArrayColumnDefinition(
-            $"ALT {series.SlotId.ToShortString()}".ToUpper(),
+            $"ALT {SlotId.ToShortString(series.SlotId)}".ToUpper(),
             ColumnFormats.Distance,
             new MagStructure.Filter(s => true),
             CreateColumnConstructorWithVisibilityBinding<DataGridTextColumn>(series),
@@ -235,7 +233,7 @@ public class ColumnDefinitions
         // series converter.
         Columns.Add( new MagArrayColumnDefinition()
         {
-            Header = $"{header} {series.SlotId.ToShortString()}".ToUpper(),
+            Header = $"{header} {SlotId.ToShortString(series.SlotId)}".ToUpper(),
             Format = ColumnFormats.Angle,
             ColumnConstructor = CreateColumnConstructorWithVisibilityBinding<DataGridTextColumn>(series),
             Converter = new SeriesValueDelegateConverter(ColumnFormats.Angle, series)
@@ -258,7 +256,7 @@ public class ColumnDefinitions
         // The status column applies to Standard mag types only. The gradient-condition and ms
         // columns use the opposite test, so one structure shows one group or the other, never
         // both.
-        MagStructure.Filter standardMagOnlyFilter = new(s => s.MagType == MagType.Standard);
+        MagStructure.Filter standardMagOnlyFilter = new(s => s.MagType == MagType.SeaSPY);
 
         var magSensorReadingToDoubleStringConvert = new MagReadingToDoubleStringConverter<MagSensorReadingVO>(ColumnFormats.Field, mr => mr.GetMag(series.SlotId), msr => msr.Field);
         var readReadingToConditionConverter = new MagReadingToGradConditionConverter(series.SlotId);
@@ -273,9 +271,9 @@ public class ColumnDefinitions
         { ToolTip = "Magnetic field in nT" };
 
         MagArrayCheckboxColumnDefinition gradientConditionColDef = new(
-            $"GRAD {series.SlotId.ToShortString()}".ToUpper(),
+            $"GRAD {SlotId.ToShortString(series.SlotId)}".ToUpper(),
             ColumnFormats.GradientCondition,
-            new MagStructure.Filter(s => s.Has(series.SlotId, SensorType.Mag) && !(s.MagType == MagType.Standard)),
+            new MagStructure.Filter(s => s.Has(series.SlotId, SensorType.Mag) && !(s.MagType == MagType.SeaSPY)),
             CreateColumnConstructorWithVisibilityBinding<DataGridCheckBoxColumn>(series),
             readReadingToConditionConverter)
         { ToolTip = "Gradient Condition" };
@@ -283,7 +281,7 @@ public class ColumnDefinitions
         MagArrayCheckboxColumnDefinition sampleDurationColDef = new(
             $"ms",
             ColumnFormats.MeasurementTime,
-            new MagStructure.Filter(s => s.Has(series.SlotId, SensorType.Mag) && !(s.MagType == MagType.Standard)),
+            new MagStructure.Filter(s => s.Has(series.SlotId, SensorType.Mag) && !(s.MagType == MagType.SeaSPY)),
             CreateColumnConstructorWithVisibilityBinding<DataGridTextColumn>(series),
             sampleDurationConverter)
         { ToolTip = "Time in milliseconds to take sample" };
@@ -316,7 +314,7 @@ public class ColumnDefinitions
             msr => msr.SignalStrength);
 
         MagArrayColumnDefinition colDef = new(
-            $"STR {series.SlotId.ToShortString()}".ToUpper(),
+            $"STR {SlotId.ToShortString(series.SlotId)}".ToUpper(),
             ColumnFormats.SignalStrength,
             filter,
             CreateColumnConstructorWithVisibilityBinding<DataGridTextColumn>(series),

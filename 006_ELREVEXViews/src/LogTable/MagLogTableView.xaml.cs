@@ -11,7 +11,6 @@ using System.Windows.Shapes;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.PlotManagement;
 using Brushes = System.Windows.Media.Brushes;
 using Thumb = System.Windows.Controls.Primitives.Thumb;
 

@@ -9,7 +9,7 @@ using ELREVEX.Views.Shared.Icons;
 
 namespace ELREVEX.Views.MagPlot;
 
-public interface IBaseStationMagPlotControlLayer
+public interface IBaseStationMagPlotControlLayer : IMagPlotControlLayer
 {
     IBaseStationMagPlotPresentationModel? Model { get; set; }
 }

@@ -17,13 +17,6 @@ using Unity;
 using Path = System.Windows.Shapes.Path;
 
 namespace ELREVEX.Views.MagPlot;
-public interface IBaseStationMagPlotPresentationModel: IMagPlotPresentationModelBase
-{
-    double Average { get; set; }
-    double UpdateAverage();
-    double GetAverage();
-}
-
 public partial class BaseStationMagPlotPresentationModel : MagPlotPresentationModelBase, IBaseStationMagPlotPresentationModel
 {
     public static readonly DependencyProperty AverageProperty = DependencyProperty.Register(
@@ -86,7 +79,7 @@ public partial class BaseStationMagPlotPresentationModel : MagPlotPresentationMo
         ViewSelectionModel.Name = "BaseStation VSM";
         ViewSelectionModel.Mag = Mag;
         ViewSelectionModel.SelectRange(this, SurveyTimeline.Start, SurveyTimeline.End);
-        View.ControlLayer.Children.Add(MagPlotControlLayer);
+        View.ControlLayer.Children.Add((UIElement)MagPlotControlLayer);
 
         base.InitializeView();
 

@@ -9,10 +9,6 @@ using ELREVEX.Views.TimeScale;
 
 namespace ELREVEX.Views.MagPlot;
 
-public interface IBaseStationMagPlotView : IMagPlotView
-{
-    IBaseStationMagPlotPresentationModel? Model { get; set; }
-}
 public partial class BaseStationMagPlotView : MagPlotView, IBaseStationMagPlotView
 {
     public BaseStationMagPlotView()

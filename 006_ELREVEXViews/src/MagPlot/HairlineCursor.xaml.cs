@@ -263,11 +263,11 @@ namespace ELREVEX.Views.MagPlot
                     low = chunk.SeriesLows[i];
                     high = chunk.SeriesHighs[i];
                 }
-                else if (s.SlotId == depSlotId && s.SensorType == SensorType.Depth)
+                else if (s.SlotId == depSlotId && s.SensorType == SensorType.Pressure)
                 {
                     depth = sliceAverage;
                 }
-                else if (s.SlotId == altSlotId && s.SensorType == SensorType.Altitude)
+                else if (s.SlotId == altSlotId && s.SensorType == SensorType.Altimeter)
                 {
                     altitude = sliceAverage;
                 }

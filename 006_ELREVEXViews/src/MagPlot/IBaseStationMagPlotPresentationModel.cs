@@ -16,4 +16,6 @@ public interface IBaseStationMagPlotPresentationModel : IMagPlotPresentationMode
     double Average { get; set; }
     IBaseStationMagPlotView View { get; }
     bool ShowAverage { get; set; }
+    double UpdateAverage();
+    double GetAverage();
 }

@@ -1,7 +1,6 @@
 using System.Windows;
 using ELREVEX.Infrastructure;
 using ELREVEX.Model.Analysis;
-using ELREVEX.Infrastructure.Utilities;
 
 namespace ELREVEX.Views.MagPlot;
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Interface;
 using ELREVEX.Model.Analysis;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;

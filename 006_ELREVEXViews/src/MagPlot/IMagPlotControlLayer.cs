@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Views.MagPlot.Tools;
-using WriteableBitmapEx.WpfDrawingVisual;
 
 namespace ELREVEX.Views.MagPlot;
 

@@ -11,10 +11,9 @@ using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
-using ELREVEX.Views.Helpers;
 using ELREVEX.Views.MarkerPlot;
 using ELREVEX.Views.Shared;
-using ELREVEX.Views.Shared.MarkerCanvas;
+using static ELREVEX.Views.Shared.MarkerCanvas;
 using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using MagnetometerModel = ELREVEX.Model.IMag;
 using ELREVEX.Views.SeriesSelector;
@@ -49,7 +48,7 @@ public class MagPlotPresentationModel : MagPlotPresentationModelBase, IMagPlotPr
         // The setting is in milliseconds, with a default of 180000 (180 s). It is parsed with the
         // app settings culture, and non-numeric text throws here.
         NowModeSelectionLimit = TimeSpan.FromMilliseconds(
-            double.Parse(MELVAZO.Infrastructure.Utils.SafeGetAppSetting("MagPlot.NowModeSelectionLimit", "180000"), Infrastructure.Utils.AppSettingsCulture));
+            double.Parse(ELREVEX.Infrastructure.Utils.SafeGetAppSetting("MagPlot.NowModeSelectionLimit", "180000"), Infrastructure.Utils.AppSettingsCulture));
 
         // Deleting or undeleting readings rebuilds the graph from the list.
         ReadingsDeleted += OnReadingsListChanged;
@@ -100,10 +99,10 @@ public class MagPlotPresentationModel : MagPlotPresentationModelBase, IMagPlotPr
         ExitNowMode();
         // The control layer is attached before the base setup runs. The marker layer and its drag
         // handlers are attached after it.
-        View.ControlLayer.Children.Add(MagPlotControlLayer);
+        View.ControlLayer.Children.Add((UIElement)MagPlotControlLayer);
 
         base.InitializeView();
-        View.MarkerLayer.Children.Add(MarkerPlotPresentationModel.View);
+        View.MarkerLayer.Children.Add((UIElement)MarkerPlotPresentationModel.View);
         MarkerPlotPresentationModel.View.MarkerHolder.OnMarkerStartDrag += MarkerHolder_OnMarkerStartDrag;
         MarkerPlotPresentationModel.View.MarkerHolder.OnMarkerDrop += MarkerHolder_OnMarkerDrop;
         MarkerPlotPresentationModel.FlagSize = 2.0;
@@ -247,8 +246,8 @@ public class MagPlotPresentationModel : MagPlotPresentationModelBase, IMagPlotPr
         if (e.PropertyName == "Structure")
         {
             // Altitude and depth visibility follow which sensors the new structure uses.
-            ShowAltitude = Mag.Structure.HasUsed(SensorType.Altitude);
-            ShowDepth = Mag.Structure.HasUsed(SensorType.Depth);
+            ShowAltitude = Mag.Structure.HasUsed(SensorType.Altimeter);
+            ShowDepth = Mag.Structure.HasUsed(SensorType.Pressure);
             // Bottom is shown only when both depth and altitude are present.
             ShowBottom = ShowDepth && ShowAltitude;
             // Any running chunking is cancelled and the chunker replaced, because chunks built for

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Windows.Media.Imaging;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Model.Analysis;
 using System;
@@ -47,11 +48,11 @@ namespace ELREVEX.Views.MagPlot
             Points = new List<RenderPoint>(nMaxPoints);
 
             CanShiftY = series.CanShiftY;
-            FillColor = series.FillColor.ConvertColor();
+            FillColor = WriteableBitmapExtensions.ConvertColor(series.FillColor);
             IsFilled = series.IsFilled;
             IsInverted = series.IsInverted;
             IsWrapped = series.IsWrapped;
-            PenColor = series.PenColor.ConvertColor();
+            PenColor = WriteableBitmapExtensions.ConvertColor(series.PenColor);
             ShiftY = series.ShiftY;
             ScaleY = series.ScaleY;
             Series = series;

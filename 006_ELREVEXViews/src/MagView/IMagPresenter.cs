@@ -1,8 +1,6 @@
 using System.Windows.Threading;
 using ELREVEX.Infrastructure;
-using ELREVEX.UpdateServices;
 using ELREVEX.Model;
-using ELREVEX.UpdateServices;
 using ELREVEX.Views.Error;
 
 namespace ELREVEX.Views.MagView;

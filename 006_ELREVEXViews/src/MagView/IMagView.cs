@@ -1,4 +1,3 @@
-using ELREVEX.UpdateServices;
 using Unity;
 
 namespace ELREVEX.Views.MagView;

@@ -177,7 +177,7 @@ namespace ELREVEX.Views.MagView
             // The review flag is raised only when there is more than one depth sensor to choose
             // from. It is cleared once the user has viewed the slot changes. Its default is true,
             // so it stays set until one of these handlers runs.
-            MainSensorChangeNeedsReview = Mag.Structure.SensorList.Count(s => s.Type == SensorType.Depth) > 1;
+            MainSensorChangeNeedsReview = Mag.Structure.SensorList.Count(s => s.Type == SensorType.Pressure) > 1;
             // The label is prefixed with the short slot name of the main depth sensor,
             // upper-cased, for example "DEPTH " followed by that name.
             DepthLabel = "DEPTH " + SlotId.ToShortString(Mag.MainDepthSensorSlotId).ToUpper();
@@ -425,13 +425,13 @@ namespace ELREVEX.Views.MagView
             // after a series or structure change.
             SeriesList = SeriesController.SeriesList;
             HasAltimeter = Mag.Structure.HasEnabled(SensorType.Altimeter);
-            HasPressureSensor = Mag.Structure.HasEnabled(SensorType.Depth);
+            HasPressureSensor = Mag.Structure.HasEnabled(SensorType.Pressure);
             HasVectorMag = Mag.Structure.HasVectorMag;
             IsGradiometer = Mag.Structure.IsGradiometer;
             // This counts enabled sensors in slots. It can differ from the review flag set in
             // OnMainDepthSensorChanged and OnMainAltimeterChanged, which counts every sensor in
             // SensorList.
-            HasSensorChoices = Mag.Structure.EnabledSensorsInSlot().Count(s => s.SensorType == SensorType.Depth) > 1 ||
+            HasSensorChoices = Mag.Structure.EnabledSensorsInSlot().Count(s => s.SensorType == SensorType.Pressure) > 1 ||
                                Mag.Structure.EnabledSensorsInSlot().Count(s => s.SensorType == SensorType.Altimeter) > 1;
             IsMagArray = Mag.Structure.MagType == MagType.MagArray;
 

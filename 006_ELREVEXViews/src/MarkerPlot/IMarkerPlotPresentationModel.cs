@@ -1,7 +1,6 @@
 using System;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Infrastructure.Interface;
 using ELREVEX.Views.Shared;
 
 namespace ELREVEX.Views.MarkerPlot;

@@ -2,7 +2,6 @@ using System.Windows;
 using ELREVEX.Infrastructure;
 using System.Windows.Controls;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Views.GPS.Shared;
 using Point = System.Windows.Point;
 
 namespace ELREVEX.Views.MarkerPlot;

@@ -15,6 +15,12 @@ namespace ELREVEX.Views.MarkerPlot
   {
     // ReSharper disable once InconsistentNaming
     public static readonly DependencyProperty MarkerWellHeightProperty = DependencyProperty.Register(nameof(MarkerWellHeight), typeof(double), typeof(MarkerPlotView), new PropertyMetadata(12.0));
+
+    public double MarkerWellHeight
+    {
+      get => (double)GetValue(MarkerWellHeightProperty);
+      set => SetValue(MarkerWellHeightProperty, value);
+    }
     /// <summary>
     /// Captured on right button up and used later by the Add Marker menu item, since the click
     /// event itself carries no strip position.

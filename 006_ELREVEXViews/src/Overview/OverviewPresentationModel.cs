@@ -281,7 +281,7 @@ namespace ELREVEX.Views.Overview
 
       // The range is set without an event; SelectPoint follows, so listeners see only the point
       // change from this call.
-      ViewSelectionModel.SelectRange(this, startTime, endTime, sendEvent: false);
+      ViewSelectionModel.SelectRange(this, startTime, endTime, notifyAll: false);
       ViewSelectionModel.SelectPoint(time);
     }
 

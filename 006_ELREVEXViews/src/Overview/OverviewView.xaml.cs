@@ -4,9 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using ELREVEX.Views.Shared;
 using System.Windows.Input;
-using ELREVEX.Model.Marker;
 using ELREVEX.Infrastructure;
-using ELREVEX.Features.CursorHandling;
 
 namespace ELREVEX.Views.Overview
 {

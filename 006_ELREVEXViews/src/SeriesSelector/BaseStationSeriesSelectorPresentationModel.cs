@@ -1,6 +1,4 @@
-using ELREVEX.Infrastructure.Converters;
 using ELREVEX.Infrastructure.Licensing;
-using ELREVEX.Infrastructure.Services;
 using ELREVEX.Model;
 using ELREVEX.Model.Analysis;
 using Prism.Events;

@@ -14,7 +14,6 @@ using ELREVEX.Infrastructure.Events;
 using ELREVEX.Model.Analysis;
 using Unity;
 using Unity.Resolution;
-using ELREVEX.Model.Gradients;
 using ELREVEX.Infrastructure.VO;
 using System.Collections.Specialized;
 using ELREVEX.Infrastructure.Licensing;

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using ELREVEX.Model.Analysis;
-using DebugTools;
 using System.Windows;
 
 namespace ELREVEX.Views.SeriesSelector

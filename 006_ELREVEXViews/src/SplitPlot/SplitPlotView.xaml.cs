@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Input;
+
 namespace ELREVEX.Views.SplitPlot;
 
 public partial class SplitPlotView : ISplitPlotView
@@ -307,15 +310,3 @@ public partial class SplitPlotView : ISplitPlotView
   #endregion
 }
 
-
-
-/// <summary>
-/// The tooltip shown on the plot splitter
-/// </summary>
-public partial class SplitterToolTip : System.Windows.Controls.UserControl
-{
-  public SplitterToolTip()
-  {
-    InitializeComponent();
-  }
-}

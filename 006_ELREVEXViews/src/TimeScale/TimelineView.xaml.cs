@@ -794,15 +794,4 @@ namespace ELREVEX.Views.TimeScale
             this.RedrawTimer.Start();
         }
     }
-
-
-    public enum DateTimeScales
-    {
-        Second,
-        Minute,
-        Hour,
-        Day,
-        Month,
-        Year
-    }
 }

@@ -1,5 +1,3 @@
-using ELREVEX.Views.MagView.MagStatus.MagArray.BOB;
-using ELREVEX.Views.MagView.MagStatus.MagArray.MonitorNode;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -8,7 +8,6 @@ using Prism.Events;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.Interfaces;
 using ELREVEX.Infrastructure.Licensing;
 using ELREVEX.Model;
 using ELREVEX.Views.Shared;
