@@ -4,8 +4,6 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Model;
 using Prism.Events;
 using Unity;
-using ELREVEX.Model.Events;
-using ELREVEX.Points;
 
 namespace ELREVEX.Views.GPS
 {
@@ -19,7 +17,7 @@ namespace ELREVEX.Views.GPS
 
         /// <summary>
         /// The view is linked to this model during construction. Layback is resolved under the name
-        /// of LayoutType.Main, so that named registration must exist before this constructor runs.
+        /// "Main", so that named registration must exist before this constructor runs.
         /// </summary>
         public GPSPanelPresentationModel(IUnityContainer container, IEventAggregator eventaggregator, IMag mag, IGPS gps, IFishGPS fishGps, IGPSPanelView view)
         {
@@ -29,7 +27,7 @@ namespace ELREVEX.Views.GPS
             GPS             = gps;
             FishGPS         = fishGps;
             View.Model      = this;
-            Layback         = container.Resolve<ILayback>(LayoutType.Main.ToString());
+            Layback         = container.Resolve<ILayback>("Main");
         }
 
         // Properties

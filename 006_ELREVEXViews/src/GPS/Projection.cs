@@ -16,7 +16,7 @@ public class Projection : ProjectionBase, IProjection, INotifyPropertyChanged
     public Projection ()
     {
         Initialize( 0, 0 );
-        ProjectionType = ProjectionTypes.Geographic;
+        ProjectionType = ProjectionTypes.Naive;
         MinScale = AngleExtensions.MetersToDegrees( 0.01 );
         MaxScale = AngleExtensions.MetersToDegrees( 150 );
         Scale = AngleExtensions.MetersToDegrees( 1 );

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Input;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Commands.ViewCommands;
+using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Views.GPS.GeoPlot.Tools;
 

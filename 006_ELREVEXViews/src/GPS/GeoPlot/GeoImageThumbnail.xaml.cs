@@ -1,6 +1,6 @@
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
-using ELREVEX.Infrastructure.Commands.ViewCommands;
+using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Progress;
 using ELREVEX.Model;

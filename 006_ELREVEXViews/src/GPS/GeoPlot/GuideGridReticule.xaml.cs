@@ -9,7 +9,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
 using ELREVEX.Views.Utilities;
-using ELREVEX.Model.GPS.GeoPlot;
 
 
 namespace ELREVEX.Views.GPS.GeoPlot

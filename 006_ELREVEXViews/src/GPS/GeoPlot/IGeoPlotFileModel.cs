@@ -8,7 +8,6 @@ using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using Prism.Commands;
-using WriteableBitmapEx.WpfDrawingVisual;
 
 namespace ELREVEX.Views.GPS.GeoPlot;
 

@@ -2,7 +2,6 @@ using System;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Model.Products;
 
 namespace ELREVEX.Views.GPS.GeoPlot;
 

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using ELREVEX.Model;
-using ELREVEX.Model.Products;
 
 namespace ELREVEX.Views.GPS.GeoPlot;
 

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Data;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Views.GPS.Shared;
+using ELREVEX.Views.Shared;
 using Point = System.Windows.Point;
 using Shape = System.Windows.Shapes.Shape;
 

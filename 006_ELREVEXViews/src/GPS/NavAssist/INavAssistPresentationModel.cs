@@ -1,5 +1,3 @@
-using DataAccess.Managers;
-using DataAccess.Models;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Model;

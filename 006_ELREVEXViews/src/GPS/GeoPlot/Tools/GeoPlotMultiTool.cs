@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ELREVEX.Infrastructure;
-using ELREVEX.Utilities;
 using ELREVEX.Views.Utilities;
 
 namespace ELREVEX.Views.GPS.GeoPlot.Tools;
