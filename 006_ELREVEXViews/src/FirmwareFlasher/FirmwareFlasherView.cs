@@ -9,7 +9,6 @@ namespace ELREVEX.Views.FirmwareFlasher {
     using System.Windows;
     using System.Windows.Threading;
     using Microsoft.Win32;
-    using Model.FirmwareFlasher;
 
     /// <summary>
     /// Interaction logic for FirmwareFlasherView.xaml

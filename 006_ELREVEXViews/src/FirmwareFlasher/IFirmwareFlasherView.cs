@@ -1,11 +1,16 @@
-using System;
+using System.Windows;
 
-namespace ELREVEX.Views.FirmwareFlasher {
+namespace ELREVEX.Views.FirmwareFlasher
+{
     /// <summary>
-    /// Only the window members the presentation layer calls.
+    /// Modal window for flashing firmware.
     /// </summary>
-    public interface IFirmwareFlasherView {
-        Nullable<bool> ShowDialog();
+    public interface IFirmwareFlasherView
+    {
+        IFirmwareFlasherPresentationModel Model { get; set; }
+
+        bool? ShowDialog();
+
         void Close();
     }
 }
