@@ -7,7 +7,6 @@ using ELREVEX.Infrastructure.Mag;
 using System.ComponentModel;
 using ELREVEX.Model;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Infrastructure.Sensor;
 using Unity;
 
 namespace ELREVEX.Views.Attitude
@@ -72,7 +71,7 @@ namespace ELREVEX.Views.Attitude
 
             // Initial guess from the sensor structure; SetTiltAndAltimeterSlots later replaces it
             // with whether a main tilt node resolved to a valid slot.
-            this.HasTiltSensor = Mag.Structure.Has(SensorType.Tilt) || Mag.Structure.Has(SensorType.DualTilt);
+            this.HasTiltSensor = Mag.Structure.Has(SensorType.Tilt);
 
             EventAggregator = eventAggregator;
             this.EventAggregator.GetEvent<MagReadingReceivedEvent>().Subscribe(OnMagReadingReceived);
@@ -108,7 +107,7 @@ namespace ELREVEX.Views.Attitude
         }
         public static readonly DependencyProperty TiltSlotIdProperty =
             DependencyProperty.Register("TiltSlotId", typeof(int), typeof(AttitudePresentationModel),
-            new PropertyMetadata(SlotNumberSensorMap.SLOT_ID_INVALID));
+            new PropertyMetadata(SlotId.None));
 
         public double Roll
         {
@@ -155,7 +154,7 @@ namespace ELREVEX.Views.Attitude
         }
         public static readonly DependencyProperty AltitudeSlotIdProperty =
             DependencyProperty.Register("AltitudeSlotId", typeof(int), typeof(AttitudePresentationModel),
-            new PropertyMetadata(SlotNumberSensorMap.SLOT_ID_INVALID));
+            new PropertyMetadata(SlotId.None));
 
 
         public double Altitude
@@ -195,10 +194,10 @@ namespace ELREVEX.Views.Attitude
         /// </summary>
         private void SetTiltAndAltimeterSlots()
         {
-            ISensorNode tiltSensorNode = this.Mag.GetMainTiltSensorNode();
-            // A missing main tilt node maps to SLOT_ID_INVALID, which also clears HasTiltSensor.
-            TiltSlotId = tiltSensorNode?.SlotId ?? SlotNumberSensorMap.SLOT_ID_INVALID;
-            HasTiltSensor = TiltSlotId != SlotNumberSensorMap.SLOT_ID_INVALID;
+            Node tiltSensorNode = this.Mag.GetMainTiltSensorNode();
+            // A missing main tilt node maps to SlotId.None, which also clears HasTiltSensor.
+            TiltSlotId = tiltSensorNode?.SlotId ?? SlotId.None;
+            HasTiltSensor = TiltSlotId != SlotId.None;
 
             AltitudeSlotId = this.Mag.MainAltimeterSlotId;
         }
@@ -231,24 +230,17 @@ namespace ELREVEX.Views.Attitude
 
         /// <summary>
         /// Runs for every reading published on the event aggregator; returns early when there is no
-        /// gradiometer, a VTAM is enabled, or no mag or tilt sensor is enabled.
+        /// gradiometer, or no mag or tilt sensor is enabled.
         /// </summary>
         private void OnMagReadingReceived(MagDataEventArgs args)
         {
             if (Mag == null)
                 return;
 
-            // no data updates required for VTAM
-            if (Mag.Structure.HasEnabled(SensorType.VTAM))
-            {
-                return;
-            }
-
             // only atms and boms are present if we should arrive here:
             // No atms or boms - no need to update display
             if (!(Mag.Structure.HasEnabled(SensorType.Mag) ||
-                  Mag.Structure.HasEnabled(SensorType.Tilt) ||
-                  Mag.Structure.HasEnabled(SensorType.DualTilt)))
+                  Mag.Structure.HasEnabled(SensorType.Tilt)))
             {
                 return;
             }
