@@ -5,10 +5,7 @@ using System;
 using Prism.Commands;
 using Unity;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Events.Modules.Display;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.Modules.Display;
-using ELREVEX.Infrastructure.Modules.Editing;
 using ELREVEX.Model;
 using ELREVEX.Views.Utilities;
 

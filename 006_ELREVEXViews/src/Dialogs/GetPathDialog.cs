@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using ELREVEX.Infrastructure;
-using ELREVEX.Infrastructure.Settings;
 using CommonDialog = System.Windows.Forms.CommonDialog;
 
 namespace ELREVEX.Views.Dialogs;

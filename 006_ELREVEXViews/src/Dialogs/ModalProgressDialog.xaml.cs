@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
+using Errors = ELREVEX.Infrastructure.Events.Errors;
 
 namespace ELREVEX.Views.Dialogs;
 

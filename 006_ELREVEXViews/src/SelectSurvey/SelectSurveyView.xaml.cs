@@ -9,19 +9,17 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Threading;
-using DebugTools;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using ELREVEX.Infrastructure;
+using User = ELREVEX.Infrastructure.User;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Dialogs;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
-using ELREVEX.Infrastructure.Helpers;
 using ELREVEX.Infrastructure.Progress;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
-using ELREVEX.Views.DataSheet;
 using ELREVEX.Views.Dialogs;
 using Prism.Commands;
 
@@ -397,7 +395,7 @@ namespace ELREVEX.Views.SelectSurvey
 
         private void DataTransferEvent(
             object sender,
-            Microsoft.SqlServer.Management.Smo.DataTransferEventArgs e)
+            Microsoft.SqlServer.Management.Common.DataTransferEventArgs e)
         {
             ShowInfo(e.Message);
         }

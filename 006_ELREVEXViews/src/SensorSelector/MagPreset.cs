@@ -30,7 +30,7 @@ namespace ELREVEX.Views.SensorSelector
         {
             // A new list is built on every read, so callers can change what they get without
             // affecting IsOptional.
-            get => new List<ELREVEX.Infrastructure.Mag.SensorType> {Mag.SensorType.LongSpanGradientSensor, Mag.SensorType.LongSpanGradientSensor2, Mag.SensorType.OrientationAndRateSensor, Mag.SensorType.Altimeter};
+            get => new List<ELREVEX.Infrastructure.Mag.SensorType> {Mag.SensorType.GPS, Mag.SensorType.Pressure, Mag.SensorType.Imu, Mag.SensorType.Altimeter};
         }
 
         public static bool IsOptional(ELREVEX.Infrastructure.Mag.SensorType sensorType)
@@ -77,7 +77,7 @@ namespace ELREVEX.Views.SensorSelector
         {
             Name = name;
             Description = description;
-            MagType = MagType.MagArrayTow;
+            MagType = MagType.PodArray;
             Vehicle = Vehicle.Boat;
             IsGradiometer = true;
             ShowAltimeterOption = false;
@@ -133,7 +133,7 @@ namespace ELREVEX.Views.SensorSelector
 
         #region Constructor Helpers
 
-        protected MagPreset AddNode(int slotId, Mag.SensorType sensorType = Mag.SensorType.OtherMag)
+        protected MagPreset AddNode(int slotId, Mag.SensorType sensorType = Mag.SensorType.Mag)
         {
             // Wraps a single sensor type in an array and returns this so node calls can be
             // chained.

@@ -918,7 +918,7 @@ namespace ELREVEX.Views.SensorSelector
 
             // Vessel mag arrays keep the preset's structure as is, so GPS and altimeter toggles
             // and the span offsets apply only to other types.
-            if (optioned.MagType != MagType.MagArrayVessel)
+            if (optioned.MagType != MagType.PodArray)
             {
                 RemoveUnusedOptions(optioned);
 
@@ -1037,7 +1037,7 @@ namespace ELREVEX.Views.SensorSelector
             IsGradiometer = stru.IsGradiometer;
             IsSeaSPY = stru.IsSeaSPY;
             IsSeaSPYGradiometer = stru.IsSeaSPYGradiometer;
-            IsMagPodArray = stru.MagType == MagType.MagArrayVessel;
+            IsMagPodArray = stru.MagType == MagType.PodArray;
             HasWingSpanOptions = stru.HasWingSpanOptions;
 
             // Sensor presence comes from which gradiometer slots hold a sensor, so a structure
@@ -1066,7 +1066,7 @@ namespace ELREVEX.Views.SensorSelector
                 // alter the device's frame.
                 SelectedFrame = stru.Frame.DeepCopy();
             }
-            else if (stru.MagType == MagType.MagArrayVessel)
+            else if (stru.MagType == MagType.PodArray)
             {
                 LoadMagArrayFrame(stru);
             }
@@ -1081,7 +1081,7 @@ namespace ELREVEX.Views.SensorSelector
 
         private void LoadMagArrayFrame(MagStructure stru)
         {
-            if (stru.MagType != MagType.MagArrayVessel)
+            if (stru.MagType != MagType.PodArray)
                 return;
 
             // A vessel array frame with no slots falls back to the first array preset.
@@ -1101,8 +1101,8 @@ namespace ELREVEX.Views.SensorSelector
             {
                 // The fallback reads the device's current structure, not the one being loaded.
                 // When a preset is applied, that can differ from stru.
-                if (this.Mag.Structure.MagType == MagType.sm7)  SelectedFrame = FramePreset.SeaQuestStandard;
-                else if (Mag.Structure.MagType == MagType.SeaSpy2) SelectedFrame = FramePreset.SeaQuest2;        
+                if (this.Mag.Structure.MagType == MagType.SeaQuest)  SelectedFrame = FramePreset.SeaQuestStandard;
+                else if (Mag.Structure.MagType == MagType.SeaQuest2) SelectedFrame = FramePreset.SeaQuest2;        
             }
         }
         #endregion

@@ -1,3 +1,4 @@
+using System.Windows;
 using ELREVEX.Infrastructure;
 
 namespace ELREVEX.Views.Setup;

@@ -1,3 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
 namespace ELREVEX.Views.Setup;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using System.Windows.Controls;
+
 namespace ELREVEX.Views.Setup;
 
 /// <summary>

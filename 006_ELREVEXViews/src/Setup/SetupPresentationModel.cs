@@ -1,7 +1,5 @@
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
-using ELREVEX.Infrastructure.Commands.ModelCommands;
-using ELREVEX.Infrastructure.Commands.SurveyCommands;
 using ELREVEX.Infrastructure.Device;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
@@ -9,8 +7,6 @@ using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.Progress;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
-using ELREVEX.Model.ExtensionMethods;
-using ELREVEX.Model.Mag;
 using ELREVEX.Views.GPS;
 using ELREVEX.Views.MagView;
 using ELREVEX.Views.Setup.SetupWizard;
@@ -515,7 +511,7 @@ namespace ELREVEX.Views.Setup
                 MagHasTwoPorts = stru.ConnectionCount == 2;
                 IsMultiPortConnection = stru.ConnectionCount > 2;
                 HasInternalGps = stru.HasInternalGPS;
-                IsMagArray = stru.MagType == MagType.Array;
+                IsMagArray = stru.MagType == MagType.PodArray;
             }
         }
 

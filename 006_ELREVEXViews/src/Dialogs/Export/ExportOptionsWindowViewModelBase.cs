@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Export;
-using ELREVEX.Infrastructure.Interfaces.Dialogs;
 
 namespace ELREVEX.Views.Dialogs.Export;
 
@@ -33,16 +32,16 @@ public abstract partial class ExportOptionsWindowViewModelBase<T> : ObservableVa
 
     public ObservableCollection<ExportFormat> AvailableFormats { get; init; } =
     [
-        ExportFormat.CSV,
-        ExportFormat.GPX,
-        ExportFormat.KML
+        ExportFormat.Csv,
+        ExportFormat.Gpx,
+        ExportFormat.Kml
     ];
 
     public ObservableCollection<CsvDetailLevel> AvailableDetailLevels { get; } =
     [
-        CsvDetailLevel.Essential,
+        CsvDetailLevel.Basic,
         CsvDetailLevel.Detailed,
-        CsvDetailLevel.Complete
+        CsvDetailLevel.Full
     ];
 
     /// <summary>

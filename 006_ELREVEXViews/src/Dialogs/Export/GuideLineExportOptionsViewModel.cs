@@ -2,7 +2,6 @@ using System;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Infrastructure.Interfaces.Dialogs;
 
 namespace ELREVEX.Views.Dialogs.Export;
 
@@ -12,11 +11,11 @@ public class GuideLineExportOptionsViewModel : ExportOptionsWindowViewModelBase<
     /// These five formats are the only values SetExportNotes accepts; any other format throws.
     /// </summary>
     public GuideLineExportOptionsViewModel(ExportObjectsArgs<GuideLineVO> exportArgs) : base(exportArgs, [
-        ExportFormat.CSV,
-        ExportFormat.GPX,
-        ExportFormat.KML,
-        ExportFormat.GeoJSON,
-        ExportFormat.XML
+        ExportFormat.Csv,
+        ExportFormat.Gpx,
+        ExportFormat.Kml,
+        ExportFormat.GeoJson,
+        ExportFormat.Xml
     ])
     {
         ExportTypeTitle = "Guide Line";
@@ -30,19 +29,19 @@ public class GuideLineExportOptionsViewModel : ExportOptionsWindowViewModelBase<
         // The CSV detail level is ignored here, so one CSV note covers every level.
         switch (ExportFormat)
         {
-            case ExportFormat.GPX:
+            case ExportFormat.Gpx:
                 ExportNotes = $"Export a route in GPS Exchange Format (GPX) for each Guide Line\r\nwith start and end waypoints, Line Name, and coordinates";
                 break;
-            case ExportFormat.KML:
+            case ExportFormat.Kml:
                 ExportNotes = $"Export a KML file with a LineString for each Guide Line\r\nRoute Name (Grid/Line Name) and start/end coordinates";
                 break;
-            case ExportFormat.GeoJSON:
+            case ExportFormat.GeoJson:
                 ExportNotes = $"Export GeoJSON features with each Guide Line as a LineString\r\nRoute Name (Grid/Line Name), Is Tie flag, and start/end coordinates";
                 break;
-            case ExportFormat.CSV:
+            case ExportFormat.Csv:
                 ExportNotes = "Export CSV with the essential columns\r\nGridId,LineName,start/end coordinates and IsTie";
                 break;
-            case ExportFormat.XML:
+            case ExportFormat.Xml:
                 ExportNotes = $"Export Guide Grids and Guide Lines in XML format";
                 break;
             default:

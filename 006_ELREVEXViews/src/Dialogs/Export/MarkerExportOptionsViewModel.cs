@@ -1,7 +1,6 @@
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Infrastructure.Interfaces.Dialogs;
 
 namespace ELREVEX.Views.Dialogs.Export;
 
@@ -12,10 +11,10 @@ public class MarkerExportOptionsViewModel : ExportOptionsWindowViewModelBase<Mar
     /// gets a CSV note.
     /// </summary>
     public MarkerExportOptionsViewModel(ExportObjectsArgs<MarkerVO> exportArgs) : base(exportArgs, [
-        ExportFormat.CSV,
-        ExportFormat.GPX,
-        ExportFormat.KML,
-        ExportFormat.GeoJSON
+        ExportFormat.Csv,
+        ExportFormat.Gpx,
+        ExportFormat.Kml,
+        ExportFormat.GeoJson
     ])
     {
         ExportTypeTitle = "Marker";
@@ -26,15 +25,15 @@ public class MarkerExportOptionsViewModel : ExportOptionsWindowViewModelBase<Mar
 
     protected override void SetExportNotes()
     {
-        if (ExportFormat == ExportFormat.GPX)
+        if (ExportFormat == ExportFormat.Gpx)
         {
             ExportNotes = $"Export a waypoint in GPS Exchange Format (GPX) for each marker\r\nwith its Label, Comment, and Position (Latitude/Longitude)";
         }
-        else if (ExportFormat == ExportFormat.KML)
+        else if (ExportFormat == ExportFormat.Kml)
         {
             ExportNotes = $"Export a KML file with a placemark for each marker\r\nMarker Set Name, Label, Comment (MarkerText), and Position (Latitude/Longitude)";
         }
-        else if (ExportFormat == ExportFormat.GeoJSON)
+        else if (ExportFormat == ExportFormat.GeoJson)
         {
             ExportNotes = $"Export GeoJSON features with each marker as a point\r\nLabel, Comment (MarkerText), Marker Set (Group Name, Group ID, Color Code), Snap to Path, Locked status, and Position (Latitude/Longitude)";
         }
@@ -44,13 +43,13 @@ public class MarkerExportOptionsViewModel : ExportOptionsWindowViewModelBase<Mar
             // incoming args and the user cannot change it here.
             switch (SelectedCsvDetailLevel)
             {
-                case CsvDetailLevel.Essential:
+                case CsvDetailLevel.Basic:
                     ExportNotes = $"Export CSV with essential marker columns.\r\nDate, Time, Position (Latitude, Longitude, Easting, Northing, Zone), Marker Set, Label, Comment, Snap to Path, Locked, Layback Distance, and Layback Offset";
                     break;
                 case CsvDetailLevel.Detailed:
                     ExportNotes = $"Export CSV with detailed marker columns.\r\nDate, Time, Position (Latitude, Longitude, Easting, Northing, Zone), Marker Set, Label, Comment, Snap to Path, Locked, Layback Distance, and Layback Offset";
                     break;
-                case CsvDetailLevel.Complete:
+                case CsvDetailLevel.Full:
                     ExportNotes = $"Export CSV with all marker columns.\r\nDate, Time, Position (Latitude, Longitude, Easting, Northing, Zone), Marker Set, Label, Comment, Snap to Path, Locked, Layback Distance, and Layback Offset";
                     break;
                 default:

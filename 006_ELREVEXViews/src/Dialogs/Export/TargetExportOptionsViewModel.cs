@@ -1,7 +1,6 @@
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.VO;
-using ELREVEX.Infrastructure.Interfaces.Dialogs;
 
 namespace ELREVEX.Views.Dialogs.Export;
 
@@ -12,10 +11,10 @@ public class TargetExportOptionsViewModel : ExportOptionsWindowViewModelBase<Tar
     /// note for the current detail level.
     /// </summary>
     public TargetExportOptionsViewModel(ExportObjectsArgs<TargetVO> exportArgs) : base(exportArgs, [
-        ExportFormat.CSV,
-        ExportFormat.GPX,
-        ExportFormat.KML,
-        ExportFormat.GeoJSON
+        ExportFormat.Csv,
+        ExportFormat.Gpx,
+        ExportFormat.Kml,
+        ExportFormat.GeoJson
     ])
     {
         ExportTypeTitle = "Target";
@@ -26,7 +25,7 @@ public class TargetExportOptionsViewModel : ExportOptionsWindowViewModelBase<Tar
 
     protected override void SetExportNotes()
     {
-        if (ExportFormat == ExportFormat.GPX)
+        if (ExportFormat == ExportFormat.Gpx)
         {
             ExportNotes = $"Export a waypoint in GPS Exchange Format (GPX) for each target with its Name and position. \r\nThe XML Comment tag contains data on each sensor: Amplitude, Altitude, Bottom, Depth, and Notes";
         }
@@ -35,13 +34,13 @@ public class TargetExportOptionsViewModel : ExportOptionsWindowViewModelBase<Tar
             // Every format other than GPX ends up here.
             switch (SelectedCsvDetailLevel)
             {
-                case CsvDetailLevel.Essential:
+                case CsvDetailLevel.Basic:
                     ExportNotes = $"Export CSV with the essential columns.\r\nTarget Name, Mag Amplitude, Position, Altitude, Bottom and Notes";
                     break;
                 case CsvDetailLevel.Detailed:
                     ExportNotes = $"Export CSV for each sensor.\r\nTarget Name, Amplitude, Position, Altitude, Bottom, Depth, Path Length, Duration, Magnetic Separation, Heading, Start and End Time, and Notes";
                     break;
-                case CsvDetailLevel.Complete:
+                case CsvDetailLevel.Full:
                     ExportNotes = $"Export CSV with all available columns.\r\nTarget Name, Mag Amplitude, Position, Altitude, Bottom, Depth with all statistical data.\r\nPath Length, Duration, Magnetic Separation, Heading, Start and End Time, and Notes";
                     break;
                 default:

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using ELREVEX.Infrastructure.Geodesy;
-using ELREVEX.Infrastructure.Interfaces;
 using ELREVEX.Model.Annotations;
 
 namespace ELREVEX.Views.Dialogs.ExportMap;
@@ -22,7 +21,7 @@ public class ExportMapArgs : INotifyPropertyChanged
     public ExportMapArgs()
     {
         Dpi = DefaultDpi;
-        ImageFormat = GeoImageFormats.Png;
+        ImageFormat = GeoImageFormats.png;
         FontScale = DefaultFontScale;
         // The starting size is square, so a dialog attached with these defaults locks the aspect
         // ratio at 1.

@@ -16,12 +16,11 @@ using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.Events.MagArray;
-using ELREVEX.Infrastructure.Mag.Protocols;
+using static ELREVEX.Infrastructure.Mag.Protocols;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.MagArray;
 using ELREVEX.Model;
 using ELREVEX.Views.Dialogs.RecoverSerialNumber;
-using ELREVEX.Views.MagView.MagStatus.MagArray;
 using ELREVEX.Views.Setup.MagArrayConfigurator;
 using ELREVEX.Views.Setup.MagArrayConfigurator.NewNodeDialog;
 using ELREVEX.Views.Utilities;
@@ -66,7 +65,7 @@ public partial class MagArrayConfiguratorViewModel : ObservableValidator
             case DeviceConnectionStatus.Connected:
                 AllowConfig = true;
                 break;
-            case DeviceConnectionStatus.Connecting:
+            case DeviceConnectionStatus.NoResponse:
                 AllowConfig = true;
                 ConfigStatusBrush = _badBrush;
                 ConfigStatus = "No Array Found";
@@ -311,7 +310,7 @@ public partial class MagArrayConfiguratorViewModel : ObservableValidator
         }
 
         // The dialog closes when the survey is no longer an array.
-        if (_mag.Structure.MagType != MagType.Array)
+        if (_mag.Structure.MagType != MagType.PodArray)
         {
             CloseView();
             return;

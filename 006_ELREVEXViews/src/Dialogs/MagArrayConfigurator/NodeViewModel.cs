@@ -60,9 +60,9 @@ namespace ELREVEX.Views.Dialogs.MagArrayConfigurator
             if (HasMag)
                 IsMagEnabled = IsOnline && node.EnabledSensorTypes.Contains(SensorType.Mag);
 
-            HasDepth = node.Sensors.Has(SensorType.Depth);
+            HasDepth = node.Sensors.Has(SensorType.Pressure);
             if (HasDepth)
-                IsDepthEnabled = IsOnline && node.EnabledSensorTypes.Contains(SensorType.Depth);
+                IsDepthEnabled = IsOnline && node.EnabledSensorTypes.Contains(SensorType.Pressure);
 
             HasTilt = node.Sensors.Has(SensorType.Tilt);
             if (HasTilt)
@@ -129,7 +129,7 @@ namespace ELREVEX.Views.Dialogs.MagArrayConfigurator
         }
         public void SetDepth(bool isEnabled)
         {
-            SetSensor(isEnabled, SensorType.Depth, MagArraySensorFlag.Depth);
+            SetSensor(isEnabled, SensorType.Pressure, MagArraySensorFlag.Depth);
         }
         public void SetAltimeter(bool isEnabled)
         {

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using DecmalDegreesConverter = ELREVEX.Views.ValueConverters.DecmalDegreesConverter;
 
 namespace ELREVEX.Views.Setup.SetupWizard
 {

@@ -175,7 +175,7 @@ namespace ELREVEX.Views.Setup.MagArrayConfigurator.MultiPortComposer
                 ISerialPortSelectorPresentationModel psm = GetPortSelector(deviceConnection);
                 StackPanel stackpanel = new() { Orientation = Orientation.Horizontal };
                 stackpanel.Children.Add(labelGrid);
-                stackpanel.Children.Add(psm.View);
+                stackpanel.Children.Add((UIElement)psm.View);
                 // The row just added is the last one, so Count - 1 places this panel in it.
                 Grid.SetRow(stackpanel, BaseGrid.RowDefinitions.Count - 1);
                 Grid.SetColumn(stackpanel, 0);

@@ -70,9 +70,9 @@ namespace ELREVEX.Views.Setup.MagArrayConfigurator.MultiPortComposer
         {
             if (e.PropertyName == "ConnectionStatus")
             {
-                // Only the step from Disconnected to Initialized asks for the array node ids and
-                // sets the array master; other moves into Initialized do not.
-                if (DeviceConnection is not null && (DeviceConnection.ConnectionStatus == DeviceConnectionStatus.Initialized && DeviceConnection.PreviousConnectionStatus == DeviceConnectionStatus.Disconnected))
+                // Only the step from Disconnected to Connected asks for the array node ids and
+                // sets the array master; other moves into Connected do not.
+                if (DeviceConnection is not null && (DeviceConnection.ConnectionStatus == DeviceConnectionStatus.Connected && DeviceConnection.PreviousConnectionStatus == DeviceConnectionStatus.Disconnected))
                 {
                     MagCommands.GetMagArrayNodeIds.Execute(null);
                     MagCommands.SetMagArrayMaster.Execute("");
@@ -106,7 +106,7 @@ namespace ELREVEX.Views.Setup.MagArrayConfigurator.MultiPortComposer
             {
                 switch (DeviceConnection.ConnectionStatus)
                 {
-                    case DeviceConnectionStatus.Initialized:
+                    case DeviceConnectionStatus.Connected:
                         {
                             StatusFillBrush = _onlineBrush;
                             StatusStrokeBrush = Brushes.DimGray;

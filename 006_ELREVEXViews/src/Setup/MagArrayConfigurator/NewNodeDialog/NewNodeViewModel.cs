@@ -50,15 +50,15 @@ namespace ELREVEX.Views.Setup.MagArrayConfigurator.NewNodeDialog
 
             if (NodeViewModel.HasMag)
             {
-                sensorTypes.Add(SensorType.Magnetometer);
+                sensorTypes.Add(SensorType.Mag);
             }
             if (NodeViewModel.HasTilt)
             {
-                sensorTypes.Add(SensorType.Attitude);
+                sensorTypes.Add(SensorType.Tilt);
             }
             if (NodeViewModel.HasDepth)
             {
-                sensorTypes.Add(SensorType.Depth);
+                sensorTypes.Add(SensorType.Pressure);
             }
             if (NodeViewModel.HasAltimeter)
             {
