@@ -43,11 +43,11 @@ public partial class AdvancedSetupSyncWindow : Window
   {
     Model.SyncMaster.AutoSynchronize = false;
 
-    var anchorValidSources = new List<SyncDevices> { SyncDevices.Gps, SyncDevices.Computer };
+    var anchorValidSources = new List<SyncDevices> { SyncDevices.GPS, SyncDevices.Computer };
     if (!anchorValidSources.Contains(Model.SyncMaster.SyncDevice))
       Model.SyncMaster.SyncDevice =
         Model.GPS.Connection.IsConnected
-          ? SyncDevices.Gps
+          ? SyncDevices.GPS
           : SyncDevices.Computer
           ;
   }
@@ -59,6 +59,6 @@ public partial class AdvancedSetupSyncWindow : Window
   private void TopsideTimestampCheckBox_Unchecked(object sender, RoutedEventArgs e)
   {
     if (Model.Mag.Structure.HasInternalGPS)
-      Model.SyncMaster.SyncDevice = SyncDevices.MagGps;
+      Model.SyncMaster.SyncDevice = SyncDevices.IntegratedGPS;
   }
 }

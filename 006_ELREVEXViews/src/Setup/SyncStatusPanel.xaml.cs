@@ -63,18 +63,18 @@ namespace ELREVEX.Views.Setup
         {
             this.ShowClocksAndDeltas(this.Model.SyncMaster.SyncDevice);
             // SetBinding replaces any earlier binding on the same property, so each case only has
-            // to set what it uses. MagTime and MagTimeWithOffset bind nothing, so whatever the
+            // to set what it uses. IntegratedGPS and Nothing bind nothing, so whatever the
             // previous source bound stays in place.
             switch (this.Model.SyncMaster.SyncDevice)
             {
-                case SyncDevices.TalonsGPS:
+                case SyncDevices.GPS:
                     this.Bind(this.Model.GPS, nameof(ELREVEX.Model.GPS.GPSTimeOffset), SyncDeviceClock, ClockField.TimeOffsetProperty);
                     this.Bind(this.Model.GPS, nameof(ELREVEX.Model.GPS.GPSTimeOffset), SyncDeviceClockDate, ClockField.TimeOffsetProperty);
-                    this.Bind(this.Model.GPS.Connection, nameof(ELREVEX.Model.GPSConnection.IsConnected), SyncDeviceClock, ClockField.IsLiveProperty);
-                    this.Bind(this.Model.GPS.Connection, nameof(ELREVEX.Model.GPSConnection.IsConnected), SyncDeviceClockDate, ClockField.IsLiveProperty);
+                    this.Bind(this.Model.GPS.Connection, nameof(ELREVEX.Model.DeviceConnection.IsConnected), SyncDeviceClock, ClockField.IsLiveProperty);
+                    this.Bind(this.Model.GPS.Connection, nameof(ELREVEX.Model.DeviceConnection.IsConnected), SyncDeviceClockDate, ClockField.IsLiveProperty);
                     break;
 
-                case SyncDevices.TopsideClock:
+                case SyncDevices.Computer:
                     // These are local values, so the clocks show topside time with no offset and
                     // are always live.
                     this.SyncDeviceClock.TimeOffset = TimeSpan.Zero;
@@ -83,20 +83,20 @@ namespace ELREVEX.Views.Setup
                     this.SyncDeviceClockDate.IsLive = true;
                     break;
 
-                case SyncDevices.TransceiverGPS:
-                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.MagConnection.IsConnected), SyncDeviceClock, ClockField.IsLiveProperty);
-                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.MagConnection.IsConnected), SyncDeviceClockDate, ClockField.IsLiveProperty);
+                case SyncDevices.Transceiver:
+                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.DeviceConnection.IsConnected), SyncDeviceClock, ClockField.IsLiveProperty);
+                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.DeviceConnection.IsConnected), SyncDeviceClockDate, ClockField.IsLiveProperty);
                     break;
 
-                case SyncDevices.MagTime:
-                case SyncDevices.MagTimeWithOffset:
+                case SyncDevices.IntegratedGPS:
+                case SyncDevices.Nothing:
                     break;
 
-                case SyncDevices.ManualTime:
+                case SyncDevices.Manual:
                     this.Bind(this.Model.Mag, nameof(ELREVEX.Model.Mag.MagTimeOffset), this.SyncDeviceClock, ClockField.TimeOffsetProperty);
                     this.Bind(this.Model.Mag, nameof(ELREVEX.Model.Mag.MagTimeOffset), this.SyncDeviceClockDate, ClockField.TimeOffsetProperty);
-                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.MagConnection.IsConnected), this.SyncDeviceClock, ClockField.IsLiveProperty);
-                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.MagConnection.IsConnected), this.SyncDeviceClockDate, ClockField.IsLiveProperty);
+                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.DeviceConnection.IsConnected), this.SyncDeviceClock, ClockField.IsLiveProperty);
+                    this.Bind(this.Model.Mag.Connection, nameof(ELREVEX.Model.DeviceConnection.IsConnected), this.SyncDeviceClockDate, ClockField.IsLiveProperty);
 
                     // If clock drops to manual then set current time
                     var time = DateTime.UtcNow;
@@ -119,7 +119,7 @@ namespace ELREVEX.Views.Setup
             this.ClockComboBoxPanel.IsEnabled = !this.Model.Mag.Structure.HasInternalGPS;
 
             // The Manual Clock panel
-            this.ManualTimePanel.Visibility = (syncDevice == SyncDevices.ManualTime).ToVisibility();
+            this.ManualTimePanel.Visibility = (syncDevice == SyncDevices.Manual).ToVisibility();
         }
 
         private void Bind(object dp1, string prop1, DependencyObject dp2, DependencyProperty prop2)
@@ -207,7 +207,7 @@ namespace ELREVEX.Views.Setup
 
             // Manual time needs a picked date and a valid time; any other source asks the mag to
             // synchronise itself.
-            if (this.Model.SyncMaster.SyncDevice == SyncDevices.ManualTime)
+            if (this.Model.SyncMaster.SyncDevice == SyncDevices.Manual)
             {
                 if (DatePicker.SelectedDate is null)
                 {

@@ -168,7 +168,7 @@ namespace ELREVEX.Views.Setup
                 }
             }
 
-            if (Model.SyncMaster.SyncDevice == SyncDevices.Manually)
+            if (Model.SyncMaster.SyncDevice == SyncDevices.Manual)
             {
                 Model.SetTimeManually();
                 return;
@@ -186,7 +186,7 @@ namespace ELREVEX.Views.Setup
                 }
             }
 
-            MagCommands.SynchronizeMag.Execute();
+            MagCommands.SynchronizeMag.Execute(null);
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace ELREVEX.Views.Setup
         /// </summary>
         private void UseTopsideTimingCB_OnChecked(object sender, RoutedEventArgs e)
         {
-            if (Model.SyncMaster.SyncDevice == SyncDevices.Manually)
+            if (Model.SyncMaster.SyncDevice == SyncDevices.Manual)
             {
                 MessageBox.Show(
                     "You must have a reference clock to use topside timestamping.",
@@ -224,9 +224,9 @@ namespace ELREVEX.Views.Setup
         private void CheckStatusButton_OnClick(object sender, RoutedEventArgs e)
         {
             // Any status other than Closed counts as connected, so the status request is sent.
-            if (Model.Mag.Connection.ConnectionStatus  != DeviceConnectionStatus.Closed)
+            if (Model.Mag.Connection.ConnectionStatus  != DeviceConnectionStatus.Disconnected)
             {
-                TxcvrCommands.GetTxcvrStatus.Execute();
+                TxcvrCommands.GetTxcvrStatus.Execute(null);
             }
             else
             {
@@ -236,7 +236,7 @@ namespace ELREVEX.Views.Setup
 
         private void RefreshTime_OnClick(object sender, RoutedEventArgs e)
         {
-            MagCommands.GetTime.Execute();
+            MagCommands.GetTime.Execute(null);
         }
     }
 }

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.Input;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
+using Errors = ELREVEX.Infrastructure.Events.Errors;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -18,9 +19,9 @@ public partial class RepeaterPortSelectorView : System.Windows.Controls.UserCont
 
     public void UpdateSelectedPortType()
     {
-        ComPortRadioButton.IsChecked = Model.SelectedPortType == SerialPortType.ComPort;
-        UsbPortRadioButton.IsChecked = Model.SelectedPortType == SerialPortType.UsbPort;
-        FreeWheelRadioButton.IsChecked = Model.SelectedPortType == SerialPortType.FreeWheel;
+        ComPortRadioButton.IsChecked = Model.SelectedPortType == SerialPortType.COM;
+        UsbPortRadioButton.IsChecked = Model.SelectedPortType == SerialPortType.USB;
+        FreeWheelRadioButton.IsChecked = Model.SelectedPortType == SerialPortType.WiFi;
 
         ResetComboBoxesToConfig();
     }
@@ -53,7 +54,7 @@ public partial class RepeaterPortSelectorView : System.Windows.Controls.UserCont
         // status leaves the label as it was.
         switch (Model.ConnectionStatus)
         {
-            case DeviceConnectionStatus.NotConnected: ConnectionButtonLabel.Text = "Connect"; break;
+            case DeviceConnectionStatus.Disconnected: ConnectionButtonLabel.Text = "Connect"; break;
             case DeviceConnectionStatus.Connected: ConnectionButtonLabel.Text = "Disconnect"; break;
             case DeviceConnectionStatus.NoResponse: ConnectionButtonLabel.Text = "Disconnect"; break;
             default: break;
@@ -93,7 +94,7 @@ public partial class RepeaterPortSelectorView : System.Windows.Controls.UserCont
         var refreshTime = (DateTime.Now - startTime).TotalMilliseconds;
     }
 
-    private SerialPortType GetSelectedPortTypeFromView() => SerialPortType.ComPort;
+    private SerialPortType GetSelectedPortTypeFromView() => SerialPortType.COM;
 
     private void RepeaterSelectionButton_Unchecked(object sender, RoutedEventArgs e)
     {
@@ -121,7 +122,7 @@ public partial class RepeaterPortSelectorView : System.Windows.Controls.UserCont
         // The port type is always forced to ComPort here, so the radio-button choice does not
         // decide which branch runs below.
         Model.SelectedPortType = GetSelectedPortTypeFromView();
-        if (Model.SelectedPortType == SerialPortType.ComPort)
+        if (Model.SelectedPortType == SerialPortType.COM)
         {
             valid = ValidateComPort();
             if (valid)

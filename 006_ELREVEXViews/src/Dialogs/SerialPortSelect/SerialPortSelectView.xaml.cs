@@ -33,11 +33,11 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
         /// </summary>
         public void UpdateSelectedPortType()
         {
-            ComPortRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.ComPort);
+            ComPortRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.COM);
 
-            UsbPortRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.UsbPort);
+            UsbPortRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.USB);
 
-            FreeWheelRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.Remote);
+            FreeWheelRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.WiFi);
 
             this.ResetComboBoxesToConfig();
         }
@@ -84,7 +84,7 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
                     ConnectionButtonLabel.Text = "Connect";
                     break;
                 case DeviceConnectionStatus.Connected:
-                case DeviceConnectionStatus.Transceive:
+                case DeviceConnectionStatus.NoResponse:
                     ConnectionButtonLabel.Text = "Disconnect";
                     break;
                 default:
@@ -152,16 +152,16 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
         /// </summary>
         SerialPortType GetSelectedPortTypeFromView()
         {
-            SerialPortType selected_port_type = SerialPortType.NotSet;
+            SerialPortType selected_port_type = SerialPortType.None;
 
             if (ComPortRadioButton.IsChecked == true)
-                selected_port_type = SerialPortType.ComPort;
+                selected_port_type = SerialPortType.COM;
             else if (UsbPortRadioButton.IsChecked == true)
-                selected_port_type = SerialPortType.UsbPort;
+                selected_port_type = SerialPortType.USB;
             else if (FreeWheelRadioButton.IsChecked == true)
-                selected_port_type = SerialPortType.Remote;
+                selected_port_type = SerialPortType.WiFi;
             else
-                selected_port_type = SerialPortType.NotSet;
+                selected_port_type = SerialPortType.None;
 
             return selected_port_type;
         }
@@ -231,7 +231,7 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
 
             //Get the currently selected port and other options
 
-            if (Model.SelectedPortType == SerialPortType.ComPort)
+            if (Model.SelectedPortType == SerialPortType.COM)
             {
                 port_configured_ok = ValidateComPort();
                 if (port_configured_ok)

@@ -78,7 +78,7 @@ public class SerialPortSelectorPresentationModel : DependencyObject, ISerialPort
         DependencyProperty.Register("SelectedPortType",
                                     typeof(SerialPortType),
                                     typeof(SerialPortSelectorPresentationModel),
-                                    new FrameworkPropertyMetadata(SerialPortType.Null, OnSelectedPortTypeChanged));
+                                    new FrameworkPropertyMetadata(SerialPortType.None, OnSelectedPortTypeChanged));
    
 
     public static readonly DependencyProperty ConnectionStatusProperty =
@@ -404,7 +404,7 @@ public class SerialPortSelectorPresentationModel : DependencyObject, ISerialPort
         // A ComPortProxy pulse also counts for a FreewheelProxy device, even when the proxy ids
         // differ.
         if (args.ProxyId == DeviceDescriptor.ProxyId || 
-           (args.DeviceType == DeviceType.ComPortProxy && DeviceDescriptor.DeviceType == DeviceType.FreewheelProxy))
+           (args.DeviceType == DeviceType.Repeater && DeviceDescriptor.DeviceType == DeviceType.Mag))
         {
             View.DataPulse();
         }

@@ -58,11 +58,10 @@ public partial class SerialPortSelectorWide : UserControl, ISerialPortSelector
             case DeviceConnectionStatus.Connected:
                 ConnectionButtonLabel.Text = "Disconnect";
                 break;
-            case DeviceConnectionStatus.Busy:
+            case DeviceConnectionStatus.NoResponse:
                 ConnectionButtonLabel.Text = "Disconnect";
                 break;
-            case DeviceConnectionStatus.Starting:
-            case DeviceConnectionStatus.Error:
+            case DeviceConnectionStatus.Disconnecting:
                 break;
         }
     }
@@ -107,7 +106,7 @@ public partial class SerialPortSelectorWide : UserControl, ISerialPortSelector
 
     private SerialPortType GetSelectedPortTypeFromView()
     { 
-        return SerialPortType.ComPort;        
+        return SerialPortType.COM;        
     }
 
     private void RepeaterSelectionButton_Unchecked(object sender, RoutedEventArgs e)
