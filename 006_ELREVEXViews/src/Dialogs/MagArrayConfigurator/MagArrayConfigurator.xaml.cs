@@ -75,10 +75,10 @@ namespace ELREVEX.Views.Dialogs.MagArrayConfigurator
                 switch (discard)
                 {
                     case MessageBoxResult.Yes:
-                        ViewModel.SubmitCommand.Execute();
+                        ViewModel.SubmitCommand.Execute(null);
                         break;
                     case MessageBoxResult.No:
-                        ViewModel.CancelEditCommand.Execute();
+                        ViewModel.CancelEditCommand.Execute(null);
                         break;
                     case MessageBoxResult.Cancel:
                         e.Cancel = true;
@@ -93,7 +93,7 @@ namespace ELREVEX.Views.Dialogs.MagArrayConfigurator
         /// </summary>
         private void NodeTable_OnLostFocus(object sender, RoutedEventArgs e)
         {
-            ViewModel?.ValidateCommand.Execute();
+            ViewModel?.ValidateCommand.Execute(null);
         }
 
         private void PadFrameWing()

@@ -377,7 +377,7 @@ public partial class MagArrayConfiguratorViewModel : ObservableValidator
         {
             User.Tell("Magnetometer is disconnected.", MessageTypes.Warning, false);
         }
-        else if (Txcvr.Protocol == TxcvrNull) _ = User.ShowMessageBox("Connect the node to the serial port to make it master.", "Set Master node");
+        else if (Txcvr.Protocol == TxcvrNull) User.ShowMessageBox("Connect the node to the serial port to make it master.", "Set Master node");
         else
         {
             // Commands are locked until the lockout ends or the node list is refreshed.
@@ -400,7 +400,7 @@ public partial class MagArrayConfiguratorViewModel : ObservableValidator
         }
         else if (!nodeVM.IsConfigurable)
         {
-            _ = User.ShowMessageBox("Connect this node to the serial port to make it master.", "Set Master");
+            User.ShowMessageBox("Connect this node to the serial port to make it master.", "Set Master");
             // The master toggle is reset because this module cannot be made master from here.
             nodeVM.IsMaster = false;
         }
