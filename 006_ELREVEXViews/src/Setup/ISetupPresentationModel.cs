@@ -15,7 +15,7 @@ namespace ELREVEX.Views.Setup;
 /// Presenter for the setup pages; it holds the devices, survey and structure models used while
 /// configuring a survey.
 /// </summary>
-public interface ISetupPresentationModel
+public interface ISetupPresentationModel : ISyncSetupPresentationModel
 {
     ISetupView View { get; set; }
 

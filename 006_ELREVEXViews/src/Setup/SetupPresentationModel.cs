@@ -1,5 +1,8 @@
 using ELREVEX.Infrastructure;
+using ClickOnceHelpers = ELREVEX.Infrastructure.ClickOnceHelpers;
 using ELREVEX.Infrastructure.Commands;
+using static ELREVEX.Infrastructure.Commands.ModelCommands;
+using static ELREVEX.Infrastructure.Commands.SurveyCommands;
 using ELREVEX.Infrastructure.Device;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
@@ -454,7 +457,7 @@ namespace ELREVEX.Views.Setup
         {
             // The event carries data from every serial device, so only GPS traffic updates the
             // flag and pulses the indicator.
-            if (args.DeviceType == DeviceType.GPS)
+            if (args.DeviceType == DeviceType.Gps)
             {
                 UpdateGPSIsConnected();
                 View.GPSDataPulse();
@@ -534,7 +537,7 @@ namespace ELREVEX.Views.Setup
         public bool CanCreateSurvey()
         {
             // Cannot create a new Survey while sampling
-            if (Mag.SamplingState == SamplingState.MovingTest)
+            if (Mag.IsTestSampling())
             {
                 MessageBox.Show("Please ensure sampling is off before creating a new survey.", "Cannot create survey while sampling");
                 return false;

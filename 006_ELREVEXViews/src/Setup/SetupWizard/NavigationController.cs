@@ -56,7 +56,7 @@ namespace ELREVEX.Views.Setup.SetupWizard
 		/// </summary>
 		private void OnSetupAnchorSelectionChanged(SetupAnchorSelectionChangedEventArgs args)
 		{
-			if (args.Previous == SetupAnchor.Sync && Model.View.SurveySource is SurveySource.New)
+			if (args.Previous == SetupAnchor.Review && Model.View.SurveySource is SurveySource.New)
 			{
 				// If we are leaving the Sync page with a new survey source,
 				// attempt to create a survey; on failure go back to the Survey page.
@@ -83,9 +83,9 @@ namespace ELREVEX.Views.Setup.SetupWizard
 			if (Model.HasAuv)
 			{
 				nextNavEnabled = false;
-				ProxyCommands.DisconnectAll.Execute();
-				VectorMagCommands.DisconnectCommand.Execute();
-				GPSCommands.DisconnectCommand.Execute();
+				ProxyCommands.DisconnectAll.Execute(null);
+				VectorMagCommands.DisconnectCommand.Execute(null);
+				GPSCommands.DisconnectCommand.Execute(null);
 			}
 			SetupView.UpdateNavState(nextNavEnabled);
 		}

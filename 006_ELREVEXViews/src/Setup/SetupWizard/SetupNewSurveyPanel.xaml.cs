@@ -71,7 +71,7 @@ namespace ELREVEX.Views.Setup.SetupWizard
 
 			if (inputIsGood)
 			{
-				ViewCommands.ShowMagGpsImportView.Execute();
+				ViewCommands.ShowMagGpsImportView.Execute(null);
 			}
 		}
 	}

@@ -264,12 +264,12 @@ namespace ELREVEX.Views.Setup.SetupWizard
             // A separate monitor is resolved for each terminal; only the magnetometer terminal
             // allows sending.
             ISerialPortMonitorPresentationModel spm = Container.Resolve<ISerialPortMonitorPresentationModel>();
-            spm.DeviceType = DeviceType.Magnetometer;
+            spm.DeviceType = DeviceType.Mag;
             spm.AllowTwoWay = true;
             MagSetupTerminalHolder.Children.Add((UIElement)spm.View);
 
             ISerialPortMonitorPresentationModel spm2 = Container.Resolve<ISerialPortMonitorPresentationModel>();
-            spm2.DeviceType = DeviceType.GPS;
+            spm2.DeviceType = DeviceType.Gps;
             GpsSetupTerminalHolder.Children.Add((UIElement)spm2.View);
         }
 
@@ -277,7 +277,7 @@ namespace ELREVEX.Views.Setup.SetupWizard
         {
             // Repeater-control devices resolve the selector registered under "RepeaterControl";
             // every other device uses "UserControl".
-            var ctrlKey = deviceConnection.DeviceDescriptor.DeviceType == DeviceType.RepeaterControl
+            var ctrlKey = deviceConnection.DeviceDescriptor.DeviceType == DeviceType.Repeater
                 ? "RepeaterControl"
                 : "UserControl";
 
