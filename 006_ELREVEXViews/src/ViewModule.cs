@@ -324,7 +324,7 @@ namespace ELREVEX.Views {
       ISerialPortMonitorPresentationModel magTerminal = _container.Resolve<ISerialPortMonitorPresentationModel>();
       // The monitor is configured as a two-way magnetometer terminal before being placed in its
       // region.
-      magTerminal.DeviceType = DeviceType.Magnetometer;
+      magTerminal.DeviceType = DeviceType.Mag;
       magTerminal.AllowTwoWay = true;
       _regionManager.Regions["MagTerminalRegion"].Add(magTerminal.View);
 

@@ -512,7 +512,7 @@ namespace ELREVEX.Views
             {
                 var exportArgs = new ExportObjectsArgs<MarkerVO>
                 {
-                    Format = ExportFormat.CSV,
+                    Format = ExportFormat.Csv,
                 };
 
                 var saveDlg = BuildSaveExportFileDialog<MarkerVO>(exportArgs.Format);
@@ -553,11 +553,11 @@ namespace ELREVEX.Views
             // exception propagate to the command.
             switch (Path.GetExtension(saveDlgFileName))
             {
-                case ".csv": return ExportFormat.CSV;
-                case ".gpx": return ExportFormat.GPX;
-                case ".xml": return ExportFormat.XML;
-                case ".kml": return ExportFormat.KML;
-                case ".geojson": return ExportFormat.GeoJSON;
+                case ".csv": return ExportFormat.Csv;
+                case ".gpx": return ExportFormat.Gpx;
+                case ".xml": return ExportFormat.Xml;
+                case ".kml": return ExportFormat.Kml;
+                case ".geojson": return ExportFormat.GeoJson;
                 default: throw new ArgumentException("Unsupported file format");
             }
         }
@@ -607,7 +607,7 @@ namespace ELREVEX.Views
             var exportArgs = new ExportObjectsArgs<TargetVO>
             {
                 Objects = targets.ToList(),
-                Format = ExportFormat.CSV
+                Format = ExportFormat.Csv
             };
 
             var viewModel = new TargetExportOptionsViewModel(exportArgs);
@@ -640,7 +640,7 @@ namespace ELREVEX.Views
             var exportArgs = new ExportObjectsArgs<GuideLineVO>
             {
                 Objects = guideLineVos.ToList(),
-                Format = ExportFormat.CSV
+                Format = ExportFormat.Csv
             };
 
             var saveDlg = BuildSaveExportFileDialog<GuideLineVO>(exportArgs.Format);
@@ -700,7 +700,7 @@ namespace ELREVEX.Views
             var isGrayscale = imageModel.CommonPalette != null;
 
             imageModel.RerenderAll(isGrayscale);
-            imageModel.NotifyChanged(DataAction.Changed, null);
+            imageModel.NotifyChanged(DataAction.Edit, null);
         }
 
         private void ShowImportFileDialog(string fileType)
@@ -1563,7 +1563,7 @@ namespace ELREVEX.Views
 
                     // put terminal to the right of main
                     var pm = Container.Resolve<ISerialPortMonitorPresentationModel>();
-                    pm.DeviceType = DeviceType.Unidentified;
+                    pm.DeviceType = DeviceType.None;
                     pm.AllowTwoWay = true;
                     pm.IsTwoWay = true;
                     pm.ShowInWindow();
@@ -1711,7 +1711,7 @@ namespace ELREVEX.Views
                 {
                     // An unknown parameter type is only logged. The dialog still opens, with its
                     // default content.
-                    Logger.WriteLine("ShowChangeMarkerDialog got unexpected param type", LogCategory.Program);
+                    Logger.WriteLine("ShowChangeMarkerDialog got unexpected param type", LogCategory.Default);
                 }
 
                 dlg.ShowDialog();
@@ -1881,7 +1881,7 @@ namespace ELREVEX.Views
                 Progress = new Progress<ProgressEventArgs>(exportDlg.UpdateExportProgress),
                 Canceller = exportDlg.Canceller,
                 Filename = fullFilename,
-                ReadingFilter = isLineFilter ? ReadingFilter.ConvLines : ReadingFilter.None,
+                ReadingFilter = isLineFilter ? ReadingFilter.LinesOnly : ReadingFilter.All,
 
                 SurveyLines = isLineFilter ? SurveyLine.CloneSurveyLines() : null
             };
@@ -2001,7 +2001,7 @@ namespace ELREVEX.Views
             {
                 var exportArgs = new ExportObjectsArgs<GuideLineVO>
                 {
-                    Format = ExportFormat.CSV
+                    Format = ExportFormat.Csv
                 };
 
                 var saveDlg = BuildSaveExportFileDialog<GuideLineVO>(exportArgs.Format);
@@ -2037,10 +2037,10 @@ namespace ELREVEX.Views
             // These are the base formats offered for every type. Guide lines and grids also get
             // XML. CSV is not first in the list, so it is not the first filter shown.
             var exportableFormats = new List<ExportFormat> {
-                ExportFormat.GPX,
-                ExportFormat.CSV,
-                ExportFormat.KML,
-                ExportFormat.GeoJSON, };
+                ExportFormat.Gpx,
+                ExportFormat.Csv,
+                ExportFormat.Kml,
+                ExportFormat.GeoJson, };
 
             if (type == typeof(MarkerVO))
             {
@@ -2056,13 +2056,13 @@ namespace ELREVEX.Views
             {
                 suggestedName = "Guide Line";
                 initialDir = AppPath.GuideLineExportFolder;
-                exportableFormats.Add(ExportFormat.XML);
+                exportableFormats.Add(ExportFormat.Xml);
             }
             else if (type == typeof(GuideGridVO))
             {
                 suggestedName = "Guide Grid";
                 initialDir = AppPath.GuideLineExportFolder;
-                exportableFormats.Add(ExportFormat.XML);
+                exportableFormats.Add(ExportFormat.Xml);
             }
             else if (type == typeof(TargetVO))
             {
@@ -2084,19 +2084,19 @@ namespace ELREVEX.Views
             {
                 switch (item)
                 {
-                    case ExportFormat.GPX:
+                    case ExportFormat.Gpx:
                         filter = filter.Append("GPS Exchange Format Files (*.gpx )|*.gpx|");
                         break;
-                    case ExportFormat.CSV:
+                    case ExportFormat.Csv:
                         filter = filter.Append("Comma Separated Files (*.csv )|*.csv|");
                         break;
-                    case ExportFormat.XML:
+                    case ExportFormat.Xml:
                         filter = filter.Append("Extensible Markup Language Files (*.xml )|*.xml|");
                         break;
-                    case ExportFormat.KML:
+                    case ExportFormat.Kml:
                         filter = filter.Append("Keyhole Markup Language Files (*.kml )|*.kml|");
                         break;
-                    case ExportFormat.GeoJSON:
+                    case ExportFormat.GeoJson:
                         filter = filter.Append("GeoJSON Files|*.geojson;*.json|");
                         break;
                     default:
