@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
+using MemberTypes = System.Reflection.MemberTypes;
 using System.Text;
 
 namespace ELREVEX.Views.Import.ClassMaps
@@ -122,7 +123,7 @@ namespace ELREVEX.Views.Import.ClassMaps
         }
 
         // Default the VM with a Filter VM containing extra information for the Field and SignalStrength values.
-        if (member.Data.Member.Name == nameof(MagReadingVO.Field))
+        if (member.Data.Member.Name == nameof(MagSensorReadingVO.Field))
         {
           // Field values outside 40000 to 60000 are filtered by default.
           vm.Filter = new FilterVM("Mag Values") { Max = 60000, Min = 40000 };
@@ -193,15 +194,15 @@ namespace ELREVEX.Views.Import.ClassMaps
       {
         foreach (var member in validList)
         {
-          // Names[0] is assumed to exist for every member reported.
-          sb.AppendLine($"{member.Data.Names[0]} is mapped.");
+          // A member mapped by expression has no header names; it is reported by its member name.
+          sb.AppendLine($"{member.Data.Names.FirstOrDefault() ?? member.Data.Member.Name} is mapped.");
         }
 
         sb.Append("but ");
 
         foreach (var member in invalidList)
         {
-          sb.AppendLine($"{member.Data.Names[0]} has not been mapped and no default value has been set.");
+          sb.AppendLine($"{member.Data.Names.FirstOrDefault() ?? member.Data.Member.Name} has not been mapped and no default value has been set.");
         }
 
         throw new ValidationException(sb.ToString());
