@@ -2,6 +2,7 @@ using ELREVEX.DebugTools.SerialPortMonitor;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Commands.Export;
+using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.Dialogs;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Events.Errors;
