@@ -17,9 +17,10 @@ namespace ELREVEX.Views.Import.DestinationOptions
 
         /// <summary>
         /// Whether this option's properties are offered for mapping: shows or hides each of its class maps.
+        /// Class maps start visible, so an option starts shown.
         /// </summary>
         [ObservableProperty]
-        private bool _showProperties;
+        private bool _showProperties = true;
 
         partial void OnShowPropertiesChanged(bool value)
         {
