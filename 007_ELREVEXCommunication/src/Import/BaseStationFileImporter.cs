@@ -6,7 +6,7 @@ using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Parsing;
 using ELREVEX.Parsing.BaseStation;
-using ELREVEX.Parsing.Parsers;
+using Microsoft.EntityFrameworkCore;
 using Prism.Events;
 using System.Windows;
 using Unity;
