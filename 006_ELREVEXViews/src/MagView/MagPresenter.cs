@@ -96,7 +96,7 @@ namespace ELREVEX.Views.MagView
         {
             // A Valid error type carries no warning, so it neither restarts the timer nor changes
             // the banner text.
-            if (evArgs.ErrorType == TimeErrorFlag.Valid)
+            if (evArgs.ErrorType == TimeErrorFlag.Ok)
             {
                 return;
             }
@@ -433,7 +433,7 @@ namespace ELREVEX.Views.MagView
             // SensorList.
             HasSensorChoices = Mag.Structure.EnabledSensorsInSlot().Count(s => s.SensorType == SensorType.Pressure) > 1 ||
                                Mag.Structure.EnabledSensorsInSlot().Count(s => s.SensorType == SensorType.Altimeter) > 1;
-            IsMagArray = Mag.Structure.MagType == MagType.MagArray;
+            IsMagArray = Mag.Structure.MagType == MagType.PodArray;
 
             MainSeries = SeriesController.GetMainSeries(Mag.Structure);
 
@@ -614,7 +614,7 @@ namespace ELREVEX.Views.MagView
         {
             // The time can't be set unless the mag is connected. The user is told why and no
             // dialog opens.
-            if (Mag.Connection.ConnectionStatus == DeviceConnectionStatus.NotConnected)
+            if (Mag.Connection.ConnectionStatus == DeviceConnectionStatus.Disconnected)
             {
                 User.Tell("Mag disconnected.\nCan't set time.", false);
                 return;
