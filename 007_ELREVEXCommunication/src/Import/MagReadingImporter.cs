@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using CsvHelper.Configuration;
+using ELREVEX.Communication.Responders;
 using ELREVEX.DataAccess;
 using ELREVEX.DataAccess.EFCore;
 using ELREVEX.Infrastructure;
@@ -259,7 +260,7 @@ public class MagReadingImporter : MagReadingImporterBase, IMagReadingImporter
             case GaviaAuvParser:
             {
                 errorColumn = SelectedParser.Parse(line);
-                if (Mag.Structure.MagType == MagType.MdlArray)
+                if (Mag.Structure.MagType == MagType.PodArray)
                 {
                     errorColumn = HandleMagArrayResponse(line, out magReading, out gpsReading, errorColumn);
 

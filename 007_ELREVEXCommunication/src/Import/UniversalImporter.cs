@@ -13,13 +13,13 @@ using Prism.Events;
 using Unity;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Text;
 using CsvHelper.Configuration.Attributes;
 using System.Threading;
 using System.Windows;
 using static ELREVEX.Infrastructure.Commands.ModelCommands;
 using System.Data.Common;
-using static ELREVEX.DataAccess.Config.Settings;
 
 namespace ELREVEX.Communication.Import;
 
