@@ -162,7 +162,7 @@ namespace ELREVEX.Views.GPS
         /// </summary>
         private void OnGPSDataReceived(SerialPortDataEventArgs args)
         {
-            if(args.DeviceType == DeviceType.GPS)
+            if(args.DeviceType == DeviceType.Gps)
             {
                 UpdateGPSIsConnected();
                 this.View.DataPulse();

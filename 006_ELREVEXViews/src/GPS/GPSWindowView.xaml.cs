@@ -5,6 +5,7 @@ using System.Windows.Input;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Model;
+using ELREVEX.Views.Setup.SetupWizard;
 using Unity;
 using Application = System.Windows.Application;
 
@@ -112,7 +113,7 @@ namespace ELREVEX.Views.GPS
             this.GeoPlotHolder.Children.Add(this.Model.GeoPlotModel.View as System.Windows.Controls.UserControl);
 
             // Set before the terminal view is attached so it shows only GPS traffic.
-            this.Model.GPSTerminalModel.DeviceType = DeviceType.GPS;
+            this.Model.GPSTerminalModel.DeviceType = DeviceType.Gps;
             this.GPSTerminalHolder.Children.Add(this.Model.GPSTerminalModel.View as System.Windows.Controls.UserControl);
 
 

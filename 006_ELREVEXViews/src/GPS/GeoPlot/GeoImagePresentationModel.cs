@@ -417,7 +417,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
         {
             IGeoImageModel gim = (IGeoImageModel)args.GeoImageModel;
             // Only Selected actions touch selection. The palette is refreshed for every action.
-            bool isSelectionOnly = args.Action == Infrastructure.Events.DataAction.Selected;
+            bool isSelectionOnly = args.Action == Infrastructure.Events.DataAction.Select;
 
             if (isSelectionOnly)
             {
@@ -479,7 +479,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
                     this.RemoveImageControl(imgCtl);
                     break;
 
-                case Infrastructure.Events.DataAction.DeleteAll:
+                case Infrastructure.Events.DataAction.MultipleDeletes:
                     this.RemoveImages();
                     break;
 
@@ -487,7 +487,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
                     Load();
                     break;
 
-                case Infrastructure.Events.DataAction.Selected:
+                case Infrastructure.Events.DataAction.Select:
                     var t = this.IsVisibilityDesired;
                     // Selection can only raise the wish to show the layer to true. It never turns
                     // it off.

@@ -27,7 +27,7 @@ public partial class GeoPlotControlPanelView : UserControl, IGeoPlotControlPanel
 	{
 		// The layback controls are hidden when the structure has a Laying sensor and shown
 		// otherwise, so this must be called again whenever the structure changes.
-		LaybackPanel.Visibility = Model.Mag.Structure.Has(SensorType.Laying) ?
+		LaybackPanel.Visibility = Model.Mag.Structure.HasAuv ?
 			Visibility.Collapsed : Visibility.Visible;
 	}
 

@@ -153,7 +153,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             // Ground size of one output pixel. For example, 5000 m across 2000 px gives 2.5 m per
             // pixel in both directions.
             double metersPerPixel = geoBounds.UtmWidth / args.PixelWidth;
-            if (args.ImageFormat == GeoImageFormats.GeoTiff) {
+            if (args.ImageFormat == GeoImageFormats.tif) {
                 var tiff = new GeoTiff() {DXScale = metersPerPixel, DYScale = metersPerPixel,
                                           ImageWidth = (ushort)bitmap.PixelWidth,
                                           ImageHeight = (ushort)bitmap.PixelHeight};

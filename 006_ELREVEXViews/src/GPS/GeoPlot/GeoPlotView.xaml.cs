@@ -1064,7 +1064,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
         public void UpdateBoatAndFish()
         {
             this.Model.ShowBoat = this.Model.BoatGps.Connection.IsConnected;
-            this.Model.ShowCable = !this.Model.Mag.Structure.Has(SensorType.Gravity);
+            this.Model.ShowCable = !this.Model.Mag.Structure.HasAuv;
             UpdateFishAvatar();
 
             if(this.Model.IsNowMode)
@@ -1680,12 +1680,12 @@ namespace ELREVEX.Views.GPS.GeoPlot
                 return;
             }
 
-            var format = GeoImageFormats.Png;
+            var format = GeoImageFormats.png;
             // PNG or GeoTIFF is chosen from the menu header text, because both export items share
             // one handler.
             if(menuItem.Header.ToString().ToLower().Contains("tif"))
             {
-                format = GeoImageFormats.GeoTiff;
+                format = GeoImageFormats.tif;
             }
 
             if(GetPathDialog.GetExportFolderPath(out var filePath))

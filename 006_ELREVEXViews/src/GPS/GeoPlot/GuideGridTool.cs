@@ -89,7 +89,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             EndEdit(false);
 
             AttachControl(control);
-            _editingGrid = grid.Clone();
+            _editingGrid = (GuideGridVO)grid.Clone();
 
             if (wasEditing)
             {

@@ -181,8 +181,8 @@ namespace ELREVEX.Views.GPS.GeoPlot {
             // Both the lower and upper slot ids must exist, which is why the length must be above
             // 1.
             if (gim.ImageType == GeoImageTypes.PartialGradient && gim.SurfacePlotOptions.GradientSlotIds.Length > 1) {
-                var lower = Mag.SlotId.ToString (gim.SurfacePlotOptions.GradientSlotIds[0]);
-                var upper = Mag.SlotId.ToString (gim.SurfacePlotOptions.GradientSlotIds[1]);
+                var lower = Infrastructure.Mag.SlotId.ToString (gim.SurfacePlotOptions.GradientSlotIds[0]);
+                var upper = Infrastructure.Mag.SlotId.ToString (gim.SurfacePlotOptions.GradientSlotIds[1]);
                 Add ("Partial Gradient", lower + " - " + upper);
             }
 

@@ -59,9 +59,9 @@ namespace ELREVEX.Views.GPS.NavAssist
         {
             // True only when a second sensor of the same kind exists. For example, two depth
             // sensors and one altimeter gives true; one of each gives false.
-            HasSensorChoices = Mag.Structure.SensorList.Count(s => s.Type == SensorType.Depth) > 1 || Mag.Structure.SensorList.Count(s => s.Type == SensorType.Altimeter) > 1;
-            HasDepth = Mag?.Structure?.Has(SensorType.Altimeter) ?? false;
-            HasAltimeter = Mag?.Structure?.Has(SensorType.Depth) ?? false;
+            HasSensorChoices = Mag.Structure.SensorList.Count(s => s.Type == SensorType.Pressure) > 1 || Mag.Structure.SensorList.Count(s => s.Type == SensorType.Altimeter) > 1;
+            HasDepth = Mag?.Structure?.Has(SensorType.Pressure) ?? false;
+            HasAltimeter = Mag?.Structure?.Has(SensorType.Altimeter) ?? false;
         }
 
         /// <summary>
@@ -214,7 +214,7 @@ namespace ELREVEX.Views.GPS.NavAssist
             switch (state)
             {
                 case DoubleExtensions.VerticalZone.Bad: return badBrush;
-                case DoubleExtensions.VerticalZone.Medium: return mediumBrush;
+                case DoubleExtensions.VerticalZone.Marginal: return mediumBrush;
                 case DoubleExtensions.VerticalZone.Good: return goodBrush;
                 default: return goodBrush;
             }
