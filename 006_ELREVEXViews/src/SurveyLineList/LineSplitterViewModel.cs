@@ -373,13 +373,13 @@ namespace ELREVEX.Views.SurveyLineList
         }
 
         /// <summary>
-        /// Copies each saved setting onto the property of the same name by reflection. Every public
-        /// property except Line and LineHeading must have a matching setting of a compatible type,
-        /// or SetValue throws. Line and LineHeading come from the caller.
+        /// Copies each saved setting onto the field of the same name by reflection. Every public
+        /// field except LineHeading must have a matching setting of a compatible type, or SetValue
+        /// throws. Line and LineHeading come from the caller.
         /// </summary>
         public void LoadLastSettings(SplitSurveyLineArgs args)
         {
-            typeof(SplitSurveyLineArgs).GetProperties()
+            typeof(SplitSurveyLineArgs).GetFields()
                                        .Where(property => property.Name != nameof(SplitSurveyLineArgs.Line) && property.Name != nameof(SplitSurveyLineArgs.LineHeading))
                                        .ToList()
                                        .ForEach(property => property.SetValue(args, SurveyLineSplitterSettings.Default[property.Name]));
@@ -389,7 +389,7 @@ namespace ELREVEX.Views.SurveyLineList
         {
             // Mirrors LoadLastSettings, using the same exclusions so that the saved and loaded
             // property sets match.
-            typeof(SplitSurveyLineArgs).GetProperties()
+            typeof(SplitSurveyLineArgs).GetFields()
                                        .Where(property => property.Name != nameof(SplitSurveyLineArgs.Line) && property.Name != nameof(SplitSurveyLineArgs.LineHeading))
                                        .ToList()
                                        .ForEach(property => SurveyLineSplitterSettings.Default[property.Name] = property.GetValue(Args));
