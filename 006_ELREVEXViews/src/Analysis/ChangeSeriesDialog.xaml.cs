@@ -7,9 +7,7 @@ using System.Windows.Threading;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Analysis;
 using ELREVEX.Infrastructure.Mag;
-using ELREVEX.Infrastructure.Numerical;
 using ELREVEX.Model.Analysis;
-using ELREVEX.ViewModels;
 using ELREVEX.Views.Validation;
 
 namespace ELREVEX.Views.Analysis;

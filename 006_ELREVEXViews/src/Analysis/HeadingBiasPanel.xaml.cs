@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel.DataAnnotations;
 using ValidationResult = System.ComponentModel.DataAnnotations.ValidationResult;
-using ELREVEX.Infrastructure.UserInput;
 using ELREVEX.Infrastructure.StringFormatters;
 
 namespace ELREVEX.Views.Analysis

@@ -16,7 +16,7 @@ using ELREVEX.Infrastructure.Export;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Model;
 using ELREVEX.Model.Analysis;
-using ELREVEX.Infrastructure.Commands.SurveyCommands;
+using static ELREVEX.Infrastructure.Commands.SurveyCommands;
 using MathNet.Numerics.Providers.FourierTransform;
 
 namespace ELREVEX.Views.Analysis;

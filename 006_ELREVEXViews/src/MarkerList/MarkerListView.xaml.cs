@@ -1,4 +1,8 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
+using ELREVEX.Model;
 
 namespace ELREVEX.Views.MarkerList;
 

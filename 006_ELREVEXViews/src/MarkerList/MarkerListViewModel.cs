@@ -9,7 +9,6 @@ using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Views.Events;
-using ELREVEX.Views.Interfaces.Services;
 using Prism.Commands;
 using Prism.Events;
 using System.Windows;

@@ -1,4 +1,6 @@
+using System.Windows.Media;
 using ELREVEX.Infrastructure.VO;
+using Prism.Commands;
 
 namespace ELREVEX.Views.MarkerList;
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using DebugTools;
 using ELREVEX.Infrastructure.Annotations;
 using Prism.Mvvm;
 using ELREVEX.Model;

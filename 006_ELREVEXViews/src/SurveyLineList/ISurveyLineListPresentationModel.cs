@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
-using ELREVEX.Model.SurveyLine;
+using static ELREVEX.Model.SurveyLine;
 
 namespace ELREVEX.Views.SurveyLineList;
 

@@ -1,8 +1,8 @@
 using System.Collections.ObjectModel;
+using System.IO;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Commands.Survey;
-using ELREVEX.Infrastructure.Commands.View;
 using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.VO;

@@ -202,13 +202,13 @@ namespace ELREVEX.Views.SurveyLineList
                 switch (col)
                 {
                     case "LINE":
-                        Model.SortOrder = SurveyLine.SortOrder.Line;
+                        Model.SortOrder = SurveyLine.SortOrder.Name;
                         break;
                     case "START":
-                        Model.SortOrder = SurveyLine.SortOrder.Start;
+                        Model.SortOrder = SurveyLine.SortOrder.StartTime;
                         break;
                     case "END":
-                        Model.SortOrder = SurveyLine.SortOrder.End;
+                        Model.SortOrder = SurveyLine.SortOrder.EndTime;
                         break;
                 }
             }

@@ -9,7 +9,7 @@ using ELREVEX.Infrastructure.Licensing;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Model.Export;
-using ELREVEX.Model.Target;
+using static ELREVEX.Model.Target;
 using Prism.Events;
 using Unity;
 
@@ -41,8 +41,7 @@ public class TargetListPresentationModel : ITargetListPresentationModel
         // Data actions that change the list contents and so need a full reload.
         dataActionList = new()
         {
-            DataAction.Create, DataAction.Update, DataAction.InsertAfter,
-            DataAction.InsertBefore
+            DataAction.Add, DataAction.Edit, DataAction.Delete
         };
         // Sets marker visibility for the current licence; it is recomputed whenever the licence
         // status changes.
@@ -128,7 +127,7 @@ public class TargetListPresentationModel : ITargetListPresentationModel
     {
         // Reloads the whole list in time order instead of applying the single change.
         Targets.Clear();
-        Targets.AddRange(TargetModel.GetTargetsAsCollection(SortOrder.TimeAscending));
+        Targets.AddRange(TargetModel.GetTargetsAsCollection(SortOrder.StartTime));
     }
 
     public void SelectTarget(TargetVO target)

@@ -3,8 +3,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ELREVEX.Infrastructure.Commands.SurveyCommands;
-using ELREVEX.Infrastructure.Commands.ViewCommands;
+using static ELREVEX.Infrastructure.Commands.SurveyCommands;
+using static ELREVEX.Infrastructure.Commands.ViewCommands;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Infrastructure;
 
