@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Model;
 
 namespace ELREVEX.Views.MarkerList;
@@ -119,12 +120,12 @@ public partial class MarkerListView : UserControl, IMarkerListView
 
     void UndoButton_OnClick(object sender, RoutedEventArgs e)
     {
-        SurveyCommands.UndoLastCommand.Execute(CommandScopes.Ui);
+        SurveyCommands.UndoLastCommand.Execute(CommandScopes.All);
     }
     
     void RedoButton_OnClick(object sender, RoutedEventArgs e)
     {
-        SurveyCommands.RedoLastCommand.Execute(CommandScopes.Ui);
+        SurveyCommands.RedoLastCommand.Execute(CommandScopes.All);
     }
 
     void CommandHistoryOnUndoRedoHistoryChangedEvent(CommandHistoryChangedEventArgs args)

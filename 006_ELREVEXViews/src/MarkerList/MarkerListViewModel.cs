@@ -264,22 +264,12 @@ namespace ELREVEX.Views.MarkerList
 
         private void UpdateMarkers(MarkerDataEventArgs args)
         {
-            // Save actions are skipped. Every other marker action rebuilds the groups.
-            if (args.Action == MarkerDataAction.Save)
-            {
-                return;
-            }
-
+            // Every marker action rebuilds the groups.
             RefreshGroups();
         }
 
         private void UpdateMarkerGroup(MarkerGroupDataEventArgs args)
         {
-            if (args.Action == MarkerGroupDataAction.Save)
-            {
-                return;
-            }
-
             RefreshGroups();
         }
 

@@ -1,5 +1,10 @@
 using System.Windows.Media;
+using ELREVEX.Infrastructure;
+using ELREVEX.Infrastructure.Commands;
+using ELREVEX.Infrastructure.Dialogs;
+using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.VO;
+using ELREVEX.Model;
 using Prism.Commands;
 
 namespace ELREVEX.Views.MarkerList;
