@@ -39,14 +39,14 @@ namespace ELREVEX.Views.Licensing
 			// An offline activation sends the typed computer key; online activation always passes
 			// an empty key.
 			String computerKey = OfflineRB.IsChecked.GetValueOrDefault() ? computerKeyTB.Text : "";
-			Licence.Activate(activationTB.Text, computerKey, out error);
+			Licence.Activate(activationTB.Text, computerKey, ref error);
 
 			// Activation errors are shown first, then error is overwritten by Validate, so the
 			// result box reports only the validation message.
 			if (!String.IsNullOrWhiteSpace(error))
 				MessageBox.Show(error, "License Activation");
 
-			var valid = Licence.Validate(out error);
+			var valid = Licence.Validate(ref error);
 			MessageBox.Show(valid ? $"License is valid. {error}" : $"License is not valid. {error}");
 			// The window closes after every attempt, whether or not the licence validated.
 			Close();
