@@ -80,7 +80,7 @@ namespace ELREVEX.Views.Preferences
     private void SaveChanges()
     {
       // Writes the current user settings store to disk; both OK and Save route through here.
-      Properties.UserSettings.Default.Save();
+      UserSettings.Default.Save();
     }
 
     private void SaveButton_Click(object sender, RoutedEventArgs e)
