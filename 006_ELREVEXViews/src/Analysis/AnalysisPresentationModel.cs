@@ -488,9 +488,9 @@ namespace ELREVEX.Views.Analysis
             PlotSelectionChangedEventArgs args = new PlotSelectionChangedEventArgs
             (
                 sender: this, 
-                start: this.SelectionStart, 
-                end: this.SelectionEnd, 
-                viewSelectionModel: this.viewSelectionModel
+                startTime: this.SelectionStart, 
+                endTime: this.SelectionEnd, 
+                scope: this.viewSelectionModel
             );
             eventAggregator.GetEvent<PlotSelectionChangedEvent>().Publish(args);
         }

@@ -118,7 +118,7 @@ public partial class SurfacePlotDialog
         // The passed args replace the saved entry for their own type, so the caller's settings win
         // over the file for the starting type.
         ViewModel.RecentArgs[args.ImageType] = args;
-        ViewModel.MagSlotIds.AddRange(Mag.Structure.SensorList.Where(s => s.Type == SensorType.MAG).Select(s => SlotId.ToString(s.SlotId)));
+        ViewModel.MagSlotIds.AddRange(Mag.Structure.SensorList.Where(s => s.Type == SensorType.Mag).Select(s => SlotId.ToString(s.SlotId)));
         ViewModel.SeriesList = new ObservableCollection<AnalysisSeries>(SeriesController.SeriesList);
 
         SetBaseStationCorrectionApplied(baseStation.IsBaseStationDataApplied);
@@ -154,7 +154,7 @@ public partial class SurfacePlotDialog
         ImageNameTB.Focus();
         // A gradient needs two distinct magnetometers, so the tab is hidden when fewer than two
         // MAG sensors are fitted.
-        if (Mag.Structure.SensorList.Where(s => s.Type == SensorType.MAG).Count() < 2)
+        if (Mag.Structure.SensorList.Where(s => s.Type == SensorType.Mag).Count() < 2)
         {
             GradientTab.Visibility = Visibility.Collapsed;
         }
@@ -167,7 +167,7 @@ public partial class SurfacePlotDialog
     private void UpdateSelectAllCheckbox()
     {
         AllReadingsRadioButton.IsChecked = SurfacePlotArgs.ReadingFilter == ReadingFilter.All;
-        WithinLinesRadioButton.IsChecked = SurfacePlotArgs.ReadingFilter == ReadingFilter.WithinSelectedLines &&
+        WithinLinesRadioButton.IsChecked = SurfacePlotArgs.ReadingFilter == ReadingFilter.LinesOnly &&
                                            ViewModel.AllowSurveyLineSelection;
     }
 
@@ -224,7 +224,7 @@ public partial class SurfacePlotDialog
         // WithinSelectedLines always comes with a non-empty SelectedLines.
         args.ReadingFilter = WithinLinesRadioButton.IsChecked.GetValueOrDefault(false) && ViewModel.ShowSurveyLineSelect &&
                              args.SelectedLines.Count > 0
-            ? ReadingFilter.WithinSelectedLines
+            ? ReadingFilter.LinesOnly
             : ReadingFilter.All;
     }
 
@@ -272,7 +272,7 @@ public partial class SurfacePlotDialog
 
             // Stale line selections are dropped when not filtering by lines, so they are not saved
             // to the survey file.
-            if (_surfacePlotArgs.ReadingFilter != ReadingFilter.WithinSelectedLines)
+            if (_surfacePlotArgs.ReadingFilter != ReadingFilter.LinesOnly)
                 SurfacePlotArgs.SelectedLines.Clear();
 
             _surfacePlotArgs.Save(SurveyFileName, geoImageType);

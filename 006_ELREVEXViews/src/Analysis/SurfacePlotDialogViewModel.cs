@@ -123,7 +123,7 @@ namespace ELREVEX.Views.Analysis
         {
             if (context.ObjectInstance is not SurfacePlotDialogViewModel plotVm) return ValidationResult.Success;
 
-            if (plotVm.ReadingFilter == ReadingFilter.SurveyLines)
+            if (plotVm.ReadingFilter == ReadingFilter.LinesOnly)
             {
                 var atLeastOneSelected = value?.Any(slvm => slvm.IsSelected);
 
@@ -477,7 +477,7 @@ namespace ELREVEX.Views.Analysis
         {
             var args = SwitchImageType(oldValue, newValue, SelectedRegion);
             // Levelling is offered only when both the filter and the loaded args allow it.
-            CanLevelMags = ReadingFilter == ReadingFilter.SurveyLines && args.CanLevelMags;
+            CanLevelMags = ReadingFilter == ReadingFilter.LinesOnly && args.CanLevelMags;
         }
 
         partial void OnIsBaseStationCorrectionAppliedChanged(bool value)
@@ -489,7 +489,7 @@ namespace ELREVEX.Views.Analysis
         partial void OnIsMagLineLevellingWantedChanged(bool? value)
         {
             // Levelling applies only to survey-line readings, so any other filter forces it off.
-            if (ReadingFilter != ReadingFilter.SurveyLines)
+            if (ReadingFilter != ReadingFilter.LinesOnly)
                 IsMagLineLevellingWanted = false;
         }
 
@@ -512,7 +512,7 @@ namespace ELREVEX.Views.Analysis
 
         partial void OnReadingFilterChanged(ReadingFilter value)
         {
-            CanLevelMags = value == ReadingFilter.SurveyLines;
+            CanLevelMags = value == ReadingFilter.LinesOnly;
         }
 
         partial void OnSeriesListChanging(ObservableCollection<AnalysisSeries> oldValue, ObservableCollection<AnalysisSeries> newValue)
@@ -869,7 +869,7 @@ namespace ELREVEX.Views.Analysis
             ReadingFilter = args.ReadingFilter;
             // When survey line selection is not allowed, the survey-lines filter is replaced so it
             // cannot carry over from stored args.
-            if (!AllowSurveyLineSelection) ReadingFilter = ReadingFilter.Grid;
+            if (!AllowSurveyLineSelection) ReadingFilter = ReadingFilter.All;
             BlankingDistance = args.SearchRadius;
             Tension = args.Tension;
             IsBaseStationCorrectionWanted = args.IsBaseStationCorrectionWanted;
@@ -955,7 +955,7 @@ namespace ELREVEX.Views.Analysis
 
             if (AllowSurveyLineSelection)
             {
-                if (ReadingFilter == ReadingFilter.SurveyLines)
+                if (ReadingFilter == ReadingFilter.LinesOnly)
                 {
                     // An empty selection is saved as all lines, so the plot never runs on zero
                     // lines.
