@@ -9,7 +9,6 @@ using ELREVEX.Infrastructure.Events;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Views.Events;
-using ELREVEX.Views.Interfaces.Services;
 using Prism.Commands;
 using Prism.Events;
 using System.Windows;
@@ -265,22 +264,12 @@ namespace ELREVEX.Views.MarkerList
 
         private void UpdateMarkers(MarkerDataEventArgs args)
         {
-            // Save actions are skipped. Every other marker action rebuilds the groups.
-            if (args.Action == MarkerDataAction.Save)
-            {
-                return;
-            }
-
+            // Every marker action rebuilds the groups.
             RefreshGroups();
         }
 
         private void UpdateMarkerGroup(MarkerGroupDataEventArgs args)
         {
-            if (args.Action == MarkerGroupDataAction.Save)
-            {
-                return;
-            }
-
             RefreshGroups();
         }
 
