@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using DebugTools;
 using ELREVEX.Infrastructure.Annotations;
 using Prism.Mvvm;
 using ELREVEX.Model;
@@ -81,7 +80,7 @@ namespace ELREVEX.Views.Preferences
     private void SaveChanges()
     {
       // Writes the current user settings store to disk; both OK and Save route through here.
-      Properties.UserSettings.Default.Save();
+      UserSettings.Default.Save();
     }
 
     private void SaveButton_Click(object sender, RoutedEventArgs e)
