@@ -94,7 +94,7 @@ namespace ELREVEX.Views.ExportLog {
             AllowHeadingBiasCorrection = _license.HasPermission(LicenceFeature.HeadingBias);
             // Levelling is only offered for this mag type. SelectReadingFilter and
             // MergeLoadedOptions further restrict it to the Export filter.
-            AllowMagLineLevelling = _mag.Structure.MagType == MagType.MagArrayLite;
+            AllowMagLineLevelling = _mag.Structure.MagType == MagType.PodArray;
 
             // Column view models must exist before InitOptions, because loading the last options
             // sets IsExportWanted on them.
@@ -165,7 +165,7 @@ namespace ELREVEX.Views.ExportLog {
             Options = new SurveyExportOptions(true) {
                 ColumnList =
                     new SurveyExportColumnList().InitColumnList(_mag.Structure, seriesController),
-                ReadingFilter = ReadingFilter.AllAvailable,
+                ReadingFilter = ReadingFilter.All,
                 Delimiter = ",",
                 AutoLaunchFile = true,
                 SurveyName = _survey.SurveyName.RemoveInvalidFilenameChars(),
@@ -189,8 +189,7 @@ namespace ELREVEX.Views.ExportLog {
                 // Groups without a name get a default label, which depends on the mag type.
                 if (string.IsNullOrEmpty(groupName)) {
                     switch (_mag.Structure.MagType) {
-                        case MagType.MagArray:
-                        case MagType.MagArray3:
+                        case MagType.PodArray:
                             groupName = "Middle";
                             break;
                         default:
@@ -216,8 +215,7 @@ namespace ELREVEX.Views.ExportLog {
                 // unnamed groups alike.
                 if (string.IsNullOrEmpty(groupName)) {
                     switch (_mag.Structure.MagType) {
-                        case MagType.MagArray:
-                        case MagType.MagArray3:
+                        case MagType.PodArray:
                             groupName = "Middle";
                             break;
                         default:
@@ -283,25 +281,25 @@ namespace ELREVEX.Views.ExportLog {
 
             // The Export filter with no lines selected would export nothing. The user can either
             // fall back to all readings or abort.
-            if (_options.ReadingFilter == ReadingFilter.Export && Lines.Count(l => l.IsSelected) == 0) {
+            if (_options.ReadingFilter == ReadingFilter.LinesOnly && Lines.Count(l => l.IsSelected) == 0) {
                 var answer = User.Ask(Question.ExportLogNoSurveyLines);
                 if (answer == ModalMessageBox.Ok) {
                     // Change the export to all lines
-                    _options.ReadingFilter = ReadingFilter.AllAvailable;
+                    _options.ReadingFilter = ReadingFilter.All;
                 }
                 else {
                     return;
                 }
             }
 
-            if (_options.ReadingFilter == ReadingFilter.Targets) {
+            if (_options.ReadingFilter == ReadingFilter.TargetsOnly) {
                 // A null Targets list does not trigger this prompt, because a null count never
                 // equals zero. Only an empty list does.
                 if (_options.Targets?.Count == 0) {
                     var answer = User.Ask(Question.ExportLogNoTargets);
                     if (answer == ModalMessageBox.Ok) {
                         // Change the export to all lines
-                        _options.ReadingFilter = ReadingFilter.AllAvailable;
+                        _options.ReadingFilter = ReadingFilter.All;
                     }
                     else {
                         return;
@@ -312,7 +310,7 @@ namespace ELREVEX.Views.ExportLog {
             // Mag line levelling is only kept when exporting selected lines. Any other reading
             // filter clears the request even if it was set.
             _options.IsMagLineLevellingWanted =
-                _options.IsMagLineLevellingWanted && _options.ReadingFilter == ReadingFilter.Export;
+                _options.IsMagLineLevellingWanted && _options.ReadingFilter == ReadingFilter.LinesOnly;
 
             if (GetExportLogFileName()) {
                 try {
@@ -401,11 +399,11 @@ namespace ELREVEX.Views.ExportLog {
             _options.ReadingFilter = filter;
             // Any filter other than Export turns levelling off. Export turns it back on only for
             // the type checked below.
-            if (_options.ReadingFilter != ReadingFilter.Export) {
+            if (_options.ReadingFilter != ReadingFilter.LinesOnly) {
                 AllowMagLineLevelling = false;
             }
             else {
-                if (_mag.Structure.MagType == MagType.MagArrayLite) {
+                if (_mag.Structure.MagType == MagType.PodArray) {
                     AllowMagLineLevelling = true;
                 }
             }
@@ -499,8 +497,8 @@ namespace ELREVEX.Views.ExportLog {
             // Use the current survey name, because that isn't saved to file
             loadedOptions.SurveyName = Options.SurveyName;
 
-            AllowMagLineLevelling = loadedOptions.ReadingFilter == ReadingFilter.Export &&
-                                    _mag.Structure.MagType == MagType.MagArrayLite;
+            AllowMagLineLevelling = loadedOptions.ReadingFilter == ReadingFilter.LinesOnly &&
+                                    _mag.Structure.MagType == MagType.PodArray;
 
             // Assigning Options runs OnOptionsChanged, which clears AreOptionsSaved. The flag must
             // therefore be set back to true after this line, not before.
