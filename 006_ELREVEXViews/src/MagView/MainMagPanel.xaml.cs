@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using ELREVEX.Infrastructure;
+using ELREVEX.Views.MagPlot.Tools;
 using Unity;
 
 namespace ELREVEX.Views.MagView;
@@ -37,6 +38,14 @@ public partial class MainMagPanel : UserControl, IMagView
 	{
 		PulseIndicator.Pulse();
 	}
+
+	private void SelectToolButton_Click(object sender, RoutedEventArgs e) => Model.SelectTool(new MultiTool());
+
+	private void ZoomToolButton_Click(object sender, RoutedEventArgs e) => Model.SelectTool(new ZoomTool());
+
+	private void LineMarkerToolButton_Click(object sender, RoutedEventArgs e) => Model.SelectTool(new LineMarkerTool());
+
+	private void AnalysisToolButton_Click(object sender, RoutedEventArgs e) => Model.SelectTool(new AnalysisTool());
 
 	public void SetDistanceIndicatorThresholds()
 	{
