@@ -12,15 +12,15 @@ using Prism.Events;
 namespace ELREVEX.Views.LogTable;
 
 /// <summary>
-/// Drives the reading table of the LogRegion. In now mode the table takes each reading as it arrives; out of it,
-/// the table holds the readings of the plot selection. Deleting hides readings in the mag (and its database),
-/// which raises MagReadingListChangedEvent, upon which the selection is read again.
+/// Drives the reading table of the LogRegion: the history grid holds the survey's readings (deleted ones only
+/// while ShowDeleted), the now pane the newest; each reading is added as it arrives. A point or range chosen in
+/// the plots moves the table to its first reading. Deleting hides readings in the mag (and its database), which
+/// raises MagReadingListChangedEvent, upon which the readings are loaded again.
 /// </summary>
 public class MagLogTablePresentationModel : IMagLogTablePresentationModel
 {
 	private bool isNowMode;
 	private bool showDeleted;
-	private List<MagReadingVO> loadedReadings = new List<MagReadingVO>();
 
 	public MagLogTablePresentationModel(IEventAggregator eventAggregator, IMagLogTableView view, IMag mag, ISeriesController seriesController, IViewSelectionModel viewSelectionModel)
 	{
@@ -33,6 +33,7 @@ public class MagLogTablePresentationModel : IMagLogTablePresentationModel
 		View.Model = this;
 		Mag.PropertyChanged += Mag_PropertyChanged;
 		SubscribeToEvents();
+		LoadReadings();
 	}
 
 	private IEventAggregator EventAggregator { get; }
@@ -49,15 +50,9 @@ public class MagLogTablePresentationModel : IMagLogTablePresentationModel
 		{
 			isNowMode = value;
 			if (isNowMode)
-			{
-				View.Clear();
 				View.EnterNowMode();
-			}
 			else
-			{
 				View.ExitNowMode();
-				LoadSelection();
-			}
 			View.UpdateSamplingMode(Mag.IsSampling);
 		}
 	}
@@ -68,8 +63,7 @@ public class MagLogTablePresentationModel : IMagLogTablePresentationModel
 		set
 		{
 			showDeleted = value;
-			if (!IsNowMode)
-				View.LoadReadings(loadedReadings);
+			LoadReadings();
 		}
 	}
 
@@ -94,15 +88,14 @@ public class MagLogTablePresentationModel : IMagLogTablePresentationModel
 
 	private void OnMagReadingReceived(MagDataEventArgs args)
 	{
-		if (args.MagReading == null || !IsNowMode)
+		if (args.MagReading == null)
 			return;
 		View.AddReading(args.MagReading);
 	}
 
 	private void OnMagReadingListChanged(EventArgs args)
 	{
-		if (!IsNowMode)
-			LoadSelection();
+		LoadReadings();
 	}
 
 	private void OnNowModeChanged(NowModeChangedEventArgs args)
@@ -113,56 +106,49 @@ public class MagLogTablePresentationModel : IMagLogTablePresentationModel
 
 	private void OnPlotSelectionChanged(PlotSelectionChangedEventArgs args)
 	{
-		if (args.Scope != ViewSelectionModel || IsNowMode)
+		if (args.Scope != ViewSelectionModel)
 			return;
-		LoadReadings(args.StartTime, args.EndTime);
+		GotoReading(args.StartTime);
 	}
 
 	private void OnPointSelectionChanged(PointSelectionChangedEventArgs args)
 	{
 		// The table's own selection comes back through the event; it is already shown.
-		if (args.Sender == this || IsNowMode)
+		if (args.Sender == this)
 			return;
-		var row = VisibleReadings().TakeWhile(r => r.ReadingTime < args.StartTime).Count();
-		View.GotoRow(row);
+		if (args.StartReadingIndex >= 0)
+			View.GotoRow(args.StartReadingIndex);
+		else
+			GotoReading(args.StartTime);
 	}
 
 	private void OnReloadSurvey(ReloadSurveyEventArgs args)
 	{
-		loadedReadings = new List<MagReadingVO>();
 		View.Clear();
 		if (args.IsAfterLoad)
 		{
 			View.ResetColumns();
-			if (!IsNowMode)
-				LoadSelection();
+			LoadReadings();
 		}
 	}
 
-	private void LoadSelection()
+	private void LoadReadings()
 	{
-		LoadReadings(ViewSelectionModel.SelectionStartTime, ViewSelectionModel.SelectionEndTime);
-	}
-
-	private void LoadReadings(DateTime startTime, DateTime endTime)
-	{
-		var magReadings = Mag.MagReadings;
-		if (magReadings == null || magReadings.Count == 0)
-		{
-			loadedReadings = new List<MagReadingVO>();
-		}
+		var readings = Mag.MagReadings?.Readings;
+		if (readings == null)
+			View.Clear();
 		else
-		{
-			var start = Math.Max(0, magReadings.IndexAt(startTime));
-			var end = Math.Min(magReadings.Count - 1, magReadings.IndexAt(endTime));
-			loadedReadings = end < start ? new List<MagReadingVO>() : magReadings.Readings.GetRange(start, end - start + 1);
-		}
-		View.LoadReadings(loadedReadings);
+			View.LoadReadings(readings);
 	}
 
-	private IEnumerable<MagReadingVO> VisibleReadings()
+	/// <summary>
+	/// GotoRow takes the index of a reading in the survey's readings.
+	/// </summary>
+	private void GotoReading(DateTime time)
 	{
-		return loadedReadings.Where(r => ShowDeleted || !r.Deleted.HasValue);
+		var index = Mag.MagReadings?.IndexAt(time) ?? -1;
+		if (index >= 0)
+			View.GotoRow(index);
 	}
 
 	public void NotifyPointSelectionChanged(DateTime readingTime)
