@@ -54,7 +54,7 @@ public partial class MagArrayConfiguratorViewModel : ObservableValidator
     const string _configOK = "Valid";
     
     /// <summary>
-    /// Connecting and disconnected return early, so the validation and unsaved checks below run
+    /// NoResponse and disconnected return early, so the validation and unsaved checks below run
     /// only while connected. Connecting still allows configuration. Any other state locks it and
     /// marks every module offline.
     /// </summary>

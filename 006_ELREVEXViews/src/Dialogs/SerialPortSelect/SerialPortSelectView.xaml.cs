@@ -148,7 +148,7 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
         #endregion
 
         /// <summary>
-        /// Radio buttons are checked in a fixed order; when none is checked the result is NotSet.
+        /// Radio buttons are checked in a fixed order; when none is checked the result is None.
         /// </summary>
         SerialPortType GetSelectedPortTypeFromView()
         {
@@ -210,7 +210,7 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
         //Determine disconnect or connect then process accordingly
         private void ConnectionButton_Click(object sender, RoutedEventArgs e)
         {
-            // Both Connected and Transceive, and any other non-Disconnected status, count as
+            // Connected, NoResponse and any other non-Disconnected status, count as
             // connected here, so the button disconnects.
             if (Model.ConnectionStatus == DeviceConnectionStatus.Disconnected)
                 this.Connect();

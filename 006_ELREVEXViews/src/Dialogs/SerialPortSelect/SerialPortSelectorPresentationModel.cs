@@ -401,8 +401,8 @@ public class SerialPortSelectorPresentationModel : DependencyObject, ISerialPort
         if (deviceConnection == null)
             return;
 
-        // A ComPortProxy pulse also counts for a FreewheelProxy device, even when the proxy ids
-        // differ.
+        // A repeater pulse also counts for a mag device (a mag linked through the repeater), even
+        // when the proxy ids differ.
         if (args.ProxyId == DeviceDescriptor.ProxyId || 
            (args.DeviceType == DeviceType.Repeater && DeviceDescriptor.DeviceType == DeviceType.Mag))
         {

@@ -48,7 +48,7 @@ public partial class SerialPortSelectorWide : UserControl, ISerialPortSelector
 
     public void UpdateConnectionIndicators()
     {
-        // Starting and Error leave the label unchanged, so it keeps showing the previous state's
+        // Disconnecting leaves the label unchanged, so it keeps showing the previous state's
         // text.
         switch (Model.ConnectionStatus)
         {
