@@ -55,7 +55,7 @@ public partial class MagArrayConfiguratorViewModel : ObservableValidator
     
     /// <summary>
     /// NoResponse and disconnected return early, so the validation and unsaved checks below run
-    /// only while connected. Connecting still allows configuration. Any other state locks it and
+    /// only while connected. NoResponse still allows configuration. Any other state locks it and
     /// marks every module offline.
     /// </summary>
     private void SetConfigStatus()
