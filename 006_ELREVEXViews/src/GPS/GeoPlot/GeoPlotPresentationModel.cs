@@ -90,6 +90,7 @@ public class GeoPlotPresentationModel : DependencyObject, IGeoPlotPresentationMo
         PartialGradientSurfacePlotPm = CreateImagePm(GeoImageTypes.PartialGradient, View.PartialGradientSurfacePlotLayer, View.PartialGradientPlotThumbnailPanel, View.PartialGradientSurfacePlotScaleLayer);
         CustomSeriesSurfacePlotPm = CreateImagePm(GeoImageTypes.CustomSeries, View.CustomSeriesSurfacePlotLayer, View.CustomSeriesPlotThumbnailPanel, View.CustomSeriesSurfacePlotScaleLayer);
 
+        UpdateSurfacePlotUiVisibility();
         SubscribeToEvents();
     }
 
@@ -334,7 +335,16 @@ public class GeoPlotPresentationModel : DependencyObject, IGeoPlotPresentationMo
         // The map follows the now mode of the selection it shares with the other views.
         _eventAggregator.GetEvent<NowModeChangedEvent>().Subscribe(_ => IsNowMode = ViewSelectionModel.IsNowMode, ThreadOption.UIThread,
             false, args => args.Scope == ViewSelectionModel);
+        _eventAggregator.GetEvent<LicenseStatusChangedEvent>().Subscribe(_ => UpdateSurfacePlotUiVisibility(), ThreadOption.UIThread);
         ViewCommands.ChangeGeoPlotProjection.RegisterCommand(new DelegateCommand<Tuple<ProjectionTypes>>(ChangeProjection));
+    }
+
+    /// <summary>
+    /// The surface plot controls show only while the licence grants surface plots.
+    /// </summary>
+    private void UpdateSurfacePlotUiVisibility()
+    {
+        SurfacePlotUiVisibility = Licence.HasPermission(LicenceFeature.SurfacePlot) ? Visibility.Visible : Visibility.Collapsed;
     }
 
     /// <summary>
