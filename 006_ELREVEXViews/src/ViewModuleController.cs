@@ -1028,7 +1028,7 @@ namespace ELREVEX.Views
                     return;
 
                 // Set the selection duration
-                ViewSelectionModel.SelectRange(this, target, showAllInWindow: false);
+                ViewSelectionModel.SelectRange(this, target, notifyAll: false);
                 ViewSelectionModel.SelectPoint(target.TargetTime);
             }
             catch (Exception e)
@@ -1055,7 +1055,7 @@ namespace ELREVEX.Views
                 }
 
                 // Set the selection duration
-                ViewSelectionModel.SelectRange(this, target, showAllInWindow: false);
+                ViewSelectionModel.SelectRange(this, target, notifyAll: false);
                 ViewSelectionModel.SelectPoint(target.TargetTime);
 
                 // Set the map location
@@ -1237,7 +1237,7 @@ namespace ELREVEX.Views
                 {
                     User.Tell("Reloading images");
                     imageModel.DeleteRemovedImages();
-                    imageModel.Refresh(forceReload: true);
+                    imageModel.Refresh(withNotification: true);
                     
                     User.Tell(args.ImageType.Name.DeCamelCap() + " is done.");
                 }
@@ -1821,7 +1821,7 @@ namespace ELREVEX.Views
         {
             ViewSelectionModel.SelectedSurveyLine = line;
             // A null line throws here after the selected line has already been set to null.
-            ViewSelectionModel.SelectRange(this, line.Start, line.End, showAllInWindow: false);
+            ViewSelectionModel.SelectRange(this, line.Start, line.End, notifyAll: false);
         }
 
         private void showExportLogWindow(object param)

@@ -155,9 +155,9 @@ namespace ELREVEX.Views.Menu
         {
             var licence = Container.Resolve<ILicence>();
             var val = string.Empty;
-            // IsActive fills the validation message by reference; only its boolean result is used
+            // Validate fills the validation message by reference; only its boolean result is used
             // here.
-            if (licence.IsActive(ref val))
+            if (licence.Validate(ref val))
             {
                 User.Tell("License is activated already.");
             }
@@ -172,7 +172,7 @@ namespace ELREVEX.Views.Menu
         {
             var licence = Container.Resolve<ILicence>();
             var vali = string.Empty;
-            if (!licence.IsActive(ref vali))
+            if (!licence.Validate(ref vali))
             {
                 User.Tell("License is deactivated already.");
             }
@@ -180,7 +180,7 @@ namespace ELREVEX.Views.Menu
             {
                 // Deactivation releases the licence from the server, so the user must confirm
                 // first.
-                if (User.Ask("Are you sure you want to deactivate your BAM license?") != ModalMessageBox.Ok)
+                if (User.Ask(new Question { Name = "DeactivateLicence", Title = "Deactivate License", UserPrompt = "Are you sure you want to deactivate your BAM license?" }) != ModalMessageBox.Ok)
                 {
                     return;
                 }
@@ -244,12 +244,12 @@ namespace ELREVEX.Views.Menu
         {
             var licence = Container.Resolve<ILicence>();
             var val = string.Empty;
-            // IsActive runs before Information, and its validation message is written only to the
+            // Validate runs before Information, and its validation message is written only to the
             // console.
-            var ok = licence.IsActive(ref val);
+            var ok = licence.Validate(ref val);
             Console.WriteLine("validate message: " + val);
             var message = licence.Information();
-            User.Tell(message, "BAM License Info");
+            User.ShowMessageBox(message, "BAM License Info");
         }
         private void UpdateMenuItem_Click(object sender, RoutedEventArgs e)
         {
