@@ -16,9 +16,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Threading;
@@ -650,7 +652,49 @@ namespace ELREVEX.Model
 
 		public void DownloadImage(GeoBounds geoBounds)
 		{
+			try
+			{
+				// One static map of MapSize logical pixels, centred on the bounds at the deepest zoom
+				// that still holds them; GoogleScale multiplies the pixels, not the area shown.
+				var center = geoBounds.CenterPoint();
+				var zoom = GoogleProjection.CalcZoomLevel(geoBounds, MapSize);
+				var mapUrl = Utils.SafeGetAppSetting("GeoPlot.StaticMapUrl", "http://127.0.0.1/maps/api/staticmap");
+				var url = string.Format(CultureInfo.InvariantCulture, "{0}?center={1:F6},{2:F6}&zoom={3}&size={4}x{4}&scale={5}",
+					mapUrl, center.Latitude, center.Longitude, zoom, MapSize, GoogleScale);
 
+				byte[] imageData;
+				using (var client = new HttpClient())
+				using (var response = client.GetAsync(url).GetAwaiter().GetResult())
+				{
+					if (!response.IsSuccessStatusCode)
+					{
+						User.Tell($"The map server did not return an image ({(int)response.StatusCode} {response.ReasonPhrase}).", MessageTypes.Error);
+						return;
+					}
+					imageData = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+				}
+
+				using (var s = new MemoryStream(imageData))
+				{
+					var decoder = BitmapDecoder.Create(s, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+					ImageSource = decoder.Frames[0];
+				}
+
+				ImageType = GeoImageTypes.Background;
+				CreatedTime = DateTime.UtcNow;
+				ProjectionType = ProjectionTypes.Google;
+				ImageWidth = ImageSource.PixelWidth;
+				ImageHeight = ImageSource.PixelHeight;
+				Bounds = GoogleProjection.GetGoogleBounds(center, zoom, MapSize, MapSize);
+				SetGoogleScale();
+
+				Save();
+				NotifyImageChanged(DataAction.Add);
+			}
+			catch (Exception ex)
+			{
+				User.Tell($"An error occurred downloading the background image.\n  {ex.Message}", MessageTypes.Error);
+			}
 		}
 
 

@@ -50,6 +50,7 @@ public class ModelModule : IModule
         _container.RegisterType<IExportController, Export.ExportController>(new ContainerControlledLifetimeManager());
         _container.RegisterType<IFishGPS, FishGPS>(new ContainerControlledLifetimeManager());
         _container.RegisterType<IGeoImageModel, GeoImageModel>();
+        _container.RegisterType<IGeoImageModel, GeoImageModel>(GeoImageTypes.Background.Name);
         _container.RegisterType<IGeoPlotCache, GeoPlotCache>();
         _container.RegisterType<IGPS, GPS>(new ContainerControlledLifetimeManager());
         _container.RegisterType<IGuideLine, GuideLine>(new ContainerControlledLifetimeManager());
