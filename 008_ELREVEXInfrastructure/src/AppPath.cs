@@ -278,6 +278,8 @@ namespace ELREVEX.Infrastructure
             SurveyArchiveSubFolder = AppSubFolder + Utils.SafeGetAppSetting("SurveyArchiveSubFolder", "\\SurveyBackups");
             SurveyDatabaseSubFolder = AppSubFolder + Utils.SafeGetAppSetting("SurveyDatabaseSubFolder", "\\Surveys");
             SurfacePlotSettingsSubFolder = SettingsSubFolder + Utils.SafeGetAppSetting("SurfacePlotSettingsSubFolder", "\\GriddingSettings");
+            AppDownloadUri = Utils.SafeGetAppSetting("AppDownloadUri", "http://localhost/install/bobx/public/BOB.application");
+            AppLatestVersionUri = Utils.SafeGetAppSetting("AppLatestVersionUri", "http://localhost/install/bobx/public/currentVersion.js");
         }
 
     }
