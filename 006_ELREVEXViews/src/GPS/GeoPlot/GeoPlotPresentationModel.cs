@@ -260,16 +260,9 @@ public class GeoPlotPresentationModel : DependencyObject, IGeoPlotPresentationMo
     public List<GuideLineVO> GuideLines => GuideLine.GuideLines;
 
     /// <summary>
-    /// The cable runs from the boat to the fish at the latest fix.
+    /// The layback's cable, from the boat to the fish.
     /// </summary>
-    public List<GeoPlotPoint> CableGeoPlotPoints
-    {
-        get
-        {
-            var last = Gps.LastValidPosition;
-            return last == null ? new List<GeoPlotPoint>() : new List<GeoPlotPoint> { last };
-        }
-    }
+    public List<GeoPlotPoint> CableGeoPlotPoints => Layback.CableGeoPlotPoints;
 
     public IGeoPlotCache Cache { get; set; }
     public IGeoPlotCache SecondaryCache { get; set; }
