@@ -1,6 +1,6 @@
 // Stands in for PhotoSauce.MagicScaler's image processing: MagicImageProcessor.ProcessImage with the
 // settings the program sets (size, CropScaleMode.Max, interpolation, save format), handed on to WPF
-// imaging (decode, TransformedBitmap, encoder). Metadata named in MetadataNames is not copied.
+// imaging (decode, TransformedBitmap, encoder), keeping the input's metadata named in MetadataNames.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,10 +48,12 @@ namespace PhotoSauce.MagicScaler
         public static void ProcessImage(byte[] imgBuffer, Stream outStream, ProcessImageSettings settings)
         {
             BitmapSource source;
+            BitmapMetadata metadata;
             using (var input = new MemoryStream(imgBuffer))
             {
                 source = BitmapDecoder.Create(input, BitmapCreateOptions.PreservePixelFormat,
                     BitmapCacheOption.OnLoad).Frames[0];
+                metadata = KeepMetadata(source.Metadata as BitmapMetadata, settings.MetadataNames);
             }
 
             double scale = FitScale(source.PixelWidth, source.PixelHeight, settings.Width, settings.Height);
@@ -68,7 +70,7 @@ namespace PhotoSauce.MagicScaler
             }
 
             BitmapEncoder encoder = CreateEncoder(settings.SaveFormat);
-            encoder.Frames.Add(BitmapFrame.Create(output));
+            encoder.Frames.Add(BitmapFrame.Create(output, null, metadata, null));
             encoder.Save(outStream);
         }
 
@@ -83,6 +85,40 @@ namespace PhotoSauce.MagicScaler
             double sx = width > 0 ? (double)width / srcWidth : double.MaxValue;
             double sy = height > 0 ? (double)height / srcHeight : double.MaxValue;
             return Math.Min(sx, sy);
+        }
+
+        /// <summary>
+        /// The input's metadata at the names (WIC query paths, such as "/ifd" that holds a TIFF's
+        /// GeoTIFF tags), in new metadata of the input's format; null when the input has none of them.
+        /// </summary>
+        private static BitmapMetadata KeepMetadata(BitmapMetadata source, IEnumerable<string> names)
+        {
+            if (source == null)
+                return null;
+            BitmapMetadata kept = null;
+            foreach (string name in names)
+            {
+                if (!source.ContainsQuery(name))
+                    continue;
+                kept ??= new BitmapMetadata(source.Format);
+                CopyQuery(source, kept, name);
+            }
+            return kept;
+        }
+
+        /// <summary>Copies one item, or a block with everything under it, tag by tag.</summary>
+        private static void CopyQuery(BitmapMetadata source, BitmapMetadata kept, string query)
+        {
+            object value = source.GetQuery(query);
+            if (value is not BitmapMetadata block)
+            {
+                kept.SetQuery(query, value);
+                return;
+            }
+            if (!kept.ContainsQuery(query))
+                kept.SetQuery(query, new BitmapMetadata(block.Format));
+            foreach (string item in block)
+                CopyQuery(source, kept, query + item);
         }
 
         private static BitmapEncoder CreateEncoder(FileFormat format)
