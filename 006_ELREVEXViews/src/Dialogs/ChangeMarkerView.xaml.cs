@@ -15,8 +15,8 @@ namespace ELREVEX.Views.Dialogs
         {
             InitializeComponent();
 
-            // The view model is created by the XAML DataContext, so it already exists once
-            // InitializeComponent has run.
+            // The view model is wired by ViewModelLocator from the container, so it already exists
+            // once InitializeComponent has run.
             ViewModel.OnRequestClose += ViewModel_OnRequestClose;
 
             MarkerLabelTextBox.Focus();
