@@ -72,7 +72,7 @@ namespace ELREVEX.Communication.Import
 					return false;
 				}
 				// The parsers blank the line once they have taken it, so the residue is empty
-				// again after any line that got past the field count check.
+				// again after every line.
 				residue = line;
 				return success;
 			}
@@ -91,6 +91,7 @@ namespace ELREVEX.Communication.Import
 			if (parts.Count != 5)
 			{
 				Reporter.ReportLineError(ImportFileType + " File Importer expected format is <Line Name>, <Lat1>, <Long1>, <Lat2>, <Long2> found: \n     " + line, CurrentLineNumber);
+				line = "";
 				return false;
 			}
 
@@ -124,6 +125,7 @@ namespace ELREVEX.Communication.Import
 			if (parts.Count <= 5)
 			{
 				Reporter.ReportLineError(ImportFileType + " File Importer expected format is <Tie Name>, <Lat1>, <Long1>, <Lat2>, <Long2>, <Lat3>, <Long3>...  found: \n     " + line, CurrentLineNumber);
+				line = "";
 				return false;
 			}
 
