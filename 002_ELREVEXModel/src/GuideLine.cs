@@ -38,7 +38,7 @@ namespace ELREVEX.Model
             // Reloads everything once a matching import reports completion; other file types are
             // filtered out before the handler runs.
             EventAggregator.GetEvent<FileImportProgressEvent>().Subscribe(OnGuideLineImportProgress, ThreadOption.UIThread, false,
-                args => args.FileType == "Base Station");
+                args => args.FileType == "CSV Guide Line" || args.FileType == "Oasis Guide Line");
         }
 
         private IEventAggregator EventAggregator { get; set; }
@@ -46,7 +46,8 @@ namespace ELREVEX.Model
 
         private void OnGuideLineImportProgress(FileImportProgressEventArgs args)
         {
-            if (args.Completed)
+            // The importers end with Percent 100 and never set Completed.
+            if (args.Percent == 100)
             {
                 Load();
             }
