@@ -139,9 +139,9 @@ public class MarkerExporter : Exporter, IMarkerExporter
             d.Add("Easting", markerData.Location.Easting.ToString("0.000"));
             d.Add("Northing", markerData.Location.Northing.ToString("0.000"));
             d.Add("Zone", markerData.Location.ZoneString ?? "*");
-            d.Add("Marker Set", markerData.GroupName.CsvEscape());
-            d.Add("Label", markerData.Label.CsvEscape());
-            d.Add("Comment", markerData.MarkerText.CsvEscape());
+            d.Add("Marker Set", markerData.GroupName);
+            d.Add("Label", markerData.Label);
+            d.Add("Comment", markerData.MarkerText);
             d.Add("Snap to Path", markerData.SnapToPath ? "true" : "false");
             d.Add("Locked", markerData.IsLocked ? "true" : "false");
 
