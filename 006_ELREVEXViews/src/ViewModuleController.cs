@@ -548,17 +548,17 @@ namespace ELREVEX.Views
 
         private ExportFormat GetExportFormatFromFilePath(string saveDlgFileName)
         {
-            // The match is exact and case-sensitive. Only these five lower-case extensions are
-            // accepted, and anything else throws ArgumentException. The GeoJSON filter also offers
-            // *.json, which falls into the default case. Callers without their own try let the
-            // exception propagate to the command.
+            // The match is exact and case-sensitive. Only these lower-case extensions are
+            // accepted, and anything else throws ArgumentException. Callers without their own try
+            // let the exception propagate to the command.
             switch (Path.GetExtension(saveDlgFileName))
             {
                 case ".csv": return ExportFormat.Csv;
                 case ".gpx": return ExportFormat.Gpx;
                 case ".xml": return ExportFormat.Xml;
                 case ".kml": return ExportFormat.Kml;
-                case ".geojson": return ExportFormat.GeoJson;
+                case ".geojson":
+                case ".json": return ExportFormat.GeoJson;
                 default: throw new ArgumentException("Unsupported file format");
             }
         }
