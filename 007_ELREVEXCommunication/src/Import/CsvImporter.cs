@@ -141,8 +141,8 @@ namespace ELREVEX.Communication.Import
             var result = new FileImportResult
             {
                 ImportedLineCount = SavedCount,
-                LineCount = CurrentLineNumber,
-                ErrorCount = CurrentLineNumber - SavedCount
+                LineCount = CurrentLineNumber - 1,
+                ErrorCount = CurrentLineNumber - 1 - SavedCount
             };
             Reporter.WriteSummary(result);
             Reporter.TellUserSummary(result);
