@@ -30,6 +30,20 @@ public class ImportTests
     }
 
     [Fact]
+    public void CsvGuideLineShortRowIsReportedAndTheNextLinesRead() // J10
+    {
+        var reporter = new KeptImportReporter();
+        var file = Write("L1,45.1,-63.2,45.2,-63.1",
+                         "L2,45.0,-63.0",
+                         "L3,45.3,-63.2,45.4,-63.1");
+
+        var lines = new GuideLineFileReader(reporter).Read(file);
+
+        Assert.Equal(new[] { "L1", "L3" }, lines.Select(l => l.LineName));
+        Assert.Single(reporter.Lines, l => l.Contains("expected format"));
+    }
+
+    [Fact]
     public void TargetAndSurveyLineListsImportIntoTheirModels() // J12
     {
         var targets = Fake<ITarget>.Create().On(nameof(ITarget.Add), _ => true);
@@ -52,6 +66,24 @@ public class ImportTests
         Assert.Contains(reporter.Lines, l => l.Contains("Overlapping line: \"Overlap\""));
     }
 
+    [Fact]
+    public void ListImportWithBadRowsCountsTheRowsRead() // J12
+    {
+        var targets = Fake<ITarget>.Create().On(nameof(ITarget.Add), _ => true);
+        var reporter = new KeptImportReporter();
+
+        new TargetCsvImporter(targets.Object, reporter).Import(Write(
+            "Target,Target_Time,Start,End,Notes",
+            "A,2024-05-01 12:00:30,2024-05-01 12:00:00,2024-05-01 12:01:00,",
+            "B,soon,2024-05-01 12:00:00,2024-05-01 12:01:00,",
+            "C,2024-05-01 12:02:30,2024-05-01 12:02:00,2024-05-01 12:03:00,",
+            "D,2024-05-01 12:04:30,later,2024-05-01 12:05:00,",
+            "E,2024-05-01 12:06:30,2024-05-01 12:06:00,2024-05-01 12:07:00,"));
+
+        var summary = reporter.Summary;
+        Assert.Equal((3, 5, 2), (summary.ImportedLineCount, summary.LineCount, summary.ErrorCount));
+    }
+
     private static string Write(params string[] lines)
     {
         var file = Path.Combine(Path.GetTempPath(), $"ELREVEX-import-{Guid.NewGuid():N}.csv");
@@ -66,13 +98,17 @@ public class ImportTests
     {
         public IReadOnlyList<string> Lines => Messages;
 
+        public FileImportResult Summary { get; private set; }
+
         public override void TellUserSummary(FileImportResult result)
         {
+            Summary = result;
         }
     }
 
     /// <summary>
-    /// Runs the CSV guide line importer's line loop over a file, as its background worker does.
+    /// Runs the CSV guide line importer's line loop over a file, as its background worker does,
+    /// for at most 100 turns, so a line that is never let go fails a test instead of hanging it.
     /// </summary>
     private sealed class GuideLineFileReader(IImportReporter reporter)
         : CSVGuideLineImporter(new UnityContainer(), new EventAggregator(), null, reporter)
@@ -83,7 +119,7 @@ public class ImportTests
             var residue = "";
             using (Reader = new StreamReader(file))
             {
-                while (!Reader.EndOfStream)
+                for (var turn = 0; !Reader.EndOfStream && turn < 100; turn++)
                     ParseNextLine(lines, ref residue);
             }
             return lines;
