@@ -659,6 +659,22 @@ namespace ELREVEX.DataAccess.EFCore
 
             modelBuilder.Entity<MagStructure>(entity =>
             {
+                // Protocols, sensor lists and the flags below have no columns; the vehicle is
+                // stored inline in the Structure row, as the Vehicle_ columns.
+                entity.Ignore(e => e.Protocol);
+                entity.Ignore(e => e.TxcvrProtocol);
+                entity.Ignore(e => e.SensorList);
+                entity.Ignore(e => e.SensorSlotUsages);
+                entity.Ignore(e => e.ProtocolId);
+                entity.Ignore(e => e.TxcvrProtocolId);
+                entity.Ignore(e => e.HasWingSpanOptions);
+                entity.Ignore(e => e.HasAuv);
+                entity.Ignore(e => e.Sensors);
+                entity.Ignore(e => e.HasCalculatedLongitudinalGradient);
+                entity.OwnsOne(e => e.Vehicle);
+                entity.Property(e => e.Modified).HasColumnType("datetime2")
+                    .HasDefaultValueSql("(getutcdate())")
+                    .ValueGeneratedOnAddOrUpdate();
                 entity.Navigation(e => e.Frame).AutoInclude();
                 entity.Navigation(e => e.NodeList).AutoInclude();
             });
