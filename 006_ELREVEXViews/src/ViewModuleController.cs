@@ -1634,12 +1634,21 @@ namespace ELREVEX.Views
             dlg.ShowDialog();
             if (dlg.DialogResult == true)
             {
-                ModelCommands.NewCommand.Execute(
-                    new NewSurveyArgs
-                    {
-                        SurveyVO = dlg.SurveyVO.Clone(),
-                        MagStructure = Mag.Structure
-                    });
+                var progressDialog = new ProgressReporterDialog
+                {
+                    Title = "Creating Survey"
+                };
+                var args = new NewSurveyArgs
+                {
+                    SurveyVO = dlg.SurveyVO.Clone(),
+                    MagStructure = Mag.Structure,
+                    Progress = progressDialog.Progress,
+                    CancellationToken = progressDialog.CancellationTokenSource.Token
+                };
+                // As in SetupPresentationModel.CreateSurvey: the command reports to the modal
+                // dialog from a worker thread, and the dialog closes when it completes or cancels.
+                Task.Run(() => ModelCommands.NewCommand.Execute(args));
+                progressDialog.ShowDialog();
             }
         }
 

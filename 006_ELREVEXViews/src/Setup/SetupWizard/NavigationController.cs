@@ -52,11 +52,11 @@ namespace ELREVEX.Views.Setup.SetupWizard
 
 		/// <summary>
 		/// Leaving the Sync page with a new survey source tries to create the survey before
-		/// navigation settles.
+		/// navigation settles. The Sync tab is the fourth, index 3, which is SetupAnchor.VectorMag.
 		/// </summary>
 		private void OnSetupAnchorSelectionChanged(SetupAnchorSelectionChangedEventArgs args)
 		{
-			if (args.Previous == SetupAnchor.Review && Model.View.SurveySource is SurveySource.New)
+			if (args.Previous == SetupAnchor.VectorMag && Model.View.SurveySource is SurveySource.New)
 			{
 				// If we are leaving the Sync page with a new survey source,
 				// attempt to create a survey; on failure go back to the Survey page.
