@@ -21,12 +21,12 @@ public class PreferencesDialogPresentationModel : DependencyObject, IPreferences
 	/// that, they decide only whether loading counts as a change.
 	/// </summary>
 	public static readonly DependencyProperty ReadingTimeBehindThresholdProperty =
-		DependencyProperty.Register(nameof(ReadingTimeBehindThresholdProperty), typeof(TimeSpan),
+		DependencyProperty.Register(nameof(ReadingTimeBehindThreshold), typeof(TimeSpan),
 			typeof(PreferencesDialogPresentationModel), new FrameworkPropertyMetadata(TimeSpan.Zero,
 				OnReadingTimeBehindThresholdChanged));
 
 	public static readonly DependencyProperty ReadingTimeAheadThresholdProperty =
-		DependencyProperty.Register(nameof(ReadingTimeAheadThresholdProperty), typeof(TimeSpan),
+		DependencyProperty.Register(nameof(ReadingTimeAheadThreshold), typeof(TimeSpan),
 			typeof(PreferencesDialogPresentationModel), new FrameworkPropertyMetadata(TimeSpan.Zero,
 				OnReadingTimeAheadThresholdChanged));
 
