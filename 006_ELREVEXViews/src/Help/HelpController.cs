@@ -18,10 +18,10 @@ public class HelpArticle
     public string Title { get; set; }
 
     /// <summary>
-    /// Resolved against the current directory on every read, so it follows a change of working
+    /// Resolved against the program's folder, where the build puts the pages, whatever the working
     /// directory.
     /// </summary>
-    public string FilePath => Path.Combine(Directory.GetCurrentDirectory(), @"Help/Pages/" + Id + ".htm");
+    public string FilePath => Path.Combine(AppContext.BaseDirectory, @"Help/Pages/" + Id + ".htm");
 }
 
 public class HelpController
@@ -98,7 +98,7 @@ public class HelpController
 
     public void ShowHelp(string id)
     {
-        var installDirectory = Directory.GetCurrentDirectory();
+        var installDirectory = AppContext.BaseDirectory;
         // Lookup is by exact, case-sensitive Id match.
         var article = Articles.Find(ha => ha.Id == id);
         if (article is null)

@@ -4,13 +4,13 @@ using System.ComponentModel;
 using System.Configuration;
 using System.Runtime.CompilerServices;
 using Prism.Events;
-using ELREVEX.Views.Properties;
+using ELREVEX.Infrastructure.Properties;
 
 namespace ELREVEX.Views.Settings
 {
     /// <summary>
-    /// Wraps one application setting; its current value is kept in the setting's DefaultValue and
-    /// saved on every change.
+    /// Wraps one user setting; its current value is read from and written to UserSettings.Default
+    /// and saved on every change.
     /// </summary>
     public class BindableSettingsProperty : INotifyPropertyChanged
     {
@@ -31,9 +31,9 @@ namespace ELREVEX.Views.Settings
         public BindableSettingsProperty(SettingsProperty baseProperty)
         {
             _backingProperty = baseProperty;
-            // Goes through SetValue, so a default that differs from the initial null is saved
-            // straight away during construction.
-            Value = baseProperty.DefaultValue;
+            // Goes through SetValue, so the stored value is written back and saved straight away
+            // during construction.
+            Value = UserSettings.Default[baseProperty.Name];
         }
 
         public object GetTypedValue()
@@ -45,8 +45,8 @@ namespace ELREVEX.Views.Settings
 
         private void SaveProperty()
         {
-            _backingProperty.DefaultValue = Value;
-            Properties.Settings.Default.Save();
+            UserSettings.Default[Key] = Value;
+            UserSettings.Default.Save();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

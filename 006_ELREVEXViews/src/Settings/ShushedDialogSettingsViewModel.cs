@@ -60,10 +60,10 @@ namespace ELREVEX.Views.Settings
 		{
 			if (properties == null)
 				return;
-			// Every property in the user settings store is listed, not only dialog flags. Each is
-			// wrapped so the view can bind to it, and the list is ordered by Key so the display
-			// order does not depend on store order.
+			// Only the suppressed-dialog flags are listed. Each is wrapped so the view can bind to it,
+			// and the list is ordered by Key so the display order does not depend on store order.
 			var newList = (from SettingsProperty x in properties
+						   where x.Name.EndsWith("_IsShushed")
 						   select new BindableSettingsProperty(x)).ToList();
 			// A new collection is assigned rather than the old one refilled, so the setter raises
 			// the change for SettingsCollection and bindings pick up the new list.

@@ -1,6 +1,7 @@
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using ELREVEX.Infrastructure.Dialogs;
 using ELREVEX.Infrastructure.Properties;
 using ELREVEX.Views.Help;
 using ELREVEX.Views.Settings;
@@ -10,51 +11,58 @@ namespace ELREVEX.Tests.Views.Foundation;
 
 /// <summary>
 /// Help (J27) and the suppressed-dialog settings (J23), on the paths that load no WPF. The settings
-/// model writes each value it sets into the shared user settings' defaults, so this collection runs
-/// alone and puts them back.
+/// model writes each value it sets into the shared user settings and saves them, so this collection
+/// runs alone and puts them back.
 /// </summary>
 [Collection(nameof(UserSettingsDefaultsCollection))]
 public class HelpAndSettingsTests
 {
     /// <summary>
     /// ShowHelp opens Help/Pages/&lt;HelpId&gt;.htm beside the program; at start NotifyIfMissingFiles
-    /// complains about any article whose page is not there.
+    /// complains about any article whose page is not there. The README starts the program from the
+    /// repository's root, so the working directory is not the program's folder.
     /// </summary>
     [Fact]
     public void EveryHelpArticleHasItsPageBesideTheProgram()
     {
+        var workingDirectory = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Path.GetTempPath());
         var missing = HelpController.Articles.Where(a => !File.Exists(a.FilePath)).Select(a => a.Id).ToList();
+        Directory.SetCurrentDirectory(workingDirectory);
 
         Assert.NotEmpty(HelpController.Articles);
         Assert.Empty(missing);
     }
 
     /// <summary>
-    /// The settings window lists every user setting by key; Select All and Deselect All set each
-    /// listed value to true and to false.
+    /// The settings window lists the suppressed-dialog flags by key with their stored values; Select All
+    /// and Deselect All write true and false into the user settings, so the questions are shushed and
+    /// asked again.
     /// </summary>
     [Fact]
-    public void SettingsWindowListsTheUserSettingsAndSelectsOrClearsThemAll()
+    public void SettingsWindowListsTheShushedDialogsAndSelectsOrClearsThemAll()
     {
-        var defaults = UserSettings.Default.Properties.Cast<SettingsProperty>().ToDictionary(p => p, p => p.DefaultValue);
+        var stored = UserSettings.Default.Properties.Cast<SettingsProperty>().ToDictionary(p => p.Name, p => UserSettings.Default[p.Name]);
         try
         {
+            Question.BackupSurvey.IsShushed = true;
             var model = new ShushedDialogSettingsViewModel();
             var keys = model.SettingsCollection.Select(p => p.Key).ToList();
 
-            Assert.Equal(UserSettings.Default.Properties.Count, keys.Count);
-            Assert.Equal(keys.OrderBy(k => k).ToList(), keys);
-
-            model.SelectAllCommand.Execute();
-            Assert.All(model.SettingsCollection, p => Assert.Equal(true, p.Value));
+            Assert.Equal(stored.Keys.Where(k => k.EndsWith("_IsShushed")).OrderBy(k => k).ToList(), keys);
+            Assert.Equal(true, model.SettingsCollection.Single(p => p.Key == Question.BackupSurvey.IsShushedPropertyName).Value);
 
             model.DeselectAllCommand.Execute();
-            Assert.All(model.SettingsCollection, p => Assert.Equal(false, p.Value));
+            Assert.False(Question.BackupSurvey.IsShushed);
+
+            model.SelectAllCommand.Execute();
+            Assert.True(Question.SendControlC.IsShushed);
         }
         finally
         {
-            foreach (var (property, value) in defaults)
-                property.DefaultValue = value;
+            foreach (var (key, value) in stored)
+                UserSettings.Default[key] = value;
+            UserSettings.Default.Save();
         }
     }
 }
