@@ -17,6 +17,7 @@ public interface ISeriesSelectorPresentationModel
     ISeriesSelectorView View { get; set; }
     AnalysisSeriesList SeriesList { get; set; }
     bool IsExpanded { get; set; }
+    bool AllowSmoothing { get; }
     ObservableCollection<SeriesVM> Fields { get; set; }
     ObservableCollection<SeriesVM> Gradients { get; set; }
     ObservableCollection<SeriesVM> Positions { get; set; }

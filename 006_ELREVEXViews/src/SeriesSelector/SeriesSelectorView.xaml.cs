@@ -417,8 +417,13 @@ namespace ELREVEX.Views.SeriesSelector {
         Series             = newSeries,
         Operands           = Model.SeriesList.Where(s => s.IsSelected).ToList(),
         DerivationVisibility = System.Windows.Visibility.Collapsed,
-        Slots              = Model.Mag.Structure.Frame.Slots
+        Slots              = Model.Mag.Structure.Frame.Slots,
+        WantSmoothing      = Model.AllowSmoothing
       };
+
+      // Smoothing is licensed: without the licence its choice is hidden and left off.
+      if (!Model.AllowSmoothing)
+        dlg.FilterEditor.IsSmoothedCB.Visibility = System.Windows.Visibility.Collapsed;
 
       if (dlg.ShowDialog() == false) return;
 
