@@ -228,9 +228,9 @@ namespace ELREVEX.Views.Dialogs.SendDiagnostics
 
         private FileStream OpenLog(string deviceName)
         {
-            // For example, "Mag" gives <log folder>\Mag.log; a missing file throws
-            // FileNotFoundException.
-            string logPath = AppPath.GetLogFolder() + "\\" + deviceName + ".log";
+            // The Logger's file for the device on the current UTC day, for example "Mag" gives
+            // <log folder>\Mag_2024-03-05.log; a missing file throws FileNotFoundException.
+            string logPath = AppPath.GetLogFolder() + "\\" + deviceName + $"_{DateTime.UtcNow:yyyy-MM-dd}.log";
             return new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         }
 
