@@ -39,6 +39,10 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
 
             FreeWheelRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.WiFi);
 
+            MockPortRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.MockMagPort || this.Model.SelectedPortType == SerialPortType.MockGPSPort);
+
+            NullPortRadioButton.IsChecked = (this.Model.SelectedPortType == SerialPortType.None);
+
             this.ResetComboBoxesToConfig();
         }
 
@@ -160,6 +164,8 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect
                 selected_port_type = SerialPortType.USB;
             else if (FreeWheelRadioButton.IsChecked == true)
                 selected_port_type = SerialPortType.WiFi;
+            else if (MockPortRadioButton.IsChecked == true)
+                selected_port_type = Model.DeviceDescriptor.DeviceType == DeviceType.Gps ? SerialPortType.MockGPSPort : SerialPortType.MockMagPort;
             else
                 selected_port_type = SerialPortType.None;
 
