@@ -1,14 +1,17 @@
+using ELREVEX.Infrastructure.Mag;
+
 namespace ELREVEX.Communication.Responders;
 
 /// <summary>
-/// Slot ids of a gradiometer's sensors, as MagReadingVO numbers them (its Port, Starboard, Fore
-/// and Vertical properties read the same slots; slot 0 is the single centre sensor).
+/// Slot ids of a gradiometer's sensors, as MagReadingVO numbers them (its Port, Starboard, Fore,
+/// Aft and Vertical properties read the same slots). A longitudinal gradiometer's first sensor
+/// is in the fore slot and its second, reported in the Aft fields, in the aft slot.
 /// </summary>
 public static class GradiometerSensors
 {
-    public const int Center = 0;
+    public const int Center = SlotId.Fore;
     public const int Starboard = 1;
     public const int Port = 2;
-    public const int Forward = 3;
+    public const int Forward = SlotId.Aft;
     public const int Vertical = 5;
 }
