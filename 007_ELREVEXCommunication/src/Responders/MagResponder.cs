@@ -227,9 +227,9 @@ namespace ELREVEX.Communication.Responders
 
         protected void HandleZeroPressurePrompt()
         {
-            if (Mag.Structure.MagType == MagType.SeaSPY || Mag.Structure.MagType == MagType.PodArray)
+            if (Mag.Structure.MagType == MagType.SeaQuest || Mag.Structure.MagType == MagType.SeaQuest2)
             {
-                // The timer is started only for the Explorer-type mags.
+                // The timer is started only for the SeaQuest mags, which answer "Done".
                 // HandleZeroPressureDoneResponse ignores a done reply unless this timer is still
                 // running, which gives the device 14 seconds to reply.
                 var zeroPressureDoneResponseTimeout = TimeSpan.FromSeconds(14);
@@ -370,10 +370,10 @@ namespace ELREVEX.Communication.Responders
             Mag.PressureZeroLevel = zpvo.PressureZeroLevel;
             Mag.PressureSensorZeroedTime = DateTime.UtcNow;
 
-            // Explorer-type mags finish zeroing in HandleZeroPressureDoneResponse, so here only
+            // SeaQuest mags finish zeroing in HandleZeroPressureDoneResponse, so here only
             // the zero level and time are recorded.
-            if (Mag.Structure.MagType == MagType.SeaSPY ||
-                Mag.Structure.MagType == MagType.PodArray)
+            if (Mag.Structure.MagType == MagType.SeaQuest ||
+                Mag.Structure.MagType == MagType.SeaQuest2)
             {
                 return;
             }
@@ -404,10 +404,10 @@ namespace ELREVEX.Communication.Responders
             else
                 return;
 
-            // Only Explorer-type mags start the timer, so other types reach this branch only if
+            // Only SeaQuest mags start the timer, so other types reach this branch only if
             // the timer was started some other way.
-            if (Mag.Structure.MagType != MagType.SeaSPY &&
-                Mag.Structure.MagType != MagType.PodArray)
+            if (Mag.Structure.MagType != MagType.SeaQuest &&
+                Mag.Structure.MagType != MagType.SeaQuest2)
             {
                 User.Tell("Depth sensor set to zero.", MessageTypes.Confirmation);
                 return;
@@ -728,7 +728,7 @@ namespace ELREVEX.Communication.Responders
                 reading.GetAltimeter(GradiometerSensors.Port).Altitude = rsp.Altitude;
                 // In this response the second sensor's values arrive in the Aft fields. A
                 // horizontal layout stores them as starboard, and otherwise they are stored as
-                // forward.
+                // aft.
                 reading.GetMag(GradiometerSensors.Starboard).Field = rsp.AftField;
                 reading.GetMag(GradiometerSensors.Starboard).MeasurementTimeSpan = rsp.AftMeasurementTime;
                 reading.GetMag(GradiometerSensors.Starboard).SignalStrength = rsp.AftSignalStrength;
@@ -824,7 +824,7 @@ namespace ELREVEX.Communication.Responders
             if(sensors.Any(s=>s.IsMagAt(GradiometerSensors.Vertical)))
                 minStrength = Math.Min(minStrength, rsp.VerticalSignalStrength);
 
-            // A forward sensor takes its strength from the Aft field of the response.
+            // An aft sensor takes its strength from the Aft field of the response.
             if(sensors.Any(s=>s.IsMagAt(GradiometerSensors.Forward)))
                 minStrength = Math.Min(minStrength, rsp.AftSignalStrength);
 
