@@ -1369,8 +1369,7 @@ namespace ELREVEX.Model
       // Logging runs only while it is wanted and the mag is sampling, whether that sampling was
       // started here or externally.
       bool newLogValue = IsLoggingWanted
-                         && (SamplingState == SamplingState.On 
-                             || SamplingState == SamplingState.Starting);
+                         && SamplingState == SamplingState.On;
       IsLogging = newLogValue;
     }
 
