@@ -1,6 +1,8 @@
 using Prism.Ioc;
 using Prism.Modularity;
+using Prism.Events;
 using Unity;
+using Unity.Injection;
 using ELREVEX.Infrastructure;
 
 
@@ -62,7 +64,9 @@ namespace ELREVEX.SerialCom
 					_container.RegisterType<ISerialPort, MockExplorerGrad>("MockMagPort");
 					break;
 				case "MagArray":
-					_container.RegisterType<ISerialPort, MockMagArray>("MockMagPort");
+					// The container can't supply the node count, so the simulator gets all ten of its nodes.
+					_container.RegisterType<ISerialPort, MockMagArray>("MockMagPort",
+						new InjectionConstructor(typeof(IUnityContainer), typeof(IEventAggregator), 10));
 					break;
 				case "MagArrayFile":
 					_container.RegisterType<ISerialPort, MockMagArrayFilePort>("MockMagPort");
