@@ -22,8 +22,8 @@ public class BOBMigrationSqlGenerator(MigrationsSqlGeneratorDependencies depende
 	: SqlServerMigrationsSqlGenerator(dependencies, migrationsAnnotations)
 {
     /// <summary>
-    /// Prefixes each create or drop with an existence check, so rerunning a migration skips objects
-    /// already created or already dropped.
+    /// Prefixes each create, added column or drop with an existence check, so rerunning a migration
+    /// skips objects already created or already dropped.
     /// </summary>
     protected override void Generate(MigrationOperation operation, IModel model, MigrationCommandListBuilder builder)
     {
@@ -40,6 +40,12 @@ public class BOBMigrationSqlGenerator(MigrationsSqlGeneratorDependencies depende
                 break;
             case CreateIndexOperation createIndex:
                 AppendIfNotExistsCheck("sys.indexes", createIndex.Name, builder);
+                break;
+            case AddColumnOperation addColumn:
+                // A database upgraded by DatabaseUpgrader may already hold the column (VectorMagStatus.TiltX).
+                builder.Append($"If Col_Length('{addColumn.Table}', '{addColumn.Name}') Is Null")
+                    .AppendLine()
+                    .Indent();
                 break;
             case DropTableOperation dropTable:
                 AppendIfExistsCheck("sys.tables", dropTable.Name, builder);
