@@ -2,8 +2,13 @@ using System.Globalization;
 using System.Reflection;
 using System.Xml.Linq;
 using ELREVEX.Infrastructure;
+using ELREVEX.Infrastructure.Export;
+using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.VO;
+using ELREVEX.Model;
 using ELREVEX.Model.Export;
+using ELREVEX.Model.Export.Survey;
+using ELREVEX.Tests.Communication;
 using Prism.Events;
 using Unity;
 using Xunit;
@@ -90,5 +95,37 @@ public class ExportTests : IDisposable
         Assert.Equal("GridId,LineName,StartLatitude,StartLongitude,EndLatitude,EndLongitude,IsTie", lines[0]);
         Assert.Equal("3,L2,10.002,20,10.002,20.01,False", lines[1]);
         Assert.Equal("3,L1,10.001,20,10.001,20.01,True", lines[2]);
+    }
+
+    /// <summary>
+    /// J13 line levelling, for the pod array the export window offers it for: each sensor's field
+    /// is shifted onto its line's mean over all sensors.
+    /// </summary>
+    [Fact]
+    public void LineLevelling_PodArray_ShiftsEachSensorOntoTheLineMean()
+    {
+        var structure = new MagStructure { MagType = MagType.PodArray };
+        structure.NodeList.Add(new Node(1, new Slot(.75, 5, 0) { Id = SlotId.A }, new[] { SensorType.Mag }));
+        structure.NodeList.Add(new Node(2, new Slot(-.75, 5, 0) { Id = SlotId.B }, new[] { SensorType.Mag }));
+        structure.RebuildSensorListFromOnlineNodes();
+        var start = new DateTime(2024, 1, 1);
+        var readings = Enumerable.Range(0, 2).Select(i =>
+        {
+            var mr = new MagReadingVO { ReadingTime = start.AddSeconds(i) };
+            mr.Mags.Add(new MagSensorReadingVO { SlotId = SlotId.A, Field = 100 + i });
+            mr.Mags.Add(new MagSensorReadingVO { SlotId = SlotId.B, Field = 110 + i });
+            return mr;
+        }).ToList();
+        var options = new SurveyExportOptions
+        {
+            ReadingFilter = ReadingFilter.LinesOnly, IsMagLineLevellingWanted = true,
+            SurveyLines = new() { new SurveyLineVO(1, "L1", start, start.AddSeconds(1)) }
+        };
+        var mag = Fake<IMag>.Create().With(nameof(IMag.Structure), structure).Object;
+
+        var adjuster = new FieldAdjuster(options, mag, readings, null);
+
+        Assert.Equal(5, adjuster.GetMagLineLevellingCorrection(readings[1], SlotId.A), 9);
+        Assert.Equal(106, adjuster.AdjustForSlot(readings[1], SlotId.B), 9);
     }
 }

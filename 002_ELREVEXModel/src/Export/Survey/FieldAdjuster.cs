@@ -107,12 +107,12 @@ namespace ELREVEX.Model.Export.Survey
 
 		/// <summary>
 		/// This returns only the levelling term, with no base station or heading correction. It is
-		/// 0 unless levelling stats exist, readings are filtered by survey line and the mag is
-		/// total field.
+		/// 0 unless levelling stats exist, readings are filtered by survey line and the mag is a
+		/// pod array.
 		/// </summary>
 		public double GetMagLineLevellingCorrection(MagReadingVO mr, int slotId)
 		{
-			if ((SurveyLineLeveler == null) || (Options.ReadingFilter != ReadingFilter.LinesOnly) || (Mag.Structure.MagType != MagType.SeaSPY))
+			if ((SurveyLineLeveler == null) || (Options.ReadingFilter != ReadingFilter.LinesOnly) || (Mag.Structure.MagType != MagType.PodArray))
 				{
 				return 0.0;
 				}
@@ -171,7 +171,7 @@ namespace ELREVEX.Model.Export.Survey
 				return adj;
 				}
 
-			if (Options.IsMagLineLevellingWanted && (Mag.Structure.MagType == MagType.SeaSPY))
+			if (Options.IsMagLineLevellingWanted && (Mag.Structure.MagType == MagType.PodArray))
 				{
 				SurveyLineStats lineStats = SurveyLineLeveler.FirstOrDefault(sls => sls.Line.Contains(mr.ReadingTime));
 				if (lineStats != null)
@@ -240,12 +240,12 @@ namespace ELREVEX.Model.Export.Survey
 
 		/// <summary>
 		/// This runs from the constructor, so the levelling stats exist before any reading is
-		/// adjusted. It leaves SurveyLineLeveler null when levelling is off or the mag is not total
-		/// field.
+		/// adjusted. It leaves SurveyLineLeveler null when levelling is off or the mag is not a pod
+		/// array.
 		/// </summary>
 		public void CollectSurveyLineStats()
 		{
-			if (!Options.IsMagLineLevellingWanted || (Mag.Structure.MagType != MagType.SeaSPY))
+			if (!Options.IsMagLineLevellingWanted || (Mag.Structure.MagType != MagType.PodArray))
 				{
 				return;
 				}
