@@ -57,4 +57,12 @@ public partial class DateTimeMappingPage : UserControl
 		e.Accepted = item.IsVisible;
 
 	}
+
+	/// <summary>
+	/// Only columns mapped to a date or time property are listed on this page.
+	/// </summary>
+	private void DateTimeColumnsSource_OnFilter(object sender, FilterEventArgs e)
+	{
+		e.Accepted = e.Item is ImportColumnViewModel col && ViewModel?.DateTimePropCollection.Contains(col.VoPropertyInfo) == true;
+	}
 }
