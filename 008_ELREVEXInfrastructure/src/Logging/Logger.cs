@@ -72,7 +72,7 @@ namespace ELREVEX.Infrastructure.Logging
         /// Only the UTC date goes into the name, e.g. base "Mag1" at 2024-03-05 23:59 UTC gives
         /// "Mag1_2024-03-05.log" in the log folder.
         /// </summary>
-        private static string BuildLogFilePath(string baseName, DateTime timestamp)
+        public static string BuildLogFilePath(string baseName, DateTime timestamp)
         {
             // Use file name based on Date. BaseName is the device name or similar subject for the log file.
             var fileName = $"{baseName}_{timestamp.Date:yyyy-MM-dd}.log";

@@ -2,6 +2,7 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.ClickOnceHelpers;
 using ELREVEX.Infrastructure.Crypto;
 using ELREVEX.Infrastructure.ExtensionMethods;
+using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Model;
 using System;
 using System.ComponentModel;
@@ -230,7 +231,7 @@ namespace ELREVEX.Views.Dialogs.SendDiagnostics
         {
             // The Logger's file for the device on the current UTC day, for example "Mag" gives
             // <log folder>\Mag_2024-03-05.log; a missing file throws FileNotFoundException.
-            string logPath = AppPath.GetLogFolder() + "\\" + deviceName + $"_{DateTime.UtcNow:yyyy-MM-dd}.log";
+            string logPath = Logger.BuildLogFilePath(deviceName, DateTime.UtcNow);
             return new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         }
 
