@@ -19,6 +19,16 @@ namespace ELREVEX.DataAccess.Migrations
         protected override void Up(MigrationBuilder migrationBuilder)
         {
             // The model maps MagStatus as keyless, with a nullable StatusChangeTime.
+            // DatabaseUpgrader adds MagStatus's key unnamed, so on an upgraded survey SQL Server has
+            // named it; that key is dropped here, as the guarded drop below only finds PK_MagStatus.
+            migrationBuilder.Sql(@"
+DECLARE @magStatusKey sysname = (SELECT name FROM sys.key_constraints WHERE type = 'PK' AND parent_object_id = OBJECT_ID('MagStatus'));
+IF @magStatusKey IS NOT NULL AND @magStatusKey <> 'PK_MagStatus'
+BEGIN
+    DECLARE @dropMagStatusKey nvarchar(max) = N'ALTER TABLE [MagStatus] DROP CONSTRAINT ' + QUOTENAME(@magStatusKey);
+    EXEC(@dropMagStatusKey);
+END;");
+
             migrationBuilder.DropPrimaryKey(
                 name: "PK_MagStatus",
                 table: "MagStatus");
