@@ -110,8 +110,8 @@ namespace ELREVEX.Parsing.BaseStation
             [
                 new GemTimeDelimitedColumnDefinition("Time", 0, SetTimeWithLastDate),
                 new IgnoredColumnDefinition(),
-                new DoubleDelimitedColumnDefinition("Magnetic Field", 1, SetMagField),
-                new DoubleDelimitedColumnDefinition("Signal Strength", 2, SetSignalStrength)
+                new DoubleDelimitedColumnDefinition("Magnetic Field", 2, SetMagField),
+                new DoubleDelimitedColumnDefinition("Signal Strength", 3, SetSignalStrength)
             ];
         }
     }
