@@ -29,7 +29,7 @@ namespace ELREVEX.Parsing
             {
                 TemplateName = "Base Station Reading",
                 NumberOfLines = 1,
-                IdentifyingPattern = @"^.*/..:..:{.}4 {.}6 ..$",
+                IdentifyingPattern = @"^.*/..:..:.{4} .{9} ..$",
                 TemplateFields = new List<TemplateField>(),
             };
 
@@ -37,9 +37,9 @@ namespace ELREVEX.Parsing
             TemplateField templateField = new TemplateField();
             templateField.IsFixedLength = true;
             templateField.StartIndex = 0;
-            // The first 16 characters hold the date and time; the field value then starts at index
+            // The first 17 characters hold the date and time; the field value then starts at index
             // 18, past the separating space.
-            templateField.FieldLength = 16;
+            templateField.FieldLength = 17;
             templateField.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
             template.TemplateFields.Add(templateField);
 
@@ -52,16 +52,16 @@ namespace ELREVEX.Parsing
 
             TemplateField templateField3 = new TemplateField();
             templateField3.IsFixedLength = true;
-            templateField3.StartIndex = 27;
-            // The two single-character flags sit right after the field value at indexes 27 and 28,
-            // so a field value wider than 9 characters would shift them.
+            templateField3.StartIndex = 28;
+            // The two single-character flags sit after the field value and its separating space at
+            // indexes 28 and 29, so a field value wider than 9 characters would shift them.
             templateField3.FieldLength = 1;
             templateField3.ResponseField = new ResponseField("WeakSignal", "bool", "");
             template.TemplateFields.Add(templateField3);
 
             TemplateField templateField4 = new TemplateField();
             templateField4.IsFixedLength = true;
-            templateField4.StartIndex = 28;
+            templateField4.StartIndex = 29;
             templateField4.FieldLength = 1;
             templateField4.ResponseField = new ResponseField("GradientCondition", "bool", "");
             template.TemplateFields.Add(templateField4);
