@@ -347,7 +347,7 @@ namespace ELREVEX.Parsing
 
         public static int IntParse(string s, int fallback)
         {
-            // The fallback overloads parse with the current culture, unlike the others, which use
+            // This fallback overload parses with the current culture, unlike the others, which use
             // MagCulture.
             return int.TryParse(StripColon(s), out int result) ? result : fallback;
         }
@@ -360,7 +360,7 @@ namespace ELREVEX.Parsing
 
         public static double DoubleParse(string s, double fallback)
         {
-            return double.TryParse(StripColon(s), out double result) ? result : fallback;
+            return double.TryParse(StripColon(s), Utils.MagCulture, out double result) ? result : fallback;
         }
 
         public static string StripColon(string num)
