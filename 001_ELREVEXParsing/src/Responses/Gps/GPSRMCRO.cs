@@ -1,4 +1,5 @@
 using System;
+using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.ExtensionMethods;
 
 
@@ -179,12 +180,12 @@ namespace ELREVEX.Parsing.Responses.Gps
         }
 
         /// <summary>
-        /// Bad or empty text gives zero rather than throwing; parsing uses the current culture.
+        /// Bad or empty text gives zero rather than throwing; parsing uses MagCulture.
         /// </summary>
         protected double ParseDoubleString(string s)
         {
             double i;
-            return !double.TryParse(s, out i) ? 0 : i;
+            return !double.TryParse(s, Utils.MagCulture, out i) ? 0 : i;
         }
 
         #endregion Methods
