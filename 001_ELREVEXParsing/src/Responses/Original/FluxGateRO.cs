@@ -20,7 +20,7 @@ namespace ELREVEX.Parsing.Responses.Original
 		{
 			ResponseName = GetType().Name;
 			//If not set yet, get it from the config.
-			MagScaleFactor = double.IsNaN(MagScaleFactor) ? double.Parse(Utils.SafeGetAppSetting("VectorMag.MagScaleFactor", "0.0077486038")) : MagScaleFactor;
+			MagScaleFactor = double.IsNaN(MagScaleFactor) ? double.Parse(Utils.SafeGetAppSetting("VectorMag.MagScaleFactor", "0.0077486038"), Utils.AppSettingsCulture) : MagScaleFactor;
 		}
 
 		#region Properties
