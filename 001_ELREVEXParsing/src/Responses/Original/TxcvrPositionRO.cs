@@ -37,12 +37,12 @@ namespace ELREVEX.Parsing.Responses.Original
                     break;
 
                 case "Latitude" :
-                    // double.Parse uses the current culture and throws on empty text, unlike the
+                    // double.Parse uses MagCulture and throws on empty text, unlike the
                     // Parser calls below that fall back to zero.
-                    Latitude = double.Parse(r.StringValue);
+                    Latitude = double.Parse(r.StringValue, Utils.MagCulture);
                     break;
                 case "Longitude":
-                    Longitude = double.Parse(r.StringValue);
+                    Longitude = double.Parse(r.StringValue, Utils.MagCulture);
                     break;
 
                 case "Speed":
