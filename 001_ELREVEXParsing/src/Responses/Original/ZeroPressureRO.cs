@@ -25,9 +25,8 @@ namespace ELREVEX.Parsing.Responses.Original
         {
             if (r.FieldName == "PressureZeroLevel")
             {
-                // Parsed as an integer and widened to double, so a reply with a fractional part
-                // throws.
-                PressureZeroLevel = Convert.ToInt32(r.StringValue);
+                // Parsed as a double, so a reply with a fractional part keeps its decimals.
+                PressureZeroLevel = Convert.ToDouble(r.StringValue, Utils.MagCulture);
                 return;
             }
             
