@@ -1,4 +1,5 @@
 using System;
+using ELREVEX.Infrastructure;
 using ELREVEX.Parsing.Responses;
 
 namespace ELREVEX.Parsing.Responses.Syn;
@@ -17,21 +18,20 @@ public class SynStatusRO : SynRO, IDeviceRO
     public double Power { get; set; }
 
     /// <summary>
-    /// Values are parsed with Double.Parse, which throws on bad text and depends on the current
-    /// culture.
+    /// Values are parsed with Double.Parse, which throws on bad text, using MagCulture.
     /// </summary>
     public override void Load(ResponseField responseField)
     {
         switch (responseField.FieldName)
         {
             case "Voltage":
-                Voltage = Double.Parse(responseField.StringValue);
+                Voltage = Double.Parse(responseField.StringValue, Utils.MagCulture);
                 break;
             case "Current":
-                Current = Double.Parse(responseField.StringValue);
+                Current = Double.Parse(responseField.StringValue, Utils.MagCulture);
                 break;
             case "Power":
-                Power = Double.Parse(responseField.StringValue);
+                Power = Double.Parse(responseField.StringValue, Utils.MagCulture);
                 break;
             default:
                 base.Load(responseField);
