@@ -192,9 +192,9 @@ namespace ELREVEX.Parsing
                 }
                 catch(Exception)
                 {
-                    // Dropping the first line keeps a bad line from being retried forever; the
-                    // guard covers a multi-line attempt that has already emptied the collection.
-                    if (lines.Count > 0) { lines.RemoveAt(0); } // remove bad template line
+                    // Dropping the first line keeps a bad line from being retried forever; a
+                    // multi-line attempt has already consumed its own lines while joining them.
+                    if (1 == NumberOfLines && lines.Count > 0) { lines.RemoveAt(0); } // remove bad template line
                     deviceRO = null;
                 }
             }
@@ -347,10 +347,10 @@ namespace ELREVEX.Parsing
             set 
             {
                 _isCaseInsensitive = value;
-                // Both regexes are rebuilt, so this flag should be set after the start and end
-                // strings or it re-creates them from their current values.
-                EndRegex = CreateRegex(_endString);
-                StartRegex = CreateRegex(_startString);
+                // Only regexes whose strings are already set are rebuilt; a string set later
+                // picks up the flag when its regex is created.
+                if (_endString != null) EndRegex = CreateRegex(_endString);
+                if (_startString != null) StartRegex = CreateRegex(_startString);
             }
         }
 
@@ -384,10 +384,16 @@ namespace ELREVEX.Parsing
 
         private string RegexExtractToken(string input)
         {
-            // Both patterns are searched over the whole input independently, so the end match is
-            // not required to follow the start match.
+            // Both patterns are first searched over the whole input independently; an end match
+            // before the start match is searched for again after it, and without one there the
+            // field is unmatched.
             var start = StartRegex.Match(input);
             var end = EndRegex.Match(input);
+
+            if (start.Success && end.Success && end.Index > 0 && end.Index < start.Index + start.Length)
+            {
+                end = EndRegex.Match(input, start.Index + start.Length);
+            }
 
             if (!(start.Success && end.Success))
             {
@@ -402,7 +408,7 @@ namespace ELREVEX.Parsing
                 var startPos = start.Index + start.Length;
 
                 // An end match at position 0 is treated as no end, so the token runs to the end of
-                // the input; an end match before startPos would throw.
+                // the input.
                 if (end.Index > 0)
                 {
                     return input.Substring(startPos, end.Index - startPos);
