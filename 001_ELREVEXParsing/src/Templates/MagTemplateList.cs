@@ -623,7 +623,8 @@ public class MagTemplateList
         currentIndex -= 1;
         currentIndex = readingTemplate.AddFixedLengthField("AltPoorReading", "bool", currentIndex, 1);
 
-        // The gradient follows the aft flags directly, with no separator skipped.
+        // Steps over the separator after the aft flags to reach the gradient.
+        currentIndex += 1;
         currentIndex = readingTemplate.AddFixedLengthField("Gradient", "double", currentIndex, 10);
 
         return readingTemplate;
