@@ -35,8 +35,8 @@ public class TxcvrSyn1TemplateList
 
 
     /// <summary>
-    /// The time field matches YY/JJJ/hh:mm:ss.t, with a single digit after the seconds dot, and is
-    /// read by SynTimeRO.ConvertDateStringToDateTime.
+    /// The time field matches YY/JJJ/hh:mm:ss.t or YY.JJJ/hh:mm:ss.t, with a single digit after the
+    /// seconds dot, and is read by SynTimeRO.ConvertDateStringToDateTime.
     /// </summary>
     private static Template SetSyn1TimeTemplate()
     {
@@ -46,7 +46,7 @@ public class TxcvrSyn1TemplateList
             IsDelimited = true,
             HasChecksum = false,
             ChecksumStart = 0,
-            IdentifyingPattern = @"^\#time,0,\d,\d*\.\d*\/\d*:\d*:\d*\.\d$", // used for autodetection of a template.
+            IdentifyingPattern = @"^\#time,0,\d,\d*[.\/]\d*\/\d*:\d*:\d*\.\d$", // used for autodetection of a template.
             FieldDelimiters = new[] { "," },
             TemplateFields = new List<TemplateField>
             {
