@@ -49,7 +49,7 @@ public class ColorStop
 
 	private Color HueToColor(double hue)
 	{
-		hue.ToRgb(out byte r, out byte g, out byte b);
+		hue.ToRainbow(out byte r, out byte g, out byte b);
 		return Color.FromRgb(r, g, b);
 	}
 }
