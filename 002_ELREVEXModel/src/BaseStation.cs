@@ -285,12 +285,14 @@ namespace ELREVEX.Model
         {
             MagReadings.UnhideReadings(hiddenReadings);
             BaseStationReadingStorage.Unhide(hiddenReadings);
+            UpdateBaseStationCorrectionDateRange();
         }
 
         public void UnhideAll()
         {
             MagReadings.UnhideAll();
             BaseStationReadingStorage.UnhideAll();
+            UpdateBaseStationCorrectionDateRange();
         }
 
         public void DeleteReadings()
@@ -309,6 +311,9 @@ namespace ELREVEX.Model
         {
             BaseStationReadingStorage.UnhideLastBatch();
             MagReadings.UnhideLastHiddenReadings();
+            if (DeletedReadingLists.Count > 0)
+                DeletedReadingLists.Pop();
+            UpdateBaseStationCorrectionDateRange();
         }
 
         public async Task<bool> UnhideLastHiddenReadingsAsync()
@@ -352,7 +357,8 @@ namespace ELREVEX.Model
             // yields 0.
             return await Task.Run(() =>
             {
-                Thread.CurrentThread.Name = "ApplyCorrection";
+                if (Thread.CurrentThread.Name == null)
+                    Thread.CurrentThread.Name = "ApplyCorrection";
                 var magReadingStorage = Container.Resolve<IMagReadingStorage>();
                 try
                 {
