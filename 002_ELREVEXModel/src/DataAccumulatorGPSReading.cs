@@ -147,10 +147,9 @@ namespace ELREVEX.Model
             if (theTime >= LastReading.ReadingTime)
                 return ExtrapolateFishPosition(theTime, Readings[Readings.Count - 2], LastReading);
 
-            // For times before the first reading, the pair is passed in reversed order. The swap
-            // inside ExtrapolateFishPosition puts them back in order.
+            // For times before the first reading, the first reading's position is used.
             if (theTime < Readings[0].ReadingTime)
-                return ExtrapolateFishPosition(theTime, Readings[1], Readings[0]);
+                return Readings[0].ToFishGeoPoint();
 
             var idx = FindIndexAtTime(theTime);
             // FindIndexAtTime returns the first reading at or after the time. Index 0 means there
@@ -240,8 +239,7 @@ namespace ELREVEX.Model
             var t2 = fix2.ReadingTime;
             var timeDiff = (t2 - t1).TotalSeconds;
 
-            // Times not past t2 by at least 1 ms return stop. For the before-start case this means
-            // theTime lies before t2, so the path always returns stop.
+            // Times not past t2 by at least 1 ms return stop.
             if (timeDiff == 0 || (theTime - t2).TotalSeconds < 0.001) return stop;
 
             var bearing = GeoCalculator.Bearing(fix1.ToFishGeoPoint(), fix2.ToFishGeoPoint());
@@ -249,8 +247,8 @@ namespace ELREVEX.Model
 
             // This is a distance, not a speed. It is the average rate between the fixes times the
             // seconds from t2 to theTime. Example: 100 over 10 s with theTime 5 s after t2 gives
-            // 10 × (-5) = -50.
-            var speed = dist / (timeDiff) * (t2 - theTime).TotalSeconds;
+            // 10 × 5 = 50.
+            var speed = dist / (timeDiff) * (theTime - t2).TotalSeconds;
 
             var fishGeoPointExtrapolated = GeoCalculator.PointAtADistanceAlongABearing(stop, bearing, speed);
             return fishGeoPointExtrapolated;
