@@ -114,10 +114,11 @@ namespace ELREVEX.Model
             if (iStart > iEnd)
                 Utils.Swap(ref iStart, ref iEnd);
 
+            DateTime deletedStamp = DateTime.UtcNow;
             foreach (MagReadingVO mr in Readings.Skip(iStart).Take(iEnd - iStart + 1))
             {
                 // Every reading in one call gets the same stamp, grouped by UtcNow.
-                mr.Deleted = DateTime.UtcNow;
+                mr.Deleted = deletedStamp;
             }
 
             if (Readings.Count == 0)
@@ -186,9 +187,10 @@ namespace ELREVEX.Model
         /// <param name="hiddenReadings"></param>
         public void HideReadings(IEnumerable<MagReadingVO> hiddenReadings)
         {
+            DateTime deletedStamp = DateTime.UtcNow;
             foreach (MagReadingVO mr in hiddenReadings)
             {
-                mr.Deleted = DateTime.UtcNow;
+                mr.Deleted = deletedStamp;
             }
 
             Timeline.BuildTimeline(readings.Where(r => r.Deleted.HasValue == false), 
