@@ -372,7 +372,7 @@ namespace ELREVEX.Model.Export
             Matrix<float> maskMtx = surfacePlot.CreateMaskMatrix(geoMatrix, options);
 
             args.Progress.Report(new ProgressEventArgs($"Writing grid #{imageNum}/{imageCount}", (imageNum / imageCount) * 80));
-            WriteMaskedXyzFile(geoMatrix, maskMtx, tmpFilePathName);
+            WriteMaskedAsegFile(geoMatrix, maskMtx, tmpFilePathName);
             args.Progress.Report(new ProgressEventArgs($"Done {imageCount} grid files", (imageNum / imageCount) * 100));
 
             return imageNum;
@@ -482,7 +482,7 @@ namespace ELREVEX.Model.Export
                         // Coordinates are computed from the origin plus the index times the step,
                         // rather than read from the matrix.
                         var x = geoMatrix.MinX + j * geoMatrix.XStep;
-                        var y = geoMatrix.MinX + i * geoMatrix.YStep;
+                        var y = geoMatrix.MinY + i * geoMatrix.YStep;
 
                         writer.WriteLine($"{x},{y},{row}");
                     }
@@ -573,8 +573,8 @@ namespace ELREVEX.Model.Export
             var ellipsoid = Ellipsoid.GetDefaultEllipsoid();
             var meridian = UtmConvert.CentralMeridian(imageData.Region.NorthWest.Zone);
             // The sign of the zone number selects the false northing written at the end of the
-            // Transverse Mercator line: zero for positive zones, 1000000 otherwise.
-            int falseEasting = imageData.Region.NorthWest.Zone > 0 ? 0 : 1000000;
+            // Transverse Mercator line: zero for positive zones, 10000000 otherwise.
+            int falseEasting = imageData.Region.NorthWest.Zone > 0 ? 0 : 10000000;
 
 
             // The origin is the western easting and the southern northing, matching #SENSE 1 with
