@@ -114,9 +114,9 @@ namespace ELREVEX.Model.Export
 
                 using (FileStream fs = new FileStream(filePath, FileMode.OpenOrCreate))
                 {
-                    // Serialized as SurveyExportOptions, so this must be that type or a base of
-                    // it; other instances fail and land in the catch.
-                    var serializer = new XmlSerializer(typeof(SurveyExportOptions));
+                    // Serialized as the runtime type of this instance.
+                    OptionsFileVersion = Version;
+                    var serializer = new XmlSerializer(GetType());
                     serializer.Serialize(fs, this);
                     fs.Flush();
                 }
