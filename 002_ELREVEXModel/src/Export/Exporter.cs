@@ -67,11 +67,13 @@ namespace ELREVEX.Model.Export
         public bool Export(ExportOptions options)
         {
             ExportOptions = options;
-            var reader = options.GetReader();
-            // Overrides the default of 1 with the real ordinal of ReadingTime in this reader.
-            ReadingTimeColumnId = reader.GetOrdinal("ReadingTime");
-            return Export(options.TableName, reader, options.Filename,
-                options.Columns, options.WriteHeader, options.SurveyLines);
+            using (var reader = options.GetReader())
+            {
+                // Overrides the default of 1 with the real ordinal of ReadingTime in this reader.
+                ReadingTimeColumnId = reader.GetOrdinal("ReadingTime");
+                return Export(options.TableName, reader, options.Filename,
+                    options.Columns, options.WriteHeader, options.SurveyLines);
+            }
         }
 
         public bool Export(string tableName, 
@@ -199,16 +201,15 @@ namespace ELREVEX.Model.Export
                     ? FormatGpsColumn(column)
                     : FormatMagColumn(reader, column);
 
-                // Columns that yield null or an empty string are left out of the row entirely, so
-                // such a row has fewer fields than the header.
+                // Columns that yield null or an empty string are written as empty fields, so
+                // the row keeps the header's field count.
                 if (string.IsNullOrEmpty(csv))
-                    continue;
+                    csv = "";
 
                 line.Append(csv + ",");
             }
 
-            // Drops the trailing comma; if every column was skipped the builder is empty and this
-            // throws.
+            // Drops the trailing comma; with no columns the builder is empty and this throws.
             line.Remove(line.Length - 1, 1);
             return line;
         }
@@ -348,9 +349,9 @@ namespace ELREVEX.Model.Export
 
         protected void ReportProgress(double percent)
         {
-            // Assumes ExportOptions is set; the Export overload taking options sets it, the raw
+            // ExportOptions may be unset; the Export overload taking options sets it, the raw
             // overload does not.
-            ExportOptions.Progress?.Report(new ProgressEventArgs(percent));
+            ExportOptions?.Progress?.Report(new ProgressEventArgs(percent));
             ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(Convert.ToInt32(percent), null));
         }
     }
