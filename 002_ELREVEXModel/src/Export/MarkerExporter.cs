@@ -130,14 +130,14 @@ public class MarkerExporter : Exporter, IMarkerExporter
             markerData.Location ??= new GeoPoint();
 
             // Add basic properties
-            d.Add("Date", markerData.SnapToPath ? markerData.Time.ToString("dd-MMM-yyyy") : "*");
+            d.Add("Date", markerData.SnapToPath ? markerData.Time.ToString("dd-MMM-yyyy", CultureInfo.InvariantCulture) : "*");
             // Markers not snapped to the path carry no meaningful time, so both Date and Time are
             // written as "*".
-            d.Add("Time", markerData.SnapToPath ? markerData.Time.ToString("HH:mm:ss.fff") : "*");
-            d.Add("Latitude", markerData.Location.Latitude.ToString("0.000000"));
-            d.Add("Longitude", markerData.Location.Longitude.ToString("0.000000"));
-            d.Add("Easting", markerData.Location.Easting.ToString("0.000"));
-            d.Add("Northing", markerData.Location.Northing.ToString("0.000"));
+            d.Add("Time", markerData.SnapToPath ? markerData.Time.ToString("HH:mm:ss.fff", CultureInfo.InvariantCulture) : "*");
+            d.Add("Latitude", markerData.Location.Latitude.ToString("0.000000", CultureInfo.InvariantCulture));
+            d.Add("Longitude", markerData.Location.Longitude.ToString("0.000000", CultureInfo.InvariantCulture));
+            d.Add("Easting", markerData.Location.Easting.ToString("0.000", CultureInfo.InvariantCulture));
+            d.Add("Northing", markerData.Location.Northing.ToString("0.000", CultureInfo.InvariantCulture));
             d.Add("Zone", markerData.Location.ZoneString ?? "*");
             d.Add("Marker Set", markerData.GroupName);
             d.Add("Label", markerData.Label);
@@ -150,8 +150,8 @@ public class MarkerExporter : Exporter, IMarkerExporter
             {
                 // Layback columns are always added, with "*" when there is no layback payload, so
                 // every record has the same keys and the CSV columns stay aligned.
-                d.Add("Layback Distance", laybackData.Distance.ToString("F3"));
-                d.Add("Layback Offset", laybackData.Offset.ToString("F3"));
+                d.Add("Layback Distance", laybackData.Distance.ToString("F3", CultureInfo.InvariantCulture));
+                d.Add("Layback Offset", laybackData.Offset.ToString("F3", CultureInfo.InvariantCulture));
             }
             else
             {
