@@ -12,11 +12,11 @@ public class AnalyticSignalCsvExporter(IUnityContainer container, IBaseStation b
     /// </summary>
     protected override void SetZGetter()
     {
-        // If slots 2 and 1 are present, get the average of mag1 and mag4
+        // If slots 2 and 1 are present, get the average of mag1 and mag2
         if (Mag.Structure.HasAll(new[] { 2, 1 }))
         {
-            // Averages slots 4 and 1 even though the check above is for slots 2 and 1.
-            ZGetter = mr => (mr.GetMag(4).Field+mr.GetMag(1).Field) / 2;
+            // Averages slots 2 and 1, matching the check above.
+            ZGetter = mr => (mr.GetMag(2).Field+mr.GetMag(1).Field) / 2;
             return;
         }
         if (Mag.Structure.Has(4,SensorType.Mag) ||
