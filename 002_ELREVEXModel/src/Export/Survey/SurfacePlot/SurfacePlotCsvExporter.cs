@@ -40,8 +40,8 @@ public class SurfacePlotCsvExporter( IUnityContainer container, IBaseStation bas
         Args.ExportedRegion ??= new GeoBounds(  );
         //save the initial passed bounds
         ExportedBounds = Args.ExportedRegion.Clone();
-        // The inner export may widen or change ExportedBounds while writing; the caller's region
-        // is restored afterwards so repeated calls start from the same bounds.
+        // The inner export widens ExportedBounds while writing; the widened bounds are handed back
+        // in Args.ExportedRegion, which SurfacePlot reads as the region of the exported data.
         var exported = Export( CopyOptions()  );
         //restore the bounds after export
         Args.ExportedRegion = ExportedBounds.Clone();
@@ -139,11 +139,11 @@ public class SurfacePlotCsvExporter( IUnityContainer container, IBaseStation bas
             ZGetter = mr => mr.TotalGradient;
         else if ( imageType == GeoImageTypes.PartialGradient )
         {
-            // Without two slots ZGetter keeps its earlier value, which may be null, and the
-            // corrected getter would then fail on the first reading.
+            // Without two slots every reading yields NaN, and the XYZ formatter drops NaN rows.
             if ( Args.SurfacePlotArgs.GradientSlotIds.Count() < 2 )
             {
                 User.Tell("Need to select 2 mags for calculating gradient",MessageTypes.Warning,false);
+                ZGetter = mr => Double.NaN;
                 return;
             }
             // Only the first two selected slots are used; any further slots are ignored.
