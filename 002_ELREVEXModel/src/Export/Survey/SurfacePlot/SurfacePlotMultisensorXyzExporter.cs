@@ -36,9 +36,8 @@ public class SurfacePlotMultisensorXyzExporter( IUnityContainer container,IBaseS
             var northing = ExportColumnList[j + 1].GetValue(mr);
             var val = ExportColumnList[j + 2].GetValue(mr);
             // A group is dropped if any of its parts is empty or NaN, so readings with no position
-            // or no value produce no line. A null value passes these checks and is written as an
-            // empty field.
-            if ( ( easting != "" ) && ( easting != "NaN" ) && ( northing != "" ) && ( northing != "NaN" ) && ( val != "" ) &&
+            // or no value produce no line. A null value is treated as empty and is dropped too.
+            if ( !string.IsNullOrEmpty( easting ) && ( easting != "NaN" ) && !string.IsNullOrEmpty( northing ) && ( northing != "NaN" ) && !string.IsNullOrEmpty( val ) &&
                  ( val != "NaN" ) )
                 s.AppendLine( $"{easting}{delimiter}{northing}{delimiter}{val}" );
         }
