@@ -141,9 +141,9 @@ namespace ELREVEX.Model.Export.Survey
 
 			bool exportSucceeded = false;
 			FileStream fs = null;
-			// The file is created before the readings are loaded. If PrepareExport fails, an empty
-			// file is left and the stream is not closed in this method.
-			if (OpenFile(ref fs) && PrepareExport())
+			// The readings are loaded before the file is created, so a failed PrepareExport leaves
+			// no file behind.
+			if (PrepareExport() && OpenFile(ref fs))
 			{
 				try
 				{
@@ -315,6 +315,7 @@ namespace ELREVEX.Model.Export.Survey
 		protected void InitProgressStats()
 			{
 			_readingsExportedCount = 0;
+			_lastExportedReading = null;
 			_lastPercentProgress = 0.0;
 			// The total counts all loaded readings, including ones IsIncluded will skip later.
 			// That is why the cancel check compares the exported count against it.
@@ -389,6 +390,7 @@ namespace ELREVEX.Model.Export.Survey
 					ExportedBounds.UpdateBounds(GetFishPosition(mr));
 
 					WriteReading(fs, mr);
+					_lastExportedReading = mr;
 					_readingsExportedCount++;
 					}
 
@@ -542,6 +544,7 @@ namespace ELREVEX.Model.Export.Survey
 		/// </summary>
 		private GeoPlotPoint _lastFishPositionGotten;
 		private GeoPlotPoint _lastGpsPositionGotten;
+		private MagReadingVO _lastExportedReading;
 		
 		/// <summary>
 		/// Returns the approximate location of the fish given a mag time, based on the nearest GPS data time.
@@ -659,9 +662,8 @@ namespace ELREVEX.Model.Export.Survey
 
 		protected double GetPositionChange(MagReadingVO mr)
 			{
-			// This uses the exported count as an index into MagReadings. That entry is only the
-			// previous written reading when no readings were skipped.
-			GeoPoint previous = GetFishPosition(MagReadings[Math.Max(0, _readingsExportedCount - 1)]);
+			// This uses the previous written reading, or the reading itself when none was written yet.
+			GeoPoint previous = GetFishPosition(_lastExportedReading ?? mr);
 			GeoPoint current = GetFishPosition(mr);
 			if (previous == null || current == null)
 				{
