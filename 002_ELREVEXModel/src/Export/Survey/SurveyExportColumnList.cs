@@ -399,11 +399,14 @@ namespace ELREVEX.Model.Export.Survey
             if (struc.HasHorizontalGradient)
             {
                 // Slots 1 and 2 are passed directly; if either slot has no mag sensor
-                // CreateGradientColumn returns null, and the null is then added as a column.
+                // CreateGradientColumn returns null, and no column is added.
                 var col = CreateGradientColumn(struc, ref columnId, 1, 2);
-                col.Header = "Horizontal Gradient";
-                col.GroupName = "Gradients";
-                Add(col);
+                if (col != null)
+                {
+                    col.Header = "Horizontal Gradient";
+                    col.GroupName = "Gradients";
+                    Add(col);
+                }
             }
 
             if (struc.HasVerticalGradient)
