@@ -48,7 +48,7 @@ public class SurveyExportOptions : BackgroundCommandArgs, IHeadingBiasOptions
         var optionsPath = Path.Combine(AppPath.GetExportOptionsFolder(), ExportOptionsFileName);
 
         if (!File.Exists(optionsPath))
-            return new SurveyExportOptions();
+            return Load(struc, seriesController, optionsPath, Version);
 
         // Any file whose version differs from the current Version is dropped in favour of new
         // defaults.
