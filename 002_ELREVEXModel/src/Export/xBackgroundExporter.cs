@@ -102,12 +102,18 @@ namespace ELREVEX.Model.Export
         }
 
         /// <summary>
-        /// Raised back on the thread that started the run. An exception thrown in DoWork is neither
-        /// cancelled nor separately handled here, so it is published as completed.
+        /// Raised back on the thread that started the run. An exception thrown in DoWork ends the
+        /// run without completion and is reported to the user.
         /// </summary>
         private void BgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            if (e.Error != null)
+            {
+                var failedArgs = new ProgressEventArgs(0) { Cancelled = true, Completed = false };
+                EventAggregator.GetEvent<ExportProgressEvent>().Publish(failedArgs);
+                User.Tell("Export failed: " + e.Error.Message, MessageTypes.Warning, false);
+            }
+            else if (e.Cancelled)
             {
                 var cancelCompletedArgs = new ProgressEventArgs(0) { Cancelled = true };
                 EventAggregator.GetEvent<ExportProgressEvent>().Publish(cancelCompletedArgs);
