@@ -318,8 +318,8 @@ namespace ELREVEX.Model
 
 			var maskedData = RefinedData.MergeMask(Mask);
 			var imageSource = !args.IsIlluminated
-				? RenderGeoMatrix(maskedData)
-				: RenderIlluminatedGeoMatrix(maskedData);
+				? RenderGeoMatrix(maskedData, palette)
+				: RenderIlluminatedGeoMatrix(maskedData, palette);
 
 			ImageSource = imageSource;
 			ImageHeight = imageSource.PixelHeight;
@@ -843,7 +843,7 @@ namespace ELREVEX.Model
 			if (paletteDef.IsLinear)
 			{
 				// The out parameters are declared (minZ, maxZ), so maxZ here receives the minimum
-				// and minZ the maximum.
+				// and minZ the maximum. FillLinearPalette takes (maxZ, minZ), so the two swaps cancel.
 				CalcMaskedMaxMin(out var maxZ, out var minZ);
 				Palette.FillLinearPalette(minZ, maxZ);
 			}
