@@ -123,17 +123,17 @@ namespace ELREVEX.Model
                 // BinarySearch inverts the result to indicate key not found,
                 // i.e. the Complement of the potential position
                 index = ~index;
-                index = Math.Min(index, Points.Count - 1);
                 // Between two points this steps back to the earlier one. A time before the first
                 // point still returns index 0 and one after the last returns the last, so callers
                 // can get a point later than the time asked for.
-                if (index != 0 && index != Points.Count - 1)
+                if (index != 0 && index != Points.Count)
                 {
                     // Only subtract if we are in the middle of the list.
                     // If we are at the edges, keep the index so we don't
                     // go off the edge of the list!
                     index--;
                 }
+                index = Math.Min(index, Points.Count - 1);
             }
 
             return index;
