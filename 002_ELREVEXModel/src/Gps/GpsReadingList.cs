@@ -85,9 +85,8 @@ namespace ELREVEX.Model.Gps
             {
                 var index = FindIndexAtTime(theTime);
 
-                // Uses the plain GPS position, without layback, even though the method name says
-                // fish.
-                return InterpolatePosition(theTime, this[Math.Max(0, index - 1)], this[index], false);                
+                // Uses the fish position, with layback, as the out-of-range branches do.
+                return InterpolatePosition(theTime, this[Math.Max(0, index - 1)], this[index], true);                
             }
         }
 
@@ -226,9 +225,8 @@ namespace ELREVEX.Model.Gps
             var time2 = fix2.ReadingTime;
             var totalSeconds = (time2 - time1).TotalSeconds;
 
-            // The second test is also true for any theTime before fix2, so the start-of-list call
-            // that passes this[1], this[0] returns the first fish point.
-            if (totalSeconds == 0 || (theTime - time2).TotalSeconds < 0.001)
+            // Times within 1 ms of fix2 return fix2's fish point.
+            if (totalSeconds == 0 || Math.Abs((theTime - time2).TotalSeconds) < 0.001)
             {
                 return fishPoint2;
             }
@@ -239,8 +237,10 @@ namespace ELREVEX.Model.Gps
             }
 
             //Calculate the total distance times the fraction of time difference, then add addtional distance 
-            var theDistance = (distance / totalSeconds) * (time2 - theTime).TotalSeconds;
-            return _geoCalculator.PointAtADistanceAlongABearing(fishPoint2, bearing, theDistance);
+            var anchorPoint = theTime < time1 ? fishPoint1 : fishPoint2;
+            var anchorTime = theTime < time1 ? time1 : time2;
+            var theDistance = (distance / totalSeconds) * (theTime - anchorTime).TotalSeconds;
+            return _geoCalculator.PointAtADistanceAlongABearing(anchorPoint, bearing, theDistance);
         }
 
     }
