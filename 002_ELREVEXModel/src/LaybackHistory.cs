@@ -213,10 +213,9 @@ namespace ELREVEX.Model
             
             laybackChangeVO.ChangeTime = laybackChangeVO.ChangeTime.ConstrainTo(Mag.MagReadings.FirstReading.ReadingTime, Mag.MagReadings.LastReading.ReadingTime);
             
-            // Re-inserting only when a different instance is passed re-sorts the list for a
-            // changed ChangeTime; when the same instance was edited in place, the list is not
-            // re-sorted.
-            if (oldLbc != null && oldLbc != laybackChangeVO)
+            // Re-inserting re-sorts the list for a changed ChangeTime, whether a different
+            // instance is passed or the same instance was edited in place.
+            if (oldLbc != null)
             {
                 Changes.Remove(oldLbc);
                 InsertChange(laybackChangeVO);
