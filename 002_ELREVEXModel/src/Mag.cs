@@ -424,9 +424,9 @@ namespace ELREVEX.Model
     private void UpdateSensorTypeSlotUsages(MagReadingVO mr)
     {
       // New slot usages are recorded only when the structure was modified after the last stored
-      // reading. This means one pass per structure change. LastReading must not be null here;
-      // AddReading calls this only after logging has begun.
-      if (Structure.Modified <= LastReading.SystemTime)
+      // reading. This means one pass per structure change. With no stored reading yet, the usages
+      // are always checked.
+      if (LastReading != null && Structure.Modified <= LastReading.SystemTime)
       {
         return;
       }
@@ -706,9 +706,9 @@ namespace ELREVEX.Model
 
       xmlSerializer.Serialize(streamWriter, this);
       streamWriter.Close();
-      // GetBuffer returns the whole backing array, which can include unused zero bytes past the
-      // data. Trim removes that padding along with whitespace.
-      byte[] xmlArray = memStreamObj.GetBuffer();
+      // ToArray returns only the written bytes, without the unused zero bytes of the backing
+      // array. Trim removes surrounding whitespace.
+      byte[] xmlArray = memStreamObj.ToArray();
 
       return System.Text.Encoding.UTF8.GetString(xmlArray).Trim();
     }
@@ -836,9 +836,9 @@ namespace ELREVEX.Model
       }
 
       // When every correction fails, the reading keeps the last attempted time and the original
-      // error flag is returned. LastReading must not be null.
+      // error flag is returned.
       string errorName = postAdjustmentFlag.ToString().ToLower();
-      User.Tell(LastReading.ReadingTime > reading.ReadingTime
+      User.Tell(LastReading != null && LastReading.ReadingTime > reading.ReadingTime
           ? "Skipped reading. The last recorded reading is ahead of both reference clocks."
           : "Skipped reading. Cannot correct time " + errorName + " of reference clock",
         MessageTypes.Error);
@@ -2336,7 +2336,7 @@ namespace ELREVEX.Model
 
     public void UnhideReading(IList<MagReadingVO> readings)
     {
-      BaseStationReadingStorage.Unhide(readings);
+      MagReadingStorage.UnhideReadings(readings);
       MagReadings.UnhideReadings(readings);
     }
 
