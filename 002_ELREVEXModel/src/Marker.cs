@@ -196,11 +196,11 @@ namespace ELREVEX.Model
         {
             if (markerVo == null) return false;
 
-            //Validate the marker first
-            if (markerVo.SnapToPath && !markerVo.Time.IsBetween(Mag.MagReadings.FirstReading.ReadingTime, Mag.MagReadings.LastReading.ReadingTime)) return false;    //The time is outside the range we're getting data for
-
             //Check for missing data
             if (Mag.MagReadings.Count < 1) return false;
+
+            //Validate the marker
+            if (markerVo.SnapToPath && !markerVo.Time.IsBetween(Mag.MagReadings.FirstReading.ReadingTime, Mag.MagReadings.LastReading.ReadingTime)) return false;    //The time is outside the range we're getting data for
 
             //And check if it's a duplicate
             if (IsDupeMarker(markerVo)) return false;
