@@ -112,9 +112,8 @@ namespace ELREVEX.Model
                 Name = "User Markers",
                 Color = System.Windows.Media.Colors.Blue
             };
-            // The group is created in storage only. It is neither added to Marker.MarkerGroups nor
-            // published.
-            MarkerStorage.CreateMarkerGroup(ref userMarkers);
+            // The group is created in storage, added to Marker.MarkerGroups and published.
+            userMarkers = AddMarkerGroup(userMarkers);
 
             return userMarkers;
         }
