@@ -405,10 +405,10 @@ public class MultiGeoImageModel : IMultiGeoImageModel
         {
             IsLinear = ImageType != GeoImageTypes.Field,
             IsConstrained = images.Any(im => im.Palette?.IsConstrained ?? false),
-            LowerLimit = images.Min(im => im.Palette.MinZ),
-            UpperLimit = images.Max(im => im.Palette.MaxZ),
-            IlluminationAngle = images.Max(im => im.Palette.IlluminationAngle),
-            IlluminationIntensity = images.Max(im => im.SurfacePlotOptions?.IsIlluminated ?? false ? im.Palette.IlluminationIntensity : 0),
+            LowerLimit = images.Min(im => im.Palette?.MinZ) ?? 0,
+            UpperLimit = images.Max(im => im.Palette?.MaxZ) ?? 0,
+            IlluminationAngle = images.Max(im => im.Palette?.IlluminationAngle) ?? 0,
+            IlluminationIntensity = images.Max(im => im.SurfacePlotOptions?.IsIlluminated ?? false ? im.Palette?.IlluminationIntensity ?? 0 : 0),
         };
 
         // If we didn't limit the data in the palette, we may need to
@@ -514,7 +514,7 @@ public class MultiGeoImageModel : IMultiGeoImageModel
                 continue;
             }
 
-            if (gim.SurfacePlotOptions == null && !renderWithCommonArgs)
+            if (gim.SurfacePlotOptions == null)
             {
                 User.Tell($"Skipping image {gim.ImageName} - missing parameters", MessageTypes.Error);
                 continue;
@@ -573,9 +573,9 @@ public class MultiGeoImageModel : IMultiGeoImageModel
     /// <returns></returns>
     private SurfacePlotArgs MergeRenderOptions(SurfacePlotArgs baseOptions = null)
     {
-        // The merge starts from the options of the last image and writes into that object in
-        // place. The last image's options are also merged into themselves.
-        if (baseOptions == null) baseOptions = ImageModels.LastOrDefault().SurfacePlotOptions;
+        // The merge starts from a copy of the options of the last image, so that image's own
+        // options are not changed. The last image's options are also merged into the copy.
+        if (baseOptions == null) baseOptions = ImageModels.LastOrDefault().SurfacePlotOptions.Clone();
         foreach (var img in this.ImageModels)
         {
             baseOptions.MergeRenderOptions(img.SurfacePlotOptions);
