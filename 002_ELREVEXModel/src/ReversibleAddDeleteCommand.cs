@@ -42,7 +42,7 @@ namespace ELREVEX.Model
 
             // The action runs before Add; if it throws, nothing is recorded.
             command.DoAction(command.Parameter);
-            IsDone = true;
+            command.IsDone = true;
             CommandHistory.Add(command);
         }
 
