@@ -160,7 +160,7 @@ namespace ELREVEX.Model
 
                 // The count guard stops the loop after 1000 lines, so a track that never settles
                 // on a heading cannot create lines without bound.
-                while ((iCurr <= iEnd) && surveyLines.Count < 1000)
+                while ((iCurr < iEnd) && surveyLines.Count < 1000)
                 {
                     pCurr = Gps.GPSReadings[iCurr++].ToGeoPlotPoint();
                     // iCurr has already moved past pCurr, so the start search begins at the
@@ -168,7 +168,7 @@ namespace ELREVEX.Model
                     newLine = StartLine(prefix, currLineNo, pCurr, iCurr, iEnd, turnMargin);
 
                     // Advance as long as we haven’t turned
-                    while ((iCurr <= iEnd) && !IsTurning(initBearing, iCurr, rhtTol, winSize))
+                    while ((iCurr < iEnd) && (iCurr + winSize > iEnd || !IsTurning(initBearing, iCurr, rhtTol, winSize)))
                     {
                         iCurr++;
                     }
@@ -186,7 +186,7 @@ namespace ELREVEX.Model
                     }
 
                     // Skip past the remainder of the uptick
-                    while ((iCurr < iEnd) && IsTurning(initBearing, iCurr, rhtTol, winSize))
+                    while ((iCurr < iEnd) && iCurr + winSize <= iEnd && IsTurning(initBearing, iCurr, rhtTol, winSize))
                     {
                         iCurr++;
                     }
