@@ -21,9 +21,9 @@ namespace ELREVEX.Model
                 byte b = (byte)((octal & 0x00ff0000) >> 16);
                 byte g = (byte)((octal & 0x0000ff00) >> 8);
                 byte r = (byte)((octal & 0x000000ff));
-                // Color.FromArgb takes parameters (a, r, g, b), so the blue byte fills the red
-                // slot; ConvertBack packs bytes in the same layout.
-                return new SolidColorBrush(Color.FromArgb(a, b, g, r));
+                // Color.FromArgb takes parameters (a, r, g, b); ConvertBack packs bytes in the
+                // same layout.
+                return new SolidColorBrush(Color.FromArgb(a, r, g, b));
             }
             catch (Exception) {
                 return new SolidColorBrush(Colors.Black);
@@ -37,9 +37,9 @@ namespace ELREVEX.Model
             Color color = ((SolidColorBrush)value).Color;
 
             return
-                color.B |
+                color.R |
                 ((uint)color.G << 8) |
-                ((uint)color.R << 16) |
+                ((uint)color.B << 16) |
                 ((uint)color.A << 24);
 
         }
