@@ -27,14 +27,18 @@ namespace ELREVEX.SerialCom
         }
 
         /// <summary>
-        /// Assumes names are "COM" followed by a number; "COM10" sorts after "COM9". Any other name
-        /// makes int.Parse throw.
+        /// Names sort by the number after their three-letter prefix, so "COM10" sorts after
+        /// "COM9"; a name without such a number sorts after those, by its text.
         /// </summary>
         static int CompareComPortNames(string x, string y)
         {
-            int xNumber = int.Parse(x.Substring(3));
-            int yNumber = int.Parse(y.Substring(3));
-            return (xNumber - yNumber);
+            int result = ComPortNumber(x).CompareTo(ComPortNumber(y));
+            return result != 0 ? result : string.CompareOrdinal(x, y);
+        }
+
+        static int ComPortNumber(string name)
+        {
+            return name.Length > 3 && int.TryParse(name.Substring(3), out int number) ? number : int.MaxValue;
         }
 
 
@@ -68,6 +72,10 @@ namespace ELREVEX.SerialCom
         {
             // Replaces the cached list reference rather than editing it, so callers still hold the
             // old list.
+            if (e.Error != null)
+            {
+                return;
+            }
             Ports = (List<string>)e.Result;
         }
 
