@@ -261,8 +261,8 @@ namespace ELREVEX.SerialCom
                 //timeout
                 try
                 {
-                    // Calling EndConnect on an unfinished connect blocks until it finishes.
-                    TcpSocket.EndConnect(ar);
+                    // Closing the socket abandons the unfinished connect without waiting for it.
+                    TcpSocket.Close();
                     return false;
                 }
                 catch
