@@ -262,7 +262,7 @@ namespace ELREVEX.SerialCom
             bool oldFormat = (packet.Substring(0, 1) == "$");
             bool newFormat = (packet.Substring(0, 1) == "+");
             int newFormatEndIndex = packet.IndexOf("@");
-            if (newFormatEndIndex < 0)
+            if (newFormat && newFormatEndIndex < 0)
             {
                 throw new Exception("ParseUDPPacket received incomplete packet.");
             }
