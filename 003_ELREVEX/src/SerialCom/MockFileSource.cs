@@ -80,9 +80,10 @@ public class MockFileSource : IMockFileSource
 
 	public string Heading { get; set; }
 
-	public string Latitude { get; set; }
+	// Zero until a line is read, so the ports built on a source with no survey file can start.
+	public string Latitude { get; set; } = "0";
 
-	public string Longitude { get; set; }
+	public string Longitude { get; set; } = "0";
 
 	public string Easting { get; set; }
 
@@ -168,6 +169,10 @@ public class MockFileSource : IMockFileSource
 		{
 			// At end of file the reader is reopened, and the first line after the wrap is flagged
 			// so the track continues from where the last pass ended instead of jumping back.
+			if (SurveyFileReader == null)
+			{
+				return false;
+			}
 			if (SurveyFileReader.EndOfStream)
 			{
 				SurveyFileReader.Close();
