@@ -56,7 +56,10 @@ public class MockMagCapturePort : MockMagFilePort
     {
         if (_captureFileReader == null)
         {
-            Open();
+            if (!Open())
+            {
+                return " " + EOL;
+            }
         }
 
         // Reaching the end rewinds by reopening, so the capture replays in a loop.
