@@ -103,8 +103,8 @@ namespace ELREVEX.SerialCom
 
             s += "@";
             s += TimeToReadingTimeString(DateTime.UtcNow + TimeOffset);
-            s += $" la{y:+00.0000000;-00.0000000}";
-            s += $" lo{x:+000.0000000;-000.0000000}";
+            s += String.Format(Utils.AppSettingsCulture, " la{0:+00.0000000;-00.0000000}", y);
+            s += String.Format(Utils.AppSettingsCulture, " lo{0:+000.0000000;-000.0000000}", x);
             s += " sp001.17 tr243.60";
 
             //Num sats
