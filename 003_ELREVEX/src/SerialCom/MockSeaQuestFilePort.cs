@@ -157,9 +157,9 @@ namespace ELREVEX.SerialCom
 
         protected string AddGPSFixInfo(string s)
         {
-            s += String.Format(" tx:{0:+000.0000000;-000.0000000}", (Double.Parse(SurveyFileSource.Longitude, Utils.AppSettingsCulture) + 0.0001));
+            s += String.Format(Utils.AppSettingsCulture, " tx:{0:+000.0000000;-000.0000000}", (Double.Parse(SurveyFileSource.Longitude, Utils.AppSettingsCulture) + LongitudeOffset));
 
-            s += String.Format(" ty:{0:+00.0000000;-00.0000000}", (Double.Parse(SurveyFileSource.Latitude, Utils.AppSettingsCulture) + 0.0001));
+            s += String.Format(Utils.AppSettingsCulture, " ty:{0:+00.0000000;-00.0000000}", (Double.Parse(SurveyFileSource.Latitude, Utils.AppSettingsCulture) + LatitudeOffset));
 
             //Add gyro magnitude (0-3) to end to get real number of gpsSatellites
             int gpsSatellites = Random.Next(10) + 3;
