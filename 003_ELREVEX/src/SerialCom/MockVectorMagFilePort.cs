@@ -35,8 +35,8 @@ namespace ELREVEX.SerialCom
 
         ~MockVectorMagFilePort()
         {
-            vecMagStatusLog.Close();
-            vecMagLog.Close();
+            vecMagStatusLog?.Close();
+            vecMagLog?.Close();
         }
 
         public bool GetNext()
