@@ -155,23 +155,34 @@ namespace ELREVEX.SerialCom
 
         protected void DelayedSend(string data)
         {
-            DelayedDataQueue.Add(data);
+            lock (DelayedDataQueue)
+            {
+                DelayedDataQueue.Add(data);
 
-            if (!DelayTimerIsSending)
-                DelayedSendTimer.Start();            
+                if (!DelayTimerIsSending)
+                    DelayedSendTimer.Start();
+            }
         }
 
         private void SyncTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // Runs on a thread-pool thread, where setting the thread name can throw if it already
             // has one.
-            System.Threading.Thread.CurrentThread.Name = "Port SyncTimer - " + this.PortName;
+            if (System.Threading.Thread.CurrentThread.Name == null)
+                System.Threading.Thread.CurrentThread.Name = "Port SyncTimer - " + this.PortName;
 
             // If paced data is still queued, the synced character joins the queue so it does not
             // overtake earlier characters.
-            if (DelayedDataQueue.Count > 0)
-                DelayedSend(SyncedChar);
-            else
+            bool queued = false;
+            lock (DelayedDataQueue)
+            {
+                if (DelayedDataQueue.Count > 0 || DelayTimerIsSending)
+                {
+                    DelayedSend(SyncedChar);
+                    queued = true;
+                }
+            }
+            if (!queued)
                 SendNow(SyncedChar);
         }
 
@@ -179,31 +190,36 @@ namespace ELREVEX.SerialCom
         private void DelayTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // The flag stops DelayedSend from restarting the timer while this handler is running.
-            DelayTimerIsSending = true;
-            DelayedSendTimer.Stop();
-
-            if (DelayedDataQueue.Count > 0)
+            string msg = null;
+            lock (DelayedDataQueue)
             {
-                string msg = DelayedDataQueue[0];
+                DelayTimerIsSending = true;
+                DelayedSendTimer.Stop();
 
-                if (msg.Length > 0)
+                if (DelayedDataQueue.Count > 0)
                 {
+                    msg = DelayedDataQueue[0];
+
                     // Sends one character per tick and keeps the remainder at the head of the
                     // queue.
-                    SendNow(msg.Substring(0, 1));
-
                     if (msg.Length > 1)
                         DelayedDataQueue[0] = msg.Substring(1);
-                }
 
-                // An empty string is removed without sending anything.
-                if (msg.Length <= 1)
-                    DelayedDataQueue.RemoveAt(0);
+                    // An empty string is removed without sending anything.
+                    if (msg.Length <= 1)
+                        DelayedDataQueue.RemoveAt(0);
+                }
             }
 
-            DelayTimerIsSending = false;
-            if (DelayedDataQueue.Count > 0)
-                DelayedSendTimer.Start();
+            if (msg != null && msg.Length > 0)
+                SendNow(msg.Substring(0, 1));
+
+            lock (DelayedDataQueue)
+            {
+                DelayTimerIsSending = false;
+                if (DelayedDataQueue.Count > 0)
+                    DelayedSendTimer.Start();
+            }
         }
 
         protected virtual bool SendNow(string msg)
