@@ -278,6 +278,10 @@ namespace ELREVEX.SerialCom
 				&& !CancelIfEchoFailed)
 			{
 				SendNow(param);
+				if (_bgSender.RunState != RunState.Running)
+				{
+					_bgSender.Start();
+				}
 			}
 			else
 			{
@@ -309,6 +313,10 @@ namespace ELREVEX.SerialCom
 			if (CurrentParameter.Length == 0)
 			{
 				WaitingForEcho = false;
+				if (_bgSender.RunState != RunState.Running)
+				{
+					_bgSender.Start();
+				}
 			}
 			else
 			{
