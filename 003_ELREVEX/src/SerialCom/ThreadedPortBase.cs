@@ -143,7 +143,7 @@ namespace ELREVEX.SerialCom
         public void Start()
         {
             // Start is idempotent while the send task is still running.
-            if (SendTask?.IsCompleted == false)
+            if (SendTask?.IsCompleted == false && !MainCts.IsCancellationRequested)
             {
                 //already running
                 return;
@@ -152,11 +152,12 @@ namespace ELREVEX.SerialCom
             // A fresh token source is made each time, since one cancelled by ClosePort cannot be
             // reused.
             MainCts = new CancellationTokenSource();
+            var token = MainCts.Token;
             SendTask = Task.Run(() =>
            {
                Thread.CurrentThread.Name = $"Port Send Thread {PortName}";
                DateTime deferredUntil = DateTime.MinValue;
-               while (!MainCts.IsCancellationRequested)
+               while (!token.IsCancellationRequested)
                {
                    // An item is sent only when its deadline has passed and any block time set by
                    // the previous item has elapsed; otherwise it stays at the head and everything
@@ -367,8 +368,14 @@ namespace ELREVEX.SerialCom
                 return;
             }
             PollTimer?.Stop();
-            Read();
-            PollTimer?.Start();
+            try
+            {
+                Read();
+            }
+            finally
+            {
+                PollTimer?.Start();
+            }
         }
 
         /// <summary>
