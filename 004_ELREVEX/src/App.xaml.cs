@@ -350,7 +350,8 @@ namespace ELREVEX
             string apub = r?.GetValue("Publisher")?.ToString() ?? "";
             if (aname.ToLower().StartsWith("bob") && apub.ToLower().StartsWith("marine magnetics"))
             {
-               version = new Version(r?.GetValue("DisplayVersion")?.ToString() ?? "0.0.0.0");
+               if (!Version.TryParse(r?.GetValue("DisplayVersion")?.ToString() ?? "0.0.0.0", out version))
+                  continue;
                if (version.Major < 8)
                {
                   bob4Key = r;
