@@ -117,7 +117,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
                 var testChars = 0;
                 // Only names that match the device display name and today's UTC date count; the
                 // number in parentheses is captured.
-                var regEx = new Regex($@"Test{LoggedDevice.DisplayName}{DateTime.UtcNow:yyyy-MM-dd}\((\d*)\)\.log");
+                var regEx = new Regex($@"Test{Regex.Escape(LoggedDevice.DisplayName)}{DateTime.UtcNow:yyyy-MM-dd}\((\d*)\)\.log");
                 var paths = Directory.GetFiles(AppPath.GetLogFolder());
                 foreach (var path in paths)
                 {
@@ -195,15 +195,15 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         {
             EventAggregator
                 .GetEvent<SerialPortSentDataEvent>()
-                .Subscribe(LogSentData, ThreadOption.UIThread, true);
+                .Subscribe(LogSentData, ThreadOption.UIThread, false);
             EventAggregator
                 .GetEvent<SerialPortReceivedDataEvent>()
-                .Subscribe(LogRecdData, ThreadOption.UIThread, true);
+                .Subscribe(LogRecdData, ThreadOption.UIThread, false);
             EventAggregator
                 .GetEvent<SerialPortMsgEvent>()
-                .Subscribe(LogPortMsg, ThreadOption.UIThread, true);
-            // Log message and log file subscriptions hold strong references (last argument false),
-            // unlike the weak ones above.
+                .Subscribe(LogPortMsg, ThreadOption.UIThread, false);
+            // Log message and log file subscriptions are also held weakly (last argument false),
+            // like the ones above.
             EventAggregator
                 .GetEvent<SerialPortLogMsgSentEvent>()
                 .Subscribe(LogMsgSent, ThreadOption.UIThread, false);
@@ -214,7 +214,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             // here.
             EventAggregator
                 .GetEvent<WarningEvent>()
-                .Subscribe(OnPortWarningReceived, ThreadOption.UIThread, true,
+                .Subscribe(OnPortWarningReceived, ThreadOption.UIThread, false,
                     args => args.MessageType == MessageTypes.SerialPortError);
             EventAggregator
                 .GetEvent<ReloadSurveyEvent>()
@@ -273,8 +273,8 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
 
         #region IDisposable implementation
         /// <summary>
-        /// Unsubscribing happens only when the finalizer runs, so handlers held strongly keep the
-        /// object reachable until then.
+        /// Unsubscribing happens only when the finalizer runs; the subscriptions are held weakly,
+        /// so a dropped model can be collected.
         /// </summary>
         ~SerialPortMonitorPresentationModel() // finalizer
         {
