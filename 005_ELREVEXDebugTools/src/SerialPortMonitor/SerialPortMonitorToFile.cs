@@ -60,13 +60,13 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         {
             EventAggregator
                 .GetEvent<SerialPortSentDataEvent>()
-                .Subscribe(LogSentData, ThreadOption.UIThread, true);
+                .Subscribe(LogSentData, ThreadOption.UIThread, false);
             EventAggregator
                 .GetEvent<SerialPortReceivedDataEvent>()
-                .Subscribe(LogRecdData, ThreadOption.UIThread, true);
+                .Subscribe(LogRecdData, ThreadOption.UIThread, false);
             EventAggregator
                 .GetEvent<SerialPortMsgEvent>()
-                .Subscribe(LogPortMsg, ThreadOption.UIThread, true);
+                .Subscribe(LogPortMsg, ThreadOption.UIThread, false);
         }
         #endregion  IDisposable implementation
 
