@@ -60,7 +60,9 @@ namespace ELREVEX.Views.Analysis
             Fourier.ForwardReal(data, n);
             // Skips the first value, the DC term. That offset would otherwise dominate the scaling
             // and flatten every other bar.
-            var fs = data.Take(n).Skip(1);
+            var fs = Enumerable.Range(1, n / 2)
+                .Select(k => Math.Sqrt(data[2 * k] * data[2 * k] + data[2 * k + 1] * data[2 * k + 1]))
+                .ToArray();
             var max = fs.Max();
             var min = fs.Min();
             var range = max - min;
