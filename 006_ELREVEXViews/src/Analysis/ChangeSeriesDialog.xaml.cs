@@ -247,7 +247,7 @@ public partial class ChangeSeriesDialog : IValidationControl
             Window = 3;
         }
 
-        if (SmoothingMethodCB.SelectedItem.ToString() == "SavitzkyGolay")
+        if (SmoothingMethodCB.SelectedItem?.ToString()?.Contains("Savitzky") == true)
         {
             if (Order < 1)
             {
