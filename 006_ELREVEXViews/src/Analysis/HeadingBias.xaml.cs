@@ -135,8 +135,8 @@ namespace ELREVEX.Views.Analysis
             // Each point is moved along the rim rather than in a straight line, so it stays on the
             // circle during the animation; the left point and right point move in opposite
             // directions as the wedge widens or narrows.
-            SweepDirection dirOld = newAngle < oldAngle ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
-            SweepDirection dirNew = newAngle > oldAngle ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
+            SweepDirection dirOld = newAngle > oldAngle ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
+            SweepDirection dirNew = newAngle < oldAngle ? SweepDirection.Counterclockwise : SweepDirection.Clockwise;
 
             // The path runs from the old point to the new one, so the animation starts at the old
             // opening and holds the new one when it ends.
