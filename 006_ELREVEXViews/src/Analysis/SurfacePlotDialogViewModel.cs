@@ -164,7 +164,9 @@ namespace ELREVEX.Views.Analysis
         /// type.
         /// </summary>
         public SurfacePlotArgs CurrentArgs =>
-            RecentArgs[SelectedGeoImageType] ??= new SurfacePlotArgs();
+            RecentArgs.TryGetValue(SelectedGeoImageType, out var current) && current != null
+                ? current
+                : RecentArgs[SelectedGeoImageType] = new SurfacePlotArgs();
 
         public SurfacePlotDialogViewModel()
         {
@@ -987,7 +989,8 @@ namespace ELREVEX.Views.Analysis
             PlotUnits = newType.Units;
 
             // Create the save args if needed
-            RecentArgs[oldType] ??= new SurfacePlotArgs();
+            if (!RecentArgs.TryGetValue(oldType, out var oldArgs) || oldArgs == null)
+                RecentArgs[oldType] = new SurfacePlotArgs();
 
             // Save the common fields to the old image type
             SaveTo(RecentArgs[oldType]);
