@@ -174,13 +174,22 @@ namespace ELREVEX.Views.BaseStationDataReview
 			BaseStation.ApplyCorrectionAsync(plotModel.Average , progress , canceller.Token)
 				.ContinueWith((t) =>
 				{
+					if (t.IsCanceled)
+					{
+						User.Tell("Base station correction was cancelled.", MessageTypes.Warning, false);
+						return;
+					}
+					if (t.IsFaulted)
+					{
+						User.Tell($"Base station correction failed: {t.Exception?.GetBaseException().Message}", MessageTypes.Warning, false);
+						return;
+					}
 					User.Tell($"{t.Result} mag readings corrected with base station data", MessageTypes.Confirmation , false);
 					if(!canceller.Token.IsCancellationRequested)
 					{
 						Mag.Load();
 						NotifyCorrectionApplicationComplete();
 					}
-					NotifyCorrectionApplicationComplete();
 				} , canceller.Token , TaskContinuationOptions.ExecuteSynchronously ,TaskScheduler.FromCurrentSynchronizationContext());
 			// When the dialog is dismissed with false, cancellation is requested.
 			if (progDialog.ShowDialog()== false)
