@@ -17,9 +17,9 @@ namespace ELREVEX.Views.Bindings
 		{
 			if(expression is null)
 				return default(T);
-			var src = expression.DataItem;
-			// DataItem is dereferenced without a check, so an expression that has no data item yet
-			// will throw here.
+			var src = expression.ResolvedSource;
+			// ResolvedSource is dereferenced without a check, so an expression that has no resolved
+			// source yet will throw here.
 			var srcType = src.GetType();
 			var prop = srcType.GetProperty(expression.ResolvedSourcePropertyName);
 			return (T?)prop?.GetValue(src);
