@@ -29,11 +29,11 @@ namespace ELREVEX.Views.Converters
                     double scaleVal = (double)values[1] / multiplier;
                     // Places grow as the value shrinks below 1, e.g. 0.05 has log -1.3, giving 2
                     // places, "0.05"; 0.5 gives 1 place.
-                    int decimalPlaces = (int)Math.Truncate(Math.Log10(scaleVal) * -1) + 1;
+                    int decimalPlaces = (int)Math.Truncate(Math.Log10(Math.Abs(scaleVal)) * -1) + 1;
 
                     // Values above 1 show no decimals, e.g. 2500 shows "2,500"; exactly 1 has log
                     // 0 and shows "1.0".
-                    if (Math.Log10(scaleVal) > 0)
+                    if (scaleVal == 0 || double.IsNaN(scaleVal) || Math.Log10(Math.Abs(scaleVal)) > 0)
                     {
                         fullScaleString = scaleVal.ToString("N0");
                     }
