@@ -41,7 +41,7 @@ namespace ELREVEX.Views.Dialogs.MagArrayConfigurator
                 Type = "Acc";
             }
 
-            UpdateFromNode(node, true);
+            UpdateFromNode(node, isConfigurable);
         }
 
         public void UpdateFromNode(Node? node, bool isConfigurable = true)
