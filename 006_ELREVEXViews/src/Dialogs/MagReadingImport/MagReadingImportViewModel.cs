@@ -37,11 +37,11 @@ public class MagReadingImportViewModel : BaseViewModel
     private ProgressDialog _magReadingImportProgressDialog;
 
     /// <summary>
-    /// Defaults are strings parsed with double.TryParse under the current culture, so "60,000"
-    /// reads as 60000 only where comma is the group separator.
+    /// Defaults are strings parsed with double.TryParse under the current culture, so they carry
+    /// no group separator.
     /// </summary>
-    private string _maxField = "60,000";
-    private string _minField = "20,000";
+    private string _maxField = "60000";
+    private string _minField = "20000";
     private string _minSignal = "0";
     /// <summary>
     /// Parsed by TimeSpan.TryParse as days.hours:minutes:seconds; this default means no offset.
