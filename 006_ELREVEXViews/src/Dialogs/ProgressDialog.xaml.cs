@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
 using Prism.Events;
+using Errors = ELREVEX.Infrastructure.Events.Errors;
 
 namespace ELREVEX.Views.Dialogs;
 
@@ -124,6 +125,18 @@ public partial class ProgressDialog : Window
             var result = e1.Message;
             // DialogResult can only be set while the window is shown as a dialog, so the IsVisible
             // check avoids setting it after the window has closed.
+            Dispatcher.Invoke(() =>
+            {
+                if (IsVisible)
+                    DialogResult = false;
+            });
+        }
+        catch (Exception ex)
+        {
+            // A failed operation is reported and ends the run with a negative result instead of
+            // escaping the handler.
+            if (ex is not OperationCanceledException)
+                User.Tell($"An error occurred {ex.Message}", Errors.MessageTypes.Error);
             Dispatcher.Invoke(() =>
             {
                 if (IsVisible)
