@@ -34,6 +34,7 @@ namespace ELREVEX.Views.Dialogs
 
             Loaded += OnLoaded;
             Closing += OnClosing;
+            Closed += (s, e) => ViewCommands.ReportProgress.UnregisterCommand(ReportProgressDelegate);
         }
 
         public Progress<ProgressReportArgs> Progress { get; set; }
@@ -44,8 +45,8 @@ namespace ELREVEX.Views.Dialogs
 
         ~ProgressReporterDialog()
         {
-            // Runs only when the finalizer does, so the composite command keeps a reference to the
-            // delegate until then.
+            // Closed unregisters the delegate; while it is registered the composite command keeps
+            // this dialog alive, so the finalizer cannot run before then.
             ViewCommands.ReportProgress.UnregisterCommand(ReportProgressDelegate);
         }
 
