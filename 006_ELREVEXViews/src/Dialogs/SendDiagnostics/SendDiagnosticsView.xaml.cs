@@ -69,6 +69,7 @@ namespace ELREVEX.Views.Dialogs.SendDiagnostics
 
         void EmailDiagnosticInfo()
         {
+            MailMessage msg = null;
             try
             {
                 // Get BOB's App.config settings
@@ -84,7 +85,7 @@ namespace ELREVEX.Views.Dialogs.SendDiagnostics
                 // Construct the message
                 MailAddress toAddress = new MailAddress(toAccount);
                 MailAddress fromAddress = new MailAddress(fromAccount);
-                MailMessage msg = new MailMessage(fromAddress, toAddress);
+                msg = new MailMessage(fromAddress, toAddress);
                 msg.Sender = fromAddress;
                 // An empty reply box falls back to the sender address; malformed text throws
                 // FormatException and aborts the send.
@@ -116,7 +117,7 @@ namespace ELREVEX.Views.Dialogs.SendDiagnostics
                 MailClient.SendCompleted += new SendCompletedEventHandler(MailClient_SendCompleted);
                 // IsSending is set after SendAsync returns, so if SendAsync throws the flag is
                 // never raised and the catch block resets it.
-                MailClient.SendAsync(msg, userToken: "");
+                MailClient.SendAsync(msg, userToken: msg);
                 IsSending = true;
                 UpdateUI();
             }
@@ -131,6 +132,7 @@ namespace ELREVEX.Views.Dialogs.SendDiagnostics
                     MailClient.Dispose();
                     MailClient = null;
                 }
+                msg?.Dispose();
                 IsSending = false;
                 MessageBox.Show("Error while sending diagnostic information.\n" + exc.Message);
             }
@@ -145,6 +147,7 @@ namespace ELREVEX.Views.Dialogs.SendDiagnostics
             MailClient.SendCompleted -= new SendCompletedEventHandler(MailClient_SendCompleted);
             MailClient.Dispose();
             MailClient = null;
+            (e.UserState as MailMessage)?.Dispose();
         }
 
         private string GetSystemInfo()
