@@ -12,6 +12,8 @@ namespace ELREVEX.Views.Dialogs.SerialPortSelect;
 /// </summary>
 public partial class RepeaterPortSelectorView : System.Windows.Controls.UserControl, ISerialPortSelector
 {
+    private bool _refreshingComPorts;
+
     public RepeaterPortSelectorView()
     {
         InitializeComponent();
@@ -80,17 +82,25 @@ public partial class RepeaterPortSelectorView : System.Windows.Controls.UserCont
     {
         var startTime = DateTime.Now;
         var selected = ComPortComboBox.SelectedItem;
-        // Items are cleared before the model refresh so the list always mirrors Model.ComPortNames
-        // exactly, with no duplicates from earlier refreshes.
-        ComPortComboBox.Items.Clear();
-        Model.RefreshComPortList();
-        foreach (var comPort in Model.ComPortNames)
+        _refreshingComPorts = true;
+        try
         {
-            ComPortComboBox.Items.Add(comPort);
+            // Items are cleared before the model refresh so the list always mirrors Model.ComPortNames
+            // exactly, with no duplicates from earlier refreshes.
+            ComPortComboBox.Items.Clear();
+            Model.RefreshComPortList();
+            foreach (var comPort in Model.ComPortNames)
+            {
+                ComPortComboBox.Items.Add(comPort);
+            }
+            // Restores the previous selection by reference; if that port name is no longer in the
+            // refreshed list, the combo box ends up with no selection.
+            ComPortComboBox.SelectedItem = selected;
         }
-        // Restores the previous selection by reference; if that port name is no longer in the
-        // refreshed list, the combo box ends up with no selection.
-        ComPortComboBox.SelectedItem = selected;
+        finally
+        {
+            _refreshingComPorts = false;
+        }
         var refreshTime = (DateTime.Now - startTime).TotalMilliseconds;
     }
 
@@ -275,8 +285,8 @@ public partial class RepeaterPortSelectorView : System.Windows.Controls.UserCont
     private void ComPortComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         // Changing the COM port drops an active link so the connection never stays on a port other
-        // than the one shown.
-        if (Model.IsConnected)
+        // than the one shown. Selection changes caused by refreshing the list are ignored.
+        if (Model.IsConnected && !_refreshingComPorts)
             Disconnect();
     }
 
