@@ -9,6 +9,8 @@ using System.Windows.Input;
 
 public partial class SerialPortSelectorWide : UserControl, ISerialPortSelector
 {
+    private bool _suppressPortDisconnect;
+
     public SerialPortSelectorWide()
     {
         InitializeComponent();
@@ -89,7 +91,9 @@ public partial class SerialPortSelectorWide : UserControl, ISerialPortSelector
         // The previous selection is kept by reference and restored by equality after the refill.
         // If that name is no longer listed, nothing is selected.
         object selection = ComPortComboBox.SelectedItem;
+        _suppressPortDisconnect = true;
         ComPortComboBox.Items.Clear();
+        _suppressPortDisconnect = false;
 
         // The model's list is refilled first, and the Items collection is then filled from it. The
         // combo box is not bound to ComPortNames.
@@ -99,7 +103,9 @@ public partial class SerialPortSelectorWide : UserControl, ISerialPortSelector
             ComPortComboBox.Items.Add(name);
         }
         
+        _suppressPortDisconnect = true;
         ComPortComboBox.SelectedItem = selection;
+        _suppressPortDisconnect = false;
 
         var delta = (DateTime.Now - start).TotalMilliseconds;
     }
@@ -281,7 +287,7 @@ public partial class SerialPortSelectorWide : UserControl, ISerialPortSelector
     {
         // Changing the port only forces a disconnect when connected. Unlike the radio buttons, it
         // does not call Disconnect unconditionally.
-        if (Model.IsConnected)
+        if (Model.IsConnected && !_suppressPortDisconnect)
         {
             Disconnect();
         }
