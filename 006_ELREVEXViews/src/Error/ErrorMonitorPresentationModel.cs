@@ -146,7 +146,7 @@ namespace ELREVEX.Views.Error
 
         private void OnUserReadWarning(WarningEventArgs args)
         {
-            if (args.MessageType.Severity > 0)
+            if (args.MessageType.Severity > 0 && UnreadWarningsCount > 0)
             {
                 UnreadWarningsCount--;
             }
@@ -216,8 +216,8 @@ namespace ELREVEX.Views.Error
 
         ~ErrorMonitorPresentationModel()
         {
-            EventAggregator.GetEvent<ReadingTimeErrorEvent>().Unsubscribe(OnReadingTimeError);
-            EventAggregator.GetEvent<WarningEvent>().Unsubscribe(OnWarning);
+            EventAggregator?.GetEvent<ReadingTimeErrorEvent>().Unsubscribe(OnReadingTimeError);
+            EventAggregator?.GetEvent<WarningEvent>().Unsubscribe(OnWarning);
         }
 
 
