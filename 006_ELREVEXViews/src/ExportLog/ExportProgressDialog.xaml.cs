@@ -47,8 +47,8 @@ namespace ELREVEX.Views.ExportLog
             else
             {
                 MessageBox.Show("not ready to export.");
-                this.Close();
                 this.DialogResult = false;
+                this.Close();
             }
 
         }
@@ -90,7 +90,7 @@ namespace ELREVEX.Views.ExportLog
         {
 
             // don't update the progress bar more often than every 200 ms unless the export is complete
-            if ((Stopwatch.ElapsedMilliseconds - msAtLastUpdate) < 200 && args.Percent < 100)
+            if ((Stopwatch.ElapsedMilliseconds - msAtLastUpdate) < 200 && args.Percent < 100 && !args.Cancelled)
                 return;
 
             // Recording the time only when the display refreshes makes the 200 ms gap count from
@@ -102,7 +102,7 @@ namespace ELREVEX.Views.ExportLog
             // elapsed at 25% gives 30000 / 0.25 - 30000 = 90000 ms. At 0% the division yields
             // infinity or NaN.
             var msToGo = Stopwatch.ElapsedMilliseconds / (args.Percent / 100d) - Stopwatch.ElapsedMilliseconds;
-            var timeToGo = TimeSpan.FromMilliseconds(msToGo);
+            var timeToGo = TimeSpan.FromMilliseconds(double.IsFinite(msToGo) ? msToGo : 0);
 
             // Anything under 1.5 s reads as one second, so the "seconds" branch never shows "1
             // seconds" or "0 seconds".
