@@ -428,9 +428,9 @@ namespace ELREVEX.Views.ExportLog {
                 _optionsFileName = Path.GetFileName(_optionsFilePath);
                 // The saved column list reflects the current selection and lat/long/UTM settings.
                 _options.ColumnList = GetSelectedColumns();
-                // Line names are stored because lines are re-selected by name when options are
-                // loaded.
-                _options.SelectedSurveyLineNames = Lines.Where(slvm => slvm.IsSelected).Select(slvm => slvm.LineName).ToList();
+                // Save stores the names of SurveyLines, and lines are re-selected by name when
+                // options are loaded, so SurveyLines must hold the ticked lines.
+                _options.SurveyLines = Lines.Where(slvm => slvm.IsSelected).Select(slvm => slvm._surveyLine).ToList();
                 _options.Save(_optionsFilePath);
                 AreOptionsSaved = true;
             }
