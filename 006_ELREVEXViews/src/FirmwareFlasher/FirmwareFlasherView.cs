@@ -216,8 +216,7 @@ namespace ELREVEX.Views.FirmwareFlasher {
 
         /// <summary>
         /// Skips spaces, CR and LF; any other character, including tabs, is returned as data. The
-        /// return value is false once the reader reaches the end, even when c holds a valid last
-        /// character.
+        /// return value is false only when no such character was found before the end.
         /// </summary>
         private bool getNonWhiteChar(out char c)
         {
@@ -228,7 +227,7 @@ namespace ELREVEX.Views.FirmwareFlasher {
                 totalBytesRead++;
             }
 
-            return !FileReader.EndOfStream;
+            return (c != ' ') && (c != '\n') && (c != '\r');
         }
 
         private void Send(byte input)
@@ -306,8 +305,7 @@ namespace ELREVEX.Views.FirmwareFlasher {
             for (int index = 0; index < PacketSize; ++index)
             {
                 char[] chars = new char[2];
-                // A pair is dropped when the second digit lies at the end of the stream, so the
-                // last byte of the file is never added.
+                // A pair is dropped when its second digit is missing before the end of the stream.
                 if (getNonWhiteChar(out chars[0]) && getNonWhiteChar(out chars[1]))
                 {
                     var bin = hexCharsToByte(chars);
