@@ -278,6 +278,8 @@ namespace ELREVEX.Views.GPS.GeoPlot
         /// <param name="newGeoPosition">The new position.</param>
         protected virtual void OnGeoPositionChanged(GeoPoint oldGeoPosition, GeoPoint newGeoPosition)
         {
+            if (newGeoPosition == null)
+                return;
             // Each hemisphere is shown as a letter with an absolute value, so -33.5 prints as
             // 33.50000°S. The value is rounded to 7 places, then formatted to 5.
             var lat = string.Format("{0:0.00000}°{1}",
