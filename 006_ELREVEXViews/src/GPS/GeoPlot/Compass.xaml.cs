@@ -85,7 +85,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             else
             {
                 // This would be a very odd case indeed...
-                averagedDirection = Gps.Track;
+                averagedDirection = newDirection;
             }
 
             return averagedDirection;
@@ -97,9 +97,8 @@ namespace ELREVEX.Views.GPS.GeoPlot
             // so add the heading reading X number of times
             while (directionBuffer.Count < ReadingsToUseToCalculateDirection)
             {
-                // Padding uses the raw positive Gps.Track, while new readings come in negated.
-                // Until the padded values roll out, the mean blends the two signs.
-                directionBuffer.Enqueue(Gps.Track);
+                // Padding uses the negated Gps.Track, matching the sign of the new readings.
+                directionBuffer.Enqueue(-Gps.Track);
             }
 
             while (directionBuffer.Count > ReadingsToUseToCalculateDirection)
@@ -110,7 +109,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
 
         private void Rose_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            StartRotating(e.GetPosition(this.Rose));
+            StartRotating(e.GetPosition(LayoutRoot));
         }
 
         private void Rose_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -147,9 +146,10 @@ namespace ELREVEX.Views.GPS.GeoPlot
             // the rose back.
             IsLockedToGps = false;
             Widget.Foreground = System.Windows.Media.Brushes.LawnGreen;
-            // The angle under the pointer when the drag starts is remembered, so the rose turns by
-            // how far the pointer moves rather than jumping so its zero points at the cursor.
-            OffsetAngle = AngleToPoint(clickPoint);
+            // The angle under the pointer when the drag starts, less the current direction, is
+            // remembered, so the rose turns by how far the pointer moves rather than jumping so
+            // its zero points at the cursor.
+            OffsetAngle = AngleToPoint(clickPoint) - Direction;
 
             // Mouse capture keeps move and up events coming to the rose while the pointer is
             // outside its bounds during a drag.
@@ -428,7 +428,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
         {
             // Track updates only move the rose while it is locked to GPS. Unlocked, the rose keeps
             // the angle the user set.
-            if (IsLockedToGps)
+            if (IsLockedToGps && Gps != null)
             {
                 updateDirection();
             }
