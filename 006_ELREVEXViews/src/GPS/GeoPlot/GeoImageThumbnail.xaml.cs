@@ -102,7 +102,7 @@ namespace ELREVEX.Views.GPS.GeoPlot {
                 // Export grid data, Delete. Removing index 3 before index 1 keeps index 1 on
                 // Rename, so background images lose Save image and Rename and keep Show info,
                 // Regenerate, Export and Delete.
-                if (rootGrid?.ContextMenu?.Items.Count > 3) {
+                if (rootGrid?.ContextMenu?.Items.Count > 4) {
                     rootGrid.ContextMenu.Items.RemoveAt(3);
                     rootGrid.ContextMenu.Items.RemoveAt(1);
                 }
