@@ -29,9 +29,8 @@ public partial class GeoPlotGrid : UserControl
 		set
 		{
 			_model = value;
-			// This throws if the value is null; Draw uses a null-conditional read and passes a
-			// null projection instead.
-			Renderer.Projection = _model.Projection;
+			// A null value passes a null projection, in the same way as Draw does.
+			Renderer.Projection = _model?.Projection;
 		}
 	}
 
