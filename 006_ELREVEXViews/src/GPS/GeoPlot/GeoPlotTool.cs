@@ -203,7 +203,8 @@ namespace ELREVEX.Views.GPS.GeoPlot
         /// <param name="e">Arguments associated with this specific event.</param>
         public virtual void ControlLayer_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            StartDragging(e.GetPosition(ToolLayer));
+            if (e.ChangedButton == MouseButton.Left)
+                StartDragging(e.GetPosition(ToolLayer));
             UpdateCursor();
         }
 
