@@ -433,17 +433,19 @@ namespace ELREVEX.Views.GPS.GeoPlot
             var newLocation = Projection.ToGeoPoint(e.Position);
             var clone = MarkerVO.Clone(marker);
             // Markers that snap to the path take the time nearest the drop point and the fish
-            // position at that time. These values are written to the marker before the user
+            // position at that time. These values are written to the marker once the user
             // confirms the move.
             if(marker.SnapToPath)
             {
-                marker.Time = Model.UndecimatedCache.FindTimeNearPoint(newLocation);
-                marker.Location = Model.GetFishPositionAtTime(marker.Time);
                 var move = User.Ask(Question.MoveMarker);
                 if(move == false)
                 {
+                    DrawMarkers();
                     return;
                 }
+
+                marker.Time = Model.UndecimatedCache.FindTimeNearPoint(newLocation);
+                marker.Location = Model.GetFishPositionAtTime(marker.Time);
             }
             else
             {
