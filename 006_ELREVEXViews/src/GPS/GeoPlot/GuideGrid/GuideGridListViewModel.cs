@@ -35,6 +35,11 @@ namespace ELREVEX.Views.GPS.GeoPlot.GuideGrid
         /// OnGridPropertyChanged, which publishes GuideGridVisibilityChangedEvent again.
         /// </summary>
         private bool _syncingVisibility;
+        /// <summary>
+        /// Number of Ungrouped (-1) visibility events published by this view model and not yet
+        /// received back by OnExternalGridVisibilityChanged.
+        /// </summary>
+        private int _pendingOwnUngroupedEvents;
 
         public GuideGridListViewModel(IGuideLine guideLine, IEventAggregator eventAggregator)
         {
@@ -210,8 +215,13 @@ namespace ELREVEX.Views.GPS.GeoPlot.GuideGrid
             {
                 ApplyGridVisibility(gridNode);
                 // Reaches this view model's own OnExternalGridVisibilityChanged too. That call
-                // does nothing only while _syncingVisibility is set, for example during the two
-                // handlers below.
+                // does nothing while _syncingVisibility is set, for example during the two
+                // handlers below, or when it is this view model's own Ungrouped event.
+                if (gridNode.GridId == -1)
+                {
+                    _pendingOwnUngroupedEvents++;
+                }
+
                 _eventAggregator.GetEvent<GuideGridVisibilityChangedEvent>().Publish(new GuideGridVisibilityChangedEventArgs(gridNode.GridId, gridNode.IsVisible));
             }
         }
@@ -312,6 +322,12 @@ namespace ELREVEX.Views.GPS.GeoPlot.GuideGrid
 
         private void OnExternalGridVisibilityChanged(GuideGridVisibilityChangedEventArgs obj)
         {
+            if (obj.GridId == -1 && _pendingOwnUngroupedEvents > 0)
+            {
+                _pendingOwnUngroupedEvents--;
+                return;
+            }
+
             if (_syncingVisibility)
             {
                 return;
