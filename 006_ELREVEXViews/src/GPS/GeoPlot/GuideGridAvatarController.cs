@@ -167,7 +167,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             if (pivot == null)
                 return;
 
-            Reticule.SetPivotHost(_projectionContext.Projection.ToPoint(pivot));
+            Reticule.SetPivotHost(_projectionContext.Projection.ToPoint(pivot) - HostShift());
         }
 
         /// <summary>
