@@ -68,6 +68,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             reticuleRoot.MouseMove += Root_MouseMove;
             reticuleRoot.MouseLeftButtonUp += Root_MouseLeftButtonUp;
             reticuleRoot.LostMouseCapture += Root_LostMouseCapture;
+            this.LostMouseCapture += Handle_LostMouseCapture;
             this.Loaded += (s, e) => this.Refresh();
 
             // Rotate handle reads as a circular arrow at every angle.
@@ -266,7 +267,16 @@ namespace ELREVEX.Views.GPS.GeoPlot
         {
             if (_dragHandle == ReticuleHandle.None)
                 return;
+            _dragHandle = ReticuleHandle.None;
             (sender as IInputElement)?.ReleaseMouseCapture();
+            SetInteracting(false);
+            DragCompleted?.Invoke();
+        }
+
+        private void Handle_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            if (_dragHandle == ReticuleHandle.None)
+                return;
             _dragHandle = ReticuleHandle.None;
             SetInteracting(false);
             DragCompleted?.Invoke();
@@ -504,6 +514,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
         {
             // Cleared so later resizes re-centre the pivot again.
             _pivotMoved = false;
+            _pivotHost = BoxToHost(new Point(Width / 2, Height / 2));
             Pivot = new Point(Width / 2, Height / 2);
             _pivotMoved = false;
             Reposition();
