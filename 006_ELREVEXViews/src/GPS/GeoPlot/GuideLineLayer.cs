@@ -55,6 +55,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
 				e.Handled = true;
 				return;
 			}
+			ContextMenu = null;
 			if (Model.View.Tool is GuideGridTool || Model.View.Tool is GuideLineTool)
 			{
 				GuideLineVO guideLine = HitTestGuideLine(e.GetPosition(this));
