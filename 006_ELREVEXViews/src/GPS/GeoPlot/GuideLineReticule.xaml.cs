@@ -358,7 +358,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
         /// </summary>
         protected virtual void OnLineSpacingChanged(double oldLineSpacing, double newLineSpacing)
         {
-            if (newLineSpacing != Math.Round(newLineSpacing))
+            if (newLineSpacing != Math.Round(newLineSpacing) || newLineSpacing < 1)
                 LineSpacing = Math.Max(1, Math.Round(newLineSpacing));
 
             DrawGuideGrid(ActualWidth, ActualHeight);
@@ -380,7 +380,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
 
         protected virtual void OnTieSpacingChanged(double oldTieSpacing, double newTieSpacing)
         {
-            if (newTieSpacing != Math.Round(newTieSpacing))
+            if (newTieSpacing != Math.Round(newTieSpacing) || newTieSpacing < 1)
                 TieSpacing = Math.Max(1, Math.Round(newTieSpacing));
 
             DrawGuideGrid(ActualWidth, ActualHeight);
