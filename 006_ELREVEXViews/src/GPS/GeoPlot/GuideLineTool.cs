@@ -28,10 +28,8 @@ namespace ELREVEX.Views.GPS.GeoPlot
             {
                 Point startPos = View.StartDragPosition;
                 Point endPos = pos;
-                if (startPos.DistanceSquared(endPos) < 5 * 5)
-                    return;
-
-                CreateGuideLine(startPos, endPos);
+                if (startPos.DistanceSquared(endPos) >= 5 * 5)
+                    CreateGuideLine(startPos, endPos);
             }
 
             base.StopDragging(pos);
