@@ -228,10 +228,9 @@ namespace ELREVEX.Views.GPS.GeoPlot {
 
         private void Init () {
             var opts = GeoImageModel?.SurfacePlotOptions;
-            // With no options or a Background image, the lengths, area and units stay at their
-            // defaults of 0 and null.
+            if (GeoImageModel != null) CalcGeoDimensions (opts);
+            // With no options or a Background image, the units stay at their default of null.
             if (opts == null || GeoImageModel.ImageType == GeoImageTypes.Background) return;
-            CalcGeoDimensions (opts);
             PlotUnits = opts.IsAnalyticSignalPlot ? "nT/m" : "nT";
             SelectedLinesText = opts.SelectedLines?.Count > 0 ? $"{opts.SelectedLines.Count} lines selected" : "No lines selected, showing all readings within area";
         }
