@@ -159,13 +159,16 @@ namespace ELREVEX.Views.GPS.GeoPlot {
         public void StartNewLine(Point pointHit)
         {
             // The creating flag is set before the nearest-point check. If no point is found, this
-            // flag remains true, and the next click goes to FinishNewLine.
+            // flag is cleared again, so the next click starts a new line; during a drag it stays
+            // until the release, so the message is not repeated on every move.
             Model.IsCreatingNewLine = true;
             var geo = Projection.ToGeoPoint(pointHit);
             var pt = Model.UndecimatedCache.FindPointNearestTo(geo);
             if (pt == null)
             {
                 User.Tell("Can't find point to start line on.", false);
+                if (!Model.IsDraggingNewLine)
+                    Model.IsCreatingNewLine = false;
                 return;
             }
 
@@ -203,8 +206,13 @@ namespace ELREVEX.Views.GPS.GeoPlot {
             if (NewSurveyLine == null) return pointHit;
             var geo = Projection.ToGeoPoint(pointHit);
 
-            // Unlike StartNewLine, there is no null check on pt here.
+            // If no point is found, the new line is cancelled.
             var pt = Model.UndecimatedCache.FindPointNearestTo(geo);
+            if (pt == null)
+            {
+                CancelNewLine();
+                return pointHit;
+            }
 
             // Ending on the same reading as the start gives an empty line, so it is cancelled.
             if (NewSurveyLine.Start == pt.ReadingTime)
@@ -226,6 +234,8 @@ namespace ELREVEX.Views.GPS.GeoPlot {
                 CancelNewLine();
                 return pointHit;
             }
+            NewSurveyLine = null;
+            Model.EnableDrawing();
             DrawAll();
             return pointHit;
         }
