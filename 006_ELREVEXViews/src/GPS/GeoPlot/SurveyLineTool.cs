@@ -112,9 +112,8 @@ public class SurveyLineTool : GeoPlotTool
 			Model.CancelNewLine();
 		}
 
-		// This guard stops only a position that reports itself invalid; a null position passes it,
-		// since the comparison yields null, not false.
-		if (Model.Gps.LastValidPosition?.IsValid() == false)
+		// This guard stops a missing position as well as one that reports itself invalid.
+		if (Model.Gps.LastValidPosition?.IsValid() != true)
 		{
 			return;
 		}
