@@ -46,5 +46,9 @@ public class ZoomTool : GeoPlotTool, IGeoPlotTool
 			Model.RefreshAndDraw();
 			DestroyOutline();
 		}
+		else
+		{
+			base.StopDragging(pos);
+		}
 	}
 }
