@@ -149,9 +149,8 @@ public partial class GuideLineEditorViewModel : ObservableValidator
                  && !double.IsNaN(bearing)
                  && !double.IsInfinity(bearing) )
             {
-                // Assigning Bearing raises OnBearingChanged, which writes BearingInput back as
-                // "F2" text. The parsed number goes back through this setter and can replace the
-                // typed text.
+                // Assigning Bearing raises OnBearingChanged, which leaves the typed text alone
+                // when it already parses to the same number.
                 Bearing = bearing;
             }
         }
@@ -180,8 +179,8 @@ public partial class GuideLineEditorViewModel : ObservableValidator
                  && !double.IsNaN(length)
                  && !double.IsInfinity(length) )
             {
-                // As with bearing, assigning Length writes LengthInput back in "F2" form and moves
-                // the end point.
+                // As with bearing, assigning Length leaves the typed text alone when it already
+                // parses to the same number, and moves the end point.
                 Length = length;
             }
         }
@@ -401,15 +400,18 @@ public partial class GuideLineEditorViewModel : ObservableValidator
 
     partial void OnBearingChanged ( double value )
     {
-        // The input strings are always rewritten with two decimals, for example 45.678 becomes
-        // "45.68". Validation then runs on that text.
-        BearingInput = Bearing.ToString("F2");
+        // The input strings are rewritten with two decimals, for example 45.678 becomes
+        // "45.68", unless the bearing text already parses to this value. Validation then runs on
+        // that text.
+        if ( !double.TryParse(BearingInput, NumberStyles.Float, CultureInfo.CurrentCulture, out var typed) || typed != value )
+            BearingInput = Bearing.ToString("F2");
         UpdatePositionFromBearingAndLength();
     }
 
     partial void OnLengthChanged ( double value )
     {
-        LengthInput = Length.ToString("F2");
+        if ( !double.TryParse(LengthInput, NumberStyles.Float, CultureInfo.CurrentCulture, out var typed) || typed != value )
+            LengthInput = Length.ToString("F2");
         UpdatePositionFromBearingAndLength();
     }
 
