@@ -144,7 +144,14 @@ public partial class NavAssistPanel : INavAssistView {
 		SetMaxCrossTrackError();
 		// A null line clears only the combo box. SelectedGuideLineIndex keeps its old value.
 		if(guideLine == null) SelectedGuideLineCB.SelectedItem = null;
-		else SelectedGuideLineIndex = SelectedGuideLineCB.Items.IndexOf(SelectedGuideLineCB.Items.Cast<GuideLineVM>().FirstOrDefault(vm => vm.GuideLine.Id == guideLine.Id));
+		else {
+			int index = SelectedGuideLineCB.Items.IndexOf(SelectedGuideLineCB.Items.Cast<GuideLineVM>().FirstOrDefault(vm => vm.GuideLine.Id == guideLine.Id));
+			if(index < 0) SelectedGuideLineCB.SelectedItem = null;
+			else {
+				SelectedGuideLineIndex = index;
+				SelectedGuideLineCB.SelectedIndex = index;
+			}
+		}
 	}
 
 	private void SetMaxCrossTrackError() {
