@@ -147,10 +147,16 @@ public class HelpController
             if (MessageBox.Show(" 1. Make sure you SaveAs to ..\\repos\\bob\\views\\help\\pages.\n 2. Exit Word and BOB will copy it to bin/debug folder.", "REMEMBER", MessageBoxButton.OKCancel, MessageBoxImage.Error) == MessageBoxResult.Cancel) return;
             Process p = new Process();
             p.StartInfo = psi;
-            // Sets the minimum working set to 100 MB for the started process.
-            p.MinWorkingSet = 100000000;  // 100 MB
             if (p.Start())
             {
+                // Sets the minimum working set to 100 MB for the started process.
+                try
+                {
+                    p.MinWorkingSet = 100000000;  // 100 MB
+                }
+                catch (Exception)
+                {
+                }
                 // Blocks the UI thread until the editor exits, so the copy afterwards picks up the
                 // saved file.
                 p.WaitForExit();
