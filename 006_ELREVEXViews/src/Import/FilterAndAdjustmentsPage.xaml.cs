@@ -32,7 +32,7 @@ public partial class FilterAndAdjustmentsPage : UserControl
 		DatePicker.DisplayDateStart = new DateTime(1900, 1, 1);
 	}
 
-	public FilterAndAdjustmentsPage(IUnityContainer container)
+	public FilterAndAdjustmentsPage(IUnityContainer container) : this()
 	{
 		_container = container;
 	}
