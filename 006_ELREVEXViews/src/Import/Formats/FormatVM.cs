@@ -20,10 +20,10 @@ internal class DistinctFormatViewModelCollection : ObservableCollection<FormatVM
     {
         if (item == null) { return; }
         
-        // The converter of the item being added is read without a null check, while the one
-        // already in the list is checked.
+        // Converter types are compared only when the item being added has a converter; the one
+        // already in the list may be null.
         if (this.Any(x => item.Name == x.Name && 
-                          (x.CustomFormatString == item.CustomFormatString || x.Converter?.GetType().FullName == item.Converter.GetType().FullName)
+                          (x.CustomFormatString == item.CustomFormatString || (item.Converter != null && x.Converter?.GetType().FullName == item.Converter.GetType().FullName))
             ))
         {
             return;
