@@ -176,6 +176,12 @@ public partial class ImporterSettingsViewModel : ObservableValidator
 
         _columnsViewModelCollection = new DistinctImportColumnViewModelCollection(columnVMs);
 
+        foreach (var importColumnViewModel in _columnsViewModelCollection.OfType<ImportColumnViewModel>())
+        {
+            importColumnViewModel.PropertyChanged -= ImportColumnViewModel_PropertyChanged;
+            importColumnViewModel.PropertyChanged += ImportColumnViewModel_PropertyChanged;
+        }
+
         _columnsViewModelCollection.CollectionChanged += OnColumnsViewModelCollection_CollectionChanged;
         
         // Setting up the columns counts as the starting state, not as an edit.
