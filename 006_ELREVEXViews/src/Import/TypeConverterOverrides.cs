@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
 using CsvHelper;
@@ -12,7 +13,7 @@ namespace ELREVEX.Views.Import
 
 		public override object ConvertFromString(string text, IReaderRow row, MemberMapData memberMapData)
 		{
-			if (text == null)
+			if (text == null || text.Length < 2)
 				return -1;
 			// This removes the second-to-last character before parsing, so "12345" parses as 1235.
 			// Null or unparsable text gives -1, not a date.
@@ -53,7 +54,7 @@ namespace ELREVEX.Views.Import
 			string numberOnly = string.Empty;
 			// A trailing letter other than N or S throws; text with no letter is parsed as a plain
 			// signed number.
-			if (Char.IsLetter(text[text.Length - 1]))
+			if (text.Length > 0 && Char.IsLetter(text[text.Length - 1]))
 			{
 				//text ends in a letter, separate letter from number
 				numberOnly = text[..^1];
@@ -92,7 +93,7 @@ namespace ELREVEX.Views.Import
 			if (text == null)
 				return -1;
 			// Fractional values are kept, so 1500 gives 1970-01-01 00:00:01.5 UTC.
-			if (double.TryParse(text, out double valueAsInt))
+			if (double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double valueAsInt))
 				return new DateTime(1970, 1, 1,0,0,0,DateTimeKind.Utc).AddMilliseconds(valueAsInt);
 			else
 			{
@@ -107,7 +108,7 @@ namespace ELREVEX.Views.Import
 		{
 			if (text == null)
 				return -1;
-			if (double.TryParse(text, out double valueAsInt))
+			if (double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double valueAsInt))
 				return new DateTime(1970, 1, 1, 0,0,0, DateTimeKind.Utc).AddSeconds(valueAsInt);
 			else
 			{
