@@ -2,6 +2,7 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace ELREVEX.Views.Import.TypeConverters;
@@ -29,7 +30,7 @@ internal class DegreeDecimalMinuteConverter : DefaultTypeConverter
         string minStr = new string(parts[1].Where(c => Char.IsDigit(c) || c == '.')
                                            .ToArray());
 
-        int NSEWIndicator = 1;
+        int NSEWIndicator = parts[0].StartsWith('-') ? -1 : 1;
         // Any third part other than N or E, including W, S or anything else, makes the value
         // negative.
         if (parts.Length == 3)
@@ -40,7 +41,8 @@ internal class DegreeDecimalMinuteConverter : DefaultTypeConverter
                                 : -1;
         }
 
-        if (Double.TryParse(degStr, out double decimalDegree) && Double.TryParse(minStr, out double minute))
+        if (Double.TryParse(degStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double decimalDegree) &&
+            Double.TryParse(minStr, NumberStyles.Float, CultureInfo.InvariantCulture, out double minute))
         {
             double val = decimalDegree + (minute / 60.0);
             return val * NSEWIndicator;
