@@ -2,6 +2,7 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
 using System;
+using System.Globalization;
 namespace ELREVEX.Views.Import.TypeConverters;
 
 internal class DegreeDecimalMinuteNmea : DefaultTypeConverter
@@ -15,7 +16,7 @@ internal class DegreeDecimalMinuteNmea : DefaultTypeConverter
 
         // assuming format "[H][H]DMM.MMM"
 
-        if (Double.TryParse(text, out double wetVal))
+        if (Double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double wetVal))
         {
             // Works for a plain DDDMM.MMM number. For example 4530.5 gives 45 + 30.5/60 =
             // 45.508333. Hemisphere letters are not read, and bad text gives NaN.
