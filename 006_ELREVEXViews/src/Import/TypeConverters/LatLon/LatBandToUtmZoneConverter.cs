@@ -25,7 +25,7 @@ public class LatBandToUtmZoneConverter : DefaultTypeConverter
         {
             tmp = text[..^1];
             // Band letters from N upward count as north; any letter before N counts as south.
-            isNorth = text[text.Length - 1] >= 'N';
+            isNorth = char.ToUpperInvariant(text[text.Length - 1]) >= 'N';
         }
         else
         {
@@ -36,7 +36,7 @@ public class LatBandToUtmZoneConverter : DefaultTypeConverter
         if (int.TryParse(tmp, out zone))
         {
             // The sign is made to match the hemisphere, so "-33N" also comes out as 33.
-            if (isNorth != int.IsPositive(zone))
+            if (tmp != text && isNorth != int.IsPositive(zone))
             {
                 zone *= -1;
             }
