@@ -12,5 +12,6 @@ public partial class InternalGPSIcon : UserControl
     /// </summary>
     public InternalGPSIcon()
     {
+        InitializeComponent();
     }
 }
