@@ -75,9 +75,9 @@ namespace ELREVEX.Views.Layback
 
 		/// <summary>
 		/// Applied must be no earlier than both Modified and Deleted; a null Modified or Deleted
-		/// makes its comparison false, so such a record never counts as applied.
+		/// is not compared.
 		/// </summary>
-		public bool IsApplied => LaybackChangeVO.Applied != null && LaybackChangeVO.Applied >= LaybackChangeVO.Modified && LaybackChangeVO.Applied >= LaybackChangeVO.Deleted;
+		public bool IsApplied => LaybackChangeVO.Applied != null && (LaybackChangeVO.Modified == null || LaybackChangeVO.Applied >= LaybackChangeVO.Modified) && (LaybackChangeVO.Deleted == null || LaybackChangeVO.Applied >= LaybackChangeVO.Deleted);
 
 		public LaybackChangeVM(LaybackChangeVO laybackChangeVo)
 		{
