@@ -70,12 +70,13 @@ namespace ELREVEX.Views.Location
         }
 
         /// <summary>
-        /// Only visibility and the radio buttons follow a format change here; the view model
-        /// switches its text fields only when Value next changes and UpdateFields runs.
+        /// Visibility, the radio buttons, the combo box and the view model's text fields all
+        /// follow a format change here.
         /// </summary>
         protected virtual void OnSelectedFormatChanged(DependencyPropertyChangedEventArgs e)
         {
             UpdateFromSelection();
+            UpdateFields(Value);
         }
 
         /// <summary>
@@ -421,6 +422,7 @@ namespace ELREVEX.Views.Location
         /// </summary>
         private void DmsFormatCB_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (DmsFormatCB.SelectedIndex < 0) return;
             SelectedFormat = AngleFormats[DmsFormatCB.SelectedIndex];
         }
         /// <summary>
@@ -467,9 +469,9 @@ namespace ELREVEX.Views.Location
             }
             else
             {
-                // With "#" as the leading digit, a value of zero formats as an empty string and
-                // 0.5 formats as ".5".
-                text = Value.ToString("#.########");
+                // With "0" as the leading digit, a value of zero formats as "0" and 0.5 formats
+                // as "0.5".
+                text = Value.ToString("0.########");
             }
 
             ClipboardHelper.SetText(text);
