@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -225,8 +226,8 @@ public partial class LocationEditor
             if (match.Success)
             {
                 // Extract matched values
-                double.TryParse(match.Groups["easting"].Value, out var easting);
-                double.TryParse(match.Groups["northing"].Value, out var northing);
+                double.TryParse(match.Groups["easting"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var easting);
+                double.TryParse(match.Groups["northing"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var northing);
                 int.TryParse(match.Groups["zone"].Value, out var zone);
                 // A zone outside 1 to 60 rejects the text instead of building a point.
                 if (zone is > 60 or < 1)
