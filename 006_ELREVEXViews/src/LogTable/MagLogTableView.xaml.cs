@@ -249,13 +249,14 @@ namespace ELREVEX.Views.LogTable
         {
             Clear();
             // The now pane receives only the rows whose position in the filtered sequence is
-            // greater than readings.Count minus currentRowCount. For example, 100 readings with 10
+            // greater than the filtered count minus currentRowCount. For example, 100 readings with 10
             // now rows gives a start of 90, so positions 91 to 99 are added. The start is computed
-            // from the unfiltered count.
-            var nowReadingStart = readings.Count - currentRowCount;
+            // from the filtered count.
+            var filteredReadings = readings.Where(mr=>Model.ShowDeleted || !mr.Deleted.HasValue).ToList();
+            var nowReadingStart = filteredReadings.Count - currentRowCount;
 
             var c = 0;
-            foreach (var r in readings.Where(mr=>Model.ShowDeleted || !mr.Deleted.HasValue))
+            foreach (var r in filteredReadings)
             {
                 ReadingsDataGrid.Items.Add(r);
                 if (c > nowReadingStart)
