@@ -207,6 +207,9 @@ namespace ELREVEX.Views.MagPlot
 
         internal void ShowBaseStationSeriesData(Chunk chunk, IList<AnalysisSeries> seriesList, double overallAverage)
         {
+            if (seriesList.Count > chunk.SeriesSums.Count)
+                return; // Chunk is incomplete if it doesn't have the required number of series!
+
             ShowBaseStationReadingPanel();
             double average = 0d;
             double low = 0d;
