@@ -234,6 +234,7 @@ namespace ELREVEX.Views.MagPlot
                     break;
 
                 x1 = x2;
+                PreviousChunk = CurrentChunk;
                 CurrentChunk = Chunker.GetPreviousChunk();
             }
         }
