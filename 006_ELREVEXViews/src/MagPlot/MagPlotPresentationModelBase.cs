@@ -569,6 +569,7 @@ namespace ELREVEX.Views.MagPlot
                 if (e.Cancelled == true)
                 {
                     Chunker = new Chunker();
+                    RedrawPending = true;
                     return;
                 }
                 else
@@ -730,7 +731,7 @@ namespace ELREVEX.Views.MagPlot
             // return value reports whether the timeline was padded.
             if (Timeline.Start > ViewSelectionModel.SelectionStartTime)
             {
-                return Timeline.AddToStart(SurveyTimeline.Start - ViewSelectionModel.SelectionStartTime);
+                return Timeline.AddToStart(Timeline.Start - ViewSelectionModel.SelectionStartTime);
             }
             return false;
         }
