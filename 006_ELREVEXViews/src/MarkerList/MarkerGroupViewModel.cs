@@ -146,9 +146,9 @@ namespace ELREVEX.Views.MarkerList
             {
                 foreach (object obj in dropInfo.Data as List<object>)
                 {
-                    // Every item of a multi-selection is cast to MarkerViewModel here, so a list
-                    // holding any other type throws during DragOver.
-                    markers.Add((MarkerViewModel)obj);
+                    // Only marker items of a multi-selection are collected; other types are skipped.
+                    if (obj is MarkerViewModel markerVM)
+                        markers.Add(markerVM);
                 }
             }
 
