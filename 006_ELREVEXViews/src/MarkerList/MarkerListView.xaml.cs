@@ -29,7 +29,7 @@ public partial class MarkerListView : UserControl, IMarkerListView
     
     private void MainContextMenu_OnOpened(object sender, RoutedEventArgs e)
     {
-        ExportSelectedGroupsMenuItem.IsEnabled = ViewModel.GetSelectedMarkerGroupVMs().Count > 1;
+        ExportSelectedGroupsMenuItem.IsEnabled = ViewModel.GetSelectedMarkerGroupVMs().Count > 0;
     }
 
     void GroupListView_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
