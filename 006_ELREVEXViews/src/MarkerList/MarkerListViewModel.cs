@@ -100,7 +100,10 @@ namespace ELREVEX.Views.MarkerList
             {
                 foreach (var obj in dropInfo.Data as List<object>)
                 {
-                    markersToDrag.Add((MarkerViewModel)obj);
+                    if (obj is MarkerViewModel)
+                    {
+                        markersToDrag.Add((MarkerViewModel)obj);
+                    }
                 }
             }
 
