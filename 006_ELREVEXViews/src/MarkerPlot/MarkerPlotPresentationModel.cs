@@ -153,7 +153,7 @@ namespace ELREVEX.Views.MarkerPlot
       {
         GroupColor = System.Windows.Media.Color.FromArgb(128, 255, 200, 200)
       };
-      var mrkr = View.RenderMarker(marker, screenPosition);
+      var mrkr = View.RenderMarker(marker, relativePosition);
       mrkr.Foreground = Brushes.White;
       // Forces a layout pass so the provisional marker is on screen before a modal dialog or
       // command below blocks the UI thread.
