@@ -64,7 +64,7 @@ namespace ELREVEX.Views
 
 		protected virtual void OnStrokeChanged(DependencyPropertyChangedEventArgs e)
 		{
-			var stroke = (SolidColorBrush)e.NewValue;
+			var stroke = (Brush)e.NewValue;
 			this.Arrow_Accent.Stroke = stroke;
 		}
 
