@@ -161,8 +161,8 @@ namespace ELREVEX.Views.SelectSurvey
                 }
                 else
                 {
-                    // Single delete ignores KillSurveyDatabase's result, so the "was deleted"
-                    // message appears even if the database was not removed.
+                    // Single delete checks KillSurveyDatabase's result, so the "was deleted"
+                    // message appears only if the database was removed.
                     var surveyItem = (SurveyVO)SurveyDataGrid.SelectedItem;
                     var b = ModalMessageBox.Ask(
                         $"The survey \u0022{surveyItem.SurveyName}\u0022 " +
@@ -170,11 +170,21 @@ namespace ELREVEX.Views.SelectSurvey
                         "Delete Survey");
                     if (b == ModalMessageBox.Ok)
                     {
-                        DeleteSurvey(surveyItem);
+                        var deleted = DeleteSurvey(surveyItem);
                         RefreshGridItems();
-                        ShowInfo(
-                            $"The survey \u0022{surveyItem.SurveyName}\u0022" +
-                            " was deleted.");
+                        if (deleted)
+                        {
+                            ShowInfo(
+                                $"The survey \u0022{surveyItem.SurveyName}\u0022" +
+                                " was deleted.");
+                        }
+                        else
+                        {
+                            MessageBox.Show(
+                                "Could not delete survey " +
+                                surveyItem.SurveyName +
+                                ". It may be in use.");
+                        }
                     }
                 }
 
@@ -223,11 +233,12 @@ namespace ELREVEX.Views.SelectSurvey
             Cursor = Cursors.Arrow;
         }
 
-        private void DeleteSurvey(SurveyVO survey)
+        private bool DeleteSurvey(SurveyVO survey)
         {
             Cursor = Cursors.Wait;
-            SurveyController.KillSurveyDatabase(survey);
+            var deleted = SurveyController.KillSurveyDatabase(survey);
             Cursor = Cursors.Arrow;
+            return deleted;
         }
 
         private async void SelectButton_Click(
@@ -499,7 +510,7 @@ namespace ELREVEX.Views.SelectSurvey
             DependencyPropertyChangedEventArgs e)
         {
             // load list if the controller is already set with a list
-            if (SurveyController.SurveyCollection != null &&
+            if (SurveyController?.SurveyCollection != null &&
                 SurveyController.SurveyCollection.Count != 0)
             {
                 RefreshGridItems();
