@@ -7,6 +7,7 @@ namespace ELREVEX.Views.SensorSelector
   {
     public SensorView()
     {
+      InitializeComponent();
     }
   }
 }
