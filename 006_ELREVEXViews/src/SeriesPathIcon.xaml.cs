@@ -13,7 +13,7 @@ namespace ELREVEX.Views
 	public partial class SeriesPathIcon : UserControl
 	{
 		public static readonly DependencyProperty PathBrushProperty = DependencyProperty.Register(
-				"PenBrush",
+				"PathBrush",
 				typeof(Brush),
 				 typeof(SeriesPathIcon),
 				new FrameworkPropertyMetadata(Brushes.Black, OnPathBrushChanged)
