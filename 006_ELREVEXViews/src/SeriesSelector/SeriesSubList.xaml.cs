@@ -4,6 +4,7 @@ using ELREVEX.Infrastructure.Analysis;
 using ELREVEX.Model.Analysis;
 using System.Windows.Controls;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows.Input;
 using System.Linq;
 
@@ -32,15 +33,27 @@ namespace ELREVEX.Views.SeriesSelector
         }
         protected virtual void OnItemsSourceChanged(DependencyPropertyChangedEventArgs e)
         {
-            // An empty list collapses the whole control; nothing here sets it visible again when a
-            // later collection has items. Assumes the new value is not null, since Count is read
-            // directly.
-            if (ItemsSource.Count == 0)
-                Visibility = Visibility.Collapsed;
+            // An empty or missing list collapses the whole control; it is shown again once the
+            // collection has items.
+            if (e.OldValue is ObservableCollection<SeriesVM> oldItems)
+                oldItems.CollectionChanged -= ItemsSource_CollectionChanged;
+            if (ItemsSource != null)
+                ItemsSource.CollectionChanged += ItemsSource_CollectionChanged;
+            UpdateVisibilityFromItems();
 
             // The header check box starts checked if at least one series is visible, and unchecked
             // for an empty list.
-            ShowAny = ItemsSource.Any(svm => svm.Series.IsVisible);
+            ShowAny = ItemsSource != null && ItemsSource.Any(svm => svm.Series.IsVisible);
+        }
+        private void ItemsSource_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            UpdateVisibilityFromItems();
+        }
+        private void UpdateVisibilityFromItems()
+        {
+            Visibility = ItemsSource == null || ItemsSource.Count == 0
+                             ? Visibility.Collapsed
+                             : Visibility.Visible;
         }
         public bool? IsExpanded
         {
@@ -204,11 +217,13 @@ namespace ELREVEX.Views.SeriesSelector
             // The reverse of the selection handler: series flags drive the list box selection.
             // Each Add or Remove raises SelectionChanged, which writes the flags back from the
             // list box.
+            // The flags are read up front so those write-backs do not alter what is applied.
+            var flagged = TheListBox.Items.Cast<SeriesVM>().Where(svm => svm.Series.IsSelected).ToList();
             foreach (SeriesVM svm in TheListBox.Items.Cast<SeriesVM>())
             {
-                if (svm.Series.IsSelected && !TheListBox.SelectedItems.Contains(svm))
+                if (flagged.Contains(svm) && !TheListBox.SelectedItems.Contains(svm))
                     TheListBox.SelectedItems.Add(svm);
-                else if (svm.Series.IsSelected == false && TheListBox.SelectedItems.Contains(svm))
+                else if (!flagged.Contains(svm) && TheListBox.SelectedItems.Contains(svm))
                     TheListBox.SelectedItems.Remove(svm);
             }
         }
@@ -229,7 +244,7 @@ namespace ELREVEX.Views.SeriesSelector
             // makes no further change.
             if (IsAllOrNoneSelection == true)
             {
-                if (TheListBox.SelectedItems.Count > 0)
+                if (TheListBox.SelectedItems.Count > 0 && (e == null || e.RemovedItems.Count == 0))
                     TheListBox.SelectAll();
                 else
                     TheListBox.UnselectAll();
