@@ -168,7 +168,7 @@ public partial class MultiPortComposerVM : ObservableValidator
                 {
                     var slotVm =
                         MagArrayConfiguratorViewModel.SlotVMs.FirstOrDefault(svm =>
-                            svm.Slot.Id == dc.DeviceDescriptor.SlotId);
+                            svm.Slot.Id == dc.DeviceDescriptor?.SlotId);
 
                     // A port whose slot id matches no slot is mapped to the null slot rather than
                     // left empty.
@@ -188,7 +188,7 @@ public partial class MultiPortComposerVM : ObservableValidator
     public void AssignSlotToConnection(Guid deviceId)
     {
         // Connections without a descriptor compare as null here, so they never match a device id.
-        var psm = PortToSlotMappings.FirstOrDefault(psm => psm.DeviceConnection?.DeviceDescriptor.ProxyId == deviceId);
+        var psm = PortToSlotMappings.FirstOrDefault(psm => psm.DeviceConnection?.DeviceDescriptor?.ProxyId == deviceId);
 
         // When no mapping holds that device, nothing happens.
         psm?.AssignSlotToConnection();
