@@ -159,13 +159,20 @@ namespace ELREVEX.Views.Setup.MagArrayConfigurator.MultiPortComposer
         }
 
         /// <summary>
-        /// Expects SlotVM.Slot to be set; the null slot with no Slot would throw here.
+        /// Writes the slot id to the descriptor, or -1 when SlotVM has no Slot.
         /// </summary>
         public void AssignSlotToConnection()
         {
             if (DeviceConnection is not null)
             {
-                DeviceConnection.DeviceDescriptor.SlotId = SlotVM!.Slot!.Id;
+                if (SlotVM?.Slot is not null)
+                {
+                    DeviceConnection.DeviceDescriptor.SlotId = SlotVM.Slot.Id;
+                }
+                else
+                {
+                    DeviceConnection.DeviceDescriptor.SlotId = -1; // No Slot
+                }
             }
         }
 
