@@ -629,7 +629,14 @@ namespace ELREVEX.Views.Setup
             // The command runs on a pool thread so that ShowDialog below can start the dialog's
             // message loop; the command is expected to report through Progress and close the
             // dialog, because ShowDialog blocks until then.
-            Task.Run(() => NewCommand.Execute(args));
+            Task.Run(() => NewCommand.Execute(args)).ContinueWith(t =>
+            {
+                if (t.IsFaulted)
+                {
+                    User.Tell(t.Exception.GetBaseException().Message, MessageTypes.Warning);
+                    progressDialog.Close();
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
 
             // Blocks the UI thread until the dialog closes, so the caller reads surveyVO only
             // after the background command has finished or been cancelled.
