@@ -101,7 +101,7 @@ namespace ELREVEX.Views.Setup
                     // If clock drops to manual then set current time
                     var time = DateTime.UtcNow;
 
-                    this.DatePicker.SelectedDate = time;
+                    this.DatePicker.SelectedDate = time.Date;
                     this.HoursTextBox.Text = time.ToString("HH");
                     this.MinutesTextBox.Text = time.ToString("mm");
                     this.SecondsTextBox.Text = time.ToString("ss");
