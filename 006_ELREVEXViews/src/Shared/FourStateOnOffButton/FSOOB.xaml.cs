@@ -63,11 +63,22 @@ public partial class FSOOB
    }
 
    /// <summary>
-   /// Subscribes to the new Mag and its Connection without unsubscribing the old ones, and assumes
-   /// the new value is not null.
+   /// Moves the subscriptions from the old Mag and its Connection to the new ones; a null Mag
+   /// leaves the display as it is.
    /// </summary>
    protected virtual void OnMagChanged(DependencyPropertyChangedEventArgs e)
    {
+      if (e.OldValue is IMag oldMag)
+      {
+         oldMag.PropertyChanged -= _mag_PropertyChanged;
+         oldMag.Connection.PropertyChanged -= _mag_PropertyChanged;
+      }
+
+      if (Mag is null)
+      {
+         return;
+      }
+
       Mag.PropertyChanged += _mag_PropertyChanged;
       Mag.Connection.PropertyChanged += _mag_PropertyChanged;
 
