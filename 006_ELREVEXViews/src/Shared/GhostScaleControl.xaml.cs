@@ -143,14 +143,15 @@ public partial class GhostScaleControl : UserControl
    protected virtual void OnTimelineSpanChanged(DependencyPropertyChangedEventArgs e)
    {
       TimeSpan newSpan = (TimeSpan)e.NewValue;
-      TimeSpan delta = (newSpan - (TimeSpan)e.OldValue).Duration();
-      // Span changes of 300 ms or less leave the text as it was, so small moves do not redraw the
+      TimeSpan delta = (newSpan - shownSpan).Duration();
+      // Span changes of 300 ms or less from the shown span leave the text as it was, so small moves do not redraw the
       // label. Going from 10.0 s to 10.2 s keeps the old text, while going to 10.5 s updates it.
       if (delta > TimeSpan.FromMilliseconds(300))
       {
          // A span-driven update overwrites whatever OnValueChanged last wrote, since both paths
          // share StringValue.
          string str = newSpan.ToTidyString();
+         shownSpan = newSpan;
          StringValue = str;
       }
    }
@@ -217,6 +218,8 @@ public partial class GhostScaleControl : UserControl
    #region Fields
 
    private Storyboard FadeOutStoryboard;
+
+   private TimeSpan shownSpan;
 
    #endregion
 
