@@ -214,7 +214,7 @@ namespace ELREVEX.Views.Shared
                 return false;
             }
 
-            Point markerPosition = MouseToMarkerPoint(currentMousePosition);
+            Point markerPosition = new Point(currentMousePosition.X + MouseOffset.X, currentMousePosition.Y + MouseOffset.Y);
             double distance;
             switch (MarkerDragDirection)
             {
