@@ -399,7 +399,7 @@ namespace ELREVEX.Views.Shared
         {
             if (Marker != null)
             {
-                IsSelected = ((MarkerVO)e.NewValue).MarkerNumber == Marker.MarkerNumber;
+                IsSelected = ((MarkerVO)e.NewValue)?.MarkerNumber == Marker.MarkerNumber;
             }
 
             UpdateColorState();
@@ -423,7 +423,7 @@ namespace ELREVEX.Views.Shared
         protected virtual void OnIsSelectedChanged(DependencyPropertyChangedEventArgs e)
         {
             if (Marker != null
-                && Marker.MarkerNumber != SelectedMarker.MarkerNumber
+                && Marker.MarkerNumber != SelectedMarker?.MarkerNumber
                 && (bool)e.NewValue)
             {
                 SelectMarkerCommand.Execute(Marker);
