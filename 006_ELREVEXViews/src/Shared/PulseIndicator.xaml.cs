@@ -17,7 +17,7 @@ namespace ELREVEX.Views.Shared
             new FrameworkPropertyMetadata(0, FrameworkPropertyMetadataOptions.None, OnEventCountChanged));
 
         public static readonly DependencyProperty StrokeThicknessProperty =
-            DependencyProperty.Register(nameof(Thickness), typeof(double),
+            DependencyProperty.Register(nameof(StrokeThickness), typeof(double),
             typeof(PulseIndicator),
             new FrameworkPropertyMetadata(3.0, FrameworkPropertyMetadataOptions.None, OnStrokeThicknessChanged));
 
