@@ -21,9 +21,8 @@ namespace ELREVEX.Views.Shared
 
         public bool? ShowPath
         {
-            // The getter casts to a non-nullable bool, so reading ShowPath throws if it was set to
-            // null, even though the property type is bool?.
-            get => (bool)GetValue(ShowPathProperty);
+            // The getter casts to bool?, so a null value is read back as null.
+            get => (bool?)GetValue(ShowPathProperty);
             set => SetValue(ShowPathProperty, value);
         }
         /// <summary>
@@ -76,11 +75,11 @@ namespace ELREVEX.Views.Shared
             set => SetValue(PathBrushProperty, value);
         }
         /// <summary>
-        /// Registered under the name "PenBrush" while the CLR wrapper is PathBrush; XAML bindings
+        /// Registered under the name "PathBrush" to match the CLR wrapper; XAML bindings
         /// resolve through the registered name.
         /// </summary>
         public static readonly DependencyProperty PathBrushProperty = DependencyProperty.Register(
-            name: "PenBrush",
+            name: "PathBrush",
             propertyType: typeof(Brush),
             ownerType: typeof(ShowSeriesCheckBoxControl),
             typeMetadata: new FrameworkPropertyMetadata(
