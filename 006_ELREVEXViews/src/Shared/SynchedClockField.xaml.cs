@@ -18,6 +18,8 @@ namespace ELREVEX.Views.Shared
     {
       InitializeComponent();
       TimeFormat = "HH:mm:ss";
+      Loaded += (s, e) => { if (_updateTimer != null) { _updateTimer.Tick -= timer_Tick; _updateTimer.Tick += timer_Tick; } };
+      Unloaded += (s, e) => { if (_updateTimer != null) _updateTimer.Tick -= timer_Tick; };
     }
 
     /// <summary>
