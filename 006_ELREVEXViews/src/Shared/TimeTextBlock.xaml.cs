@@ -33,6 +33,8 @@ namespace ELREVEX.Views.Shared
 			this.timer.Tick += new EventHandler(timer_Tick);
 			this.UpdateInterval = TimeSpan.FromSeconds(1);
 			this.timer.Start();
+			this.Loaded += (s, e) => this.timer.Start();
+			this.Unloaded += (s, e) => this.timer.Stop();
 		}
 
 		/// <summary>
@@ -89,9 +91,11 @@ namespace ELREVEX.Views.Shared
 				// The displayed time is UtcNow minus the offset, formatted with TimeFormat.
 				SetDisplayTime(DateTime.UtcNow.Subtract(_timeOffset));
 
-				// Restart the timer since this is just about to be updated
+				// Restart the timer since this is just about to be updated; an unloaded control stays
+				// stopped until Loaded starts it again
 				timer.Interval = this.UpdateInterval;
-				timer.Start();
+				if (this.IsLoaded)
+					timer.Start();
 			}
 		}
 
