@@ -18,8 +18,8 @@ namespace ELREVEX.Views.Shared
 			// path. The state texts are still null at that point, and IsTextVisible defaults to
 			// false, so the text stays empty.
 			this.IsValueVisible = false;
-			// Starts with the dimmed palette; IsEnabledChanged switches it later.
-			this.SetColorsForEnabledState(false);
+			// Starts with the palette for the current enabled state; IsEnabledChanged switches it later.
+			this.SetColorsForEnabledState(this.IsEnabled);
 			this.GoodText = "GOOD";
 			this.MediumText = "OK";
 			this.BadText = "BAD";
