@@ -250,6 +250,7 @@ public partial class SplitPlotView : ISplitPlotView
       double deltaX = GridDragStartPosition.X - position.X;
 
       ResizePlotSplit(deltaX);
+      GridDragStartPosition = position;
     }
   }
 
