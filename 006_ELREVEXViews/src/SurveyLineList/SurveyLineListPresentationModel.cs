@@ -28,7 +28,7 @@ namespace ELREVEX.Views.SurveyLineList
             SurveyLineModel = surveyLineModel;
             Gps = gps;
             Calculator = calculator;
-            SurveyLines = new ObservableCollection<SurveyLineVO>();
+            SurveyLines = LoadSurveyLines();
             View = view;
             View.Model = this;
             eventAggregator.GetEvent<SurveyLineDataEvent>().Subscribe(OnSurveyLineDataEvent);
@@ -165,11 +165,11 @@ namespace ELREVEX.Views.SurveyLineList
                 User.ShowMessageBox("Not enough GPS fixes to split the line", "Line Splitting Error");
                 return;
             }
-            var startIndex = Gps.GPSReadings.FindIndexAtTime(surveyLine.Start);
+            var startIndex = Math.Min(Gps.GPSReadings.FindIndexAtTime(surveyLine.Start), Gps.GPSReadings.Count - 2);
             Gps.GPSReadings.FindIndexAtTime(surveyLine.End);
             var p1 = Gps.GPSReadings[startIndex].ToGeoPlotPoint();
-            // Assumes the start fix is not the last reading; the bearing from this fix to the next
-            // gives the initial line heading.
+            // When the start fix is the last reading, the last two fixes are used; the bearing from
+            // this fix to the next gives the initial line heading.
             var p2 = Gps.GPSReadings[startIndex + 1].ToGeoPlotPoint();
             double heading = Calculator.Bearing(p1, p2);
             var linesSplitterDialog = Container.Resolve<ILineSplitterDialog>();
