@@ -103,14 +103,14 @@ namespace ELREVEX.Views.SurveyLineList
             } else if (selectedList.Count>0)
             {
                 // multiple deletion
-                if (User.Ask(Question.DeleteSurveyLines) == ModalMessageBox.Ok)
+                if (User.Ask(Question.DeleteSurveyLines) != ModalMessageBox.Ok)
                 {
-                    Model.SurveyLineModel.MultiDelete(selectedList);
+                    return;
                 }
+                Model.SurveyLineModel.MultiDelete(selectedList);
             }
 
-            // The undo buffer is replaced even when the user declined the confirmation, so a later
-            // undo re-adds lines that were never removed.
+            // The undo buffer is replaced only after the lines were actually deleted.
             this.undoList = selectedList;
         }
 
