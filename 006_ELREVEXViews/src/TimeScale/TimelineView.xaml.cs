@@ -589,7 +589,7 @@ namespace ELREVEX.Views.TimeScale
                 {
                     timeText = theTime.ToString("dd-MMM");
                 }
-                else if (theTime.TimeOfDay.Minutes == 0)
+                else if (theTime.TimeOfDay.Minutes == 0 && theTime.TimeOfDay.Seconds == 0)
                 {
                     timeText = theTime.ToString("HH") + "h";
                 }
