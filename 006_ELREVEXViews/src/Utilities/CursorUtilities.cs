@@ -35,8 +35,27 @@ public class CursorUtilities
         var encoder = new PngBitmapEncoder();
         encoder.Frames.Add(BitmapFrame.Create(rtb));
 
+        var pngStream = new MemoryStream();
+        encoder.Save(pngStream);
+        byte[] png = pngStream.ToArray();
+
+        // A cursor stream needs the .cur header ahead of the PNG: the directory, then one entry
+        // with the size, the hot spot and the image offset (22). A size of 256 is written as 0.
         var memoryStream = new MemoryStream();
-        encoder.Save(memoryStream);
+        var writer = new BinaryWriter(memoryStream);
+        writer.Write((short)0);
+        writer.Write((short)2);
+        writer.Write((short)1);
+        writer.Write((byte)rtb.PixelWidth);
+        writer.Write((byte)rtb.PixelHeight);
+        writer.Write((short)0);
+        writer.Write((short)xHotSpot);
+        writer.Write((short)yHotSpot);
+        writer.Write(png.Length);
+        writer.Write(22);
+        writer.Write(png);
+        writer.Flush();
+        memoryStream.Position = 0;
 
         // Returned when the PNG stream can't be read as a cursor.
         Cursor cursor = Cursors.None;
