@@ -12,7 +12,7 @@ namespace ELREVEX.Views.ValidationControls
     public class MaskedTimeTextBox : TextBox
     {
         /// <summary>
-        /// Every zero or separator inserted by the processing moves this one place to the right.
+        /// Every zero, and every separator inserted ahead of it, moves this one place to the right.
         /// </summary>
         private int cursorIndex = 0;
         private StringBuilder sb = new StringBuilder();
@@ -38,7 +38,7 @@ namespace ELREVEX.Views.ValidationControls
 
             // The caret is read only after the early return, so deletions leave both text and
             // caret untouched.
-            cursorIndex = this.CaretIndex;
+            cursorIndex = this.Text.Take(this.CaretIndex).Count(char.IsDigit);
             var textBox = sender as MaskedTimeTextBox;
             if (textBox is not null && textBox.Text.Length > 0)
             {
@@ -148,13 +148,13 @@ namespace ELREVEX.Views.ValidationControls
                 // A separator is added only once a digit follows it, so "123" shows "12:3" and
                 // never "12:".
                 sb.Insert(2, ":");
-                cursorIndex++;
+                if (cursorIndex > 2) cursorIndex++;
             }
             //mm
             if (sb.Length >= 6 && sb[5] != ':')
             {
                 sb.Insert(5, ":");
-                cursorIndex++;
+                if (cursorIndex > 5) cursorIndex++;
             }
 
             //ss
@@ -163,7 +163,7 @@ namespace ELREVEX.Views.ValidationControls
                 // Indices 2, 5 and 8 account for the separators already inserted. The result is
                 // then cut to 12 characters, e.g. "12:34:56.789".
                 sb.Insert(8, ".");
-                cursorIndex++;
+                if (cursorIndex > 8) cursorIndex++;
             }
 
             //truncate
