@@ -50,7 +50,11 @@ public partial class ValidDoubleTextBox : TextBox, IValidationControl
         set => SetValue(RestrictInputProperty, value);
     }
 
-    private Regex _numericRegex = new Regex("^[-+]?[0-9]+\\.?[0-9]*");
+    /// <summary>
+    /// Typed text arrives a character at a time, so each character that can be part of a double
+    /// passes: digits, signs, decimal or group separators and the exponent mark.
+    /// </summary>
+    private Regex _numericRegex = new Regex("^[-+0-9.,eE]+$");
     /// <summary>
     /// Two decimals by default, so 3.14159 shows as "3.14". On Loaded this is replaced by the
     /// binding's StringFormat.
@@ -105,7 +109,7 @@ public partial class ValidDoubleTextBox : TextBox, IValidationControl
     /// </summary>
     private void MainTextBox_OnPreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-        if (RestrictInput && _numericRegex.IsMatch(e.Text))
+        if (RestrictInput && !_numericRegex.IsMatch(e.Text))
         {
             MainTextBox.Text = MainTextBox.Text;
             e.Handled = true;
