@@ -83,7 +83,7 @@ public partial class ValidIntegerTextBox : IValidationControl
 
     private void MainTextBox_OnPreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-        if (!RestrictInput || _numericRegex.IsMatch(e.Text)) return;
+        if (!RestrictInput || _numericRegex.IsMatch(e.Text) || e.Text is "-" or "+") return;
         MainTextBox.Text = MainTextBox.Text;
         e.Handled = true;
     }
