@@ -372,7 +372,7 @@ namespace ELREVEX.Views
                 _plotSelectionChangedSubscriptionToken = eventAggregator.GetEvent<PlotSelectionChangedEvent>().Subscribe(OnPlotSelectionChanged);
 
             if (_pointSelectionChangedSubscriptionToken == null)
-                _pointSelectionChangedSubscriptionToken = eventAggregator.GetEvent<PointSelectionChangedEvent>().Subscribe(OnPointSelectionChanged, true);
+                _pointSelectionChangedSubscriptionToken = eventAggregator.GetEvent<PointSelectionChangedEvent>().Subscribe(OnPointSelectionChanged, false);
         }
 
         /// <summary>
