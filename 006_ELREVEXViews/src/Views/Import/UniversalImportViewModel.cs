@@ -485,6 +485,10 @@ public partial class UniversalImportViewModel : ObservableValidator
 
     public ClassMapViewModel _importLineClassMapViewModel = new ImportLineClassMapViewModel();
     private DateTime _lastKnownFileWriteTime = DateTime.MinValue;
+    /// <summary>
+    /// Counts the raw preview reads, so a read overtaken by a newer one stops adding lines.
+    /// </summary>
+    private int _sourceLinesReadCount;
 
     public ClassMapViewModel _magResponseClassMapViewModel = new()
     {
@@ -561,6 +565,7 @@ public partial class UniversalImportViewModel : ObservableValidator
 
     private void OnPresetHeaderInformationChanged(object? sender, EventArgs e)
     {
+        _lastKnownFileWriteTime = DateTime.MinValue;
         GetSourceLines();
         ResetCsvHeaders();
         LoadPreset(_selectedPreset);
@@ -1175,6 +1180,7 @@ public partial class UniversalImportViewModel : ObservableValidator
 
     partial void OnRawSourceLineCountChanged(int value)
     {
+        _lastKnownFileWriteTime = DateTime.MinValue;
         ResetPreviewCommand.Execute(null);
     }
 
@@ -1183,6 +1189,7 @@ public partial class UniversalImportViewModel : ObservableValidator
     {
         if (!FilePathIsUsable())
         {
+            _sourceLinesReadCount++;
             RawSourceLines.Clear();
             return;
         }
@@ -1192,14 +1199,15 @@ public partial class UniversalImportViewModel : ObservableValidator
         {
             var fileInfo = new FileInfo(fp);
             var lastFileWriteTime = fileInfo.LastWriteTimeUtc;
-            // The file is only re-read when its last write time changes. OnFilePathChanged resets
-            // the stamp to MinValue, so a newly chosen file is always loaded.
+            // The file is only re-read when its last write time changes. OnFilePathChanged and the
+            // row settings reset the stamp to MinValue, so the preview is then always reloaded.
             if (_lastKnownFileWriteTime == lastFileWriteTime)
             {
                 return;
             }
 
             _lastKnownFileWriteTime = lastFileWriteTime;
+            var readCount = ++_sourceLinesReadCount;
             RawSourceLines.Clear();
             using var sReader = new StreamReader(fp);
             var config = CreateConfig();
@@ -1213,6 +1221,13 @@ public partial class UniversalImportViewModel : ObservableValidator
             {
                 if (await csvReader.ReadAsync())
                 {
+                    // A row setting changed during the await started a newer read, which owns
+                    // the preview now.
+                    if (readCount != _sourceLinesReadCount)
+                    {
+                        return;
+                    }
+
                     RawSourceLines.Add(new SourceLineViewModel
                     {
                         LineNumber = i,
@@ -1525,6 +1540,7 @@ public partial class UniversalImportViewModel : ObservableValidator
             if (csvReader.Configuration.HasHeaderRecord && csvReader.HeaderRecord == null)
             {
                 csvReader.ReadHeader();
+                i--;
             }
             else
             {
