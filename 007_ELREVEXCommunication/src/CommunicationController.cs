@@ -455,7 +455,7 @@ namespace ELREVEX.Communication
         {
             return Container.ResolveAll<IDeviceProxy>()
                             .Where(p => p.DeviceDescriptor?.DeviceType == DeviceType.Mag)
-                            .OrderBy(p => p.Id == MainMagProxy.Id).ToList();
+                            .OrderByDescending(p => p.Id == MainMagProxy.Id).ToList();
         }
 
         private void ClearProxySlots(List<IDeviceProxy> magProxies = null)
