@@ -31,6 +31,8 @@ namespace ELREVEX.Communication.Import
         protected override void InitImport(MagDataImportArgs args)
         {
             SelectedParser = null;
+            // A batch left by a failed or cancelled import is not written with the next file.
+            ReadingList.Clear();
             // Seeds the backward-time check with the last stored reading, so that an imported file
             // has to continue after the existing data.
             LastMagReading = BaseStationReadingStorage.GetLastBaseStationReading();
@@ -182,6 +184,7 @@ namespace ELREVEX.Communication.Import
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
