@@ -216,6 +216,7 @@
         CurrentLineNumber = 0;
         BytesRead = 0;
         var residue = "";
+        var headerPending = ExpectHeader;
 
         var result = new List<T>();
 
@@ -229,13 +230,12 @@
             break;
           }
 
-          // The header is consumed on the first pass only. ExpectHeader is then cleared on the
-          // instance and never set back here, so a later import on the same importer treats its
-          // first line as data.
-          if (ExpectHeader)
+          // The header is consumed on the first pass only. Only a local flag is cleared, so
+          // ExpectHeader still applies to a later import on the same importer.
+          if (headerPending)
           {
             ParseHeader(result, ref residue);
-            ExpectHeader = false;
+            headerPending = false;
             continue;
           }
 
@@ -320,7 +320,13 @@
 
       protected void bgw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
       {
-        if (e.Cancelled)
+        if (e.Error != null)
+        {
+          ProgressEvent.Publish(new FileImportProgressEventArgs(ImportFileType, 0, true));
+          Reporter.Write("");
+          Reporter.Write("Import failed: " + e.Error.Message);
+        }
+        else if (e.Cancelled)
         {
           ProgressEvent.Publish(new FileImportProgressEventArgs(ImportFileType, 0, true));
           Reporter.Write("");
