@@ -69,6 +69,8 @@ public class MagReadingImporter : MagReadingImporterBase, IMagReadingImporter
         layback.CableLength = args.LaybackDistance;
         layback.Offset = args.LaybackOffset;
         MagResponder!.ImportSettings = args;
+        // GPS rows left by a failed or cancelled import are not written with the next file.
+        GpsReadings.Clear();
         // The last stored readings seed the duplicate and order checks, so a file that overlaps
         // data already imported is rejected line by line.
         LastGpsReading = GpsStorage!.GetLastValidReading();
@@ -439,6 +441,7 @@ public class MagReadingImporter : MagReadingImporterBase, IMagReadingImporter
         catch (Exception e)
         {
             User.Tell("An error occurred importing: " + e.AllMessages(), MessageTypes.Error, false);
+            throw;
         }
     }
 }
