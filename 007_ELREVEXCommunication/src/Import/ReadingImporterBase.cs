@@ -118,6 +118,20 @@ public abstract class ReadingImporterBase<T>
             return;
         }
 
+        if (e.Error != null)
+        {
+            //let the status bar know the progress bar is done.
+            var failedStatus = EventAggregator.GetEvent<FileImportProgressEvent>();
+            var failedProgress = new FileImportProgressEventArgs(FileType, 0)
+                               {
+                                   Percent = 0,
+                                   Completed = true
+                               };
+            failedStatus.Publish(failedProgress);
+            MessageBox.Show("Import failed: " + e.Error.Message, FileType + " File Import" + " Error", MessageBoxButton.OK, MessageBoxImage.Error);
+            return;
+        }
+
         // A missing or wrong-typed result becomes an empty result, so the summary and completion
         // steps still run.
         var result = e.Result as FileImportResult<T> ?? new FileImportResult<T>();
