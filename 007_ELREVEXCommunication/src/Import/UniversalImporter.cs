@@ -289,6 +289,10 @@ internal class UniversalImporter
 
                                 cancellationToken.ThrowIfCancellationRequested();
                                 await Task.WhenAll(queueTasks);
+                                if (isRejected)
+                                    ExcludedLineCount++;
+                                else
+                                    ImportedLineCount++;
                                 ParsedLineCount++;
 
                             }
@@ -603,7 +607,8 @@ internal class UniversalImporter
             LastDateTime = dt ?? DateTime.MinValue;
 
             // Compensate for timezones
-            dt = SetLineReadingTime(dt ?? DateTime.MinValue, ImportSettings.TimeOffset, ImportSettings.TimeZoneInfo!); //offset for timezone
+            if (dt is not null)
+                dt = SetLineReadingTime((DateTime)dt, ImportSettings.TimeOffset, ImportSettings.TimeZoneInfo!); //offset for timezone
 
             #endregion
         }
