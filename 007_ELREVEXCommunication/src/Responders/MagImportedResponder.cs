@@ -119,12 +119,9 @@ namespace ELREVEX.Communication.Responders
             {
                 return false;
             }
-            // The earlier current reading becomes the comparison point for the next reading.
-            if (MagReading != null)
-            {
-                LastMagReading = MagReading;
-            }
+            // The accepted reading becomes the comparison point for the next reading.
             MagReading = mr;
+            LastMagReading = mr;
             return true;
         }
 
