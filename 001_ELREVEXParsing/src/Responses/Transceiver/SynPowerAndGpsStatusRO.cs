@@ -1,4 +1,5 @@
 using System;
+using ELREVEX.Infrastructure;
 using ELREVEX.Parsing.Responses.Syn;
 
 namespace ELREVEX.Parsing.Responses.Transceiver;
@@ -30,15 +31,15 @@ public class SynPowerAndGpsStatusRO : SynRO, IDeviceRO
         switch (responseField.FieldName)
         {
             case "Voltage":
-                // Double.Parse uses the current culture and throws on bad text, which
+                // Double.Parse uses MagCulture and throws on bad text, which
                 // LoadFromResponseFields wraps.
-                Voltage = Double.Parse(responseField.StringValue);
+                Voltage = Double.Parse(responseField.StringValue, Utils.MagCulture);
                 break;
             case "Current":
-                Current = Double.Parse(responseField.StringValue);
+                Current = Double.Parse(responseField.StringValue, Utils.MagCulture);
                 break;
             case "Power":
-                Power = Double.Parse(responseField.StringValue);
+                Power = Double.Parse(responseField.StringValue, Utils.MagCulture);
                 break;
             case "HasGps":
                 // The device reports 0 when GPS is present, so any other value reads as false.
