@@ -1,3 +1,4 @@
+using ELREVEX.Infrastructure;
 using ELREVEX.Parsing.Responses;
 
 namespace ELREVEX.Parsing.Responses.Syn;
@@ -21,11 +22,11 @@ public class SynZeroPressureRO : SynRO, IDeviceRO
                 break;
             case "Voltage":
                 // Unparsable voltage or depth keeps the previous value.
-                if (!double.TryParse(rf.StringValue, out var v)) break;
+                if (!double.TryParse(rf.StringValue, Utils.MagCulture, out var v)) break;
                 Voltage = v;
                 break;
             case "Depth":
-                if (!double.TryParse(rf.StringValue, out var d)) break;
+                if (!double.TryParse(rf.StringValue, Utils.MagCulture, out var d)) break;
                 Depth = d;
                 break;
             default:
