@@ -171,7 +171,7 @@ namespace ELREVEX.Parsing.Templates
 				IsDelimited = true,
 				HasChecksum = false,
 				ChecksumStart = 0,
-				IdentifyingPattern = @"^\#time,\d*,\d,\d*\.\d*/\d*:\d*:\d*\.\d$",
+				IdentifyingPattern = @"^\#time,\d*,\d,\d*[./]\d*/\d*:\d*:\d*\.\d$",
 				FieldDelimiters = new[] { "," },
 				TemplateFields = new List<TemplateField>
 				{
