@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Parsing;
@@ -78,6 +79,41 @@ namespace ELREVEX.Tests.Parsing
             var zda = Assert.IsType<GPSZdaRO>(responses[2]);
             Assert.Equal(new TimeSpan(20, 15, 30), zda.Time);
             Assert.Equal((4, 7, 2024), (zda.Day, zda.Month, zda.Year));
+        }
+
+        [Fact]
+        public void SeaSpyGradiometerLine_GivesWholeGradient()
+        {
+            var parser = ResolveParser();
+            parser.Templates = MagTemplateList.GetTemplates(Protocols.Original);
+
+            var responses = parser.Parse(DateTime.UtcNow,
+                "*24.075/12:34:56.7 F[048123.456 123 0987 +0012.3 004.50 ___] R[048123.453 120 0990 +0017.5 002.10 _W_] +00000.003\r\n");
+
+            var reading = Assert.IsType<SeaSpyGradReadingRO>(Assert.Single(responses));
+            Assert.Equal(48123.453, reading.AftField, 3);
+            Assert.Equal(0.003, reading.Gradient, 3);
+        }
+
+        [Fact]
+        public void NmeaRmc_UnderCommaDecimalCulture_KeepsDecimalPoint()
+        {
+            var parser = ResolveParser();
+            parser.Templates = GPSTemplateList.GetTemplateList();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var rmc = Assert.IsType<GPSRMCRO>(Assert.Single(parser.Parse(DateTime.UtcNow,
+                    "$GPRMC,123519,A,4807.038,N,01131.000,E,022.4,084.4,230394,003.1,W*6A\r\n")));
+
+                Assert.Equal(22.4, rmc.Speed, 3);
+                Assert.Equal(84.4, rmc.Track, 3);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Theory]
