@@ -2,6 +2,7 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
+using ELREVEX.Model.Gps;
 using Xunit;
 
 namespace ELREVEX.Tests.Model;
@@ -89,5 +90,26 @@ public class LaybackTests
         layback.SetLayback(null);
 
         Assert.Equal(0, changes);
+    }
+
+    /// <summary>Past the last fix the heading export projects the fish forward along the track.</summary>
+    [Fact]
+    public void FishBearing_AfterTheLastFix_KeepsTheTrackHeading()
+    {
+        var start = new DateTime(2024, 1, 1);
+        var fixes = TrackNorth(3, 10).Select((p, i) => new GPSReadingVO(start.AddSeconds(i), p.Latitude, p.Longitude, 1, p.Latitude, p.Longitude));
+        var list = new GpsReadingList(fixes, Calc);
+
+        Assert.Equal(0, list.CalculateFishBearing(start.AddSeconds(5)), 0);
+    }
+
+    [Fact]
+    public void PlotCache_TimeBetweenTheLastTwoPoints_GivesTheEarlierPoint()
+    {
+        var start = new DateTime(2024, 1, 1);
+        var cache = new GeoPlotCache();
+        cache.Points.AddRange(TrackNorth(3, 10).Select((p, i) => new GeoPlotPoint(start.AddSeconds(i), p.Latitude, p.Longitude, p.Latitude, p.Longitude)));
+
+        Assert.Equal(1, cache.FindPointIndexAtTimeOrEarlier(start.AddSeconds(1.5)));
     }
 }
