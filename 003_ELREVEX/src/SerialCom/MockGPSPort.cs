@@ -196,7 +196,7 @@ public class MockGPSPort : MockSerialPort
 		double num = Math.Truncate(decimalDegrees);
 		double num2 = (decimalDegrees - num) * 60.0;
 		string text = num.ToString("000");
-		string text2 = num2.ToString("00.00000");
+		string text2 = num2.ToString("00.00000", Utils.AppSettingsCulture);
 		return text + text2;
 	}
 
