@@ -83,7 +83,7 @@ public class MockGPSFilePort : MockGPSPort
 		GotoNextPosition();
 		string longitude = CreateLongitude();
 		string latitude = CreateLatitude();
-		string speed = $"{4.0 + random.NextDouble():000.0}";
+		string speed = string.Create(Utils.AppSettingsCulture, $"{4.0 + random.NextDouble():000.0}");
 		// The easting difference is negated so that Atan2 plus a quarter turn gives a compass
 		// bearing measured clockwise from north.
 		double num = 0.0 - (lastPosition.Easting - currentPosition.Easting);
@@ -113,7 +113,7 @@ public class MockGPSFilePort : MockGPSPort
 
 	private string BuildRMCSentence(string readingTime, string lat, string lng, string speed, double heading, bool isValid)
 	{
-		string text = "$GPRMC," + readingTime + (isValid ? ",A" : ",V") + "," + lat + "," + lng + "," + speed + $",{heading:000.0}" + ",";
+		string text = "$GPRMC," + readingTime + (isValid ? ",A" : ",V") + "," + lat + "," + lng + "," + speed + string.Create(Utils.AppSettingsCulture, $",{heading:000.0}") + ",";
 		DateTime dateTime = DateTime.UtcNow;
 		dateTime = dateTime.Add(TimeOffset);
 		string text2 = text + dateTime.ToString("ddMMyy") + ",003.1,W*";
