@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Mag;
@@ -84,6 +85,26 @@ namespace ELREVEX.Tests.SerialCom
                 Assert.InRange(MockPortFixture.ParseUntil<TransceiverTimeRO>(parser, received).Time, newTime, newTime.AddSeconds(3));
                 Assert.InRange(MockPortFixture.ParseUntil<MagTimeRO>(parser, received).Time, newTime, newTime.AddSeconds(3));
             });
+        }
+
+        [Fact]
+        public void APortClosedAndReopenedAtOnceStillSendsWhatItIsGiven()
+        {
+            var port = _fixture.GetPort(SerialPortType.MockMagPort);
+            var received = new BlockingCollection<string>();
+            port.DataReceived += (_, e) => received.Add(((DataEventArgs)e).Data);
+            Assert.True(port.OpenPort());
+            port.ClosePort();
+            Assert.True(port.OpenPort());
+            try
+            {
+                Assert.True(port.Send("t"));
+                Assert.IsType<MagTimeRO>(MockPortFixture.ParseUntil<ITimeRO>(MagParser(), received));
+            }
+            finally
+            {
+                port.ClosePort();
+            }
         }
     }
 }
