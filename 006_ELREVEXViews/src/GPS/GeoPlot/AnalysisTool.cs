@@ -34,9 +34,10 @@ namespace ELREVEX.Views.GPS.GeoPlot
         protected override void StopDragging(Point pos)
         {
             // Drags shorter than 5 pixels, compared as 25 squared, are treated as clicks: no
-            // analysis opens and the base drag end is not called either.
+            // analysis opens, but the base still ends the drag.
             if (View.StartDragPosition.DistanceSquared(pos) < 25)
             {
+                base.StopDragging(pos);
                 return;
             }
 
