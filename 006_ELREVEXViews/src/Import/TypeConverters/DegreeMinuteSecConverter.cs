@@ -32,7 +32,7 @@ internal class DegreeMinuteSecConverter : DefaultTypeConverter
         string secStr = new string(parts[2].Split(".")[0].Where(Char.IsDigit)
                                            .ToArray());
 
-        int NSEWIndicator = 1;
+        int NSEWIndicator = parts[0].StartsWith('-') ? -1 : 1;
         if (parts.Length == 4)
         {
             NSEWIndicator = parts[3].Equals("N", StringComparison.OrdinalIgnoreCase) ||
