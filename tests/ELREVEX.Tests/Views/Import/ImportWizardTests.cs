@@ -71,6 +71,24 @@ public class ImportWizardTests
     }
 
     /// <summary>
+    /// NMEA coordinates are written with a decimal point whatever the culture the import runs under.
+    /// </summary>
+    [Fact]
+    public void J11_NmeaGpsFileIsReadUnderACommaDecimalCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            J11_GpsFileIsReadThroughTheWizardsLatLonMapInTheChosenFormat("Degrees Decimal Minutes (ddmm.mmmm)", "4916.45", "-12311.12", 49.274166, -123.185333);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    /// <summary>
     /// The reading time column offers one date-time option per date order, each trying every day,
     /// month and year form with every separator, joined to the 24h clock patterns.
     /// </summary>
