@@ -142,13 +142,14 @@ public partial class GhostScaleControlH : UserControl
     protected virtual void OnTimelineSpanChanged(DependencyPropertyChangedEventArgs e)
     {
         TimeSpan newSpan = (TimeSpan)e.NewValue;
-        TimeSpan delta = (newSpan - (TimeSpan)e.OldValue).Duration();
-        // Span changes of 300 ms or less are ignored, so going from 10.0 s to 10.2 s keeps the old
-        // label.
+        TimeSpan delta = (newSpan - shownSpan).Duration();
+        // Span changes of 300 ms or less from the shown span are ignored, so going from 10.0 s to
+        // 10.2 s keeps the old label.
         if (delta > TimeSpan.FromMilliseconds(300))
         {
             // This overwrites any text set from Value, because both paths write StringValue.
             string str = newSpan.ToTidyString();
+            shownSpan = newSpan;
             StringValue = str;
         }
     }
@@ -168,6 +169,8 @@ public partial class GhostScaleControlH : UserControl
     #region Fields
 
     private Storyboard FadeOutStoryboard;
+
+    private TimeSpan shownSpan;
 
     #endregion
 
