@@ -171,7 +171,9 @@ namespace ELREVEX.Views.Shared
         protected virtual void OnTimeOffsetChanged(DependencyPropertyChangedEventArgs e)
         {
             UpdateTime();
-            UpdateTimer.Start();
+            // An unloaded clock stays stopped until Loaded starts it again.
+            if (IsLoaded)
+                UpdateTimer.Start();
         }
 
         public Style DataTextStyle
@@ -256,6 +258,9 @@ namespace ELREVEX.Views.Shared
             // The timer starts before any offset is known, so the first ticks show UTC time with a
             // zero offset.
             UpdateTimer.Start();
+            // A running timer keeps the control alive, so it runs only while the control is shown.
+            Loaded += (s, e) => UpdateTimer.Start();
+            Unloaded += (s, e) => UpdateTimer.Stop();
         }
         #endregion
 
