@@ -674,9 +674,9 @@ namespace ELREVEX.SerialCom
             }
 
             result = result + "*" + TimeToReadingTimeString(RightNow);
-            result = result + " F:" + createRandomFieldStrength().ToString("000000.000");
-            result = result + " S:059 D:+" + createRandomDepth().ToString("000.0") + "m ";
-            result = result + "A:+" + createRandomAltitude().ToString("000.0") + "m ";
+            result = result + " F:" + createRandomFieldStrength().ToString("000000.000", Utils.AppSettingsCulture);
+            result = result + " S:059 D:+" + createRandomDepth().ToString("000.0", Utils.AppSettingsCulture) + "m ";
+            result = result + "A:+" + createRandomAltitude().ToString("000.0", Utils.AppSettingsCulture) + "m ";
             result += RandomLeak();
             result += " 0212ms Q:39 ";
             result += RandomFlags();
