@@ -30,13 +30,13 @@ public class MockMagFilePort : MockMagPort
         // Stamped one second before now plus the offset, so the reading appears already taken.
         reading += "*" + TimeToReadingTimeString(DateTime.UtcNow + TimeOffset - TimeSpan.FromSeconds(1));
 
-        reading += " F:" + GetField().ToString("000000.000");
+        reading += " F:" + GetField().ToString("000000.000", Utils.AppSettingsCulture);
 
         // The third format section keeps zero depth printed as "+000.0".
-        reading += " S:" + SurveyFileSource.Signal + " D:" + GetDepth().ToString("+000.0;-000.0;+000.0") + "m ";
+        reading += " S:" + SurveyFileSource.Signal + " D:" + GetDepth().ToString("+000.0;-000.0;+000.0", Utils.AppSettingsCulture) + "m ";
         if (HasAltitudeSensor)
         {
-            reading += "A:+" + GetAltitude().ToString("000.00") + "m ";
+            reading += "A:+" + GetAltitude().ToString("000.00", Utils.AppSettingsCulture) + "m ";
         }
 
         reading += "L" + SurveyFileSource.Leak + " ";
