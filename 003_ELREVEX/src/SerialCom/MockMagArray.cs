@@ -70,7 +70,7 @@ public class MockMagArray : MockSeaQuest2Port
 				// The node label comes from the id after its first two characters, so "10003" is
 				// shown as 003.
 				num = int.Parse(NodeIds[i].Substring(2));
-				text += $" {Math.Abs(num):000}G {field:00000.000}";
+				text += string.Create(Utils.AppSettingsCulture, $" {Math.Abs(num):000}G {field:00000.000}");
 			}
 			if (sensorTypes.Contains(SensorType.Pressure))
 			{
@@ -78,18 +78,18 @@ public class MockMagArray : MockSeaQuest2Port
 				depth = Math.Floor(depth);
 				// Each node's depth gets i/10 added, so the nodes can be told apart in the output.
 				depth += (double)i / 10.0;
-				text += $" {depth:+0000.0;-0000.0}";
+				text += string.Create(Utils.AppSettingsCulture, $" {depth:+0000.0;-0000.0}");
 			}
 			if (sensorTypes.Contains(SensorType.Altimeter))
 			{
-				text += $" {createRandomAltitude():000.00 666 18.0 75}";
+				text += string.Create(Utils.AppSettingsCulture, $" {createRandomAltitude():000.00 666 18.0 75}");
 			}
 			if (sensorTypes.Contains(SensorType.Tilt))
 			{
 				float num2 = 5f * (Random.NextSingle() - 0.5f);
 				float num3 = 5f * (Random.NextSingle() - 0.5f);
 				float num4 = 2f * Random.NextSingle();
-				text += $" {num3:+00.0;-00.0} {num2:+000.0;-000.0} {num4:000.0}";
+				text += string.Create(Utils.AppSettingsCulture, $" {num3:+00.0;-00.0} {num2:+000.0;-000.0} {num4:000.0}");
 			}
 		}
 		text = text + "*" + MockSeaQuest2Port.CalcChecksum(text, 1) + EOL;
