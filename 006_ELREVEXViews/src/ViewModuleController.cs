@@ -1646,8 +1646,16 @@ namespace ELREVEX.Views
                     CancellationToken = progressDialog.CancellationTokenSource.Token
                 };
                 // As in SetupPresentationModel.CreateSurvey: the command reports to the modal
-                // dialog from a worker thread, and the dialog closes when it completes or cancels.
-                Task.Run(() => ModelCommands.NewCommand.Execute(args));
+                // dialog from a worker thread, and the dialog closes when it completes, cancels
+                // or fails.
+                Task.Run(() => ModelCommands.NewCommand.Execute(args)).ContinueWith(t =>
+                {
+                    if (t.IsFaulted)
+                    {
+                        User.Tell(t.Exception.GetBaseException().Message, MessageTypes.Warning);
+                        progressDialog.Close();
+                    }
+                }, TaskScheduler.FromCurrentSynchronizationContext());
                 progressDialog.ShowDialog();
             }
         }
