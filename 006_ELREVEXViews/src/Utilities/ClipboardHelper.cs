@@ -80,8 +80,8 @@ public static class ClipboardHelper
     {
         string clipBoardText;
         
-        // The fallback "#.########" drops trailing zeros and the leading zero: 0.5 gives ".5" and
-        // 0 gives an empty string.
+        // The fallback "0.########" drops trailing zeros but keeps the leading zero: 0.5 gives
+        // "0.5" and 0 gives "0".
         if (selectedFormat == AngleFormat.Dms)
             clipBoardText = gp.Latitude.ToDmsString()
                 + "\t"
@@ -92,9 +92,9 @@ public static class ClipboardHelper
                 + gp.Longitude.ToDdmString();
         else if (selectedFormat == LocationFormat.Utm) clipBoardText = "UTM " + gp.UtmString;
         else
-            clipBoardText = gp.Latitude.ToString("#.########")
+            clipBoardText = gp.Latitude.ToString("0.########")
                 + "\t"
-                + gp.Longitude.ToString("#.########");
+                + gp.Longitude.ToString("0.########");
 
         return clipBoardText;
     }
