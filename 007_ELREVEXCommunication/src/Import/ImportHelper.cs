@@ -246,7 +246,8 @@ namespace ELREVEX.Communication.Import
             catch (Exception ex)
             {
                 User.Tell("An error occurred importing: " + ex.AllMessages());
-                return false;
+                // The importer rolls the whole file back, so no batch is silently missing.
+                throw;
             }
         }
 

@@ -20,6 +20,7 @@ using System.Threading;
 using System.Windows;
 using static ELREVEX.Infrastructure.Commands.ModelCommands;
 using System.Data.Common;
+using Microsoft.EntityFrameworkCore;
 
 namespace ELREVEX.Communication.Import;
 
@@ -326,7 +327,9 @@ internal class UniversalImporter
                                 // the outer handler rolls back the whole import.
                                 ErrorReporter.ReportLineError("Unable to import " + csvReader.Parser.RawRecord + ". " + exception.InnerException!.Message, LineCount);
                             }
-                            catch (Exception exception) when (exception is not OperationCanceledException)
+                            // A failed batch save is not a line error: it reaches the outer catch,
+                            // which rolls the import back.
+                            catch (Exception exception) when (exception is not OperationCanceledException and not DbUpdateException)
                             {
                                 ErrorReporter.ReportLineError(exception.Message + " from " + exception.StackTrace, LineCount);  // Log all other exceptions
                             }
