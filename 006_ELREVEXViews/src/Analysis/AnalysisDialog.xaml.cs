@@ -113,15 +113,15 @@ namespace ELREVEX.Views.Analysis
         }
 
         /// <summary>
-        /// Maps the cursor's x position to a bucket in the first half of FrequencyBuckets. With 101
-        /// buckets and a 400 px image, x = 200 gives 200/400 × 50 = index 25. The far right edge
-        /// gives index 50, half of the last index.
+        /// Maps the cursor's x position to a bucket in the first half of FrequencyBuckets. The first
+        /// bar is bucket 1, as the DC term is not drawn: with 101 buckets and a 400 px image, x = 200
+        /// gives 1 + 200/400 × 50 = index 26. The far right edge gives index 51.
         /// </summary>
         private string FftBucketAtPosition(double posX, double fftImageActualWidth)
         {
             // A zero image width gives infinity or NaN before the cast to int, and an empty bucket
-            // array gives a negative index.
-            int index = (int)(posX / fftImageActualWidth * ((Model.FrequencyBuckets.Length - 1) / 2.0));
+            // array gives an index past its end.
+            int index = 1 + (int)(posX / fftImageActualWidth * ((Model.FrequencyBuckets.Length - 1) / 2.0));
             return $"{this.Model.FrequencyBuckets[index]:F2}Hz";
         }
 
