@@ -20,6 +20,7 @@ using System.Threading;
 using System.Windows;
 using static ELREVEX.Infrastructure.Commands.ModelCommands;
 using System.Data.Common;
+using Microsoft.EntityFrameworkCore;
 
 namespace ELREVEX.Communication.Import;
 
@@ -289,6 +290,10 @@ internal class UniversalImporter
 
                                 cancellationToken.ThrowIfCancellationRequested();
                                 await Task.WhenAll(queueTasks);
+                                if (isRejected)
+                                    ExcludedLineCount++;
+                                else
+                                    ImportedLineCount++;
                                 ParsedLineCount++;
 
                             }
@@ -322,7 +327,9 @@ internal class UniversalImporter
                                 // the outer handler rolls back the whole import.
                                 ErrorReporter.ReportLineError("Unable to import " + csvReader.Parser.RawRecord + ". " + exception.InnerException!.Message, LineCount);
                             }
-                            catch (Exception exception) when (exception is not OperationCanceledException)
+                            // A failed batch save is not a line error: it reaches the outer catch,
+                            // which rolls the import back.
+                            catch (Exception exception) when (exception is not OperationCanceledException and not DbUpdateException)
                             {
                                 ErrorReporter.ReportLineError(exception.Message + " from " + exception.StackTrace, LineCount);  // Log all other exceptions
                             }
@@ -603,7 +610,8 @@ internal class UniversalImporter
             LastDateTime = dt ?? DateTime.MinValue;
 
             // Compensate for timezones
-            dt = SetLineReadingTime(dt ?? DateTime.MinValue, ImportSettings.TimeOffset, ImportSettings.TimeZoneInfo!); //offset for timezone
+            if (dt is not null)
+                dt = SetLineReadingTime((DateTime)dt, ImportSettings.TimeOffset, ImportSettings.TimeZoneInfo!); //offset for timezone
 
             #endregion
         }
