@@ -203,9 +203,6 @@ namespace ELREVEX.Model.Export
 
                 // Columns that yield null or an empty string are written as empty fields, so
                 // the row keeps the header's field count.
-                if (string.IsNullOrEmpty(csv))
-                    csv = "";
-
                 line.Append(csv + ",");
             }
 

@@ -120,23 +120,14 @@ public partial class ProgressDialog : Window
                 }).ConfigureAwait(true);
             }
         }
-        catch (TaskCanceledException e1)
-        {
-            var result = e1.Message;
-            // DialogResult can only be set while the window is shown as a dialog, so the IsVisible
-            // check avoids setting it after the window has closed.
-            Dispatcher.Invoke(() =>
-            {
-                if (IsVisible)
-                    DialogResult = false;
-            });
-        }
         catch (Exception ex)
         {
-            // A failed operation is reported and ends the run with a negative result instead of
-            // escaping the handler.
+            // A cancelled or failed operation ends the run with a negative result instead of
+            // escaping the handler; only a failure is reported.
             if (ex is not OperationCanceledException)
                 User.Tell($"An error occurred {ex.Message}", Errors.MessageTypes.Error);
+            // DialogResult can only be set while the window is shown as a dialog, so the IsVisible
+            // check avoids setting it after the window has closed.
             Dispatcher.Invoke(() =>
             {
                 if (IsVisible)

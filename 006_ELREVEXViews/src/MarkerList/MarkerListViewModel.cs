@@ -100,9 +100,9 @@ namespace ELREVEX.Views.MarkerList
             {
                 foreach (var obj in dropInfo.Data as List<object>)
                 {
-                    if (obj is MarkerViewModel)
+                    if (obj is MarkerViewModel markerVM)
                     {
-                        markersToDrag.Add((MarkerViewModel)obj);
+                        markersToDrag.Add(markerVM);
                     }
                 }
             }

@@ -180,10 +180,7 @@ namespace ELREVEX.Views.SelectSurvey
                         }
                         else
                         {
-                            MessageBox.Show(
-                                "Could not delete survey " +
-                                surveyItem.SurveyName +
-                                ". It may be in use.");
+                            TellNotDeleted(surveyItem);
                         }
                     }
                 }
@@ -221,16 +218,21 @@ namespace ELREVEX.Views.SelectSurvey
                     var deleted = SurveyController.KillSurveyDatabase(surveyItem);
                     if (!deleted)
                     {
-                        MessageBox.Show(
-                            "Could not delete survey " +
-                            surveyItem.SurveyName +
-                            ". It may be in use.");
+                        TellNotDeleted(surveyItem);
                     }
                 }
             }
 
             RefreshGridItems();
             Cursor = Cursors.Arrow;
+        }
+
+        private static void TellNotDeleted(SurveyVO survey)
+        {
+            MessageBox.Show(
+                "Could not delete survey " +
+                survey.SurveyName +
+                ". It may be in use.");
         }
 
         private bool DeleteSurvey(SurveyVO survey)

@@ -170,22 +170,15 @@ namespace ELREVEX.Communication.Import
             // the count only reaches 1000 again after a clear.
             if (forceSave || (ReadingList.Count > 0 && ReadingList.Count % 1000 == 0))
             {
-                try
-                {
-                    var db = new BOBDbContext(DbConnection);
-                    // Joins the importer's transaction so that a batch commits or rolls back
-                    // together with the rest.
-                    db.Database.UseTransaction(DbTransaction);
-                    // This is a big performance boost
-                    db.ChangeTracker.AutoDetectChangesEnabled = false;
-                    db.BaseStationReading.AddRange(ReadingList);
-                    db.SaveChanges();
-                    ReadingList.Clear();
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                var db = new BOBDbContext(DbConnection);
+                // Joins the importer's transaction so that a batch commits or rolls back
+                // together with the rest.
+                db.Database.UseTransaction(DbTransaction);
+                // This is a big performance boost
+                db.ChangeTracker.AutoDetectChangesEnabled = false;
+                db.BaseStationReading.AddRange(ReadingList);
+                db.SaveChanges();
+                ReadingList.Clear();
             }
         }
     }
