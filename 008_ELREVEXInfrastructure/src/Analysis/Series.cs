@@ -133,7 +133,7 @@ namespace ELREVEX.Infrastructure.Analysis
         /// The pen is frozen as soon as it is set; change it by building a new one, never by
         /// editing it in place.
         /// </summary>
-        public Pen Pen { get => pen; private set { pen = value; SetProperty(ref pen, value); pen.Freeze(); } }
+        public Pen Pen { get => pen; private set { SetProperty(ref pen, value); pen.Freeze(); } }
 
         private DashStyle _penDashStyle = DashStyles.Solid;
         public DashStyle PenDashStyle { get => _penDashStyle; set { SetProperty(ref _penDashStyle, value); UpdatePen(); } }
