@@ -396,20 +396,20 @@ namespace ELREVEX.Infrastructure
             TurnRfOffDelay = Convert.ToInt32(Utils.SafeGetAppSetting("Mag.TurnRfOffDelay", "750"));
             // Good is assigned before bad, so the first threshold event for each series still
             // carries the previous bad limit.
-            SensorThresholdDepthGood = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.DepthGood", "10"));
-            SensorThresholdDepthBad = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.DepthBad", "10"));
-            SensorThresholdAltitudeGood = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.AltitudeGood", "10"));
-            SensorThresholdAltitudeBad = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.AltitudeBad", "10"));
-            SensorThresholdBottomGood = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.BottomGood", "0.0"));
-            SensorThresholdBottomBad = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.BottomBad", "-0.1"));
-            SurfacePlotSmoothingFactor = double.Parse(Utils.SafeGetAppSetting("SurfacePlot.SmoothingFactor", "2.0"));
-            SurfacePlotTaperMargin = int.Parse(Utils.SafeGetAppSetting("SurfacePlot.TaperMargin", "21"));
-            SurfacePlotSmoothingTension = double.Parse(Utils.SafeGetAppSetting("SurfacePlot.SmoothingTension", "0.25"));
-            SurfacePlotOverrelaxationFactor = double.Parse(Utils.SafeGetAppSetting("SurfacePlot.OverrelaxationFactor", "1.4"));
+            SensorThresholdDepthGood = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.DepthGood", "10"), Utils.AppSettingsCulture);
+            SensorThresholdDepthBad = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.DepthBad", "10"), Utils.AppSettingsCulture);
+            SensorThresholdAltitudeGood = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.AltitudeGood", "10"), Utils.AppSettingsCulture);
+            SensorThresholdAltitudeBad = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.AltitudeBad", "10"), Utils.AppSettingsCulture);
+            SensorThresholdBottomGood = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.BottomGood", "0.0"), Utils.AppSettingsCulture);
+            SensorThresholdBottomBad = double.Parse(Utils.SafeGetAppSetting("SensorThreshold.BottomBad", "-0.1"), Utils.AppSettingsCulture);
+            SurfacePlotSmoothingFactor = double.Parse(Utils.SafeGetAppSetting("SurfacePlot.SmoothingFactor", "2.0"), Utils.AppSettingsCulture);
+            SurfacePlotTaperMargin = int.Parse(Utils.SafeGetAppSetting("SurfacePlot.TaperMargin", "21"), Utils.AppSettingsCulture);
+            SurfacePlotSmoothingTension = double.Parse(Utils.SafeGetAppSetting("SurfacePlot.SmoothingTension", "0.25"), Utils.AppSettingsCulture);
+            SurfacePlotOverrelaxationFactor = double.Parse(Utils.SafeGetAppSetting("SurfacePlot.OverrelaxationFactor", "1.4"), Utils.AppSettingsCulture);
             // Both coordinates are parsed before the setter runs, so one GpsStartLocation change
             // is published, not two.
-            GpsStartLocation = new GeoPoint(Convert.ToDouble(Utils.SafeGetAppSetting("GPS.Simulator.StartLatitude", "0")), Convert.ToDouble(Utils.SafeGetAppSetting("GPS.Simulator.StartLongitude", "0")));
-            GpsSimulatorSampleRate = Convert.ToDouble(Utils.SafeGetAppSetting("GPS.Simulator.SampleRate", "2.0"));
+            GpsStartLocation = new GeoPoint(Convert.ToDouble(Utils.SafeGetAppSetting("GPS.Simulator.StartLatitude", "0"), Utils.AppSettingsCulture), Convert.ToDouble(Utils.SafeGetAppSetting("GPS.Simulator.StartLongitude", "0"), Utils.AppSettingsCulture));
+            GpsSimulatorSampleRate = Convert.ToDouble(Utils.SafeGetAppSetting("GPS.Simulator.SampleRate", "2.0"), Utils.AppSettingsCulture);
             SimulatorSampleFilePath = Utils.SafeGetAppSetting("SurveyFilePath", "SampleSurveyData-SQ.txt");
             IsPositionWantedOnRepeater = Utils.SafeGetAppSetting("Repeater.IsPositionWanted", "false").ToLower() == "true";
             RepeatReadingsOnly = Utils.SafeGetAppSetting("Repeater.RepeatReadingsOnly", "true").ToLower() == "true";
@@ -475,8 +475,8 @@ namespace ELREVEX.Infrastructure
             foreach (var kvp in VectorMagScaleFactors)
             {
                 theValues.Add(kvp.Key, double.Parse(
-                    Utils.SafeGetAppSetting("VectorMag.ScaleFactor." + kvp.Key, kvp.Value.ToString(System.Globalization.CultureInfo.InvariantCulture))
-                    ));
+                    Utils.SafeGetAppSetting("VectorMag.ScaleFactor." + kvp.Key, kvp.Value.ToString(System.Globalization.CultureInfo.InvariantCulture)),
+                    System.Globalization.CultureInfo.InvariantCulture));
             }
             VectorMagScaleFactors = theValues;
             NotifyPropertyChanged(nameof(VectorMagScaleFactors));
