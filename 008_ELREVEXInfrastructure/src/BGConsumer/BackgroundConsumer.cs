@@ -132,18 +132,27 @@ namespace ELREVEX.Infrastructure.BGConsumer
         }
         protected override void OnDoWork(DoWorkEventArgs e)
         {
-            RunState = RunState.Running;
+            lock (Locker)
+            {
+                if (RunState != RunState.Stopping)
+                {
+                    RunState = RunState.Running;
+                }
+            }
             while (!IsDone())
             {
-                // Count takes the lock on its own, so the queue can change before Wait; Enqueue's
-                // PulseAll together with the IsDone check after waking keeps the loop going.
+                // Count takes the lock on its own, so the queue can change before Wait; the count
+                // and IsDone are checked again under the lock, so a pulse in between is not missed.
                 if (Count == 0)
                 {
                     lock (Locker)
                     {
                         // Wait has no timeout, so only a pulse from Enqueue, Clear, Stop or Cancel
                         // wakes the worker.
-                        Monitor.Wait(Locker);
+                        if (ItemQueue.Count == 0 && !IsDone())
+                        {
+                            Monitor.Wait(Locker);
+                        }
                     }
                 }
                 else
