@@ -130,7 +130,13 @@ namespace ELREVEX.Infrastructure.BGConsumer
         }
         protected override void OnDoWork(DoWorkEventArgs e)
         {
-            RunState = RunState.Running;
+            lock (Locker)
+            {
+                if (RunState != RunState.Stopping)
+                {
+                    RunState = RunState.Running;
+                }
+            }
             while (!IsDone())
             {
                 // Unlike BackgroundConsumer there is no pause between items; the next item is
@@ -141,7 +147,10 @@ namespace ELREVEX.Infrastructure.BGConsumer
                     {
                         // The wait is untimed and relies on Enqueue, Clear, Stop or Cancel to
                         // pulse Locker.
-                        Monitor.Wait(Locker);
+                        if (ArgQueue.Count == 0 && !IsDone())
+                        {
+                            Monitor.Wait(Locker);
+                        }
                     }
                 }
                 else
