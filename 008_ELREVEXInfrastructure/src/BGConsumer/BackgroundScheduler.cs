@@ -61,9 +61,14 @@ namespace ELREVEX.Infrastructure.BGConsumer
                     _currentItem = nextItem;
                 }
 
-                // If the queue is not empty, one item has already been taken from it, so
-                // _currentItem is set at this point.
-                var scheduledAt = _currentItem.Deadline;
+                // The queue may have been emptied by another thread since the check above, so
+                // _currentItem can still be null at this point.
+                var current = _currentItem;
+                if (current == null)
+                {
+                    continue;
+                }
+                var scheduledAt = current.Deadline;
 
                 // wait until time to continue
                 if (WaitForDoneTill(scheduledAt))
