@@ -38,7 +38,7 @@ public static class AngleExtensions
             }
 
             // The sign is taken from degrees before Abs, so "-10 30" gives -10.5 rather than -9.5.
-            var sign = double.Sign(degrees);
+            var sign = double.IsNegative(degrees) ? -1 : 1;
             degrees = double.Abs(degrees);
             // An S or W suffix forces a negative result even when degrees were written positive; N
             // or E keeps the sign of the degrees.
@@ -164,13 +164,15 @@ public static class AngleExtensions
 
     public static bool AngleIsBetween(this double x, double x1, double x2, bool isInRadians = false)
     {
-        // After wrapping, IsBetween checks the plain numeric range, so a range crossing 0/360
-        // (e.g. 350 to 10) tests the wide side instead.
+        // After wrapping, the bounds may come in either order and the shorter arc between them
+        // is tested, so a range crossing 0/360 (e.g. 350 to 10) is the arc through north.
         x = WrapAngle(x, isInRadians);
         x1 = WrapAngle(x1, isInRadians);
         x2 = WrapAngle(x2, isInRadians);
 
-        return x.IsBetween(x1, x2);
+        return Math.Abs(x1 - x2) <= (isInRadians ? Math.PI : 180)
+            ? x.IsBetween(x1, x2)
+            : x >= Math.Max(x1, x2) || x <= Math.Min(x1, x2);
     }
 
     public static double WrapAngle(this double x, bool isInRadians = false)
