@@ -15,9 +15,9 @@ public static class ColorExtensions
         double s = 0.8,
         double v = 0.8)
     {
-        // A new Random on every call; calls close together can repeat the same hue. h is in [0,1),
-        // but HsvToRgb expects degrees, so only a narrow red-to-yellow range comes out.
-        var h = new Random().NextDouble();
+        // A new Random on every call; calls close together can repeat the same hue. h is in
+        // [0,360), the degrees that HsvToRgb expects.
+        var h = new Random().NextDouble() * 360;
         return c.FromHsv(h, s, v);
     }
 
