@@ -120,12 +120,12 @@ public static class DoubleExtensions
     public static string ToStringSigDigs(this double x)
     {
         string s;
-        if (Math.Abs(x) >= 1.0)
+        if (Math.Abs(x) >= 1.0 || x == 0)
             s = x.ToString("N0");
         else
         {
             // For |x| < 1, gives one significant decimal, e.g. 0.037 gives N2 = 0.04. Zero takes
-            // log of 0 here.
+            // the N0 branch above.
             var significantDigits = (int)Math.Truncate((Math.Log10(Math.Abs(x)) * (-1))) + 1;
             s = x.ToString("N" + significantDigits);
 
