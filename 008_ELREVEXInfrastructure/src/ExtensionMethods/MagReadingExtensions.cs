@@ -175,9 +175,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
             sb.AppendFormat(" {0:000}", magData.SignalStrength);
             sb.AppendFormat(" {0:0000}", magData.MeasurementTimeSpan);
             sb.AppendFormat(" {0:+0000.0;-0000.0}", depthData?.Depth);
-            // This closing bracket ends the block before the flags, and a second one follows them,
-            // so each block carries two ']'.
-            sb.AppendFormat(" {0:000.00}]", altimeterData?.Altitude);
+            // The block closes after the flags, so each block carries a single ']'.
+            sb.AppendFormat(" {0:000.00}", altimeterData?.Altitude);
             sb.AppendFormat(" {0}", GetFlags());
             sb.Append("]");
 
@@ -192,7 +191,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
             sb.AppendFormat(" {0:000}", magData.SignalStrength);
             sb.AppendFormat(" {0:0000}", magData.MeasurementTimeSpan);
             sb.AppendFormat(" {0:+0000.0;-0000.0}", depthData?.Depth);
-            sb.AppendFormat(" {0:000.00}]", altimeterData?.Altitude);
+            sb.AppendFormat(" {0:000.00}", altimeterData?.Altitude);
             sb.AppendFormat(" {0}", GetFlags());
             sb.Append("]");
 
@@ -335,12 +334,13 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                     else
                                     {
                                         var altimeter = magReadingVo.GetAltimeter(sensorSnapshot.SlotId);
-                                        // A live sensor with a NaN value adds nothing, unlike a
-                                        // flatlined one, so that node's line is shorter by that
-                                        // column.
+                                        // A live sensor with a NaN value prints the same dashes as
+                                        // a flatlined one, so the column stays aligned.
                                         if (!altimeter.Altitude.IsNaN())
                                             sb.AppendFormat(" {0:000.00} {1:000} 00.0 00", altimeter.Altitude,
                                                 altimeter.SignalStrength);
+                                        else
+                                            sb.Append(" ---.-- --- --.- --");
                                     }
 
                                     break;

@@ -53,8 +53,8 @@ namespace ELREVEX.Tests.Infrastructure
         {
             var line = Reading(2).FormatAsGradReading();
 
-            Assert.StartsWith("*24.065/10:11:12.3 F[050000.000 200 1800 +0012.3 004.50]", line);
-            Assert.Contains(" R[050001.000 200 1800 +0012.3 004.50]", line);
+            Assert.Matches(@"^\*24\.065/10:11:12\.3 F\[050000\.000 200 1800 \+0012\.3 004\.50 [G ][W ][P ]\]"
+                + @" R\[050001\.000 200 1800 \+0012\.3 004\.50 [G ][W ][P ]\] ", line);
             Assert.EndsWith(" -00001.000", line);
         }
 
