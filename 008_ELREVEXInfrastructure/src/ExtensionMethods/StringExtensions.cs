@@ -149,7 +149,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
 
         public static string Unquote(this string theString)
         {
-            if (theString.StartsWith("\"") && theString.EndsWith("\""))
+            if (theString.Length >= 2 && theString.StartsWith("\"") && theString.EndsWith("\""))
             {
                 return theString.Substring(1, theString.Length - 2);
             }
