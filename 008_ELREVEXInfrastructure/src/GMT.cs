@@ -278,7 +278,7 @@ namespace ELREVEX.Infrastructure
         #region GMT functions
         public static void BlockMean(string inFilePath, int? utmZone, GeoBounds region, double incX, double incY, string outFilePath)
         {
-            var inc = $"{incX}/{incY}";
+            var inc = FormattableString.Invariant($"{incX}/{incY}");
             var gmtRegion = region.ToGmtUtmString(utmZone);
 
             // The "> file" redirect is passed to gmt as an argument, because UseShellExecute is
@@ -295,7 +295,7 @@ namespace ELREVEX.Infrastructure
 
             // A zero Y increment means the same as the X increment.
             incY = incY != 0 ? incY : incX;
-            var inc = $"{incX}/{incY}";
+            var inc = FormattableString.Invariant($"{incX}/{incY}");
             Run($@"surface ""{inFile}""  -R""{regionstr}"" -I""{inc}"" -Z{AppSettings.SurfacePlotOverrelaxationFactor}"
                 + $@"   -Ti{tension}b{bTension} -G""{outfile}""", Canceller);
         }
