@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Windows;
 using ELREVEX.Infrastructure.ExtensionMethods;
 
@@ -66,13 +67,13 @@ namespace ELREVEX.Infrastructure {
         }
 
         /// <summary>
-        /// The JSON is written by hand. The numbers use the current culture's double.ToString(),
+        /// The JSON is written by hand. The numbers use the invariant culture's double.ToString(),
         /// and the time uses the round-trip "O" format. AbsZone is written as the zone and the
         /// hemisphere goes in isNorth.
         /// </summary>
         public static string ToJson(GeoPlotPoint p1) {
             return
-                $" {{   \"time\": \"{p1.ReadingTime.ToString("O")}\",\"boat\": {{\"latitude\":{p1.BoatGeoPoint.Latitude.ToString()},\"longitude\":{p1.BoatGeoPoint.Longitude.ToString()},\"easting\":{p1.BoatGeoPoint.Easting.ToString()},\"northing\":{p1.BoatGeoPoint.Northing.ToString()},\"zone\":{p1.BoatGeoPoint.AbsZone.ToString()},\"isNorth\":{(p1.BoatGeoPoint.IsNorth ? "true" : "false")}}},\"fish\": {{\"latitude\":{p1.FishGeoPoint.Latitude.ToString()},\"longitude\":{p1.FishGeoPoint.Longitude.ToString()},\"easting\":{p1.FishGeoPoint.Easting.ToString()},\"northing\":{p1.FishGeoPoint.Northing.ToString()},\"zone\":{p1.FishGeoPoint.AbsZone.ToString()},\"isNorth\":{(p1.FishGeoPoint.IsNorth ? "true" : "false")}}}}}";
+                $" {{   \"time\": \"{p1.ReadingTime.ToString("O")}\",\"boat\": {{\"latitude\":{p1.BoatGeoPoint.Latitude.ToString(CultureInfo.InvariantCulture)},\"longitude\":{p1.BoatGeoPoint.Longitude.ToString(CultureInfo.InvariantCulture)},\"easting\":{p1.BoatGeoPoint.Easting.ToString(CultureInfo.InvariantCulture)},\"northing\":{p1.BoatGeoPoint.Northing.ToString(CultureInfo.InvariantCulture)},\"zone\":{p1.BoatGeoPoint.AbsZone.ToString()},\"isNorth\":{(p1.BoatGeoPoint.IsNorth ? "true" : "false")}}},\"fish\": {{\"latitude\":{p1.FishGeoPoint.Latitude.ToString(CultureInfo.InvariantCulture)},\"longitude\":{p1.FishGeoPoint.Longitude.ToString(CultureInfo.InvariantCulture)},\"easting\":{p1.FishGeoPoint.Easting.ToString(CultureInfo.InvariantCulture)},\"northing\":{p1.FishGeoPoint.Northing.ToString(CultureInfo.InvariantCulture)},\"zone\":{p1.FishGeoPoint.AbsZone.ToString()},\"isNorth\":{(p1.FishGeoPoint.IsNorth ? "true" : "false")}}}}}";
         }
 
         /// <summary>
