@@ -53,8 +53,8 @@ namespace ELREVEX.Infrastructure
             // the source's zone even if it is not the standard zone.
             _latitude = gp.Latitude.WrapLatitude();
             _longitude = gp.Longitude.WrapLongitude();
-            _isNorth = gp.IsNorth;
             _absZone = Math.Abs(gp.Zone);
+            _isNorth = gp.IsNorth;
 
             _easting = gp.Easting;
             _northing = gp.Northing;
@@ -159,8 +159,8 @@ namespace ELREVEX.Infrastructure
         /// <param name="northing">The northing.</param>
         public GeoPoint(string zoneString, double easting, double northing)
         {
-            // Only an upper-case 'N' marks north, so "11n" is read as southern.
-            var isNorth = zoneString.EndsWith('N');
+            // A trailing 'N' or 'n' marks north.
+            var isNorth = zoneString.EndsWith('N') || zoneString.EndsWith('n');
             zoneString = zoneString.TrimEnd('S', 'N', 's', 'n');
 
             var zone = int.Parse(zoneString);
@@ -232,8 +232,8 @@ namespace ELREVEX.Infrastructure
         /// <param name="northing">The northoing coordinate in the UTM zone.</param>
         public GeoPoint(int absZone, bool isNorth, double easting, double northing)
         {
-            // _isUtmDirty keeps its initializer value of true, so the first UTM read recalculates
-            // from the derived latitude and longitude, and may change zone or easting.
+            // _isUtmDirty keeps its initializer value of true until SetLatLonFromUtm has derived
+            // latitude and longitude from these values and marked them clean.
             _absZone = Math.Abs(absZone);
             _isNorth = isNorth;
             _easting = easting;
@@ -262,10 +262,9 @@ namespace ELREVEX.Infrastructure
                 if (_easting < 0)
                 {
                     _easting += UtmConvert.FalseEasting;
-                    // This tests Zone, not the local zone value. Zone runs CalcUTM, which can
-                    // recompute the UTM fields from whatever latitude and longitude are currently
-                    // stored.
-                    if (Zone > 1)
+                    // This tests the local absolute zone value, so no UTM recalculation is
+                    // triggered here.
+                    if (zone > 1)
                         zone--;
                     else
                         zone = 60;
@@ -442,7 +441,7 @@ namespace ELREVEX.Infrastructure
         /// Determines if this GeoPoint's utm zone coincides with that of the local coordinate system.
         /// </summary>
         /// <returns></returns>
-        public bool IsInStandardZone() => StandardZone() == Zone;
+        public bool IsInStandardZone() => StandardZone() == AbsZone;
         /// <summary>
         /// Gets the UTM zone, expressed as a number from 1 to 60, appropriate for this GeoPoint's latitude and longitude values.
         /// </summary>
