@@ -36,10 +36,11 @@ namespace ELREVEX.Infrastructure.Geodesy
 
         public Matrix<Complex> Load(string filePath)
         {
-            // MaxX, MinX, MaxY and MinY are passed by ref and only ever widened. The Min fields
-            // start at Double.MaxValue, but Max starts at 0, so a second load on the same instance
-            // keeps the earlier extents.
-            List<XYZ> allData = LoadXyz(filePath, ref MaxX, ref MinX, ref MaxY, ref MinY, '\t');
+            // MaxX, MinX, MaxY and MinY are passed by ref and only ever widened, so they are
+            // reset here before each load.
+            MaxX = MaxY = Double.MinValue;
+            MinX = MinY = Double.MaxValue;
+            List<XYZ> allData = LoadXyz(filePath, ref MaxX, ref MinX, ref MaxY, ref MinY, Delimiter);
 
             Trace($"{allData.Count} points read. BlockInc: {BlockIncX}X{BlockIncY}");
             if (allData.Count == 0)
@@ -112,6 +113,7 @@ namespace ELREVEX.Infrastructure.Geodesy
 
                 ThrowIfCancelled();
             }
+            BlockMean(B, maxLoaded, minLoaded);
             Trace("Loaded data: ");
             if (overlaps > 0)
             {
@@ -646,13 +648,12 @@ namespace ELREVEX.Infrastructure.Geodesy
             {
                 for (int col = 1; col < InputColumns - 1; col++)
                 {
-                    // The signs give (2c - r - l)/2Δ, so this is a curvature-like term, not a
-                    // central difference.
-                    double gradRt = (mtxInput[row, col] - mtxInput[row, col + 1]) / BlockIncX;
+                    // The signs give (r - l)/2Δ, a central difference.
+                    double gradRt = (mtxInput[row, col + 1] - mtxInput[row, col]) / BlockIncX;
                     double gradLt = (mtxInput[row, col] - mtxInput[row, col - 1]) / BlockIncX;
                     mtxGradX[row, col] = (gradRt + gradLt) / 2.0;
 
-                    double gradFwd = (mtxInput[row, col] - mtxInput[row + 1, col]) / BlockIncY;
+                    double gradFwd = (mtxInput[row + 1, col] - mtxInput[row, col]) / BlockIncY;
                     double gradBack = (mtxInput[row, col] - mtxInput[row - 1, col]) / BlockIncY;
                     mtxGradY[row, col] = (gradFwd + gradBack) / 2.0;
                 }
