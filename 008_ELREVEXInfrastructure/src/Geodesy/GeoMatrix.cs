@@ -29,8 +29,8 @@ namespace ELREVEX.Infrastructure.Geodesy
             YStep  = gridInterval;
             MinX   = region.NorthWest.Easting;
             MaxX   = region.SouthEast.Easting;
-            MinY   = region.NorthWest.TrueNorthing;
-            MaxY   = region.SouthEast.TrueNorthing;
+            MinY   = region.SouthEast.TrueNorthing;
+            MaxY   = region.NorthWest.TrueNorthing;
 
             // The grid is sized to cover the region, rounding partial cells up.
             var cols = ( int ) Math.Ceiling( region.UtmWidth / gridInterval );
@@ -461,6 +461,8 @@ namespace ELREVEX.Infrastructure.Geodesy
                 Name       = Name ,
                 MinX      = gradX.MinX ,
                 MinY      = gradY.MinY ,
+                MaxX      = gradX.MaxX ,
+                MaxY      = gradY.MaxY ,
                 XStep      = gradX.XStep ,
                 YStep      = gradY.YStep ,
                 Region     = Region ,
@@ -756,7 +758,7 @@ namespace ELREVEX.Infrastructure.Geodesy
             return SumOfDifferencesSquared;
         }
 
-        public double CalculateSumOfDifferencesSquared( double mean ) => Matrix.Enumerate().Sum( el => Math.Pow( el - mean , 2 ) );
+        public double CalculateSumOfDifferencesSquared( double mean ) => Matrix.Enumerate().Where( el => !double.IsNaN( el ) && !double.IsInfinity( el ) ).Sum( el => Math.Pow( el - mean , 2 ) );
 
         /// <summary>
         /// Cells that no line reaches stay NegativeInfinity. CalculateStats counts them as
