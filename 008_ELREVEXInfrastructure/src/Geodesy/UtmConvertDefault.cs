@@ -21,14 +21,14 @@ namespace ELREVEX.Infrastructure.Geodesy
         }
 
         /// <summary>
-        /// Drops the character at index Length - 2 and parses the rest. Null or unparsable text
-        /// gives -1, and fewer than two characters throws.
+        /// Drops the last character and parses the rest. Null or unparsable text
+        /// gives -1, and an empty string throws.
         /// </summary>
         public int UtmZoneFromString(string zoneString)
         {
             if (zoneString == null) return -1;
 
-            var minusLetter = zoneString.Remove(zoneString.Length - 2, 1);
+            var minusLetter = zoneString.Remove(zoneString.Length - 1, 1);
 
             return int.TryParse(minusLetter, out var zone) ? zone : -1;
         }
