@@ -21,12 +21,12 @@ namespace ELREVEX.Infrastructure
             double bottom = se.TrueNorthing;
 
             // The output reads west/east/south/north, and "+ue" marks it as UTM meters.
-            return $"{left:F6}/{right:F6}/{bottom:F6}/{top:F6}+ue";
+            return FormattableString.Invariant($"{left:F6}/{right:F6}/{bottom:F6}/{top:F6}+ue");
         }
 
         public static string ToGmtString(this GeoBounds bounds)
         {
-            return $"{bounds.West:F6}/{bounds.East:F6}/{bounds.South:F6}/{bounds.North:F6}";
+            return FormattableString.Invariant($"{bounds.West:F6}/{bounds.East:F6}/{bounds.South:F6}/{bounds.North:F6}");
         }
     }
 }
