@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ELREVEX.Infrastructure
 {
@@ -34,16 +35,16 @@ namespace ELREVEX.Infrastructure
                 var gi = new GmtGridInfo
                              {
                                  Name = parts[0],
-                                 MinX = double.Parse(parts[1]),
-                                 MaxX = double.Parse(parts[2]),
-                                 MinY = double.Parse(parts[3]),
-                                 MaxY = double.Parse(parts[4]),
-                                 MinZ = double.Parse(parts[5]),
-                                 MaxZ = double.Parse(parts[6]),
-                                 XStep = double.Parse(parts[7]),
-                                 YStep = double.Parse(parts[8]),
-                                 ColumnCount = int.Parse(parts[9]),
-                                 RowCount = int.Parse(parts[10])
+                                 MinX = double.Parse(parts[1], CultureInfo.InvariantCulture),
+                                 MaxX = double.Parse(parts[2], CultureInfo.InvariantCulture),
+                                 MinY = double.Parse(parts[3], CultureInfo.InvariantCulture),
+                                 MaxY = double.Parse(parts[4], CultureInfo.InvariantCulture),
+                                 MinZ = double.Parse(parts[5], CultureInfo.InvariantCulture),
+                                 MaxZ = double.Parse(parts[6], CultureInfo.InvariantCulture),
+                                 XStep = double.Parse(parts[7], CultureInfo.InvariantCulture),
+                                 YStep = double.Parse(parts[8], CultureInfo.InvariantCulture),
+                                 ColumnCount = int.Parse(parts[9], CultureInfo.InvariantCulture),
+                                 RowCount = int.Parse(parts[10], CultureInfo.InvariantCulture)
                              };
 
                 // Grid limits are read as easting/northing in the given zone; the sign of the zone
