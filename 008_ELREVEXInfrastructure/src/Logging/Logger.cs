@@ -252,7 +252,14 @@ namespace ELREVEX.Infrastructure.Logging
                 if (dateCompareResult != 0)
                 {
                     // We have a date mismatch
+                    var previousWriter = logFileWriter;
                     RolloverLogFile(ref logFileWriter);
+                    if (ReferenceEquals(previousWriter, logFileWriter))
+                    {
+                        // No new writer was made, so keep the current one in place.
+                        value = logFileWriter;
+                        return true;
+                    }
                     // we have to create new file wtiter, remove the old one
                     if(_deviceLoggerDictionary.TryRemove(loggerId, out var logType))
                     {
