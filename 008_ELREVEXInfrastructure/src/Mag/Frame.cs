@@ -49,7 +49,10 @@ namespace ELREVEX.Infrastructure.Mag
         {
             var slot = Slots.FirstOrDefault(s => s.Id == slotId);
             if (slot != null)
+            {
                 slot.Offset = offset;
+                _minXSlot = _maxXSlot = _minYSlot = _maxYSlot = _minZSlot = _maxZSlot = null;
+            }
         }
 
         /// <summary>
@@ -72,8 +75,8 @@ namespace ELREVEX.Infrastructure.Mag
         public Slot GetSlot(int slotId) => Slots.FirstOrDefault(s => s.Id == slotId);
         public double GetSlotSpan(int slotA, int slotB) => GetOffset(slotA).DistanceTo(GetOffset(slotB));
         /// <summary>
-        /// Computes once, then caches. Later edits to Slots or offsets, including through
-        /// SetSlotOffset, do not refresh the cache. Min/Max throw on an empty Slots list.
+        /// Computes once, then caches. SetSlotOffset clears the cache; other edits to Slots or
+        /// offsets do not refresh it. Min/Max throw on an empty Slots list.
         /// </summary>
         private void CalcMinMaxSlots()
         {
