@@ -66,9 +66,9 @@ namespace ELREVEX.Infrastructure
         /// <param name="year"></param>
         public static DateTime ConvertToDate(int jdays, int year, bool fixLeapYearError = true)
         {
-            // The shift applies only past day 60 of a leap year, e.g. day 61 of 2008 becomes day
+            // The shift applies from day 60 of a leap year on, e.g. day 61 of 2008 becomes day
             // 62, which maps to Mar-02.
-            if (fixLeapYearError && NeedsLeapYearFix && DateTime.IsLeapYear(year) && jdays > 60)
+            if (fixLeapYearError && NeedsLeapYearFix && DateTime.IsLeapYear(year) && jdays >= 60)
             {
                 // February 60 2008->Feb-28
                 // February 61 2008->Feb-29
