@@ -114,10 +114,20 @@ namespace ELREVEX.Infrastructure
 				this.End = maximum;
 			}
 
+			if (this.Start > maximum)
+			{
+				this.Start = maximum;
+			}
+
 			if (this.Start < minimum)
 			{
 				this.Start = minimum;
             }
+
+			if (this.End < minimum)
+			{
+				this.End = minimum;
+			}
         }
 	}
 
