@@ -26,9 +26,9 @@ namespace ELREVEX.Infrastructure.Update
 
             await Task.Run(() =>
             {
-                // The decision compares ApplicationDeployment's CurrentVersion with its
-                // UpdatedVersion.
-                if (ApplicationDeployment.CurrentDeployment.CurrentVersion < ApplicationDeployment.CurrentDeployment.UpdatedVersion)
+                // The decision compares the current version with the latest version read from
+                // the site.
+                if (AppSettings.CurrentVersion.CompareTo(_latestVersion) < 0)
                 {
                     var tmpMinimum = _blankVersion;
                     var updateResult = MessageBox.Show("An update is available. Would you like to update the application now?", "Update Available", MessageBoxButton.OKCancel);
