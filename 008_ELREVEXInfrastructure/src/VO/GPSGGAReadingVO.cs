@@ -53,7 +53,7 @@ public class GPSGGAReadingVO : GPSReadingVO
     /// </summary>
     public static GPSGGAReadingVO Null => _nullReading ??= new GPSGGAReadingVO(DateTime.MinValue, 0, 0, 0, 0, 0, 0, 0, 0, "na", 0, "na", 0, "na");
 
-    public bool IsNull()
+    public override bool IsNull()
     {
         // Equals is not overridden here, so this holds only for the shared Null instance itself,
         // not for an equal-looking copy.
