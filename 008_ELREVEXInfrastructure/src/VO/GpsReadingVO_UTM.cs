@@ -45,8 +45,8 @@ public class GPSReadingVO_UTM : GPSReadingVO
             if (Easting < 0)
             {
                 Easting += UtmConvert.FalseEasting;
-                // This checks the signed Zone, so every southern zone takes the wrap-to-60 branch.
-                if (Zone > 1)
+                // This checks the zone number, so only zone 1 takes the wrap-to-60 branch.
+                if (_absZone > 1)
                 {
                     z = z - 1;
                 }
