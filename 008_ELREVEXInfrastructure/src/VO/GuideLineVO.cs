@@ -34,7 +34,7 @@ public class GuideLineVO
     }
 
     /// <summary>
-    /// IsTie is not copied, so the copy is always a non-tie line.
+    /// IsTie is copied, so a copied tie line stays a tie line.
     /// </summary>
     public GuideLineVO(GuideLineVO lineVo)
     {
@@ -45,6 +45,7 @@ public class GuideLineVO
         StartLongitude = lineVo.StartLongitude;
         EndLatitude = lineVo.EndLatitude;
         EndLongitude = lineVo.EndLongitude;
+        IsTie = lineVo.IsTie;
         IsVisible = lineVo.IsVisible;
     }
     public int Id { get; set; }
