@@ -214,7 +214,7 @@ public class MarkerVO : ICloneable
         MarkerText   = newVo.MarkerText;
         IsLocked     = newVo.IsLocked;
         SnapToPath   = newVo.SnapToPath;
-        PayloadId    = newVo.Payload?.Id ?? Guid.Empty;
+        PayloadId    = newVo.PayloadId;
         Payload      = newVo.Payload;
         Location     = newVo.Location;
     }
