@@ -130,12 +130,13 @@ public class SurveyLineVO
     /// </param>
     public void SetRange(DateTime date1, DateTime date2)
     {
-        // Sorting first keeps the setter swap logic from turning the result into a mixed range.
+        // Sorting first and assigning the fields directly keeps the previous range from mixing
+        // into the result.
         if (date1 > date2)
             Utils.Swap(ref date1, ref date2);
 
-        this.Start = date1;
-        this.End = date2;
+        this._start = date1;
+        this._end = date2;
     }
 
     /// <summary>
