@@ -6,7 +6,7 @@ using ELREVEX.Infrastructure.VO;
 namespace ELREVEX.DataAccess
 {
     /// <summary>
-    /// Holds a cursor over base station readings that only moves forward, so successive calls are
+    /// Holds a cursor over base station readings, so successive calls are
     /// cheapest when survey reading times arrive in ascending order.
     /// </summary>
     public class BaseStationFieldCalculator
@@ -44,8 +44,13 @@ namespace ELREVEX.DataAccess
                 // goto next
                 if (magReadingTime > NextReading.ReadingTime)
                 {
-                    // Only advances the cursor; an earlier time than PrevReading is still
-                    // interpolated between the current pair and so is extrapolated.
+                    // Advances the cursor to the pair bracketing the reading time.
+                    Goto(magReadingTime);
+                }
+                else if (magReadingTime < PrevReading.ReadingTime)
+                {
+                    // An earlier time restarts the search from the first reading.
+                    NextIndex = 0;
                     Goto(magReadingTime);
                 }
 
@@ -93,7 +98,7 @@ namespace ELREVEX.DataAccess
         // find index of next reading
         private void Goto(DateTime magReadingTime)
         {
-            // Search starts at NextIndex, so readings before the current pair are never revisited.
+            // Search starts at NextIndex, so readings before it are not revisited.
             var nextIndex = Readings.FindIndex(NextIndex, br => br.ReadingTime > magReadingTime);
             // Index 0 would leave no previous reading, and -1 means no reading is later; in both
             // cases the cursor stays put.

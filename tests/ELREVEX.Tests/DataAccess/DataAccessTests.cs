@@ -136,13 +136,13 @@ public class BaseStationFieldCalculatorTests
     }
 
     [Fact]
-    public void CursorOnlyMovesForwardSoAnEarlierTimeIsExtrapolatedFromTheCurrentPair()
+    public void AnEarlierTimeAfterALaterOneIsInterpolatedBetweenTheReadingsAroundIt()
     {
         var calculator = Calculator.With((0, 50000), (10, 50020), (20, 50040), (30, 50000));
 
         Assert.Equal(50020, calculator.CalcBaseMagField(_t0.AddMinutes(25)), 6);
         Assert.Equal(_t0.AddMinutes(20), calculator.PrevReading!.ReadingTime);
-        Assert.Equal(50100, calculator.CalcBaseMagField(_t0.AddMinutes(5)), 6);
+        Assert.Equal(50010, calculator.CalcBaseMagField(_t0.AddMinutes(5)), 6);
     }
 }
 
