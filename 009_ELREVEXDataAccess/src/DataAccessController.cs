@@ -198,7 +198,7 @@ public class DataAccessController : IDataAccessController
 
             stopwatch.Stop();
         }
-        catch (Exception e)
+        catch (Exception e) when (e is not OperationCanceledException)
         {
             MessageBox.Show("Check SQL Server. Could not load valid survey databases list.\n" + e.Message, "Error loading survey list", MessageBoxButton.OK, MessageBoxImage.Error);
         }
@@ -228,6 +228,9 @@ public class DataAccessController : IDataAccessController
         var allDatabases = new Database[theServer.Databases.Count];
         theServer.Databases.CopyTo(allDatabases, 0);
         AttachUnattachedDatabasesInSurveyFolder(ref theServer, allDatabases, progress, token);
+        theServer.Databases.Refresh();
+        allDatabases = new Database[theServer.Databases.Count];
+        theServer.Databases.CopyTo(allDatabases, 0);
 
         // Surveys with a SchemaVersion property below this minimum, or with none, are left out of
         // the list. The minimum defaults to 32 when the setting is absent.
@@ -489,6 +492,7 @@ public class DataAccessController : IDataAccessController
         {
             User.Tell("Error during database set up: " + e.Message, false);
             progress.Report(new ProgressReportArgs { Cancelled = true });
+            throw;
         }
     }
 
@@ -556,6 +560,11 @@ public class DataAccessController : IDataAccessController
         }
         catch (OperationCanceledException)
         {
+            progress.Report(new ProgressReportArgs { Cancelled = true });
+        }
+        catch (Exception e)
+        {
+            Logger.WriteLine("Restore and load failed. " + e.Message, LogCategory.Error);
             progress.Report(new ProgressReportArgs { Cancelled = true });
         }
 
