@@ -96,6 +96,10 @@ namespace ELREVEX.DataAccess
             catch (FailedOperationException foe)
             {
                 System.Diagnostics.Debug.WriteLine(foe);
+                if (!cancellationToken.IsCancellationRequested)
+                {
+                    throw;
+                }
             }
             catch (OperationCanceledException)
             {
