@@ -36,6 +36,7 @@ namespace ELREVEX.DataAccess
         }
         public void RestoreDatabase(DatabaseRestoreArgs args, IProgress<ProgressReportArgs> progress, CancellationToken cancellationToken)
         {
+            bool restoreStarted = false;
             try
             {
                 cancellationToken.ThrowIfCancellationRequested();
@@ -126,6 +127,7 @@ namespace ELREVEX.DataAccess
                 });
                 // ReplaceDatabase is set, so the restore overwrites any leftover copy of the
                 // files.
+                restoreStarted = true;
                 sqlRestore.SqlRestore(sqlServer);
                 // Refreshes the cached server state so later lookups see the restored database.
                 sqlServer.Refresh();
@@ -138,10 +140,19 @@ namespace ELREVEX.DataAccess
                     Percent = 100,
                 });
             }
-            catch (FailedOperationException)
+            catch (FailedOperationException er)
             {
+                progress.Report(new ProgressReportArgs()
+                {
+                    Message = $"Database restore failed. \r\n{er.Message}",
+                    Cancelled = true,
+                });
                 //Rollback / remove a broken database from SQL
-                sqlServer.KillDatabase(this.DatabaseName);
+                if (restoreStarted)
+                {
+                    sqlServer.KillDatabase(this.DatabaseName);
+                }
+                throw;
             }
             catch (OperationCanceledException)
             {
@@ -234,8 +245,9 @@ namespace ELREVEX.DataAccess
             var LDFFilePath = Path.Combine(args.DestinationFilePath, DatabaseName + "_Log.ldf");
 
             // Relocate the .mdf and .ldf
-            sqlRestore.RelocateFiles.Add(new RelocateFile(DatabaseName, MDFFilePath));
-            sqlRestore.RelocateFiles.Add(new RelocateFile(DatabaseName + "_log", LDFFilePath));
+            var fileList = sqlRestore.ReadFileList(sqlServer).AsEnumerable();
+            sqlRestore.RelocateFiles.Add(new RelocateFile(fileList.First(r => r.Field<string>("Type") == "D").Field<string>("LogicalName"), MDFFilePath));
+            sqlRestore.RelocateFiles.Add(new RelocateFile(fileList.First(r => r.Field<string>("Type") == "L").Field<string>("LogicalName"), LDFFilePath));
         }
     }
 }
