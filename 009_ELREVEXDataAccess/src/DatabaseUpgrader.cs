@@ -146,7 +146,7 @@ namespace ELREVEX.DataAccess
 		private bool UpgradeToEfCore()
 		{
 			string command = @"
-IF NOT EXISTS (SELECT * FROM sys.tables WHERE OBJECTPROPERTY(object_id, 'TableHasPrimaryKey') = 0 AND name = 'GPS')
+IF NOT EXISTS (SELECT * FROM sys.tables WHERE OBJECTPROPERTY(object_id, 'TableHasPrimaryKey') = 1 AND name = 'GPS')
 BEGIN
 	ALTER TABLE GPS
 	ADD PRIMARY KEY (GPSID)
@@ -159,7 +159,7 @@ END;
 ALTER TABLE MagStatus
 ALTER COLUMN [StatusChangeTime] datetime NOT NULL";
 			string command2 = @"
-IF NOT EXISTS (SELECT name FROM sys.tables WHERE OBJECTPROPERTY(object_id, 'TableHasPrimaryKey') = 0 AND name = 'MagStatus')
+IF NOT EXISTS (SELECT name FROM sys.tables WHERE OBJECTPROPERTY(object_id, 'TableHasPrimaryKey') = 1 AND name = 'MagStatus')
 BEGIN
 	ALTER TABLE MagStatus
 	ADD PRIMARY KEY (StatusChangeTime)
@@ -884,7 +884,7 @@ END;";
 			// Existing rows get the default 0, so every line counts as a non-tie until
 			// InitIsTieInGuideLineTable marks the perpendicular ones.
 			string command = @"ALTER TABLE [dbo].[GuideLine] 
-						ADD [IsTie] BIT  DEFAULT 0";
+						ADD [IsTie] BIT  DEFAULT 0 WITH VALUES";
 			string command2 = @" 
 ALTER PROCEDURE [dbo].[SP_InsertGuideLine]
 		(
@@ -970,6 +970,7 @@ WHERE LineName = @OldName";
 				var oldName = new SqlParameter("@OldName", SqlDbType.NVarChar);
 
 				updateConnection.Open();
+				var tieNames = new List<string>();
 				var reader = getGuideCommand.ExecuteReader();
 				if (reader.HasRows)
 				{
@@ -980,17 +981,22 @@ WHERE LineName = @OldName";
 						var bearing = reader.GetDouble(5);
 						if (IsTie(start, end, bearing))
 						{
-							newNameParam.Value = reader.GetString(0).Replace("L", "T");
-							oldName.Value = reader.GetString(0);
-							updateNameCommand.Parameters.Add(newNameParam);
-							updateNameCommand.Parameters.Add(oldName);
-							updateNameCommand.ExecuteNonQuery();
-							// The same parameter objects are reused for every row. Clearing them
-							// lets the next Add succeed, because a parameter cannot belong to two
-							// collections or be added twice.
-							updateNameCommand.Parameters.Clear();
+							tieNames.Add(reader.GetString(0));
 						}
 					}
+				}
+				reader.Close();
+				foreach (var tieName in tieNames)
+				{
+					newNameParam.Value = tieName.Replace("L", "T");
+					oldName.Value = tieName;
+					updateNameCommand.Parameters.Add(newNameParam);
+					updateNameCommand.Parameters.Add(oldName);
+					updateNameCommand.ExecuteNonQuery();
+					// The same parameter objects are reused for every row. Clearing them
+					// lets the next Add succeed, because a parameter cannot belong to two
+					// collections or be added twice.
+					updateNameCommand.Parameters.Clear();
 				}
 			}
 			return true;
