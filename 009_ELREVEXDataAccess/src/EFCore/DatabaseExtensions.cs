@@ -77,7 +77,7 @@ namespace ELREVEX.DataAccess.EFCore
 					survey.[MagID],
 					survey.[Surveyor],
 					survey.[Notes],
-					DB_Name() As DatabaseName
+					N''''' + REPLACE(name, '''', '''''''''') + N''''' As DatabaseName
 					FROM ' 
 			   + QUOTENAME(name) + '.dbo.Survey as survey ''
 			 WHERE EXISTS (SELECT 1 FROM ' + QUOTENAME(name) 
