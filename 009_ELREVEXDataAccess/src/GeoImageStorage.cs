@@ -205,7 +205,7 @@ namespace ELREVEX.DataAccess
                 dbContext.Entry(gi).Property(i => i.GradientYBin).IsModified = true;
                 dbContext.Entry(gi).Property(i => i.MaskBin).IsModified = true;
 
-                dbContext.SaveChangesAsync();
+                dbContext.SaveChanges();
                 return true;
             }
             catch (Exception ex)
@@ -356,7 +356,7 @@ namespace ELREVEX.DataAccess
             {
                 // A bulk delete runs directly in the database and skips change tracking for these
                 // rows.
-                dbContext.GeoImage.Where(gi => gi.ImageType == imageType).ExecuteDeleteAsync();
+                dbContext.GeoImage.Where(gi => gi.ImageType == imageType).ExecuteDelete();
                 return true;
             }
             catch (Exception ex)
@@ -376,7 +376,7 @@ namespace ELREVEX.DataAccess
             try
             {
                 dbContext.Entry(geoImage).State = EntityState.Deleted ;
-                dbContext.SaveChangesAsync();
+                dbContext.SaveChanges();
                 return true;
             }
             catch (Exception ex)
