@@ -44,16 +44,12 @@ namespace ELREVEX.DataAccess
             }
             catch (Exception ex)
             {
-                // Errors whose message contains "duplicate" are swallowed without logging; the
-                // caller still gets back an Id, which may be unsaved.
-                if (!ex.Message.Contains("duplicate"))
-                {
-                    LogException(ex);
-                }
+                // Every failure is logged and NoGridId is returned, since no grid was saved.
+                LogException(ex);
+                return GuideGridVO.NoGridId;
             }
          
-            // The Id is assigned by the database on save; if the save failed this is the entity's
-            // unsaved value.
+            // The Id is assigned by the database on save.
             return storageGuideGrid.Id;
             
         }
