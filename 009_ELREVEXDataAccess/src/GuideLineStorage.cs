@@ -152,8 +152,8 @@ namespace ELREVEX.DataAccess
                 LogException(ex);
             }
 
-            // Reached only after a save exception, so a failed update still reports true.
-            return true;
+            // Reached only after a save exception, so a failed update reports false.
+            return false;
         }
 
         public bool Delete(GuideLineVO guidelineVO)
