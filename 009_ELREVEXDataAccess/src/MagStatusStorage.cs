@@ -28,10 +28,9 @@ namespace ELREVEX.DataAccess
                               ([StatusChangeTime], [{fieldName?.Replace( "]", "]]" )}]) 
                               VALUES ( {{0}}, {{1}} )";
 
-                dbContext.Database.ExecuteSqlRaw( sqlString, DateTime.UtcNow.ToSqlString( true ), value ?? string.Empty );
-                // The INSERT has already run in ExecuteSqlRaw, so SaveChanges finds nothing to
-                // save and this returns false even on success.
-                return dbContext.SaveChanges() > 0;
+                int rowsAffected = dbContext.Database.ExecuteSqlRaw( sqlString, DateTime.UtcNow.ToSqlString( true ), value ?? string.Empty );
+                // The INSERT has already run in ExecuteSqlRaw, so its row count decides the result.
+                return rowsAffected > 0;
             }
             catch( Exception ex )
             {
@@ -68,7 +67,7 @@ namespace ELREVEX.DataAccess
 
         /// <summary>
         /// StatusChangeTime is set when the entity is built, not taken from the VO.
-        /// PressureResolution is not carried over here, although EntityToVO reads it.
+        /// PressureResolution and SelectedPortType are carried over, as EntityToVO reads them.
         /// </summary>
         static MagStatus EntityFromVO( MagStatusVO magStatusVO )
         {
@@ -81,6 +80,8 @@ namespace ELREVEX.DataAccess
                 Amperage = (double)magStatusVO.Amperage,
                 PressureZeroLevel = magStatusVO.PressureZeroLevel,
                 PressureScale = magStatusVO.PressureScale,
+                PressureResolution = magStatusVO.Resolution,
+                SelectedPortType = magStatusVO.SetFor,
                 LongDeflect = magStatusVO.LongDeflect.ToString(),
                 Checksum = magStatusVO.CheckSum,
                 OverhauserSensorOn = magStatusVO.OverhauserSensor,
