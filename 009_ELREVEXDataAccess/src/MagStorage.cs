@@ -133,6 +133,8 @@ namespace ELREVEX.DataAccess
                 structure.Modified = DateTime.UtcNow;
 
                 var context = Container.Resolve<BOBDbContext>();
+                using var transaction = context.Database.BeginTransaction();
+                int clearedRows = 0;
                 var storedStructure= context.Structure.FirstOrDefault();
                 if (storedStructure is null)
                 {
@@ -147,7 +149,7 @@ namespace ELREVEX.DataAccess
                     // All node slot assignments are cleared and saved first, so a slot held by one
                     // node can be handed to another in the loop without two nodes pointing at the
                     // same slot at once.
-                    ClearAllNodeSlotAssignments(context);
+                    clearedRows = ClearAllNodeSlotAssignments(context);
                     // Update the new NodeList in the old structure
                     // First: Loop through the new structure NodeList and find the corresponding Node in the old structure and update them to match
                     foreach (var node in structure.NodeList)
@@ -180,9 +182,11 @@ namespace ELREVEX.DataAccess
                         }
                     }
                 }
-                // True only when the save changed at least one row, so an update identical to the
+                // True only when the saves changed at least one row, so an update identical to the
                 // stored state returns false.
-                return context.SaveChanges() > 0;
+                var savedRows = context.SaveChanges() + clearedRows;
+                transaction.Commit();
+                return savedRows > 0;
             }
             catch (Exception ex)
             {
@@ -191,13 +195,13 @@ namespace ELREVEX.DataAccess
             return false;
         }
 
-        private void ClearAllNodeSlotAssignments(BOBDbContext context)
+        private int ClearAllNodeSlotAssignments(BOBDbContext context)
         {
             foreach (var node in context.Node)
             {
                 node.Slot = null;
             }
-            _ = context.SaveChanges();
+            return context.SaveChanges();
         }
 
         public async Task<bool> CreateSensorSlotChangeAsync(MagStructure structure)
