@@ -138,7 +138,7 @@ namespace ELREVEX.DataAccess
             var returnList = new List<MarkerVO>();
 
             // Unlike the overload above, there is no try/catch here, so database errors reach the
-            // caller, and PayloadId is not set on the returned objects.
+            // caller.
             db.Markers
                 .Join
                 (
@@ -149,6 +149,7 @@ namespace ELREVEX.DataAccess
                         new MarkerVO
                         {
                             Id = marker.MarkerId,
+                            PayloadId = marker.MarkedItemId ?? Guid.Empty,
                             GroupName = group.MarkerGroupName,
                             AutoLabel = marker.AutoLabel,
                             IsLocked = Convert.ToBoolean(marker.IsLocked),
@@ -384,8 +385,8 @@ namespace ELREVEX.DataAccess
             var db = StorageBase.Container.Resolve<BOBDbContext>();
             var existing = db.MarkerGroup.FirstOrDefault(x => x.MarkerGroupId == groupId);
 
-            // No match gives null here, which MarkerGroupToVO then dereferences.
-            return MarkerGroupToVO(existing);
+            // No match gives null here, and null is returned.
+            return existing == null ? null : MarkerGroupToVO(existing);
         }
 
         public bool UpdateMarkerGroup(MarkerGroupVO markerGroupVo)
