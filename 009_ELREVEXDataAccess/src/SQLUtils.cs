@@ -335,14 +335,15 @@ namespace ELREVEX.DataAccess
         public static SqlDataReader ExecuteQuery(string sqlQuery)
         {
             SqlConnection dbConnection = BOBDBConnection.GetDBConnection();
-            return ExecuteQuery(sqlQuery, dbConnection);
+            // The reader closes the connection, since the caller has no handle to it.
+            return ExecuteQuery(sqlQuery, dbConnection, CommandBehavior.CloseConnection);
         }
 
         /// <summary>
         /// Returns a reader on a connection the caller owns and must close. The command is disposed
         /// while the reader stays open, which SqlClient allows.
         /// </summary>
-        public static SqlDataReader ExecuteQuery(string sqlQuery, SqlConnection dbConnection)
+        public static SqlDataReader ExecuteQuery(string sqlQuery, SqlConnection dbConnection, CommandBehavior behavior = CommandBehavior.Default)
         {
             SqlDataReader sqlDataReader = null;
 
@@ -361,7 +362,7 @@ namespace ELREVEX.DataAccess
 
                 using (SqlCommand dbcmd = new SqlCommand(sqlQuery, dbConnection))
                 {
-                    sqlDataReader = dbcmd.ExecuteReader();
+                    sqlDataReader = dbcmd.ExecuteReader(behavior);
                 }
 
             }
