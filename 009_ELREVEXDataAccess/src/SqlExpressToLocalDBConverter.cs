@@ -172,7 +172,7 @@ namespace ELREVEX.DataAccess
             // path derived from it by the _log.ldf naming rule. The two are swapped back just
             // below.
             string strLogFile = db.FileGroups[0].Files[0].FileName;
-            string strDBFile = strLogFile.Replace(".mdf", "_log.ldf");
+            string strDBFile = Path.Combine(Path.GetDirectoryName(strLogFile), Path.GetFileNameWithoutExtension(strLogFile) + "_log.ldf");
 
             string strNewDBFile = SurveyDatabaseFolder + "\\" + dbName + ".mdf";
             string strNewLogFile = SurveyDatabaseFolder + "\\" + dbName + "_log.LDF";
