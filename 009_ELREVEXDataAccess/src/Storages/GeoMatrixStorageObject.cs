@@ -32,6 +32,7 @@ namespace ELREVEX.DataAccess.Storages
                 return "";
             }
             GeoMatrix = gm;
+            var matrix = GeoMatrix.Matrix;
             if (GeoMatrix.Matrix is not null)
             {
                 var columns = GeoMatrix.Matrix.ColumnCount;
@@ -52,14 +53,16 @@ namespace ELREVEX.DataAccess.Storages
 
                 RowCount = GeoMatrix.RowCount;
                 ColumnCount = GeoMatrix.ColumnCount;
-                // Clearing the matrix keeps the serializer from writing it out cell by cell; this
-                // changes the caller's object too, since it is the same instance.
+                // Clearing the matrix keeps the serializer from writing it out cell by cell; it is
+                // put back on the caller's object once the text has been written.
                 GeoMatrix.Matrix = null;
                 B64Matrix = b64Matrix;
             }
             B64Matrix.IsNullOrEmpty();
 
-            return JsonConvert.SerializeObject(this, Formatting.None);
+            var json = JsonConvert.SerializeObject(this, Formatting.None);
+            GeoMatrix.Matrix = matrix;
+            return json;
         }
 
         public static GeoMatrix? GeoMatrixFromJson(string json)
