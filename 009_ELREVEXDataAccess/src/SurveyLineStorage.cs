@@ -98,8 +98,8 @@ namespace ELREVEX.DataAccess
                 LogException(e);
             }
 
-            // Reached only after an exception was logged, and the result here is true.
-            return true;
+            // Reached only after an exception was logged, and the result here is false.
+            return false;
         }
 
         #endregion Update
@@ -126,8 +126,8 @@ namespace ELREVEX.DataAccess
                 LogException(e);
             }
 
-            // Reached only after an exception was logged, and the result here is true.
-            return true;
+            // Reached only after an exception was logged, and the result here is false.
+            return false;
         }
         #endregion Delete
 
