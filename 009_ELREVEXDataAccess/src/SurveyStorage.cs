@@ -114,9 +114,14 @@ namespace ELREVEX.DataAccess
             try
             {
                 var context = Container.Resolve<BOBDbContext> ();
-                // Updates the single survey row; if none exists a new Survey is filled in, but it
-                // is never added to the context, so nothing is saved for it.
-                var survey = context.Survey.FirstOrDefault() ?? new Survey();
+                // Updates the single survey row; if none exists a new Survey is added to the
+                // context and filled in.
+                var survey = context.Survey.FirstOrDefault();
+                if (survey == null)
+                {
+                    survey = new Survey();
+                    context.Survey.Add(survey);
+                }
                 survey.SurveyName = surveyVo.SurveyName;
                 survey.Location = surveyVo.Location;
                 survey.StartDate = surveyVo.StartTime.ToSqlDateTime(true);
