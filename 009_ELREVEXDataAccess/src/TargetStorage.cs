@@ -35,7 +35,9 @@ namespace ELREVEX.DataAccess
 
             try
             {
-                context.Target.Add(target);
+                // TargetFromVO finds the row through another context; Update marks a found row
+                // Modified and a new Target, whose key is unset, Added.
+                context.Target.Update(target);
                 if (context.SaveChanges() > 0)
                 {
                     // The generated key is copied back only when a row was saved.
