@@ -160,7 +160,11 @@ namespace ELREVEX.Infrastructure.BGConsumer
                     object theWork;
                     lock (Locker)
                     {
-                        theWork = ItemQueue.Dequeue();
+                        // Clear or Cancel may have emptied the queue since the count above.
+                        if (!ItemQueue.TryDequeue(out theWork))
+                        {
+                            continue;
+                        }
                     }
                     // Calling base.OnDoWork runs the DoWork handlers once per item, with that item
                     // as the Argument.
