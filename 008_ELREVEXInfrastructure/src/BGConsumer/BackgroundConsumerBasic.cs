@@ -158,7 +158,11 @@ namespace ELREVEX.Infrastructure.BGConsumer
                     object theArgument;
                     lock (Locker)
                     {
-                        theArgument = ArgQueue.Dequeue();
+                        // Clear or Cancel may have emptied the queue since the count above.
+                        if (!ArgQueue.TryDequeue(out theArgument))
+                        {
+                            continue;
+                        }
                     }
                     // Each argument from the queue is passed to the DoWork handlers as its own
                     // DoWorkEventArgs.
