@@ -45,7 +45,13 @@ namespace ELREVEX.Infrastructure.BGConsumer
 
         protected override void OnDoWork(DoWorkEventArgs e)
         {
-            RunState = RunState.Running;
+            lock (Locker)
+            {
+                if (RunState != RunState.Stopping)
+                {
+                    RunState = RunState.Running;
+                }
+            }
             while (!IsDone()) // shutdown request
             {
                 // An empty queue loops straight back without sleeping, which keeps the thread
