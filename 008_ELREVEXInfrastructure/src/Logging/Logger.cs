@@ -212,7 +212,14 @@ namespace ELREVEX.Infrastructure.Logging
                 if (dateCompareResult != 0)
                 {
                     // We have a date mismatch
+                    var previousWriter = ilogFileWriter;
                     RolloverLogFile(ref ilogFileWriter);
+                    if (ReferenceEquals(previousWriter, ilogFileWriter))
+                    {
+                        // No new writer was made, so keep the current one in place.
+                        value = ilogFileWriter;
+                        return true;
+                    }
                     // we have to create new file wtiter, remove the old one
                     if(_categoryLoggerDictionary.TryRemove(logCategory, out var logType))
                     {
