@@ -58,7 +58,7 @@ public static class AngleExtensions
     public static double DegreesFromDms(this ref double decimalDegrees, double degrees, double minutes, double seconds)
     {
         // Minutes and seconds are added to the magnitude, so (-10, 30, 0) gives -10.5.
-        decimalDegrees = MathEx.SafeSign(degrees) * (Math.Abs(degrees) + minutes / 60.0 + seconds / 3600.0);
+        decimalDegrees = (double.IsNegative(degrees) ? -1 : 1) * (Math.Abs(degrees) + minutes / 60.0 + seconds / 3600.0);
         return decimalDegrees;
     }
 
