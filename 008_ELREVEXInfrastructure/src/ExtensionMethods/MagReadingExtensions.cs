@@ -354,6 +354,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                         var depthReading = magReadingVo.GetDepth(sensorSnapshot.SlotId);
                                         if (!depthReading.Depth.IsNaN())
                                             sb.AppendFormat(" {0:0000.0}", depthReading.Depth);
+                                        else
+                                            sb.Append(" ----.-");
                                     }
 
                                     break;
@@ -369,6 +371,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                         if (!tiltReading.Pitch.IsNaN() && !tiltReading.Roll.IsNaN() && !tiltReading.Heading.IsNaN())
                                             sb.AppendFormat(" {0:+000.0;-000.0} {1:+000.0;-000.0} {2:000.0}",
                                                 tiltReading.Pitch, tiltReading.Roll,tiltReading.Heading);
+                                        else
+                                            sb.Append(" ---.- ---.- ---.-");
                                     }
 
                                     break;
@@ -383,6 +387,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                         if (!magReading.Field.IsNaN())
                                             sb.AppendFormat(" {0:000}{1} {2:00000.000}", magReading.MeasurementTimeSpan,
                                                 magReading.GetStatusString(), magReading.Field);
+                                        else
+                                            sb.Append(" ---- -----.---");
                                     }
 
                                     break;
@@ -465,6 +471,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                         if (!altimeter.Altitude.IsNaN())
                                             sb.AppendFormat(" {0:000.00} {1:000}", altimeter.Altitude,
                                                 altimeter.SignalStrength);
+                                        else
+                                            sb.Append(" ---.-- ---");
                                     }
 
                                     break;
@@ -478,6 +486,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                         var depthReading = magReadingVo.GetDepth(sensorSnapshot.SlotId);
                                         if (!depthReading.Depth.IsNaN())
                                             sb.AppendFormat(" {0:+0000.0;-0000.0}", depthReading.Depth);
+                                        else
+                                            sb.Append(" ----.-");
                                     }
 
                                     break;
@@ -495,6 +505,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                         if (!tiltReading.Pitch.IsNaN() && !tiltReading.Roll.IsNaN() && !tiltReading.Heading.IsNaN())
                                             sb.AppendFormat(" {0:+00.0;-00.0} {1:+000.0;-000.0}",
                                                 tiltReading.Pitch, tiltReading.Roll);
+                                        else
+                                            sb.Append(" --.- ---.-");
                                     }
 
                                     break;
@@ -508,6 +520,8 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                                         var magReading = magReadingVo.GetMag(sensorSnapshot.SlotId);
                                         if (!magReading.Field.IsNaN())
                                             sb.AppendFormat(" {0} {1:00000.000}",magReading.GetStatusString(), magReading.Field);
+                                        else
+                                            sb.Append(" - -----.---");
                                     }
 
                                     break;
