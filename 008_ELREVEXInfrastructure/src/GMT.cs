@@ -296,8 +296,8 @@ namespace ELREVEX.Infrastructure
             // A zero Y increment means the same as the X increment.
             incY = incY != 0 ? incY : incX;
             var inc = FormattableString.Invariant($"{incX}/{incY}");
-            Run($@"surface ""{inFile}""  -R""{regionstr}"" -I""{inc}"" -Z{AppSettings.SurfacePlotOverrelaxationFactor}"
-                + $@"   -Ti{tension}b{bTension} -G""{outfile}""", Canceller);
+            Run(FormattableString.Invariant($@"surface ""{inFile}""  -R""{regionstr}"" -I""{inc}"" -Z{AppSettings.SurfacePlotOverrelaxationFactor}")
+                + FormattableString.Invariant($@"   -Ti{tension}b{bTension} -G""{outfile}"""), Canceller);
         }
 
         public static void Grd2Xyz(string inGridPath, string outPath, bool isUtm = true, GeoBounds region = null,
@@ -320,7 +320,7 @@ namespace ELREVEX.Infrastructure
         /// <param name="outGrid"></param>
         public static void GrdGradient(string inGridPath, double intensity, double angle, string outGrid)
         {
-            Run($@"grdgradient ""{inGridPath}"" -G""{outGrid}"" -Nt{intensity}  -A""{angle}""", Canceller);
+            Run(FormattableString.Invariant($@"grdgradient ""{inGridPath}"" -G""{outGrid}"" -Nt{intensity}  -A""{angle}"""), Canceller);
         }
 
         #endregion
