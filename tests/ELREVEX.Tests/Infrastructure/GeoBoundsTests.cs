@@ -118,5 +118,20 @@ namespace ELREVEX.Tests.Infrastructure
             Assert.Equal(0, System.Math.Round(bounds.UtmWidth) % 100);
             Assert.Equal(0, System.Math.Round(bounds.UtmHeight) % 100);
         }
+
+        [Fact]
+        public void GmtUtmRegionKeepsDecimalPointsUnderACommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.DoesNotContain(",", new GeoBounds(50.01, -3.01, 50.0, -3.0).ToGmtUtmString());
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using ELREVEX.Infrastructure;
+using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Geodesy;
 using Xunit;
 
@@ -97,6 +98,31 @@ namespace ELREVEX.Tests.Infrastructure
 
             Assert.Equal(0, point.Latitude, 9);
             Assert.Equal(3, point.Longitude, 9);
+        }
+
+        [Fact]
+        public void OffsetPastTheWestEdgeOfASouthernZoneLandsInTheZoneToTheWest()
+        {
+            var moved = new GeoPoint(-33, 1000.0, 6000000.0).OffsetUtm(-2000, 0);
+            var expected = new GeoPoint(-32, 499000.0, 6000000.0);
+
+            Assert.Equal(expected.Latitude, moved.Latitude, 9);
+            Assert.Equal(expected.Longitude, moved.Longitude, 9);
+        }
+
+        [Fact]
+        public void DmsWithZeroDegreesKeepsItsMinutes()
+        {
+            // As the location editor's degree, minute and second fields are read.
+            double value = 0;
+            Assert.Equal(0.5, value.DegreesFromDms(0, 30, 0), 12);
+        }
+
+        [Fact]
+        public void TieWindowAroundNorthHoldsNorth()
+        {
+            // As DatabaseUpgrader.IsTie passes it for a grid bearing of 270: high bound first.
+            Assert.True(0.0.AngleIsBetween(270 + 100, 270 + 80));
         }
 
         [Fact]
