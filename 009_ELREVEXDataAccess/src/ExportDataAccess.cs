@@ -37,7 +37,7 @@ namespace ELREVEX.DataAccess
 
             try
             {
-                data = SQLUtils.ExecuteQuery(sql, BOBDBConnection.GetDBConnection());
+                data = SQLUtils.ExecuteQuery(sql);
             }
             catch (Exception ex)
             {
@@ -59,7 +59,7 @@ namespace ELREVEX.DataAccess
 
             try
             {
-                data = SQLUtils.ExecuteQuery(sql, BOBDBConnection.GetDBConnection());
+                data = SQLUtils.ExecuteQuery(sql);
             }
             catch (Exception ex)
             {
@@ -87,7 +87,7 @@ namespace ELREVEX.DataAccess
             string sql = "SELECT * FROM " + tableName;
             try
             {
-                data = SQLUtils.ExecuteQuery(sql, BOBDBConnection.GetDBConnection());
+                data = SQLUtils.ExecuteQuery(sql);
             }
             catch (Exception ex)
             {
@@ -126,7 +126,7 @@ namespace ELREVEX.DataAccess
 
             try
             {
-                data = SQLUtils.ExecuteQuery(sql, BOBDBConnection.GetDBConnection());
+                data = SQLUtils.ExecuteQuery(sql);
             }
             catch (Exception ex)
             {
@@ -175,7 +175,7 @@ namespace ELREVEX.DataAccess
 
             try
             {
-                data = SQLUtils.ExecuteQuery(sql, BOBDBConnection.GetDBConnection());
+                data = SQLUtils.ExecuteQuery(sql);
             }
             catch (Exception ex)
             {
@@ -202,7 +202,7 @@ namespace ELREVEX.DataAccess
 
             try
             {
-                data = SQLUtils.ExecuteQuery(sql, BOBDBConnection.GetDBConnection());
+                data = SQLUtils.ExecuteQuery(sql);
             }
             catch (Exception ex)
             {
