@@ -70,7 +70,8 @@ namespace ELREVEX.Model
             // A null target or a failed create leaves both the list and subscribers untouched.
             if (targetVO == null || !TargetStorage.Create(targetVO)) return false;
             // Add appends the caller's object, while Edit and Delete reload the whole list from
-            // storage.
+            // storage. A stored target that Create updated is replaced rather than listed twice.
+            Targets.RemoveAll(t => t.Id == targetVO.Id);
             Targets.Add(targetVO);
             EventAggregator.GetEvent<TargetDataEvent>().Publish(new TargetDataEventArgs(targetVO, DataAction.Add));
             return true;
