@@ -669,7 +669,7 @@ namespace ELREVEX.Views
 
                 // Markers of the "Layback Changes" group do not make that group the selected one.
                 // The default group is selected instead.
-                if (markerGroup.Name == "Layback Changes")
+                if (markerGroup?.Name == "Layback Changes")
                 {
                     SelectedMarkerGroup = MarkerGroup.GetDefaultMarkerGroup();
                 }
