@@ -45,7 +45,13 @@ namespace ELREVEX.Infrastructure.BGConsumer
 
         protected override void OnDoWork(DoWorkEventArgs e)
         {
-            RunState = RunState.Running;
+            lock (Locker)
+            {
+                if (RunState != RunState.Stopping)
+                {
+                    RunState = RunState.Running;
+                }
+            }
             while (!IsDone()) // shutdown request
             {
                 // An empty queue loops straight back without sleeping, which keeps the thread
@@ -61,9 +67,14 @@ namespace ELREVEX.Infrastructure.BGConsumer
                     _currentItem = nextItem;
                 }
 
-                // If the queue is not empty, one item has already been taken from it, so
-                // _currentItem is set at this point.
-                var scheduledAt = _currentItem.Deadline;
+                // The queue may have been emptied by another thread since the check above, so
+                // _currentItem can still be null at this point.
+                var current = _currentItem;
+                if (current == null)
+                {
+                    continue;
+                }
+                var scheduledAt = current.Deadline;
 
                 // wait until time to continue
                 if (WaitForDoneTill(scheduledAt))
