@@ -265,19 +265,24 @@ namespace ELREVEX.Views.GPS.GeoPlot
 
         private void Handle_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
-            if (_dragHandle == ReticuleHandle.None)
-                return;
-            _dragHandle = ReticuleHandle.None;
-            (sender as IInputElement)?.ReleaseMouseCapture();
-            SetInteracting(false);
-            DragCompleted?.Invoke();
+            EndHandleDrag(sender as IInputElement);
         }
 
         private void Handle_LostMouseCapture(object sender, MouseEventArgs e)
         {
+            EndHandleDrag(null);
+        }
+
+        /// <summary>
+        /// Ends a handle drag, by release or by lost capture. The drag handle is cleared before
+        /// the capture is released, so the LostMouseCapture this raises finds no drag to end.
+        /// </summary>
+        private void EndHandleDrag(IInputElement captured)
+        {
             if (_dragHandle == ReticuleHandle.None)
                 return;
             _dragHandle = ReticuleHandle.None;
+            captured?.ReleaseMouseCapture();
             SetInteracting(false);
             DragCompleted?.Invoke();
         }
