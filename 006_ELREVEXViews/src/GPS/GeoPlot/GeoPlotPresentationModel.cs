@@ -41,7 +41,6 @@ public class GeoPlotPresentationModel : DependencyObject, IGeoPlotPresentationMo
     private readonly GeoPlotMultiScaleCache _secondaryMultiScaleCache;
     private readonly Stack<Tuple<CompositeCommand, object>> _undoCommands = new();
     private GeoPoint _contextMenuLocation;
-    private IGeoPlotView _view;
 
     public GeoPlotPresentationModel(IUnityContainer container, IEventAggregator eventAggregator, IMag mag, IGPS gps,
         IFishGPS fishGps, ISurvey survey, IMarker marker, IMarkerGroup markerGroup, ISurveyLine surveyLine,
@@ -220,11 +219,7 @@ public class GeoPlotPresentationModel : DependencyObject, IGeoPlotPresentationMo
         set => SetValue(IsGradientSurfacePlotVisibilityDesiredProperty, value);
     }
 
-    public IGeoPlotView View
-    {
-        get => _view;
-        set => _view = value;
-    }
+    public IGeoPlotView View { get; set; }
 
     public IGeoPlotControlPanelView ControlPanelView { get; set; }
     public IViewSelectionModel ViewSelectionModel { get; set; }
