@@ -72,7 +72,6 @@ namespace ELREVEX.Views.MagPlot
             RequestedStartIndex = args.StartIndex;
             RequestedEndIndex = args.EndIndex;
             DesiredChunks = args.DesiredChunks;
-            Resolution = CalcResolution(args.Timeline, args.DesiredChunks);
         }
 
         public Chunker(ITimeline timeline, IList<AnalysisSeries> seriesList, List<MagReadingVO> readings, int startIndex, int endIndex, int desiredChunks)
