@@ -88,7 +88,8 @@ namespace ELREVEX.Views.MagPlot
             var part = span > 0 ? (StartTime - before.StartTime).TotalSeconds / span : 0.5;
             for (var i = 0; i < SeriesSums.Count; i++)
             {
-                var value = before.CalcSeriesAverage(i) + (after.CalcSeriesAverage(i) - before.CalcSeriesAverage(i)) * part;
+                var beforeAverage = before.CalcSeriesAverage(i);
+                var value = beforeAverage + (after.CalcSeriesAverage(i) - beforeAverage) * part;
                 if (double.IsNaN(value))
                     continue;
                 SeriesSums[i] = value;
