@@ -1634,29 +1634,9 @@ namespace ELREVEX.Views
             dlg.ShowDialog();
             if (dlg.DialogResult == true)
             {
-                var progressDialog = new ProgressReporterDialog
-                {
-                    Title = "Creating Survey"
-                };
-                var args = new NewSurveyArgs
-                {
-                    SurveyVO = dlg.SurveyVO.Clone(),
-                    MagStructure = Mag.Structure,
-                    Progress = progressDialog.Progress,
-                    CancellationToken = progressDialog.CancellationTokenSource.Token
-                };
-                // As in SetupPresentationModel.CreateSurvey: the command reports to the modal
-                // dialog from a worker thread, and the dialog closes when it completes, cancels
-                // or fails.
-                Task.Run(() => ModelCommands.NewCommand.Execute(args)).ContinueWith(t =>
-                {
-                    if (t.IsFaulted)
-                    {
-                        User.Tell(t.Exception.GetBaseException().Message, MessageTypes.Warning);
-                        progressDialog.Close();
-                    }
-                }, TaskScheduler.FromCurrentSynchronizationContext());
-                progressDialog.ShowDialog();
+                // The setup model (a singleton) runs the command behind its modal progress dialog
+                // and closes it when the command completes, cancels or fails.
+                Container.Resolve<ISetupPresentationModel>().CreateSurvey(dlg.SurveyVO.Clone(), Mag.Structure);
             }
         }
 
