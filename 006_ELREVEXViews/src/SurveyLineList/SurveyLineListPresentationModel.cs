@@ -28,7 +28,6 @@ namespace ELREVEX.Views.SurveyLineList
             SurveyLineModel = surveyLineModel;
             Gps = gps;
             Calculator = calculator;
-            SurveyLines = LoadSurveyLines();
             View = view;
             View.Model = this;
             eventAggregator.GetEvent<SurveyLineDataEvent>().Subscribe(OnSurveyLineDataEvent);
