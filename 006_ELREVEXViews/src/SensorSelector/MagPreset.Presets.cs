@@ -13,6 +13,7 @@ namespace ELREVEX.Views.SensorSelector
     {
         private static readonly SensorType[] SeaSpySensors = { SensorType.Mag, SensorType.Pressure, SensorType.Altimeter };
         private static readonly SensorType[] VectorSensors = { SensorType.Imu, SensorType.Tilt, SensorType.FluxGateMag };
+        private static readonly SensorType[] SeaQuestSensors = { SensorType.Tilt, SensorType.Altimeter, SensorType.Pressure };
 
         private static void InitPresets()
         {
@@ -64,22 +65,22 @@ namespace ELREVEX.Views.SensorSelector
             SeaQuest2Sensor = new MagPreset("2-Sensor SeaQuest", "Starboard and Port Magnetometers", "sp.png", "spg.png")
             {
                 GetDetailPanel = () => new SeaQuestEditor(), MagType = MagType.SeaQuest, Frame = FramePreset.SeaQuestStandard
-            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Default, new[] { SensorType.Tilt, SensorType.Altimeter, SensorType.Pressure });
+            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Default, SeaQuestSensors);
 
             SeaQuest3Sensor = new MagPreset("3-Sensor SeaQuest", "Starboard, Port and Vertical Magnetometers", "spv.png", "spvg.png")
             {
                 GetDetailPanel = () => new SeaQuestEditor(), MagType = MagType.SeaQuest, Frame = FramePreset.SeaQuestStandard
-            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Vertical).AddNode(SlotId.Default, new[] { SensorType.Tilt, SensorType.Altimeter, SensorType.Pressure });
+            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Vertical).AddNode(SlotId.Default, SeaQuestSensors);
 
             SeaQuest4Sensor = new MagPreset("4-Sensor SeaQuest", "Starboard, Port, Aft and Vertical Magnetometers", "spav.png", "spavg.png")
             {
                 GetDetailPanel = () => new SeaQuestEditor(), MagType = MagType.SeaQuest, Frame = FramePreset.SeaQuestStandard
-            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Aft).AddNode(SlotId.Vertical).AddNode(SlotId.Default, new[] { SensorType.Tilt, SensorType.Altimeter, SensorType.Pressure });
+            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Aft).AddNode(SlotId.Vertical).AddNode(SlotId.Default, SeaQuestSensors);
 
             SeaQuest2 = new MagPreset("SeaQuest2", "3 axis gradiometer", "SQ2.png", "SQ2.png")
             {
                 GetDetailPanel = () => new SeaQuestEditor(), MagType = MagType.SeaQuest2, Frame = FramePreset.SeaQuest2
-            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Aft).AddNode(SlotId.Vertical).AddNode(SlotId.Default, new[] { SensorType.Tilt, SensorType.Altimeter, SensorType.Pressure });
+            }.AddNode(SlotId.Starboard).AddNode(SlotId.Port).AddNode(SlotId.Aft).AddNode(SlotId.Vertical).AddNode(SlotId.Default, SeaQuestSensors);
 
             Synapse1 = new MagPreset("Synapse", "Single node array", "MagPodArray.png", "MagPodArray.png")
             {
