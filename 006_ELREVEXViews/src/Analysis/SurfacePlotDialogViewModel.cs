@@ -163,10 +163,15 @@ namespace ELREVEX.Views.Analysis
         /// Creates the args on first access, so callers always get an instance for the current
         /// type.
         /// </summary>
-        public SurfacePlotArgs CurrentArgs =>
-            RecentArgs.TryGetValue(SelectedGeoImageType, out var current) && current != null
-                ? current
-                : RecentArgs[SelectedGeoImageType] = new SurfacePlotArgs();
+        public SurfacePlotArgs CurrentArgs => GetOrCreateArgs(SelectedGeoImageType);
+
+        /// <summary>
+        /// The args stored for the type; missing or null args are replaced by new ones first.
+        /// </summary>
+        private SurfacePlotArgs GetOrCreateArgs(GeoImageType type) =>
+            RecentArgs.TryGetValue(type, out var args) && args != null
+                ? args
+                : RecentArgs[type] = new SurfacePlotArgs();
 
         public SurfacePlotDialogViewModel()
         {
@@ -989,8 +994,7 @@ namespace ELREVEX.Views.Analysis
             PlotUnits = newType.Units;
 
             // Create the save args if needed
-            if (!RecentArgs.TryGetValue(oldType, out var oldArgs) || oldArgs == null)
-                RecentArgs[oldType] = new SurfacePlotArgs();
+            GetOrCreateArgs(oldType);
 
             // Save the common fields to the old image type
             SaveTo(RecentArgs[oldType]);
