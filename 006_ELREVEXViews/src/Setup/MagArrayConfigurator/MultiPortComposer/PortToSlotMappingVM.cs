@@ -165,14 +165,7 @@ namespace ELREVEX.Views.Setup.MagArrayConfigurator.MultiPortComposer
         {
             if (DeviceConnection is not null)
             {
-                if (SlotVM?.Slot is not null)
-                {
-                    DeviceConnection.DeviceDescriptor.SlotId = SlotVM.Slot.Id;
-                }
-                else
-                {
-                    DeviceConnection.DeviceDescriptor.SlotId = -1; // No Slot
-                }
+                DeviceConnection.DeviceDescriptor.SlotId = SlotVM?.Slot?.Id ?? -1; // -1: no Slot
             }
         }
 
