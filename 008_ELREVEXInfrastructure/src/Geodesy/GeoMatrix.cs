@@ -758,7 +758,7 @@ namespace ELREVEX.Infrastructure.Geodesy
             return SumOfDifferencesSquared;
         }
 
-        public double CalculateSumOfDifferencesSquared( double mean ) => Matrix.Enumerate().Where( el => !double.IsNaN( el ) && !double.IsInfinity( el ) ).Sum( el => Math.Pow( el - mean , 2 ) );
+        public double CalculateSumOfDifferencesSquared( double mean ) => Matrix.Enumerate().Where( double.IsFinite ).Sum( el => Math.Pow( el - mean , 2 ) );
 
         /// <summary>
         /// Cells that no line reaches stay NegativeInfinity. CalculateStats counts them as
