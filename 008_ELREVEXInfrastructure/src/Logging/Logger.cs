@@ -209,17 +209,10 @@ namespace ELREVEX.Infrastructure.Logging
                 // Compares calendar dates, not elapsed time, so a writer made at 23:59 rolls over
                 // one minute later.
                 int dateCompareResult = dt.CompareTo(ilogFileWriter.Initialized.Date);
-                if (dateCompareResult != 0)
+                // When RolloverLogFile makes no new writer, the current one stays in place.
+                if (dateCompareResult != 0 && RolloverLogFile(ref ilogFileWriter))
                 {
                     // We have a date mismatch
-                    var previousWriter = ilogFileWriter;
-                    RolloverLogFile(ref ilogFileWriter);
-                    if (ReferenceEquals(previousWriter, ilogFileWriter))
-                    {
-                        // No new writer was made, so keep the current one in place.
-                        value = ilogFileWriter;
-                        return true;
-                    }
                     // we have to create new file wtiter, remove the old one
                     if(_categoryLoggerDictionary.TryRemove(logCategory, out var logType))
                     {
@@ -256,17 +249,10 @@ namespace ELREVEX.Infrastructure.Logging
                 DateTime dt = DateTime.UtcNow;
                 dt = dt.Date;
                 int dateCompareResult = dt.CompareTo(logFileWriter.Initialized.Date);
-                if (dateCompareResult != 0)
+                // When RolloverLogFile makes no new writer, the current one stays in place.
+                if (dateCompareResult != 0 && RolloverLogFile(ref logFileWriter))
                 {
                     // We have a date mismatch
-                    var previousWriter = logFileWriter;
-                    RolloverLogFile(ref logFileWriter);
-                    if (ReferenceEquals(previousWriter, logFileWriter))
-                    {
-                        // No new writer was made, so keep the current one in place.
-                        value = logFileWriter;
-                        return true;
-                    }
                     // we have to create new file wtiter, remove the old one
                     if(_deviceLoggerDictionary.TryRemove(loggerId, out var logType))
                     {
@@ -294,11 +280,12 @@ namespace ELREVEX.Infrastructure.Logging
         /// then closes/commits pending logs to the old/current log file and starts up a new file logger.
         /// </summary>
         /// <param name="lazyLogFileWriter"></param>
-        private static void RolloverLogFile(ref TimeStampedLazy<ILogFileWriter> lazyLogFileWriter)
+        /// <returns>True when a new writer replaced lazyLogFileWriter, false when it was left as it is.</returns>
+        private static bool RolloverLogFile(ref TimeStampedLazy<ILogFileWriter> lazyLogFileWriter)
         {
             if (lazyLogFileWriter.IsValueCreated == false)
             {
-                return;
+                return false;
             }
 
             //get file name prefix using base filename and date...
@@ -307,7 +294,7 @@ namespace ELREVEX.Infrastructure.Logging
 
             if(lazyLogFileWriter.Value.FilePath != compField)
             {
-                return;
+                return false;
             }
 
             var newDate = DateTime.UtcNow;
@@ -346,8 +333,9 @@ namespace ELREVEX.Infrastructure.Logging
                         _eventAggregator.GetEvent<SerialPortLogFileChangedEvent>().Publish(changeArgs);
                     }
                 break; 
-                default: break;
+                default: return false;
             }
+            return true;
         }
 
         /// <summary>
