@@ -10,8 +10,8 @@ namespace ELREVEX.Communication.Responders;
 public static class GradiometerSensors
 {
     public const int Center = SlotId.Fore;
-    public const int Starboard = 1;
-    public const int Port = 2;
+    public const int Starboard = SlotId.Starboard;
+    public const int Port = SlotId.Port;
     public const int Forward = SlotId.Aft;
-    public const int Vertical = 5;
+    public const int Vertical = SlotId.Vertical;
 }
