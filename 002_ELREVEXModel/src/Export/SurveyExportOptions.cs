@@ -47,9 +47,7 @@ public class SurveyExportOptions : BackgroundCommandArgs, IHeadingBiasOptions
         // Load from the saved preset settings (saved by user from the dropdown menu)
         var optionsPath = Path.Combine(AppPath.GetExportOptionsFolder(), ExportOptionsFileName);
 
-        if (!File.Exists(optionsPath))
-            return Load(struc, seriesController, optionsPath, Version);
-
+        // A missing file gives the defaults, with their column list built, from the same Load.
         // Any file whose version differs from the current Version is dropped in favour of new
         // defaults.
         var options = Load(struc, seriesController, optionsPath, Version);
