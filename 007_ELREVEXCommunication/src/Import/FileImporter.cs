@@ -320,17 +320,12 @@
 
       protected void bgw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
       {
-        if (e.Error != null)
+        // A failed run ends like a cancelled one; only the closing line of the report differs.
+        if (e.Error != null || e.Cancelled)
         {
           ProgressEvent.Publish(new FileImportProgressEventArgs(ImportFileType, 0, true));
           Reporter.Write("");
-          Reporter.Write("Import failed: " + e.Error.Message);
-        }
-        else if (e.Cancelled)
-        {
-          ProgressEvent.Publish(new FileImportProgressEventArgs(ImportFileType, 0, true));
-          Reporter.Write("");
-          Reporter.Write("Import cancelled.");
+          Reporter.Write(e.Error != null ? "Import failed: " + e.Error.Message : "Import cancelled.");
         }
         else
         {
