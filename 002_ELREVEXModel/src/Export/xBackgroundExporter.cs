@@ -107,17 +107,12 @@ namespace ELREVEX.Model.Export
         /// </summary>
         private void BgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (e.Error != null)
-            {
-                var failedArgs = new ProgressEventArgs(0) { Cancelled = true, Completed = false };
-                EventAggregator.GetEvent<ExportProgressEvent>().Publish(failedArgs);
-                User.Tell("Export failed: " + e.Error.Message, MessageTypes.Warning, false);
-            }
-            else if (e.Cancelled)
+            // A failed run ends like a cancelled one; only the message differs.
+            if (e.Error != null || e.Cancelled)
             {
                 var cancelCompletedArgs = new ProgressEventArgs(0) { Cancelled = true };
                 EventAggregator.GetEvent<ExportProgressEvent>().Publish(cancelCompletedArgs);
-                User.Tell("Export Cancelled.", MessageTypes.Warning, false);
+                User.Tell(e.Error != null ? "Export failed: " + e.Error.Message : "Export Cancelled.", MessageTypes.Warning, false);
             }
             else
             {
