@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Linq;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Mag;
@@ -90,21 +89,14 @@ namespace ELREVEX.Tests.SerialCom
         [Fact]
         public void APortClosedAndReopenedAtOnceStillSendsWhatItIsGiven()
         {
-            var port = _fixture.GetPort(SerialPortType.MockMagPort);
-            var received = new BlockingCollection<string>();
-            port.DataReceived += (_, e) => received.Add(((DataEventArgs)e).Data);
-            Assert.True(port.OpenPort());
-            port.ClosePort();
-            Assert.True(port.OpenPort());
-            try
-            {
-                Assert.True(port.Send("t"));
-                Assert.IsType<MagTimeRO>(MockPortFixture.ParseUntil<ITimeRO>(MagParser(), received));
-            }
-            finally
+            _fixture.WithOpenPort(SerialPortType.MockMagPort, (port, received) =>
             {
                 port.ClosePort();
-            }
+                Assert.True(port.OpenPort());
+
+                Assert.True(port.Send("t"));
+                Assert.IsType<MagTimeRO>(MockPortFixture.ParseUntil<ITimeRO>(MagParser(), received));
+            });
         }
     }
 }
