@@ -19,19 +19,20 @@ namespace ELREVEX.Tests.Parsing
     /// </summary>
     public class DeviceLineParsingTests
     {
-        private static IParser ResolveParser()
+        private static IParser ResolveParser(List<Template> templates)
         {
             var container = new UnityContainerExtension();
             var catalog = new ModuleCatalog().AddModule(typeof(ParsingModule));
             new ModuleManager(catalog, container).Run();
-            return (IParser)container.Resolve(typeof(IParser));
+            var parser = (IParser)container.Resolve(typeof(IParser));
+            parser.Templates = templates;
+            return parser;
         }
 
         [Fact]
         public void LiveMagLine_SplitOverTwoReads_BecomesLongReading()
         {
-            var parser = ResolveParser();
-            parser.Templates = MagTemplateList.GetTemplates(Protocols.Original);
+            var parser = ResolveParser(MagTemplateList.GetTemplates(Protocols.Original));
             var received = new DateTime(2024, 2, 1, 12, 34, 57, DateTimeKind.Utc);
 
             Assert.Empty(parser.Parse(received, "*24.032/12:34:56.7 F:048123.456 S:123 D:0"));
@@ -53,8 +54,7 @@ namespace ELREVEX.Tests.Parsing
         [Fact]
         public void NmeaGgaRmcZda_BecomeGpsResponses()
         {
-            var parser = ResolveParser();
-            parser.Templates = GPSTemplateList.GetTemplateList();
+            var parser = ResolveParser(GPSTemplateList.GetTemplateList());
 
             var responses = parser.Parse(DateTime.UtcNow,
                 "$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n" +
@@ -84,8 +84,7 @@ namespace ELREVEX.Tests.Parsing
         [Fact]
         public void SeaSpyGradiometerLine_GivesWholeGradient()
         {
-            var parser = ResolveParser();
-            parser.Templates = MagTemplateList.GetTemplates(Protocols.Original);
+            var parser = ResolveParser(MagTemplateList.GetTemplates(Protocols.Original));
 
             var responses = parser.Parse(DateTime.UtcNow,
                 "*24.075/12:34:56.7 F[048123.456 123 0987 +0012.3 004.50 ___] R[048123.453 120 0990 +0017.5 002.10 _W_] +00000.003\r\n");
@@ -98,8 +97,7 @@ namespace ELREVEX.Tests.Parsing
         [Fact]
         public void NmeaRmc_UnderCommaDecimalCulture_KeepsDecimalPoint()
         {
-            var parser = ResolveParser();
-            parser.Templates = GPSTemplateList.GetTemplateList();
+            var parser = ResolveParser(GPSTemplateList.GetTemplateList());
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
@@ -121,8 +119,7 @@ namespace ELREVEX.Tests.Parsing
         [InlineData("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*48", typeof(ResponseChecksumErrorVO), "Checksum error")]
         public void BadSentence_BecomesErrorResponse(string line, Type expected, string message)
         {
-            var parser = ResolveParser();
-            parser.Templates = GPSTemplateList.GetTemplateList();
+            var parser = ResolveParser(GPSTemplateList.GetTemplateList());
 
             var error = Assert.IsAssignableFrom<UnrecognizedResponseRO>(Assert.Single(parser.Parse(DateTime.UtcNow, line + "\r\n")));
 
@@ -134,8 +131,7 @@ namespace ELREVEX.Tests.Parsing
         [Fact]
         public void TruncatedSentence_IsDroppedWithoutResponse()
         {
-            var parser = ResolveParser();
-            parser.Templates = GPSTemplateList.GetTemplateList();
+            var parser = ResolveParser(GPSTemplateList.GetTemplateList());
 
             Assert.Empty(parser.Parse(DateTime.UtcNow, "$GPGGA,123519,4807.038,N*27\r\n"));
             Assert.IsType<GPSGGARO>(Assert.Single(parser.Parse(DateTime.UtcNow,
