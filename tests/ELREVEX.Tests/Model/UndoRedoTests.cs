@@ -6,12 +6,8 @@ using Xunit;
 namespace ELREVEX.Tests.Model;
 
 /// <summary>
-/// CommandHistory keeps one static history, so these tests run one after another.
+/// CommandHistory keeps one static history; the test classes run one after another (TestSettings).
 /// </summary>
-[CollectionDefinition(nameof(CommandHistoryCollection), DisableParallelization = true)]
-public class CommandHistoryCollection { }
-
-[Collection(nameof(CommandHistoryCollection))]
 public class UndoRedoTests
 {
     /// <summary>

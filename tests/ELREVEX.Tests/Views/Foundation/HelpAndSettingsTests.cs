@@ -11,10 +11,9 @@ namespace ELREVEX.Tests.Views.Foundation;
 
 /// <summary>
 /// Help (J27) and the suppressed-dialog settings (J23), on the paths that load no WPF. The settings
-/// model writes each value it sets into the shared user settings and saves them, so this collection
-/// runs alone and puts them back.
+/// model writes each value it sets into the shared user settings and saves them, so this class
+/// puts them back (the test classes run one after another: TestSettings).
 /// </summary>
-[Collection(nameof(UserSettingsDefaultsCollection))]
 public class HelpAndSettingsTests
 {
     /// <summary>
@@ -65,9 +64,4 @@ public class HelpAndSettingsTests
             UserSettings.Default.Save();
         }
     }
-}
-
-[CollectionDefinition(nameof(UserSettingsDefaultsCollection), DisableParallelization = true)]
-public class UserSettingsDefaultsCollection
-{
 }
