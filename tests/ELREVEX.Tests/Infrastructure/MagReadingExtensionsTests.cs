@@ -10,14 +10,18 @@ namespace ELREVEX.Tests.Infrastructure
     /// <summary>
     /// The device lines the simulators and repeater write from a reading (J3 with the mock ports).
     /// </summary>
-    public class MagReadingExtensionsTests
+    public class MagReadingExtensionsTests : IDisposable
     {
         private static readonly DateTime T0 = new DateTime(2024, 3, 5, 10, 11, 12, 340, DateTimeKind.Utc);
+
+        private readonly CultureInfo _culture = Thread.CurrentThread.CurrentCulture;
 
         public MagReadingExtensionsTests()
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         }
+
+        public void Dispose() => Thread.CurrentThread.CurrentCulture = _culture;
 
         private static MagReadingVO Reading(int sensors)
         {
