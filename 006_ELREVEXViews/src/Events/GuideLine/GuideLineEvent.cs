@@ -2,7 +2,7 @@ using Prism.Events;
 
 namespace ELREVEX.Views.Events.GuideLine
 {
-    class GuidelGridEvent
+    class GuideLineEvent
     {
     }
 
