@@ -82,7 +82,7 @@ public partial class GuideGridDialog : Window, IValidationControl
     {
         get
         {
-            var guideGrid = new GuideGridArgs
+            return new GuideGridArgs
             {
                 Name = GridName,
                 LineSpacing = LineSpacing,
@@ -92,8 +92,6 @@ public partial class GuideGridDialog : Window, IValidationControl
                 Width = GridWidth,
                 Height = GridHeight
             };
-
-            return guideGrid;
         }
         set
         {

@@ -36,9 +36,7 @@ public class MapMeasurement : IMapMeasurement
         if (!IsGridNorth(projection))
             return _geoCalculator.Distance(a, b);
 
-        var distance = UtmGeometry.Distance(a, b);
-
-        return distance;
+        return UtmGeometry.Distance(a, b);
     }
 
     public double Bearing(IProjection projection, GeoPoint a, GeoPoint b)
@@ -46,9 +44,7 @@ public class MapMeasurement : IMapMeasurement
         if (!IsGridNorth(projection))
             return _geoCalculator.Bearing(a, b);
 
-        var bearing = UtmGeometry.GridBearing(a, b);
-
-        return bearing;
+        return UtmGeometry.GridBearing(a, b);
     }
 
     public GeoPoint PointAtDistance(IProjection projection, GeoPoint start, double displayBearing, double meters)

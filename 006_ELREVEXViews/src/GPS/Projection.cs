@@ -113,8 +113,7 @@ public class Projection : ProjectionBase, IProjection, INotifyPropertyChanged
         double left = Origin.Longitude;
         double bottom = Origin.Latitude - height;
         double right = Origin.Longitude + width;
-        GeoBounds bounds = new GeoBounds( top, left, bottom, right );
-        return bounds;
+        return new GeoBounds( top, left, bottom, right );
     }
 
     public GeoPoint GetViewGeoCenter ( double viewWidth, double viewHeight )
@@ -123,8 +122,7 @@ public class Projection : ProjectionBase, IProjection, INotifyPropertyChanged
         double height = viewHeight * Scale;
         double latitude = Origin.Latitude - height / 2.0;
         double longitude = Origin.Longitude + width / 2.0;
-        GeoPoint plotCenter = new GeoPoint( latitude, longitude );
-        return plotCenter;
+        return new GeoPoint( latitude, longitude );
     }
     #endregion Conversions
 
