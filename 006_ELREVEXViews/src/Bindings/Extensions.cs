@@ -120,7 +120,7 @@ namespace ELREVEX.Views.Bindings
 					};
 					// Child order is kept, because a PriorityBinding ranks its children by their
 					// position.
-					foreach(var item in (IEnumerable<BindingBase>)priorityBinding.Bindings)
+					foreach(var item in priorityBinding.Bindings)
 						result.Bindings.Add(item.CloneBinding(source));
 					return result;
 				}

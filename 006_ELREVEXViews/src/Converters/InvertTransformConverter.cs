@@ -12,13 +12,13 @@ namespace ELREVEX.Views.Converters
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			var generalTransform = (GeneralTransform)(Transform)value;
+			GeneralTransform generalTransform = (Transform)value;
 			return generalTransform.Inverse;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-			var generalTransform = (GeneralTransform)(Transform)value;
+			GeneralTransform generalTransform = (Transform)value;
 			return generalTransform.Inverse;
 		}
 	}
