@@ -28,7 +28,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             {
                 Point startPos = View.StartDragPosition;
                 Point endPos = pos;
-                if (startPos.DistanceSquared(endPos) >= 5 * 5)
+                if (startPos.DistanceSquared(endPos) >= DragThresholdSquared)
                     CreateGuideLine(startPos, endPos);
             }
 
