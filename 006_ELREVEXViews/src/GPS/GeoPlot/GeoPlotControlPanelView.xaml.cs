@@ -76,7 +76,7 @@ public partial class GeoPlotControlPanelView : UserControl, IGeoPlotControlPanel
 		// until it returns, and the saved cursor is then put back.
 		var saveCursor = Cursor;
 		Cursor = Cursors.Wait;
-		((IGeoPlotFileModel)Model).CreateSurfacePlot();
+		Model.CreateSurfacePlot();
 		Cursor = saveCursor;
 	}
 

@@ -474,7 +474,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
 
         private void AddMarkerMenuItem_Click(object sender, RoutedEventArgs e)
         {
-            ((IGeoPlotFileModel)this.Model).AddMarkerNearPoint(this.ContextMenuPosition);
+            this.Model.AddMarkerNearPoint(this.ContextMenuPosition);
         }
 
         private void AddGeoMarkerMenuItem_OnClick(object sender, RoutedEventArgs e)
@@ -789,7 +789,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             // current view is kept.
             if(this.Model.Gps.GPSReadings.Count == 0)
             {
-                if(this.Model.Gps.LastValidPosition == null || !((GeoPoint)this.Model.Gps.LastValidPosition).IsValid())
+                if(this.Model.Gps.LastValidPosition == null || !this.Model.Gps.LastValidPosition.IsValid())
                 {
                     return;
                 }
@@ -1236,7 +1236,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
                 }
 
                 var bounds = Projection.CalcGeoBounds(PlotWidth, PlotHeight);
-                if(!((GeoPoint)latest).IsValid() || !bounds.Contains(latest.FishGeoPoint))
+                if(!latest.IsValid() || !bounds.Contains(latest.FishGeoPoint))
                 {
                     if(Fish != null)
                     {
@@ -1706,22 +1706,22 @@ namespace ELREVEX.Views.GPS.GeoPlot
 
         private void SetGradientPlotMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            ((IGeoPlotFileModel)Model).CreateSurfacePlot(GeoImageTypes.AnalyticSignal);
+            Model.CreateSurfacePlot(GeoImageTypes.AnalyticSignal);
         }
 
         private void SetTotalFieldPlotMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            ((IGeoPlotFileModel)Model).CreateSurfacePlot(GeoImageTypes.Field);
+            Model.CreateSurfacePlot(GeoImageTypes.Field);
         }
 
         private void SetCustomSeriesPlotMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            ((IGeoPlotFileModel)Model).CreateSurfacePlot(GeoImageTypes.CustomSeries);
+            Model.CreateSurfacePlot(GeoImageTypes.CustomSeries);
         }
 
         private void SetPartialGradientPlotMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            ((IGeoPlotFileModel)Model).CreateSurfacePlot(GeoImageTypes.PartialGradient);
+            Model.CreateSurfacePlot(GeoImageTypes.PartialGradient);
         }
 
         private void ExportMap_OnClick(object sender, RoutedEventArgs e)

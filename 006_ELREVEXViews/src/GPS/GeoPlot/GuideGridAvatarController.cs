@@ -303,11 +303,11 @@ namespace ELREVEX.Views.GPS.GeoPlot
                 // example, a 200 px box on a 100 m grid with 10 m spacing gives 20 px. A zero
                 // width or zero spacing gives 0.
                 ret.LineSpacingPx = _vm.GridWidth > 0 && _vm.LineSpacing > 0
-                                  ? ((FrameworkElement)ret).Width * _vm.LineSpacing / _vm.GridWidth
+                                  ? ret.Width * _vm.LineSpacing / _vm.GridWidth
                                   : 0;
 
                 ret.TieSpacingPx = _vm.GridHeight > 0 && _vm.TieSpacing > 0
-                                 ? ((FrameworkElement)ret).Height * _vm.TieSpacing / _vm.GridHeight
+                                 ? ret.Height * _vm.TieSpacing / _vm.GridHeight
                                  : 0;
             }
         }
@@ -361,7 +361,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
             // The box's bottom-left corner — Height down from the top-left
             // corner (BoxToHost) — plus the shift: the box's RenderTransform
             // sits in the zoom window's.
-            GeoPoint geoTieEnd = proj.ToGeoPoint(Reticule.BoxToHost(new Point(0, ((FrameworkElement)Reticule).Height)) + shift);
+            GeoPoint geoTieEnd = proj.ToGeoPoint(Reticule.BoxToHost(new Point(0, Reticule.Height)) + shift);
 
             var (dEast, dNorth) = UtmGeometry.Delta(geoTopLeft, geoTieEnd);
 
@@ -421,7 +421,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
         private void ScalePivotToNewSize()
         {
             GuideGridReticule ret = Reticule;
-            double oldW = ((FrameworkElement)ret).Width, oldH = ((FrameworkElement)ret).Height;
+            double oldW = ret.Width, oldH = ret.Height;
 
             var (newW, newH) = GuideGridGeometry.GridPixelSize(
                 _projectionContext.Projection, _vm.Start, _vm.GridWidth, _vm.GridHeight,
@@ -526,7 +526,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
         // must be compensated by it to land in the coordinate space the
         // avatar's own transforms work in.
         private TranslateTransform FindHostShiftTransform() =>
-            ((FrameworkElement)_control).Parent is UIElement parent && parent.RenderTransform is TransformGroup group
+            _control.Parent is UIElement parent && parent.RenderTransform is TransformGroup group
                 ? group.Children.OfType<TranslateTransform>().FirstOrDefault()
                 : null;
 

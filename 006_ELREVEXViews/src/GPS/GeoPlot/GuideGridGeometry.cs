@@ -54,8 +54,8 @@ namespace ELREVEX.Views.GPS.GeoPlot
             // These corners are read without any pan shift; the result is a pair of lengths, not a
             // position.
             GeoPoint topLeft = proj.ToGeoPoint(reticule.BoxToHost(new Point(0, 0)));
-            GeoPoint topRight = proj.ToGeoPoint(reticule.BoxToHost(new Point(((FrameworkElement)reticule).Width, 0)));
-            GeoPoint bottomLeft = proj.ToGeoPoint(reticule.BoxToHost(new Point(0, ((FrameworkElement)reticule).Height)));
+            GeoPoint topRight = proj.ToGeoPoint(reticule.BoxToHost(new Point(reticule.Width, 0)));
+            GeoPoint bottomLeft = proj.ToGeoPoint(reticule.BoxToHost(new Point(0, reticule.Height)));
 
             return (Dist(topLeft, topRight), Dist(topLeft, bottomLeft));
         }

@@ -242,7 +242,7 @@ namespace ELREVEX.Views.GPS.GeoPlot
                 {
                     case ReticuleHandle.Rotate:
                         // Angle is measured around the pivot.
-                        var cp = e.GetPosition((IInputElement)this);
+                        var cp = e.GetPosition(this);
                         // Angle is the pointer's bearing from the pivot minus the rest handle's
                         // bearing, so the rest position means zero rotation.
                         this.theControl.Angle = AngleFromPivot(cp) - AngleFromPivot(RotateHandleRestPosition());
