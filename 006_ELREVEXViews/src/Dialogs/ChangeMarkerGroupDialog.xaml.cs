@@ -358,8 +358,7 @@ namespace ELREVEX.Views.Dialogs
         {
             try
             {
-                byte b = Convert.ToByte(text);
-                return b;
+                return Convert.ToByte(text);
             }
             catch (Exception)
             {

@@ -95,9 +95,8 @@ public class GetPathDialog
         return GetFolderPath(AppPath.SurveyExportFolder, out folderPath,
             delegate(string s)
             {
-                var t = s;
-                AppPath.SurveyExportFolder = t;
-                return t;
+                AppPath.SurveyExportFolder = s;
+                return s;
             });
     }
 }

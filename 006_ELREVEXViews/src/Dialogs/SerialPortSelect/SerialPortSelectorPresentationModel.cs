@@ -326,8 +326,7 @@ public class SerialPortSelectorPresentationModel : DependencyObject, ISerialPort
     {
         get
         {
-            int r = (int)GetValue(ComPortBaudRateProperty);
-            return r;
+            return (int)GetValue(ComPortBaudRateProperty);
         }
         set { SetValue(ComPortBaudRateProperty, value); }
     }
