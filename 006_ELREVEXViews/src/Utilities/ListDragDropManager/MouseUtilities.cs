@@ -32,7 +32,7 @@ namespace ELREVEX.Views.Utilities.ListDragDropManager
 		{
 			Win32Point screenMousePosition = new Win32Point (); GetCursorPos(ref screenMousePosition);
 
-			return relativeTo.PointFromScreen(new Point ((double)screenMousePosition.X, (double)screenMousePosition.Y));
+			return relativeTo.PointFromScreen(new Point (screenMousePosition.X, screenMousePosition.Y));
 		}
 	}
 }
