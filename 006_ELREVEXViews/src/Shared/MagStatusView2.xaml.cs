@@ -112,7 +112,7 @@ public partial class MagStatusView2 : IMagStatusView
         MagCommands.ToggleRf.Execute(null);
     }
 
-    private void RFIndicator_OnMouseDoubleClickIndicator_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+    private void RFIndicator_MouseDoubleClick(object sender, MouseButtonEventArgs e)
     {
         MagCommands.ToggleRf.Execute(null);
     }
