@@ -139,7 +139,7 @@ namespace ELREVEX.Views.Dialogs
 
         #endregion
 
-        #region Cancelbtnbutton_Click
+        #region Cancelbutton_Click
 
         private void Cancelbutton_Click(object sender, RoutedEventArgs e)
         {
