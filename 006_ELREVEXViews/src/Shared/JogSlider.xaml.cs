@@ -21,7 +21,7 @@ namespace ELREVEX.Views.Shared
         public static readonly DependencyProperty ValueProperty =
             DependencyProperty.Register("Value",
             typeof(double), typeof(JogSlider),
-            new FrameworkPropertyMetadata((double)0.0,
+            new FrameworkPropertyMetadata(0.0,
                 OnValueChanged
             )
         );

@@ -93,7 +93,7 @@ namespace ELREVEX.Views.Shared
         public static readonly DependencyProperty FlagSizeProperty = 
             DependencyProperty.Register("FlagSize",
             typeof(double), typeof(LaybackMarkerControl),
-            new FrameworkPropertyMetadata((double)1.0,
+            new FrameworkPropertyMetadata(1.0,
                 OnFlagSizeChanged
            )
         );
