@@ -154,7 +154,7 @@ namespace ELREVEX.Views.Shared
         /// </summary>
         private Shape RenderNormalMarker()
         {
-            Path flag = new()
+            return new Path()
             {
                 Width = 12,
                 Height = 12,
@@ -164,7 +164,6 @@ namespace ELREVEX.Views.Shared
                 Stretch = Stretch.Uniform,
                 Data = (Geometry)FindResource("LaybackMarkerGeometry")
             };
-            return flag;
         }
 
         /// <summary>

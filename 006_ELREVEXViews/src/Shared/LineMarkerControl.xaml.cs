@@ -199,10 +199,9 @@ namespace ELREVEX.Views.Shared
             // The brush is frozen before it is given to the icon; freezing a shared Brushes value
             // has no effect since it is already frozen.
             flagCursor.Flag.Fill.Freeze();
-            var imageWindow = flagCursor;
             contextMenu.Items.Add(new MenuItem
             {
-                Icon = imageWindow,
+                Icon = flagCursor,
                 Name = MenuLabelItemName,
                 FontStyle = FontStyles.Italic,
                 Header = GetMenuLabel()

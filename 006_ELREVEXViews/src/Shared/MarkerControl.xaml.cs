@@ -295,7 +295,7 @@ namespace ELREVEX.Views.Shared
 
         private Shape RenderLaybackFlag()
         {
-            var path = new Path()
+            return new Path()
                            {
                                Name = $"LaybackFlagPath{Math.Abs(Marker.MarkerNumber)}",
                                Width = 12,
@@ -306,8 +306,6 @@ namespace ELREVEX.Views.Shared
                                Stretch = Stretch.Uniform,
                                Data = FindResource("LaybackMarkerGeometry") as Geometry
                            };
-
-            return path;
         }
 
         /// <summary>
@@ -331,7 +329,7 @@ namespace ELREVEX.Views.Shared
 
         private Shape RenderNormalMarkerFlag()
         {
-            var path = new Path
+            return new Path
                            {
                                Width = 9,
                                Height = 12,
@@ -341,13 +339,11 @@ namespace ELREVEX.Views.Shared
                                Stretch = Stretch.Uniform,
                                Data = FindResource("MarkerGeometry") as Geometry
                            };
-
-            return path;
         }
 
         private Shape RenderLockedMarkerFlag()
         {
-            var path = new Path
+            return new Path
                            {
                                Width = 9,
                                Height = 9,
@@ -357,13 +353,11 @@ namespace ELREVEX.Views.Shared
                                Stretch = Stretch.Uniform,
                                Data = FindResource("LockedMarkerGeometry") as Geometry
                            };
-
-            return path;
         }
 
         private Shape RenderGeoMarkerFlag()
         {
-            var path = new Path()
+            return new Path()
             {
                 Name = $"FlagPath{Math.Abs(Marker.MarkerNumber)}",
                 Width = 30,
@@ -374,8 +368,6 @@ namespace ELREVEX.Views.Shared
                 Stretch = Stretch.Uniform,
                 Data = FindResource("GeoMarkerGeometry") as Geometry
             };
-
-            return path;
         }
 
         #region Dependency Properties
