@@ -45,7 +45,7 @@ namespace ELREVEX.Views.Shared
         /// </summary>
         protected virtual void OnShowPathChanged(DependencyPropertyChangedEventArgs e)
         {
-            this.ShowCheckBox.IsChecked = (bool?)this.ShowPath;
+            this.ShowCheckBox.IsChecked = this.ShowPath;
         }
 
         public string Text
