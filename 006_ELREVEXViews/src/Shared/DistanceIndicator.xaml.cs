@@ -226,10 +226,10 @@ public partial class DistanceIndicator : UserControl
     /// </summary>
     bool IsBad(double value, double goodThreshold, double badThreshold)
     {
-        bool smallValuesAreGood = goodThreshold > badThreshold;
+        bool smallValuesAreBad = goodThreshold > badThreshold;
         return
             (badThreshold > goodThreshold && value > BadThreshold) ||
-            (smallValuesAreGood && value < BadThreshold);
+            (smallValuesAreBad && value < BadThreshold);
     }
     #endregion
 
