@@ -43,7 +43,7 @@ namespace ELREVEX.Views.Dialogs.SetPressureSensor
             {
                 // Only whole metres are accepted. Negative values pass this check, and only values
                 // of 10000 and above are rejected.
-                if (int.TryParse(CalibrationValueTextBox.Text.ToString(), out depthValue))
+                if (int.TryParse(CalibrationValueTextBox.Text, out depthValue))
                 {
                     if (depthValue > 9999)
                     {
