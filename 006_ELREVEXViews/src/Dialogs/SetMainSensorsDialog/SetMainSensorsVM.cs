@@ -66,7 +66,7 @@ namespace ELREVEX.Views.Dialogs.SetMainSensorsDialog
             }
 
             foreach (Slot s in _mag.Structure.NodeList.Where(n => n.Slot != null && n.IsOnline
-                && n.EnabledSensorTypes.Any(stype => stype == SensorType.Pressure)).OrderBy(n => n.SlotId).Select(s => s.Slot))
+                && n.EnabledSensorTypes.Any(stype => stype == SensorType.Pressure)).OrderBy(n => n.SlotId).Select(n => n.Slot))
             {
                 this.DepthSlotOptions.Add(s);
 
