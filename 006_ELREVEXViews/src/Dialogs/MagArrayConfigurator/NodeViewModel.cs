@@ -91,8 +91,8 @@ namespace ELREVEX.Views.Dialogs.MagArrayConfigurator
         /// </summary>
         public static ValidationResult? ValidateSlot(SlotViewModel? slotVM, ValidationContext context)
         {
-            var x = context.ObjectInstance as NodeViewModel;
-            if(x!.IsOnline)
+            var nodeVM = context.ObjectInstance as NodeViewModel;
+            if(nodeVM!.IsOnline)
             {
                 if (slotVM is null || ReferenceEquals(slotVM, SlotViewModel.NullSlot))
                     return new ValidationResult("Module location not set.");
