@@ -181,7 +181,6 @@ namespace ELREVEX.Views.Dialogs
             }
             _surveyLineVO.LineName = LineName;
 
-            _ = StartDate;
             // The picked date carries no time of day; the parsed time span is added to it. For
             // example, a date of 2 March plus 13:05:30.250 gives 2 March 13:05:30.250.
             var newStartTime = StartDate;
@@ -199,7 +198,6 @@ namespace ELREVEX.Views.Dialogs
                 return;
             }
 
-            _ = EndDate;
             var newEndTime = EndDate;
             if (!TimeSpan.TryParse(EndTimeString, out TimeSpan endTime))
             {

@@ -275,7 +275,6 @@ namespace ELREVEX.Views.Dialogs
 
             // The date and time are written straight into the value object. If a later check
             // fails, that object keeps partly updated values.
-            _ = StartDate;
             _targetVO.Start = StartDate;
             if (!TimeSpan.TryParse(StartTimeString, out TimeSpan startTime))
             {
@@ -289,7 +288,6 @@ namespace ELREVEX.Views.Dialogs
                 return;
             }
 
-            _ = EndDate;
             _targetVO.End = EndDate;
             if (!TimeSpan.TryParse(EndTimeString, out TimeSpan endTime))
             {
