@@ -109,8 +109,7 @@ namespace ELREVEX.Views.Shared.FourStateOnOffButton
 			)
 		{
 			// Read as a nullable bool so ShowRecState treats anything but true as off.
-			var n =  ( bool? )e.NewValue;
-			ShowRecState( n );
+			ShowRecState( ( bool? )e.NewValue );
 		}
 
 		void SampleControl_Loaded
