@@ -34,8 +34,7 @@ namespace ELREVEX.Views.Dialogs.MagArrayConfigurator
             // or inherited from it is kept.
             if (DataContext is null)
             {
-                var vm = _container.Resolve<MagArrayConfiguratorViewModel>();
-                ViewModel = vm;
+                ViewModel = _container.Resolve<MagArrayConfiguratorViewModel>();
             }
         }
     }
