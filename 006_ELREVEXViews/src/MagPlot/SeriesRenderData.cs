@@ -103,9 +103,9 @@ namespace ELREVEX.Views.MagPlot
             ScaleShim = lrd.ScaleShim;
         }
 
-        public void Initialize(double weight, double height, bool showTicks = false)
+        public void Initialize(double width, double height, bool showTicks = false)
         {
-            Width = (int)(weight);
+            Width = (int)(width);
             Height = (int)height;
             // A zero LastHeight means no earlier layout, so the first call takes the current
             // height and skips the resize branch below.
