@@ -16,12 +16,12 @@ internal class DegreeDecimalMinuteNmea : DefaultTypeConverter
 
         // assuming format "[H][H]DMM.MMM"
 
-        if (Double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double wetVal))
+        if (Double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double dddmm))
         {
             // Works for a plain DDDMM.MMM number. For example 4530.5 gives 45 + 30.5/60 =
             // 45.508333. Hemisphere letters are not read, and bad text gives NaN.
-            double DD = Math.Truncate(wetVal / 100.0);
-            double MM = wetVal - DD * 100;
+            double DD = Math.Truncate(dddmm / 100.0);
+            double MM = dddmm - DD * 100;
             return DD + MM / 60;
         }
         else
