@@ -102,7 +102,7 @@ public partial class ImportColumnViewModel : ObservableObject
 
                 // Each date group becomes a single date-time option with the same name, parsed by
                 // the custom converter.
-                var dtvm_las = new FormatVM { Name = datefrmt.Name, Converter = new TypeConverters.CustomDateTimeConverter() };
+                var dateTimeFormat = new FormatVM { Name = datefrmt.Name, Converter = new TypeConverters.CustomDateTimeConverter() };
                 List<string> combinations = new List<string>();
                 foreach (var dateFrmtStr in datefrmt.Formats)
                     {
@@ -113,8 +113,8 @@ public partial class ImportColumnViewModel : ObservableObject
                     foreach (var timefrmt in allTimeFrmts)
                         combinations.Add(dateFrmtStr + " " + timefrmt);
                     }
-                dtvm_las.Formats = combinations.ToArray();
-                dateTimeFormats.Add(dtvm_las);
+                dateTimeFormat.Formats = combinations.ToArray();
+                dateTimeFormats.Add(dateTimeFormat);
                 }
             return dateTimeFormats;
             }
