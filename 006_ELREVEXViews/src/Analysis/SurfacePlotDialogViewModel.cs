@@ -579,16 +579,16 @@ namespace ELREVEX.Views.Analysis
             // The balance runs from 0 to 10 and moves along that span on a log scale. Balance 0
             // gives 2, balance 10 gives 100, and balance 5 gives exp(0.5 × 3.912 + 0.693) ≈ 14.14
             // before rounding.
-            var newVariable = Math.Exp(PerformanceBalance / 10 * slDifference + vlFactor) // Exp interpolation 
+            var newGridInterval = Math.Exp(PerformanceBalance / 10 * slDifference + vlFactor) // Exp interpolation 
                 .RoundToHalfPrecision(2);
             // Floors the result at 0.1 so a tiny region or line spacing cannot drive the interval
             // to zero.
-            newVariable = Math.Max(newVariable, MinCellSize);
+            newGridInterval = Math.Max(newGridInterval, MinCellSize);
 
             // Set new grid interval
-            if (GridInterval != newVariable)
+            if (GridInterval != newGridInterval)
             {
-                GridInterval = newVariable;
+                GridInterval = newGridInterval;
                 GridIntervalAutoChanged?.Invoke(this, EventArgs.Empty);
             }
         }
