@@ -761,7 +761,7 @@ namespace ELREVEX.Views.MagPlot
         {
             if (e.Result is Chunker)
             {
-                var foo = this.Chunker.IsEmpty;
+                _ = this.Chunker.IsEmpty;
             }
         }
 
