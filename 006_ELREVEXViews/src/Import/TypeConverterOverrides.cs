@@ -94,7 +94,7 @@ namespace ELREVEX.Views.Import
 				return -1;
 			// Fractional values are kept, so 1500 gives 1970-01-01 00:00:01.5 UTC.
 			if (double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double valueAsDouble))
-				return new DateTime(1970, 1, 1,0,0,0,DateTimeKind.Utc).AddMilliseconds(valueAsDouble);
+				return DateTime.UnixEpoch.AddMilliseconds(valueAsDouble);
 			else
 			{
 				var errorString = $"{text} could not be converted to Unix Time (Milliseconds)";
@@ -109,7 +109,7 @@ namespace ELREVEX.Views.Import
 			if (text == null)
 				return -1;
 			if (double.TryParse(text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double valueAsDouble))
-				return new DateTime(1970, 1, 1, 0,0,0, DateTimeKind.Utc).AddSeconds(valueAsDouble);
+				return DateTime.UnixEpoch.AddSeconds(valueAsDouble);
 			else
 			{
 				var errorString = $"{text} could not be converted to Unix Time (Seconds)";
