@@ -63,9 +63,9 @@ namespace ELREVEX.Views.TargetList
             {
                 DeleteSelected();
             }
-            // Ctrl+Z and Alt with key code 156 both trigger undo.
+            // Ctrl+Z and Alt with Key.System both trigger undo.
             if (e.KeyboardDevice.Modifiers == ModifierKeys.Control && e.Key == Key.Z
-                || e.KeyboardDevice.Modifiers == ModifierKeys.Alt && (int)e.Key == 156)
+                || e.KeyboardDevice.Modifiers == ModifierKeys.Alt && e.Key == Key.System)
             {
                 UndoDelete();
             }
