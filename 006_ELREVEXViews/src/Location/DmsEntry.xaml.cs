@@ -367,7 +367,7 @@ namespace ELREVEX.Views.Location
         /// <summary>
         /// Dependency Property for the Minutes Visibility
         /// </summary>
-        public static readonly DependencyProperty ShowMinsProperty =
+        public static readonly DependencyProperty MinsVisibilityProperty =
             DependencyProperty.Register(nameof(MinsVisibility), typeof(Visibility), typeof(DmsEntry),
                 new PropertyMetadata(Visibility.Visible));
 
@@ -378,8 +378,8 @@ namespace ELREVEX.Views.Location
         /// </summary>
         public Visibility MinsVisibility
         {
-            get => (Visibility)GetValue(ShowMinsProperty);
-            set => SetValue(ShowMinsProperty, value);
+            get => (Visibility)GetValue(MinsVisibilityProperty);
+            set => SetValue(MinsVisibilityProperty, value);
         }
 
         /// <summary>
