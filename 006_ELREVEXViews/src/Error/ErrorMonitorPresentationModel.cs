@@ -12,7 +12,7 @@ using ELREVEX.Infrastructure.Extensions;
 using ELREVEX.Model;
 using Prism.Events;
 using Unity;
-using WindowService = System.Windows.Window;
+using Window = System.Windows.Window;
 
 namespace ELREVEX.Views.Error
 {
@@ -384,18 +384,18 @@ namespace ELREVEX.Views.Error
         private void ShowFadingMessage(WarningEventArgs args)
         {
             // find parent window of view
-            WindowService parent = System.Windows.Application.Current.Windows.OfType<WindowService>()
+            Window parent = System.Windows.Application.Current.Windows.OfType<Window>()
                 .Where(w => w.GetType().ToString().Contains("Shell") ||
                             w.GetType().ToString().Contains("GPSWindowView")).FirstOrDefault();
 
             if (parent == null)
             {
                 // Falls back to the single active window, then to the application's main window.
-                parent = System.Windows.Application.Current.Windows.OfType<WindowService>()
+                parent = System.Windows.Application.Current.Windows.OfType<Window>()
                     .SingleOrDefault(x => x.IsActive) ?? System.Windows.Application.Current.MainWindow;
             }
 
-            WindowService parentWindow = parent;
+            Window parentWindow = parent;
 
             // create new window
             FadingMessageBox fadingMessageBox =
