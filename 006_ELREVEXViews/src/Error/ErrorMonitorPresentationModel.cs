@@ -395,8 +395,6 @@ namespace ELREVEX.Views.Error
                     .SingleOrDefault(x => x.IsActive) ?? System.Windows.Application.Current.MainWindow;
             }
 
-            Window parentWindow = parent;
-
             // create new window
             FadingMessageBox fadingMessageBox =
                 FadingMessageBox.GetInstance(EventAggregator);
@@ -407,7 +405,7 @@ namespace ELREVEX.Views.Error
             // The pop-up sits 20 units below the anchor's top, unless the anchor is itself the
             // fading window, in which case it keeps the same top.
             fadingMessageBox.Top =
-                parentWindow.Name == "FadingMessageWindow" ? parentWindow.Top : parentWindow.Top + 20;
+                parent.Name == "FadingMessageWindow" ? parent.Top : parent.Top + 20;
             fadingMessageBox.ShowActivated = false;
             try
             {
@@ -421,7 +419,7 @@ namespace ELREVEX.Views.Error
 
             // Left is set after Show because ActualWidth is only measured once the window is
             // shown. This right-aligns the pop-up with the anchor's right edge.
-            fadingMessageBox.Left = parentWindow.Left + parentWindow.ActualWidth - fadingMessageBox.ActualWidth;
+            fadingMessageBox.Left = parent.Left + parent.ActualWidth - fadingMessageBox.ActualWidth;
 
             // Opacity is restored before the fader restarts, so a box that had already faded
             // becomes visible again.
