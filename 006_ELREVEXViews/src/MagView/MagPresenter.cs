@@ -66,7 +66,7 @@ namespace ELREVEX.Views.MagView
             EventAggregator.GetEvent<MagReadingReceivedEvent>().Subscribe(OnMagReadingReceived, ThreadOption.UIThread);
             EventAggregator.GetEvent<TestMagReadingReceivedEvent>().Subscribe(OnMagReadingReceived, ThreadOption.UIThread);
             EventAggregator.GetEvent<LicenseStatusChangedEvent>().Subscribe(OnLicenseStatusChanged, ThreadOption.UIThread);
-            EventAggregator.GetEvent<AppSettingChangedEvent>().Subscribe(AppSettingChangedEvent, ThreadOption.UIThread);
+            EventAggregator.GetEvent<AppSettingChangedEvent>().Subscribe(OnAppSettingChanged, ThreadOption.UIThread);
             EventAggregator.GetEvent<MainAltimeterChangedEvent>().Subscribe(OnMainAltimeterChanged, ThreadOption.UIThread);
             EventAggregator.GetEvent<MainDepthSensorChangedEvent>().Subscribe(OnMainDepthSensorChanged, ThreadOption.UIThread);
             EventAggregator.GetEvent<MainSensorSlotChangesViewedEvent>().Subscribe(OnMainSensorSlotChangesViewedEvent, ThreadOption.UIThread);
@@ -223,7 +223,7 @@ namespace ELREVEX.Views.MagView
             }
         }
 
-        private void AppSettingChangedEvent(PropertyChangedEventArgs args)
+        private void OnAppSettingChanged(PropertyChangedEventArgs args)
         {
             // Any app setting change triggers a refresh of the distance indicator thresholds,
             // whichever setting changed.
