@@ -360,12 +360,12 @@ namespace ELREVEX.Views.SurveyLineList
                 // are never the user's last saved ones. The assignments go through the input
                 // setters, which validate each value and push it into Args.
                 SurveyLineSplitterSettings.Default.Reset();
-                FirstLineNumberInput = ((int)SurveyLineSplitterSettings.Default["FirstLineNumber"]).ToString(CultureInfo.CurrentCulture);
-                HeadingToleranceInput = ((double)SurveyLineSplitterSettings.Default["HeadingTolerance"]).ToString("0.##", CultureInfo.CurrentCulture);
-                LinePrefix = (string)SurveyLineSplitterSettings.Default["LinePrefix"];
-                MinLineLengthInput = ((double)SurveyLineSplitterSettings.Default["MinLineLength"]).ToString("0.##", CultureInfo.CurrentCulture);
-                TurnMarginInput = ((double)SurveyLineSplitterSettings.Default["TurnMargin"]).ToString("0.##", CultureInfo.CurrentCulture);
-                WindowSizeInput = ((int)SurveyLineSplitterSettings.Default["WindowSize"]).ToString(CultureInfo.CurrentCulture);
+                FirstLineNumberInput = SurveyLineSplitterSettings.Default.FirstLineNumber.ToString(CultureInfo.CurrentCulture);
+                HeadingToleranceInput = SurveyLineSplitterSettings.Default.HeadingTolerance.ToString("0.##", CultureInfo.CurrentCulture);
+                LinePrefix = SurveyLineSplitterSettings.Default.LinePrefix;
+                MinLineLengthInput = SurveyLineSplitterSettings.Default.MinLineLength.ToString("0.##", CultureInfo.CurrentCulture);
+                TurnMarginInput = SurveyLineSplitterSettings.Default.TurnMargin.ToString("0.##", CultureInfo.CurrentCulture);
+                WindowSizeInput = SurveyLineSplitterSettings.Default.WindowSize.ToString(CultureInfo.CurrentCulture);
             }
             catch (Exception)
             {
