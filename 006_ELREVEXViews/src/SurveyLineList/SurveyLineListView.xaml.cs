@@ -136,7 +136,6 @@ namespace ELREVEX.Views.SurveyLineList
         /// </summary>
         private void TheListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var index = TheListView.SelectedIndex;
             PlotSelectedItem();
         }
 
