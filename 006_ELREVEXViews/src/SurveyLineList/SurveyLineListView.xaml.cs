@@ -231,12 +231,12 @@ namespace ELREVEX.Views.SurveyLineList
             if (lcd.IsCancelled) return;
 
             var prefix = lcd.Prefix;
-            var count = lcd.FirstNumber;
+            var firstNumber = lcd.FirstNumber;
 
 
             // Selection is read again after the modal dialog closes; the dialog does not change
             // the grid selection.
-            Model.NumberSurveyLines(TheListView.SelectedItems.OfType<SurveyLineVO>().ToList(), prefix, count);
+            Model.NumberSurveyLines(TheListView.SelectedItems.OfType<SurveyLineVO>().ToList(), prefix, firstNumber);
         }
 
         private void SplitLinesMenuItem_OnClick(object sender, RoutedEventArgs e)
