@@ -348,7 +348,7 @@ namespace ELREVEX.Views.Overview
 
     private void SubscribeToEvents()
     {
-      ((View as UserControl) as FrameworkElement).SizeChanged += OverviewModel_SizeChanged;
+      (View as UserControl).SizeChanged += OverviewModel_SizeChanged;
       ((INotifyPropertyChanged)Mag).PropertyChanged += Mag_PropertyChanged;
       // The token checks keep repeated calls from subscribing twice to these three events; the
       // reading list subscription has no such guard.
