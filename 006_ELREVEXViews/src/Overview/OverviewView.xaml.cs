@@ -101,14 +101,14 @@ namespace ELREVEX.Views.Overview
         {
             ShowSelectionIndicator();
 
+            double left;
             double width;
-            double position;
 
-            width = relStartPosition * controlHolder.ActualWidth;
+            left = relStartPosition * controlHolder.ActualWidth;
             // The indicator's left edge is the scaled start and its width is the distance to the
             // scaled end, so with ActualWidth 400, start 0.25 and end 0.5 it gets left 100 and
             // width 100.
-            position = Math.Abs(relEndPosition * controlHolder.ActualWidth - width);
+            width = Math.Abs(relEndPosition * controlHolder.ActualWidth - left);
 
             // A selection being dragged is left where the user holds it, so model updates do not
             // make it jump under the mouse.
@@ -116,7 +116,7 @@ namespace ELREVEX.Views.Overview
             {
                 // A width of at least one pixel keeps a zero-length selection visible and
                 // grabbable.
-                SelectionIndicator.ChangePosition(width, Math.Max(1, position));
+                SelectionIndicator.ChangePosition(left, Math.Max(1, width));
             }
 
         }
