@@ -396,8 +396,7 @@ namespace ELREVEX.Views.TimeScale
                 var duration = Model.Timeline.LoggedDuration;
                 // Seconds per pixel across the whole logged duration, e.g. 3600 seconds over 1200
                 // pixels gives 3.
-                var resolution = duration.TotalSeconds / LayoutRoot.ActualWidth;
-                Resolution = resolution;
+                Resolution = duration.TotalSeconds / LayoutRoot.ActualWidth;
             }
             else
             {
