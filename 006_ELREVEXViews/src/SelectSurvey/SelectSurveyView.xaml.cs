@@ -376,9 +376,9 @@ namespace ELREVEX.Views.SelectSurvey
                 )
             );
 
-            var showDialog = reporter.ShowDialog();
+            var dialogResult = reporter.ShowDialog();
 
-            if (showDialog == true)
+            if (dialogResult == true)
             {
                 ShowInfo("Survey Loaded: " + theSurvey.SurveyName);
             }
@@ -389,7 +389,7 @@ namespace ELREVEX.Views.SelectSurvey
 
             Cursor = Cursors.Arrow;
 
-            return showDialog == true;
+            return dialogResult == true;
         }
 
         private void DiscoveryProgress(
