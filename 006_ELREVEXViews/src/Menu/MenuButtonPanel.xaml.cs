@@ -130,12 +130,12 @@ namespace ELREVEX.Views.Menu
         {
             // The support address comes from app settings, with a built-in default when the
             // setting is absent.
-            var betaUrl = Utils.SafeGetAppSetting("SupportSiteURL", "http://vendor.example/support");
+            var supportSiteUrl = Utils.SafeGetAppSetting("SupportSiteURL", "http://vendor.example/support");
             try
             {
                 // UseShellExecute is required on .NET 8 to open a URL in the default browser;
                 // without it Process.Start tries to run the URL as an executable.
-                Process.Start(new ProcessStartInfo(betaUrl) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(supportSiteUrl) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
