@@ -93,12 +93,12 @@ public partial class BaseStationReviewWindow: IBaseStationReviewView
 
   static void OnReadingsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
   {
-    var timeSeriesViewer = (BaseStationReviewWindow)d;
+    var window = (BaseStationReviewWindow)d;
     var oldReadings = (List<MagReadingVO>)e.OldValue;
     // The new value is read back from the property rather than from e.NewValue; inside the
     // callback both hold the same list.
-    var newReadings = timeSeriesViewer.Readings;
-    timeSeriesViewer.OnReadingsChanged(oldReadings, newReadings);
+    var newReadings = window.Readings;
+    window.OnReadingsChanged(oldReadings, newReadings);
   }
 
   protected virtual void OnReadingsChanged(List<MagReadingVO> oldReadings, List<MagReadingVO> newReadings)
