@@ -31,5 +31,5 @@ public interface ISplitPlotPresentationModel
     /// <summary>
     /// Both height and width changes pass the old and new size.
     /// </summary>
-    void GraphWidthChanged(double previousHeight, double newHeight);
+    void GraphWidthChanged(double previousWidth, double newWidth);
 }

@@ -133,7 +133,7 @@ namespace ELREVEX.Views.SplitPlot
 		{
 		}
 
-		public void GraphWidthChanged(double previousHeight, double newHeight)
+		public void GraphWidthChanged(double previousWidth, double newWidth)
 		{
 		}
 
