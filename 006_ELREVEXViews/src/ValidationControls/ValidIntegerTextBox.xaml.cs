@@ -61,18 +61,18 @@ public partial class ValidIntegerTextBox : IValidationControl
     {
         // Validate pushes the value with UpdateSource itself, so any other trigger would update
         // the source a second time, outside this control's checks.
-        var bindingExpression = BindingOperations.GetBinding(MainTextBox, TextProperty);
-        if (bindingExpression is null) return;
-        if (bindingExpression.UpdateSourceTrigger != UpdateSourceTrigger.Explicit)
+        var mainTextBinding = BindingOperations.GetBinding(MainTextBox, TextProperty);
+        if (mainTextBinding is null) return;
+        if (mainTextBinding.UpdateSourceTrigger != UpdateSourceTrigger.Explicit)
         {
             throw new Exception("UpdateSourceTrigger must be set to Explicit");
         }
 
         // Min and Max are copied into the rule once, at load, so later changes to them don't reach
         // the rule.
-        bindingExpression.ValidationRules.Clear();
-        bindingExpression.ValidationRules.Add(new RequiredFieldRule());
-        bindingExpression.ValidationRules.Add(new IntRangeRule
+        mainTextBinding.ValidationRules.Clear();
+        mainTextBinding.ValidationRules.Add(new RequiredFieldRule());
+        mainTextBinding.ValidationRules.Add(new IntRangeRule
         {
             Min = Min,
             Max = Max,
