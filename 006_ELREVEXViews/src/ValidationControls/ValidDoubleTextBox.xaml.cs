@@ -141,8 +141,8 @@ public partial class ValidDoubleTextBox : TextBox, IValidationControl
             return;
         }
 
-        var validationClass = DataContext as IValidationControl;
-        if (validationClass == null)
+        var validationControl = DataContext as IValidationControl;
+        if (validationControl == null)
         {
             throw new Exception($"Data Context must implement {typeof (IValidationControl)}");
         }
@@ -173,7 +173,7 @@ public partial class ValidDoubleTextBox : TextBox, IValidationControl
         //this is the key. send our new text off to ValidationRule validation, UpdateSource will call RequiredFieldRule.Validate and DoubleRangeRule.Validate
         bindingExpression.UpdateSource(); 
         // Copies the binding's error state, after the rules ran, onto the DataContext.
-        validationClass.HasErrors = bindingExpression.HasError;
+        validationControl.HasErrors = bindingExpression.HasError;
 
         Text = text;
         CaretIndex = index;
