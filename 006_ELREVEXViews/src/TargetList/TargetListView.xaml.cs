@@ -172,7 +172,7 @@ namespace ELREVEX.Views.TargetList
             Model.ExportTargets(Model.Targets.ToList());
         }
 
-        private void ImportTargetsButton_OnClickTargetsButton_OnClick(object sender, RoutedEventArgs e)
+        private void ImportTargetsButton_OnClick(object sender, RoutedEventArgs e)
         {
             ShowImportFileCommand.Execute("Target");
         }
