@@ -34,7 +34,7 @@ public class PositiveDoubleRule : ValidationRule
             var valueAsString = ((string)value);
             if (valueAsString?.Length > 0)
             {
-                if (double.TryParse((string)value, out val))
+                if (double.TryParse(valueAsString, out val))
                 {
                     if (!(val > 0))
                     {
