@@ -27,7 +27,7 @@ namespace ELREVEX.Views.Settings
 			this.SelectAllCommand = new DelegateCommand(this.selectAll);
 			this.DeselectAllCommand = new DelegateCommand(this.deselectAll);
 			this.SaveCommand = new DelegateCommand(this.save);
-			this.SetCollection(((ApplicationSettingsBase)UserSettings.Default).Properties);
+			this.SetCollection(UserSettings.Default.Properties);
 		}
 
 		private void selectAll()
@@ -36,16 +36,16 @@ namespace ELREVEX.Views.Settings
 				return;
 			// Every item is set to the boxed value true, so each listed setting is expected to
 			// hold a bool.
-			foreach (BindableSettingsProperty settingsProperty in (Collection<BindableSettingsProperty>)this.SettingsCollection)
-				settingsProperty.Value = (object)true;
+			foreach (BindableSettingsProperty settingsProperty in this.SettingsCollection)
+				settingsProperty.Value = true;
 		}
 
 		private void deselectAll()
 		{
 			if (!this.SettingsCollection.Any())
 				return;
-			foreach (BindableSettingsProperty settingsProperty in (Collection<BindableSettingsProperty>)this.SettingsCollection)
-				settingsProperty.Value = (object)false;
+			foreach (BindableSettingsProperty settingsProperty in this.SettingsCollection)
+				settingsProperty.Value = false;
 		}
 
 		/// <summary>
@@ -53,7 +53,7 @@ namespace ELREVEX.Views.Settings
 		/// </summary>
 		private void save()
 		{
-			((ApplicationSettingsBase)UserSettings.Default).Save();
+			UserSettings.Default.Save();
 		}
 
 		private void SetCollection(SettingsPropertyCollection properties)
