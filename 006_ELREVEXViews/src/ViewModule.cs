@@ -314,11 +314,11 @@ namespace ELREVEX.Views {
       IMenuPresentationModel menu = _container.Resolve<IMenuPresentationModel>();
       _regionManager.Regions["MenuRegion"].Add(menu.View);
 
-      IMagLogTablePresentationModel macLogTable = _container.Resolve<IMagLogTablePresentationModel>();
+      IMagLogTablePresentationModel magLogTable = _container.Resolve<IMagLogTablePresentationModel>();
 
       // Set before the view is added so the table is in now mode by the time it is shown.
-      macLogTable.IsNowMode = true;
-      _regionManager.Regions["LogRegion"].Add(macLogTable.View);
+      magLogTable.IsNowMode = true;
+      _regionManager.Regions["LogRegion"].Add(magLogTable.View);
 
       // build this as a mag terminal
       ISerialPortMonitorPresentationModel magTerminal = _container.Resolve<ISerialPortMonitorPresentationModel>();
