@@ -489,7 +489,7 @@ namespace ELREVEX.Views
 
         private SaveFileDialog GetExportMarkersDialog()
         {
-            var dlg = new SaveFileDialog
+            return new SaveFileDialog
             {
                 Title = "Export File",
                 Filter = "CSV Files (*.csv)|*.csv|All Files (*.*)|*.*",
@@ -499,7 +499,6 @@ namespace ELREVEX.Views
                 OverwritePrompt = true,
                 FileName = "MarkerExport.csv"
             };
-            return dlg;
         }
 
         private void exportMarkers(object param)
@@ -2103,7 +2102,7 @@ namespace ELREVEX.Views
                 }
             }
 
-            var dlg = new SaveFileDialog
+            return new SaveFileDialog
             {
                 Title = "Export " + suggestedName + " File",
                 Filter = filter.ToString().TrimEnd('|'),
@@ -2111,7 +2110,6 @@ namespace ELREVEX.Views
                 FileName = suggestedName + fileExt.ToString(),
                 OverwritePrompt = true
             };
-            return dlg;
         }
 
         private void SelectGuideGridImportFile(object param)
