@@ -903,10 +903,10 @@ namespace ELREVEX.Views
 
         private void showSyncDetailsWindow(object obj)
         {
-            var view = Container.Resolve<ITimeViewPresentationModel>();
-            if (view != null)
+            var presentationModel = Container.Resolve<ITimeViewPresentationModel>();
+            if (presentationModel != null)
             {
-                var window = view.View as Window;
+                var window = presentationModel.View as Window;
                 window.ShowActivated = true;
                 window.Show();
             }
@@ -1288,8 +1288,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var win = Container.Resolve<Views.FirmwareFlasher.IFirmwareFlasherPresentationModel>();
-                win.View.ShowDialog();
+                var presentationModel = Container.Resolve<Views.FirmwareFlasher.IFirmwareFlasherPresentationModel>();
+                presentationModel.View.ShowDialog();
             }
             catch (Exception e)
             {
@@ -1330,8 +1330,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var view = Container.Resolve<IGeoPlotPresentationModel>();
-                view.Goto(geoPoint);
+                var geoPlot = Container.Resolve<IGeoPlotPresentationModel>();
+                geoPlot.Goto(geoPoint);
             }
             catch (Exception e)
             {
