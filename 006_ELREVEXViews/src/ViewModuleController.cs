@@ -1407,8 +1407,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var dlg = Container.Resolve<UniversalImportViewModel>();
-                dlg.SetGuideLineImportMode();
+                var importViewModel = Container.Resolve<UniversalImportViewModel>();
+                importViewModel.SetGuideLineImportMode();
 
                 // The import mode is set on the shared view model before the window check. An
                 // already open wizard therefore switches mode without being reopened.
@@ -1429,8 +1429,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var dlg = Container.Resolve<UniversalImportViewModel>();
-                dlg.SetMagAndGpsImportMode();
+                var importViewModel = Container.Resolve<UniversalImportViewModel>();
+                importViewModel.SetMagAndGpsImportMode();
 
                 if (OpenExistingWindow<UniversalImportWizardWindow>() == false)
                 {
@@ -2265,23 +2265,23 @@ namespace ELREVEX.Views
 
         private void showStatusView(object param)
         {
-            var view = Container.Resolve<IMagStatusPresentationModel>();
+            var statusModel = Container.Resolve<IMagStatusPresentationModel>();
 
-            if (view.View is FrameworkElement viewAsFramwork)
+            if (statusModel.View is FrameworkElement viewAsFramwork)
             {
                 // The status view is capped at 750 wide, because AddWindowToApp sizes the window
                 // to its content and takes this value as the window's MaxWidth.
                 viewAsFramwork.MaxWidth = 750;
             }
 
-            AddWindowToApp(view.View);
+            AddWindowToApp(statusModel.View);
         }
 
         private void showGPSStatusView(object param)
         {
-            var view = Container.Resolve<GPSPanelPresentationModel>();
+            var gpsPanelModel = Container.Resolve<GPSPanelPresentationModel>();
 
-            AddWindowToApp(view.View);
+            AddWindowToApp(gpsPanelModel.View);
         }
 
         private void showManualTuningWindow(object param)
@@ -2350,8 +2350,8 @@ namespace ELREVEX.Views
 
         private void showCalibratePressureWindow(object param)
         {
-            var view = Container.Resolve<Dialogs.SetPressureSensor.ISetPressureSensorDialogVM>();
-            view.View.ShowDialog();
+            var dialogModel = Container.Resolve<Dialogs.SetPressureSensor.ISetPressureSensorDialogVM>();
+            dialogModel.View.ShowDialog();
         }
 
         private void showSendDiagnosticsView(object param)
