@@ -885,20 +885,20 @@ namespace ELREVEX.Views
 
         private void editHelpSource(string helpId)
         {
-            var view = Container.Resolve<Help.HelpController>();
-            view.EditHelpSource(helpId);
+            var helpController = Container.Resolve<Help.HelpController>();
+            helpController.EditHelpSource(helpId);
         }
 
         private void editHelp(string helpId)
         {
-            var view = Container.Resolve<Help.HelpController>();
-            view.EditHelp(helpId);
+            var helpController = Container.Resolve<Help.HelpController>();
+            helpController.EditHelp(helpId);
         }
 
         private void showHelp(string helpId)
         {
-            var view = Container.Resolve<Help.HelpController>();
-            view.ShowHelp(helpId);
+            var helpController = Container.Resolve<Help.HelpController>();
+            helpController.ShowHelp(helpId);
         }
 
         private void showSyncDetailsWindow(object obj)
@@ -1307,17 +1307,17 @@ namespace ELREVEX.Views
                     return;
                 }
 
-                var ctrl = Container.Resolve<IAnalysisPresentationModel>();
+                var analysis = Container.Resolve<IAnalysisPresentationModel>();
                 if (param is TargetVO target)
                 {
-                    ctrl.Target = target;
-                    ctrl.SelectionRange = target.DateRange;
-                    ctrl.ShowDialog();
+                    analysis.Target = target;
+                    analysis.SelectionRange = target.DateRange;
+                    analysis.ShowDialog();
                 }
                 else if (param is DateRange range)
                 {
-                    ctrl.SelectionRange = range;
-                    ctrl.ShowDialog();
+                    analysis.SelectionRange = range;
+                    analysis.ShowDialog();
                 }
             }
             catch (Exception e)
@@ -2174,8 +2174,8 @@ namespace ELREVEX.Views
 
         private void OnImportGuideLineFileFinished(object o, EventArgs eventArgs)
         {
-            var guideGridNav = Container.Resolve<IGuideLine>();
-            guideGridNav.Load();
+            var guideLine = Container.Resolve<IGuideLine>();
+            guideLine.Load();
         }
 
         private void showSyncOptionsWindow(object param)
