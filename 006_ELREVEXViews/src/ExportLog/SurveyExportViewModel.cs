@@ -336,7 +336,7 @@ namespace ELREVEX.Views.ExportLog {
                 _options.SelectedColumnsHeaders = _options.ColumnList.Select(col => col.Header).ToList();
                 // Only the lines ticked in the panel are exported. This replaces the full clone
                 // assigned in InitOptions.
-                _options.SurveyLines = Lines.Where(slvm => slvm.IsSelected).Select(slvm => slvm._surveyLine).ToList();
+                _options.SurveyLines = Lines.Where(slvm => slvm.IsSelected).Select(slvm => slvm.SurveyLine).ToList();
 
                 _options.IsHeadingBiasWanted = HeadingBiasPanelViewModel.IsHeadingBiasWanted;
                 _options.LineBearing = HeadingBiasPanelViewModel.LineBearing;
@@ -430,7 +430,7 @@ namespace ELREVEX.Views.ExportLog {
                 _options.ColumnList = GetSelectedColumns();
                 // Save stores the names of SurveyLines, and lines are re-selected by name when
                 // options are loaded, so SurveyLines must hold the ticked lines.
-                _options.SurveyLines = Lines.Where(slvm => slvm.IsSelected).Select(slvm => slvm._surveyLine).ToList();
+                _options.SurveyLines = Lines.Where(slvm => slvm.IsSelected).Select(slvm => slvm.SurveyLine).ToList();
                 _options.Save(_optionsFilePath);
                 AreOptionsSaved = true;
             }

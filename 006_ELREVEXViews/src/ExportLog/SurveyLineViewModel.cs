@@ -10,7 +10,7 @@ public partial class SurveyLineViewModel : ObservableObject
     /// The wrapped value object is kept so the selected lines can be traced back to their source
     /// entry.
     /// </summary>
-    public readonly SurveyLineVO _surveyLine;
+    public readonly SurveyLineVO SurveyLine;
 
     [ObservableProperty]
     private bool _isSelected;
@@ -25,10 +25,10 @@ public partial class SurveyLineViewModel : ObservableObject
     /// </summary>
     public SurveyLineViewModel(SurveyLineVO surveyLine)
     {
-        _surveyLine = surveyLine;
+        SurveyLine = surveyLine;
         
-        LineName = _surveyLine.LineName;
-        Start = _surveyLine.Start;
-        End = _surveyLine.End;
+        LineName = SurveyLine.LineName;
+        Start = SurveyLine.Start;
+        End = SurveyLine.End;
     }
 }
