@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using ELREVEX.Infrastructure.Buffer;
-using ELREVEX.Infrastructure.Buffer.ELREVEX.Infrastructure.Buffer;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;

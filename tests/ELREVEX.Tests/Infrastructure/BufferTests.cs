@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ELREVEX.Infrastructure.Buffer;
-using ELREVEX.Infrastructure.Buffer.ELREVEX.Infrastructure.Buffer;
 using ELREVEX.Infrastructure.VO;
 using Xunit;
 

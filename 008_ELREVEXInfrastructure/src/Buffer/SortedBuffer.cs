@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace ELREVEX.Infrastructure.Buffer.ELREVEX.Infrastructure.Buffer
+namespace ELREVEX.Infrastructure.Buffer
 {
     /// <summary>
     /// Generic form of the magnetic reading buffer: callers provide the timestamp selector and the
