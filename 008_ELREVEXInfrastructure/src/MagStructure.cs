@@ -368,8 +368,7 @@ namespace ELREVEX.Infrastructure
                 xmlStructure = Mag.Legacy.SensorsToSensorList.MagStructure_SensorToSensorList.AddSensorList(xmlStructure);
                 xmlStructure = Mag.Legacy.SetFrameSlotNodes.MagStructure_SetFrameSlotNodes.AddSlotsAndNodes(xmlStructure);
                 var xs = new XmlSerializer(typeof(MagStructure));
-                var struc = (MagStructure)xs.Deserialize(new StringReader(xmlStructure.ToString()));
-                return struc;
+                return (MagStructure)xs.Deserialize(new StringReader(xmlStructure.ToString()));
             }
             catch (Exception)
             {

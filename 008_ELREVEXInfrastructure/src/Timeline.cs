@@ -295,9 +295,7 @@ namespace ELREVEX.Infrastructure
 
             // Walks back from the segment's end by the logged time still to come; with sums 10, 40
             // and target 15, segment 1 is chosen and the result is its End minus 25 s.
-            var ret = seg.End + (desiredLoggedDuration - this.CumulativeLoggedDuration[i]);
-
-            return ret;
+            return seg.End + (desiredLoggedDuration - this.CumulativeLoggedDuration[i]);
 		}
 
 		/// <summary>

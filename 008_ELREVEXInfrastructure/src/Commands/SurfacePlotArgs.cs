@@ -142,8 +142,7 @@ namespace ELREVEX.Infrastructure.Commands
             XmlSerializer serializer = new XmlSerializer(typeof(SurfacePlotArgs));
             using (StringReader reader = new StringReader(xml))
             {
-                var result = (SurfacePlotArgs)serializer.Deserialize(reader);
-                return result;
+                return (SurfacePlotArgs)serializer.Deserialize(reader);
             }
         }
 
