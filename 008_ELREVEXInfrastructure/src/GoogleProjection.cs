@@ -14,7 +14,7 @@ namespace ELREVEX.Infrastructure
         /// <summary>
         /// Half the equatorial circumference, 20037508.34 m, which matches longitude 180°.
         /// </summary>
-        private const double OriginShift = 2 * Math.PI * 6378137 / 2.0; //i.e. 180 degrees in meters.
+        private const double OriginShift = 2 * Math.PI * EarthRadius / 2.0; //i.e. 180 degrees in meters.
         private const double GoogleTileSize = 256.0;
 
         //Standard value of resolution for a zoom 0 tile, i.e. meters per pixel at zoom 0.
