@@ -29,19 +29,19 @@ public static class DoubleExtensions
 
     private static bool IsGoodVerticalZone(this double value, double goodThreshold, double badThreshold)
     {
-        var gtblt = goodThreshold < badThreshold;
+        var goodBelowBad = goodThreshold < badThreshold;
 
         // Equal thresholds never give Good or Bad.
         return goodThreshold > badThreshold && value > goodThreshold ||
-               gtblt && value < goodThreshold;
+               goodBelowBad && value < goodThreshold;
     }
 
     private static bool IsBadVerticalZone(this double value, double goodThreshold, double badThreshold)
     {
-        var gtblt = goodThreshold > badThreshold;
+        var goodAboveBad = goodThreshold > badThreshold;
 
         return badThreshold > goodThreshold && value > badThreshold ||
-               gtblt && value < badThreshold;
+               goodAboveBad && value < badThreshold;
     }
 
     public static double FractionOfRange(this double x, double low, double high)
