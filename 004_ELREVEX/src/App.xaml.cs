@@ -83,8 +83,7 @@ namespace ELREVEX
       protected override Window CreateShell()
       {
          var presenter = this.Container.Resolve<ShellPresenter>();
-         var result = presenter.View as Shell;
-         return result;
+         return presenter.View as Shell;
       }
 
       protected override void OnInitialized()
