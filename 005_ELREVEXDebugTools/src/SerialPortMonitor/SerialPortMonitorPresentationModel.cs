@@ -132,8 +132,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
                 }
                 testChars++;
                 // Padded to at least two digits: 4 becomes "04", 123 stays "123".
-                string name = $"Test{LoggedDevice.DisplayName}{DateTime.UtcNow:yyyy-MM-dd}({testChars:00}).log";
-                return name;
+                return $"Test{LoggedDevice.DisplayName}{DateTime.UtcNow:yyyy-MM-dd}({testChars:00}).log";
             }
             catch (System.Exception)
             {
