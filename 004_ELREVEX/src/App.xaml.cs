@@ -93,12 +93,12 @@ namespace ELREVEX
 
       protected void CheckForOldVersions()
       {
-         Bob4UnInstaller.FindBob4UninstallKey(out RegistryKey _bob4Key, out Version _bob4Ver);
-         if (_bob4Key != null)
+         Bob4UnInstaller.FindBob4UninstallKey(out RegistryKey bob4Key, out Version bob4Version);
+         if (bob4Key != null)
          {
             // Cancel keeps the old install and tells the user how to remove it later; OK runs its
             // uninstaller.
-            if (MessageBoxResult.Cancel == MessageBox.Show("BOB " + _bob4Ver + " found on your computer is incompatible with this version.\r\nOk to uninstall it?", "Version Conflict", MessageBoxButton.OKCancel))
+            if (MessageBoxResult.Cancel == MessageBox.Show("BOB " + bob4Version + " found on your computer is incompatible with this version.\r\nOk to uninstall it?", "Version Conflict", MessageBoxButton.OKCancel))
             {
                MessageBox.Show("You can uninstall BOB 4.x later from the start menu with \"Add or Remove Programs\"");
             }
