@@ -118,7 +118,7 @@ namespace ELREVEX
       private void RootPanel_OnKeyUp(object sender, KeyEventArgs e)
       {
          // Only a bare Ctrl counts; Ctrl+Shift+Z and similar combinations are ignored.
-         if (((KeyboardEventArgs) e).KeyboardDevice.Modifiers == ModifierKeys.Control)
+         if (e.KeyboardDevice.Modifiers == ModifierKeys.Control)
          {
             switch (e.Key)
             {
