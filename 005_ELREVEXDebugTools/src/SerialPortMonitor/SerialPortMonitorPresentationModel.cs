@@ -427,7 +427,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         /// </summary>
         protected void SetLoggedDeviceOptions(DeviceType deviceType)
         {
-            var nonEmvStringDeviceDescriptors    = _container
+            var deviceDescriptors    = _container
                 .ResolveAll<IDeviceDescriptor>()
                 .Where(di => di.DeviceType == deviceType)
                 .ToList();
@@ -435,17 +435,17 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             // registered.
             if (deviceType == DeviceType.Mag && 
                 !_isMultiportMag && 
-                nonEmvStringDeviceDescriptors.Count() > 1)
+                deviceDescriptors.Count() > 1)
             {
-                nonEmvStringDeviceDescriptors = new List<IDeviceDescriptor>() { nonEmvStringDeviceDescriptors.First() };
+                deviceDescriptors = new List<IDeviceDescriptor>() { deviceDescriptors.First() };
             }
              // Captured before Clear, which may reset LoggedDevice through binding.
              var existingSelectedDevice = LoggedDevice?.DeviceDescriptor?.ProxyId ?? System.Guid.Empty;
 
             LoggedDeviceOptions.Clear();
 
-            if (nonEmvStringDeviceDescriptors.Any())
-                foreach (var deviceDescriptor in nonEmvStringDeviceDescriptors)
+            if (deviceDescriptors.Any())
+                foreach (var deviceDescriptor in deviceDescriptors)
                     AddLoggedDeviceOption(deviceDescriptor);
             // A single choice is always selected, whatever was chosen before.
             if (LoggedDeviceOptions.Count == 1)
