@@ -58,9 +58,9 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         private static void OnCheckBoxVisibilityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var p = (SerialPortMonitorView)d;
-            var oldIsTwoWay = (Visibility)e.OldValue;
-            var newIsTwoWay = p.CheckBoxVisibility;
-            p.OnCheckBoxVisibilityChanged(oldIsTwoWay, newIsTwoWay);
+            var oldCheckBoxVisibility = (Visibility)e.OldValue;
+            var newCheckBoxVisibility = p.CheckBoxVisibility;
+            p.OnCheckBoxVisibilityChanged(oldCheckBoxVisibility, newCheckBoxVisibility);
         }
 
         protected virtual void OnCheckBoxVisibilityChanged(Visibility oldCheckBoxVisibility,
@@ -182,14 +182,14 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             // break, a short gap and no send in between) is the chunk joined onto the last line.
             // For example, "12" then "34\r\n" 50 ms apart show as one line "1234" if 50 ms is
             // under the setting.
-            var appendToPrevLine = EndedOnLineBreak || enoughTimePassed ||
+            var startNewLine = EndedOnLineBreak || enoughTimePassed ||
                                    LastTimeLoggedSentData > LastTimeLoggedReceivedData;
             var displayString = rawMsg;
             displayString = displayString.TrimEnd('\r', '\n').ConvertControlCharacters();
 
             // Only a new line gets the prefix. Appended chunks are added bare, so a joined reply
             // carries one prefix.
-            if (appendToPrevLine)
+            if (startNewLine)
                 AddLine($"{prefix}{displayString}");
             else
                 AppendToLastLine(displayString);
