@@ -354,7 +354,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
 
             // Maps Ctrl+A..Ctrl+Z to ASCII 1..26. Key.A is 44 in the WPF Key enum, so A gives 44 -
             // 44 + 1 = 1 and Z gives 26.
-            char c = (char)((int)key - 44 + 1);
+            char c = (char)((int)key - (int)Key.A + 1);
             return new string(c, 1);
         }
 
