@@ -58,7 +58,7 @@ namespace ELREVEX.Infrastructure
             {
                 return count;
             }
-            foreach (var node in NodeList.OnlineNodes.Where(n => n.SlotId != -1))
+            foreach (var node in NodeList.OnlineNodes.Where(n => n.SlotId != SlotId.None))
             {
                 count += SensorList.AddDistinct(node.Sensors);
             }
@@ -275,9 +275,9 @@ namespace ELREVEX.Infrastructure
 
         [XmlIgnore] public bool HasCalculatedLongitudinalGradient { get; set; }
 
-        public int LastMainDepthSensorSlotId { get; set; } = -1;
+        public int LastMainDepthSensorSlotId { get; set; } = SlotId.None;
 
-        public int LastMainAltimeterSlotId { get; set; } = -1;
+        public int LastMainAltimeterSlotId { get; set; } = SlotId.None;
 
         #endregion properties
 
@@ -530,7 +530,7 @@ namespace ELREVEX.Infrastructure
         protected void InitSensorListFromNodes()
         {
             // This reads node.Slot.Id directly, so a node whose Slot is null throws here.
-            foreach (var node in NodeList.Where(n => n.Slot.Id != -1))
+            foreach (var node in NodeList.Where(n => n.Slot.Id != SlotId.None))
             {
                 SensorList.AddDistinct(node.Sensors);
             }
@@ -665,7 +665,7 @@ namespace ELREVEX.Infrastructure
         {
             // Only online nodes with a slot are used, and each yields one usage per enabled sensor
             // type.
-            return (NodeList.OnlineNodes.Where(n => (n.SlotId != -1))
+            return (NodeList.OnlineNodes.Where(n => (n.SlotId != SlotId.None))
                 .SelectMany(n => n.EnabledSensorTypes, (node, sensorType) => new SensorTypeSlotUsage { Slot = node.Slot, SensorType = sensorType }));
         }
 
@@ -709,7 +709,7 @@ namespace ELREVEX.Infrastructure
             // The preference order is the current slot if its sensor is enabled, then the last
             // used slot, then the first node with an enabled sensor of this type, then any node
             // with the type, and finally -1.
-            slotId = NodeList.FirstWith(sensorType, true)?.SlotId ?? NodeList.FirstWith(sensorType)?.SlotId ?? -1;
+            slotId = NodeList.FirstWith(sensorType, true)?.SlotId ?? NodeList.FirstWith(sensorType)?.SlotId ?? SlotId.None;
         }
     }
 }

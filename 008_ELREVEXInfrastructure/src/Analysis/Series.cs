@@ -50,7 +50,7 @@ namespace ELREVEX.Infrastructure.Analysis
         /// <summary>
         /// -1 means no slot has been assigned.
         /// </summary>
-        int _slotId = -1;
+        int _slotId = Mag.SlotId.None;
         public int SlotId { get => _slotId; set => SetProperty(ref _slotId, value); }
 
         string _units = null;

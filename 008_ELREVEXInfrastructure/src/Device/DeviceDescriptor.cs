@@ -12,17 +12,17 @@ namespace ELREVEX.Infrastructure.Device
         /// Names the device by type alone when no slot is set (SlotId is -1), otherwise as type
         /// followed by the slot name.
         /// </summary>
-        public string Name => SlotId != -1 ? $"{DeviceType} {SlotName}" : DeviceType.ToString();
+        public string Name => SlotId != Mag.SlotId.None ? $"{DeviceType} {SlotName}" : DeviceType.ToString();
         /// <summary>
         /// Empty whenever no slot is set, or when the slot lookup yields null.
         /// </summary>
-        public string SlotName => SlotId != -1 ? Mag.SlotId.ToString(SlotId) ?? string.Empty : string.Empty;
+        public string SlotName => SlotId != Mag.SlotId.None ? Mag.SlotId.ToString(SlotId) ?? string.Empty : string.Empty;
 
         /// <summary>
         /// A null backing value reads back as -1, so -1 always means that no slot is assigned.
         /// </summary>
-        int? _slotId = -1;
-        public int SlotId { get { return _slotId ?? -1; } set { _slotId = value; } }
+        int? _slotId = Mag.SlotId.None;
+        public int SlotId { get { return _slotId ?? Mag.SlotId.None; } set { _slotId = value; } }
         public DeviceType DeviceType { get; set; }
         public string PortName { get; set; } = string.Empty;
         public Guid ProxyId { get; set; } = Guid.Empty;

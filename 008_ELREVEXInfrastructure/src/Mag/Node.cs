@@ -54,7 +54,7 @@ namespace ELREVEX.Infrastructure.Mag
         /// <summary>
         /// -1 when no slot is assigned.
         /// </summary>
-        public int SlotId => Slot?.Id ?? -1;
+        public int SlotId => Slot?.Id ?? Mag.SlotId.None;
 
         public SensorList Sensors { get; set; } = new SensorList();
         /// <summary>
