@@ -11,7 +11,7 @@ public class GuideLineVO
     public GuideLineVO()
     {
         // This repeats the -1 from NullGrid.Id explicitly.
-        GridId = -1;
+        GridId = GuideGridVO.NoGridId;
         LineName = "";
     }
 

@@ -15,7 +15,7 @@ namespace ELREVEX.Infrastructure.VO
         public const string UserMarkersGroupName = "User Markers";
         public const string LaybackMarkerGroupName = "Layback Changes";
 
-        public int ID { get; set; } = -1;
+        public int ID { get; set; } = NoGroupId;
 
         public bool IsUserEditable { get; set; } = true;
 

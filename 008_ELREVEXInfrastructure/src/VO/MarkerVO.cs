@@ -41,7 +41,7 @@ public class MarkerVO : ICloneable
         this.MarkerNumber = UnknownId;
         this.Label = "";
         this.MarkerText = "";
-        this.GroupID = -1;
+        this.GroupID = MarkerGroupVO.NoGroupId;
         this.Time = DateTime.UtcNow;
     }
 
