@@ -481,8 +481,8 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             if (!string.IsNullOrEmpty(deviceDescriptor.PortName))
                 portName = deviceDescriptor.PortName;
             var displayName = portName;
-            // A slot name equal to SlotId.ToString(-1) is left out of the display name.
-            if (!string.IsNullOrEmpty(deviceDescriptor.SlotName) && deviceDescriptor.SlotName != SlotId.ToString(-1))
+            // A slot name equal to SlotId.ToString(SlotId.None) is left out of the display name.
+            if (!string.IsNullOrEmpty(deviceDescriptor.SlotName) && deviceDescriptor.SlotName != SlotId.ToString(SlotId.None))
                 displayName += " (" + deviceDescriptor.SlotName + ")";
             // Falls back to the descriptor name when there is neither a port nor a slot.
             if (string.IsNullOrEmpty(displayName))
