@@ -44,11 +44,11 @@ public class GPSRMCReadingVO : GPSReadingVO
     public int FixQualityFromStatus(string status)
     {
         // Only "A" counts as a fix; any other text, including null, gives 0.
-        return status == "A" ? 1 : 0;
+        return status == "A" ? (int)GpsFixQuality.Normal : (int)GpsFixQuality.Invalid;
     }
 
     public string StatusFromFixQuality(int fixQuality)
     {
-        return (fixQuality == 0) ? "V" : "A";
+        return (fixQuality == (int)GpsFixQuality.Invalid) ? "V" : "A";
     }
 }

@@ -55,7 +55,7 @@ public class GPSReadingVO : ReadingVO
     /// <summary>
     /// Fix quality 0 means no fix; RMC readings override this with their status.
     /// </summary>
-    public virtual bool IsValid => FixQuality != 0;
+    public virtual bool IsValid => FixQuality != (int)GpsFixQuality.Invalid;
 
     public GeoPoint ToFishGeoPoint()
     {
