@@ -214,13 +214,13 @@ namespace ELREVEX.Infrastructure.Logging
                 {
                     // We have a date mismatch
                     // we have to create new file wtiter, remove the old one
-                    if(_categoryLoggerDictionary.TryRemove(logCategory, out var logType))
+                    if(_categoryLoggerDictionary.TryRemove(logCategory, out var oldLogFileWriter))
                     {
-                        // logType is the old writer, already cancelled by RolloverLogFile when its
-                        // value existed, so this cancel runs a second time on it.
-                        if(logType != null && logType.IsValueCreated) 
+                        // The old writer was already cancelled by RolloverLogFile when its value
+                        // existed, so this cancel runs a second time on it.
+                        if(oldLogFileWriter != null && oldLogFileWriter.IsValueCreated) 
                         {
-                            logType.Value.Cancel();
+                            oldLogFileWriter.Value.Cancel();
                         }
                     }
 
@@ -254,11 +254,11 @@ namespace ELREVEX.Infrastructure.Logging
                 {
                     // We have a date mismatch
                     // we have to create new file wtiter, remove the old one
-                    if(_deviceLoggerDictionary.TryRemove(loggerId, out var logType))
+                    if(_deviceLoggerDictionary.TryRemove(loggerId, out var oldLogFileWriter))
                     {
-                        if(logType != null && logType.IsValueCreated) 
+                        if(oldLogFileWriter != null && oldLogFileWriter.IsValueCreated) 
                         {
-                            logType.Value.Cancel();
+                            oldLogFileWriter.Value.Cancel();
                         }
                     }
 
