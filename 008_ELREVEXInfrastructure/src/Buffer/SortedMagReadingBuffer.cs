@@ -124,7 +124,6 @@ namespace ELREVEX.Infrastructure.Buffer
          */
         public bool MergeReading(MagReadingVO newVo)
         {
-            var buffer = _buffer;
             // Searching from the newest end keeps in-order arrivals cheap: a reading newer than
             // all others stops at the first node checked.
             var closest = FindClosest(newVo.ReadingTime);
@@ -139,7 +138,7 @@ namespace ELREVEX.Infrastructure.Buffer
                     return true;
                 }
 
-                buffer.AddFirst(newVo);          // In-front
+                _buffer.AddFirst(newVo);          // In-front
             }
             else
             {
@@ -153,7 +152,7 @@ namespace ELREVEX.Infrastructure.Buffer
 
                 // Adding after the newest reading not later than the new time keeps the list in
                 // ascending order, and equal times end up in arrival order.
-                buffer.AddAfter(closest, newVo);        // doesn't VirtuallyEquals
+                _buffer.AddAfter(closest, newVo);        // doesn't VirtuallyEquals
             }
             return false;
         }
