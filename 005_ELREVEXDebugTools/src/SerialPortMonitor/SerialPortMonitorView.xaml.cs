@@ -142,10 +142,9 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         {
             if (IsLogging != true)
                 return;
-            var displayString = rawMsg;
             // Trailing CR/LF is stripped before display, so each sent message shows as one list
             // line. EndedOnLineBreak below still records whether the raw text ended in one.
-            displayString = displayString.TrimEnd('\r', '\n').ConvertControlCharacters();
+            var displayString = rawMsg.TrimEnd('\r', '\n').ConvertControlCharacters();
 
             AddLine($"{prefix}{displayString}"); //adds msg to LogListBox
             // For sent data, either a lone '\n' or a lone '\r' at the end counts as a line break.
@@ -184,8 +183,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             // under the setting.
             var startNewLine = EndedOnLineBreak || enoughTimePassed ||
                                    LastTimeLoggedSentData > LastTimeLoggedReceivedData;
-            var displayString = rawMsg;
-            displayString = displayString.TrimEnd('\r', '\n').ConvertControlCharacters();
+            var displayString = rawMsg.TrimEnd('\r', '\n').ConvertControlCharacters();
 
             // Only a new line gets the prefix. Appended chunks are added bare, so a joined reply
             // carries one prefix.
