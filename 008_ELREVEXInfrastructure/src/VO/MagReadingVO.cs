@@ -218,61 +218,61 @@ namespace ELREVEX.Infrastructure.VO
         public bool InstrumentMistuned { get => GetMag(0).Mistuned; set => GetMag(0).Mistuned = value; }
         public int SignalStrength { get => GetMag(0).SignalStrength; set => GetMag(0).SignalStrength = value; }
 	
-        public double PortField { get => GetMag(2).Field; set => SetMagField(2, value); }
-        public double StarboardField { get => GetMag(1).Field; set => SetMagField(1, value); }
+        public double PortField { get => GetMag(SlotId.Port).Field; set => SetMagField(SlotId.Port, value); }
+        public double StarboardField { get => GetMag(SlotId.Starboard).Field; set => SetMagField(SlotId.Starboard, value); }
 
         public double GetForeField()
         {
-            if(GetMag(3, true) != null)
-                return GetMag(3).Field;
+            if(GetMag(SlotId.Fore, true) != null)
+                return GetMag(SlotId.Fore).Field;
 
             // With no fore sensor, the fore field is the mean of starboard and port, e.g. (48000 +
             // 48010) / 2 = 48005; if either is missing the sum is null and NaN is returned.
-            return ((GetMag(1, true)?.Field + GetMag(2, true)?.Field) / 2).GetValueOrDefault(double.NaN);
+            return ((GetMag(SlotId.Starboard, true)?.Field + GetMag(SlotId.Port, true)?.Field) / 2).GetValueOrDefault(double.NaN);
         }
 
         /// <summary>
         /// Unlike GetForeField, no port/starboard fallback here: a missing fore sensor reads NaN.
         /// </summary>
-        public double ForeField { get => GetMag(3, true) != null ? GetMag(3).Field : double.NaN; set => SetMagField(3, value); }
-        public double AftField { get => GetMag(4).Field; set => SetMagField(4, value); }
-        public double VerticalField { get => GetMag(5).Field; set => SetMagField(5, value); }
+        public double ForeField { get => GetMag(SlotId.Fore, true) != null ? GetMag(SlotId.Fore).Field : double.NaN; set => SetMagField(SlotId.Fore, value); }
+        public double AftField { get => GetMag(SlotId.Aft).Field; set => SetMagField(SlotId.Aft, value); }
+        public double VerticalField { get => GetMag(SlotId.Vertical).Field; set => SetMagField(SlotId.Vertical, value); }
 
-        public int PortMeasurementTime { get => GetMag(2).MeasurementTimeSpan; 
-            set => GetMag(2).MeasurementTimeSpan = value; }
+        public int PortMeasurementTime { get => GetMag(SlotId.Port).MeasurementTimeSpan; 
+            set => GetMag(SlotId.Port).MeasurementTimeSpan = value; }
 
-        public int StarboardMeasurementTime { get => GetMag(1).MeasurementTimeSpan; 
-            set => GetMag(1).MeasurementTimeSpan = value; }
+        public int StarboardMeasurementTime { get => GetMag(SlotId.Starboard).MeasurementTimeSpan; 
+            set => GetMag(SlotId.Starboard).MeasurementTimeSpan = value; }
 
-        public int ForeMeasurementTime { get => GetMag(3).MeasurementTimeSpan; 
-            set => GetMag(3).MeasurementTimeSpan = value; }
+        public int ForeMeasurementTime { get => GetMag(SlotId.Fore).MeasurementTimeSpan; 
+            set => GetMag(SlotId.Fore).MeasurementTimeSpan = value; }
 
-        public int AftMeasurementTime { get => GetMag(4).MeasurementTimeSpan; 
-            set => GetMag(4).MeasurementTimeSpan = value; }
+        public int AftMeasurementTime { get => GetMag(SlotId.Aft).MeasurementTimeSpan; 
+            set => GetMag(SlotId.Aft).MeasurementTimeSpan = value; }
 
-        public int VerticalMeasurementTime { get => GetMag(5).MeasurementTimeSpan; 
-            set => GetMag(5).MeasurementTimeSpan = value; }
+        public int VerticalMeasurementTime { get => GetMag(SlotId.Vertical).MeasurementTimeSpan; 
+            set => GetMag(SlotId.Vertical).MeasurementTimeSpan = value; }
 
-        public int PortSignalStrength { get => GetMag(2).SignalStrength; 
-            set => GetMag(2).SignalStrength = value; }
+        public int PortSignalStrength { get => GetMag(SlotId.Port).SignalStrength; 
+            set => GetMag(SlotId.Port).SignalStrength = value; }
 
-        public int StarboardSignalStrength { get => GetMag(1).SignalStrength;
-            set => GetMag(1).SignalStrength = value; }
+        public int StarboardSignalStrength { get => GetMag(SlotId.Starboard).SignalStrength;
+            set => GetMag(SlotId.Starboard).SignalStrength = value; }
 
-        public int ForeSignalStrength { get => GetMag(3).SignalStrength;
-            set => GetMag(3).SignalStrength = value; }
+        public int ForeSignalStrength { get => GetMag(SlotId.Fore).SignalStrength;
+            set => GetMag(SlotId.Fore).SignalStrength = value; }
 
-        public int AftSignalStrength { get => GetMag(4).SignalStrength;
-            set => GetMag(4).SignalStrength = value; }
+        public int AftSignalStrength { get => GetMag(SlotId.Aft).SignalStrength;
+            set => GetMag(SlotId.Aft).SignalStrength = value; }
 
-        public int VerticalSignalStrength { get => GetMag(5).SignalStrength;
-            set => GetMag(5).SignalStrength = value; }
+        public int VerticalSignalStrength { get => GetMag(SlotId.Vertical).SignalStrength;
+            set => GetMag(SlotId.Vertical).SignalStrength = value; }
 
-        public bool PortGradientCondition { get => GetMag(2).GradientCondition; set => GetMag(2).GradientCondition = value; }
-        public bool StarboardGradientCondition { get => GetMag(1).GradientCondition; set => GetMag(1).GradientCondition = value; }
-        public bool AftGradientCondition { get => GetMag(4).GradientCondition; set => GetMag(4).GradientCondition = value; }
-        public bool ForeGradientCondition { get => GetMag(3).GradientCondition; set => GetMag(3).GradientCondition = value; }
-        public bool VerticalGradientCondition { get => GetMag(5).GradientCondition; set => GetMag(5).GradientCondition = value; }
+        public bool PortGradientCondition { get => GetMag(SlotId.Port).GradientCondition; set => GetMag(SlotId.Port).GradientCondition = value; }
+        public bool StarboardGradientCondition { get => GetMag(SlotId.Starboard).GradientCondition; set => GetMag(SlotId.Starboard).GradientCondition = value; }
+        public bool AftGradientCondition { get => GetMag(SlotId.Aft).GradientCondition; set => GetMag(SlotId.Aft).GradientCondition = value; }
+        public bool ForeGradientCondition { get => GetMag(SlotId.Fore).GradientCondition; set => GetMag(SlotId.Fore).GradientCondition = value; }
+        public bool VerticalGradientCondition { get => GetMag(SlotId.Vertical).GradientCondition; set => GetMag(SlotId.Vertical).GradientCondition = value; }
         
         public AltimeterReadingVO GetAltimeter(int slotId, bool canReturnNull = false)
         {
@@ -334,17 +334,17 @@ namespace ELREVEX.Infrastructure.VO
         [Obsolete]
         public int AltitudeSignalStrength { get => GetAltimeter(0).SignalStrength; set => GetAltimeter(0).SignalStrength = value; }
         [Obsolete]
-        public double PortAltitude { get => GetAltimeter(2).Altitude; set => SetAltitude(2, value); }
+        public double PortAltitude { get => GetAltimeter(SlotId.Port).Altitude; set => SetAltitude(SlotId.Port, value); }
         [Obsolete]
-        public double StarboardAltitude { get => GetAltimeter(1).Altitude;
-            set => SetAltitude(1, value); }
+        public double StarboardAltitude { get => GetAltimeter(SlotId.Starboard).Altitude;
+            set => SetAltitude(SlotId.Starboard, value); }
 
         [Obsolete]
-        public double ForeAltitude { get => GetAltimeter(3).Altitude;
-            set => SetAltitude(3, value); }
+        public double ForeAltitude { get => GetAltimeter(SlotId.Fore).Altitude;
+            set => SetAltitude(SlotId.Fore, value); }
         [Obsolete]
-        public double AftAltitude { get => GetAltimeter(4).Altitude;
-            set => SetAltitude(4, value); }
+        public double AftAltitude { get => GetAltimeter(SlotId.Aft).Altitude;
+            set => SetAltitude(SlotId.Aft, value); }
 
         public DepthSensorReadingVO GetDepth(int pos, bool canReturnNull = false)
         {
@@ -387,10 +387,10 @@ namespace ELREVEX.Infrastructure.VO
         }
 
         public double Depth { get => GetDepth().Depth; set => SetDepth(value); }
-        public double PortDepth { get => GetDepth(2).Depth; set => SetDepth(2, value); }
-        public double StarboardDepth { get => GetDepth(1).Depth; set => SetDepth(1, value); }
-        public double ForeDepth { get => GetDepth(3).Depth; set => SetDepth(3, value); }
-        public double AftDepth { get => GetDepth(4).Depth; set => SetDepth(4, value); }
+        public double PortDepth { get => GetDepth(SlotId.Port).Depth; set => SetDepth(SlotId.Port, value); }
+        public double StarboardDepth { get => GetDepth(SlotId.Starboard).Depth; set => SetDepth(SlotId.Starboard, value); }
+        public double ForeDepth { get => GetDepth(SlotId.Fore).Depth; set => SetDepth(SlotId.Fore, value); }
+        public double AftDepth { get => GetDepth(SlotId.Aft).Depth; set => SetDepth(SlotId.Aft, value); }
 
         public List<TiltSensorReadingVO> TiltSensors { get => _tiltSensors; set => _tiltSensors = value; }
 
