@@ -485,7 +485,7 @@ namespace ELREVEX.Infrastructure
                 BaseStation.Frame = new Frame()
                 {
                     Description = "Base Station",
-                    Slots = new List<Slot> { new Slot(0, 0, 0) { Id = 0 } },
+                    Slots = new List<Slot> { new Slot(0, 0, 0) { Id = SlotId.Default } },
                 };
                 BaseStation.AddNode(0);
             }

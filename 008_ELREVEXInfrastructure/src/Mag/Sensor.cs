@@ -59,7 +59,7 @@ namespace ELREVEX.Infrastructure.Mag
             var defaultName = string.IsNullOrEmpty(Name) || Name == DefaultSensorName || Name == NullSensorName;
 
             return defaultName
-                ? ((Type == SensorType.None ? NullSensorName : Type.ToString()) + (SlotId == 0 ? "" : "-" + SlotString))
+                ? ((Type == SensorType.None ? NullSensorName : Type.ToString()) + (SlotId == Mag.SlotId.Default ? "" : "-" + SlotString))
                 : Name;
         }
 

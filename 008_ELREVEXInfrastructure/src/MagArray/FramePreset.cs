@@ -48,7 +48,7 @@ public static class FramePreset
         Name = "No Frame",
         Slots = new List<Slot>()
         {
-            new Slot(0, 0, 0) { Name = "", Id = 0 }
+            new Slot(0, 0, 0) { Name = "", Id = SlotId.Default }
         }
     };
     [XmlIgnore]
@@ -132,7 +132,7 @@ public static class FramePreset
         Description = "Direct connection",
         Slots = new List<Slot>()
         {
-            new Slot(0, 0, 0) { Name = "", ShortName = "", Id = 0 },
+            new Slot(0, 0, 0) { Name = "", ShortName = "", Id = SlotId.Default },
         }
     };
     /// <summary>

@@ -210,13 +210,13 @@ namespace ELREVEX.Infrastructure.VO
         /// Getters never fail on a missing slot, but writes to a missing slot are dropped; setting
         /// NaN removes the sensor from Mags.
         /// </summary>
-        public double MagneticField { get => GetMag(0).Field; set => SetMagField(0, value); }
-        public bool WeakSignal { get => GetMag(0).Weak; set => GetMag(0).Weak = value; }
-        public bool GradientCondition { get => GetMag(0).GradientCondition; set => GetMag(0).GradientCondition = value; }
-        public int MeasurementTime { get => GetMag(0).MeasurementTimeSpan; set => GetMag(0).MeasurementTimeSpan = value; }
-        public bool PoorReading { get => GetMag(0).Poor; set => GetMag(0).Poor = value; }
-        public bool InstrumentMistuned { get => GetMag(0).Mistuned; set => GetMag(0).Mistuned = value; }
-        public int SignalStrength { get => GetMag(0).SignalStrength; set => GetMag(0).SignalStrength = value; }
+        public double MagneticField { get => GetMag(SlotId.Default).Field; set => SetMagField(SlotId.Default, value); }
+        public bool WeakSignal { get => GetMag(SlotId.Default).Weak; set => GetMag(SlotId.Default).Weak = value; }
+        public bool GradientCondition { get => GetMag(SlotId.Default).GradientCondition; set => GetMag(SlotId.Default).GradientCondition = value; }
+        public int MeasurementTime { get => GetMag(SlotId.Default).MeasurementTimeSpan; set => GetMag(SlotId.Default).MeasurementTimeSpan = value; }
+        public bool PoorReading { get => GetMag(SlotId.Default).Poor; set => GetMag(SlotId.Default).Poor = value; }
+        public bool InstrumentMistuned { get => GetMag(SlotId.Default).Mistuned; set => GetMag(SlotId.Default).Mistuned = value; }
+        public int SignalStrength { get => GetMag(SlotId.Default).SignalStrength; set => GetMag(SlotId.Default).SignalStrength = value; }
 	
         public double PortField { get => GetMag(SlotId.Port).Field; set => SetMagField(SlotId.Port, value); }
         public double StarboardField { get => GetMag(SlotId.Starboard).Field; set => SetMagField(SlotId.Starboard, value); }
@@ -332,7 +332,7 @@ namespace ELREVEX.Infrastructure.VO
         [Obsolete]
         public double Altitude { get => GetAltimeter(new AltimeterReadingVO()).Altitude; set => SetAltitude(value); }
         [Obsolete]
-        public int AltitudeSignalStrength { get => GetAltimeter(0).SignalStrength; set => GetAltimeter(0).SignalStrength = value; }
+        public int AltitudeSignalStrength { get => GetAltimeter(SlotId.Default).SignalStrength; set => GetAltimeter(SlotId.Default).SignalStrength = value; }
         [Obsolete]
         public double PortAltitude { get => GetAltimeter(SlotId.Port).Altitude; set => SetAltitude(SlotId.Port, value); }
         [Obsolete]
@@ -407,9 +407,9 @@ namespace ELREVEX.Infrastructure.VO
             return TiltSensors.FirstOrDefault(s => s.SlotId == slotId, defaultSr);
         }
 
-        public double Pitch { get => GetTilt(0).Pitch; set => GetTilt(0).Pitch = value; }
-        public double Roll { get => GetTilt(0).Roll; set => GetTilt(0).Roll = value; }
-        public double Heading { get => GetTilt(0).Heading; set => GetTilt(0).Heading = value; }
+        public double Pitch { get => GetTilt(SlotId.Default).Pitch; set => GetTilt(SlotId.Default).Pitch = value; }
+        public double Roll { get => GetTilt(SlotId.Default).Roll; set => GetTilt(SlotId.Default).Roll = value; }
+        public double Heading { get => GetTilt(SlotId.Default).Heading; set => GetTilt(SlotId.Default).Heading = value; }
 
         public int LeakSensor { get; set; }
         public int SignalQuality { get; set; }
@@ -472,10 +472,10 @@ namespace ELREVEX.Infrastructure.VO
             }
         }
 
-        public double FluxGateX { get => GetFluxGateMag(0).MagX; set => GetFluxGateMag(0).MagX = value; }
-        public double FluxGateY { get => GetFluxGateMag(0).MagY; set => GetFluxGateMag(0).MagY = value; }
-        public double FluxGateZ { get => GetFluxGateMag(0).MagZ; set => GetFluxGateMag(0).MagZ = value; }
-        public double FluxGateMagnitude { get => GetFluxGateMag(0).Magnitude; set => GetFluxGateMag(0).Magnitude = value; }
+        public double FluxGateX { get => GetFluxGateMag(SlotId.Default).MagX; set => GetFluxGateMag(SlotId.Default).MagX = value; }
+        public double FluxGateY { get => GetFluxGateMag(SlotId.Default).MagY; set => GetFluxGateMag(SlotId.Default).MagY = value; }
+        public double FluxGateZ { get => GetFluxGateMag(SlotId.Default).MagZ; set => GetFluxGateMag(SlotId.Default).MagZ = value; }
+        public double FluxGateMagnitude { get => GetFluxGateMag(SlotId.Default).Magnitude; set => GetFluxGateMag(SlotId.Default).Magnitude = value; }
         public List<FluxGateSensorReadingVO> FluxGateMags { get => _fluxGateMags; set => _fluxGateMags = value; }
 
         public FluxGateSensorReadingVO GetFluxGateMag(int slotId, FluxGateSensorReadingVO defaultSr = null)
