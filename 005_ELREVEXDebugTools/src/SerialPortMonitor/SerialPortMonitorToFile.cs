@@ -93,7 +93,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
                 UnfinishedLine = "";
             }
 
-            Logger.WriteLine(args.EventTime.ToString("HH:mm:ss.fff") + " Port->|" + args.StringData, LoggerId);
+            Logger.WriteLine(args.EventTime.ToString("HH:mm:ss.fff") + " " + FromPortPrefix + args.StringData, LoggerId);
         }
 
         protected override void LogRecdData(SerialPortDataEventArgs args)
