@@ -83,7 +83,7 @@ namespace ELREVEX
       protected override Window CreateShell()
       {
          var presenter = this.Container.Resolve<ShellPresenter>();
-         return presenter.View as Shell;
+         return presenter.View;
       }
 
       protected override void OnInitialized()
