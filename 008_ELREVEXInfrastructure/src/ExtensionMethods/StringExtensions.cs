@@ -251,7 +251,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                 const int controlFirst = 0x00;
                 const int controlLast = 0x1F;
                 // Only 0x00 to 0x1F are converted; DEL (0x7F) passes through unchanged.
-                if (controlFirst <= (int) c && (int) c <= controlLast)
+                if (controlFirst <= c && c <= controlLast)
                 {
                     // Control character detected, replace it with its associated caret notation (i.e. ^D, ^C, etc)
                     // (See http://en.wikipedia.org/wiki/Caret_notation) It's just a simple character mapping
@@ -265,7 +265,7 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
                     // (Z) SUB, (?) ESC, (\) FS, (]) GS, (^) RS, (_) US"
                     // As you can see the requisite A-Z range is actually a subset of the control character section",
                     // and a (uint) that contains a 64+ value will be converted appropriately.
-                    sb.AppendFormat($"^{char.ConvertFromUtf32((int) c + 64 /* add 64, see comment*/)}");
+                    sb.AppendFormat($"^{char.ConvertFromUtf32(c + 64 /* add 64, see comment*/)}");
                 }
                 else
                 {
