@@ -95,8 +95,6 @@ namespace ELREVEX.Infrastructure.ExtensionMethods
             if (magData == null || magData.Field.IsNaN())
                 return string.Empty;
 
-            var field = magData.Field;
-
             sb.Append(" V[");
             AppendSeaQuestMagValues(sb, magData);
 
