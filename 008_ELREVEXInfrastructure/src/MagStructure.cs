@@ -78,9 +78,9 @@ namespace ELREVEX.Infrastructure
 
         public static Mag.Frame GetLastFrameFromFile()
         {
-            var xmlStructure = new XmlFileStorage<Mag.Frame>();
+            var frameStorage = new XmlFileStorage<Mag.Frame>();
             var filePath = Path.Combine(AppPath.GetMagArraySettingsFolder(), "LastFrameConfig.xml");
-            var frame = xmlStructure.LoadFromFile(filePath);
+            var frame = frameStorage.LoadFromFile(filePath);
             // A loaded frame with no slots is treated as having no saved frame, so the caller gets
             // null.
             if (!frame.Slots.Any())

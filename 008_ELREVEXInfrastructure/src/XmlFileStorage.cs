@@ -102,7 +102,7 @@ public class XmlFileStorage<T> where T : new()
     /// <returns></returns>
     public T LoadFromFile(string fileName)
     {
-        T reading;
+        T payload;
         try
         {
             // A missing file is thrown here only to reach the catch below, which turns it into a
@@ -115,13 +115,13 @@ public class XmlFileStorage<T> where T : new()
             // The stream is disposed when the try block exits, before the fallback runs.
             using var reader = new FileStream(fileName, FileMode.Open);
             XmlSerializer x = new(typeof(T));
-            reading = (T)x.Deserialize(reader);
+            payload = (T)x.Deserialize(reader);
         }
         catch (Exception)
         {
-            //Could no find reading - return new one
-            reading = new T();
+            //Could no find payload - return new one
+            payload = new T();
         }
-        return reading;
+        return payload;
     }
 }
