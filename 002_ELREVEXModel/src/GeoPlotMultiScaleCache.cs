@@ -167,7 +167,7 @@ namespace ELREVEX.Model
             }
             // Add a new cache once we get to 10,000 points
             // Break if there are already 16 caches, because otherwise we will spend a ton of time adding excess caches for no great benefit.
-            if (Caches.Last().Points.Count > 10000 && Caches.Count < 16)
+            if (Caches.Last().Points.Count > CacheSizeBreakPoint && Caches.Count < 16)
             {
                 AddNewCache();
             }
