@@ -206,8 +206,7 @@ namespace ELREVEX.Model
             //    distance/2 / distance   or     1/2 . at 10 seconds, lerpMultiplier should equal 10/15 which is .666666
             double lerpMultiplier = delta / timelineGap;
 
-            var intermediateBearing = GeoCalculator.IntermediatePoint(lerpMultiplier, fix1.FishGeoPoint, fix2.FishGeoPoint);
-            return intermediateBearing;
+            return GeoCalculator.IntermediatePoint(lerpMultiplier, fix1.FishGeoPoint, fix2.FishGeoPoint);
         }
 
         /// <summary>
@@ -250,8 +249,7 @@ namespace ELREVEX.Model
             // 10 × 5 = 50.
             var speed = dist / (timeDiff) * (theTime - t2).TotalSeconds;
 
-            var fishGeoPointExtrapolated = GeoCalculator.PointAtADistanceAlongABearing(stop, bearing, speed);
-            return fishGeoPointExtrapolated;
+            return GeoCalculator.PointAtADistanceAlongABearing(stop, bearing, speed);
         }
 
         public int FindIndexAtTime(DateTime theTime)
