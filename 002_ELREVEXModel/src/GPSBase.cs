@@ -746,7 +746,7 @@ namespace ELREVEX.Model
                     // is NaN and the segment is skipped by the check below.
                     var elapsedTime = gpsReading.ReadingTime - firstReading.ReadingTime;
                     var dTime = range.End - firstReading.ReadingTime;
-                    var percRemaining = (dTime.TotalMilliseconds) / ((double)elapsedTime.TotalMilliseconds);
+                    var percRemaining = (dTime.TotalMilliseconds) / (elapsedTime.TotalMilliseconds);
                     lenPartial *= percRemaining;
                 }
 

@@ -387,13 +387,13 @@ public class Survey : DependencyObject, ISurvey
 
     /// <summary>
     /// The condition is true when Mag or MagReadings is null as well, because null != 0;
-    /// Mag.FirstReading is then read regardless. The cast throws if the first reading has no time.
+    /// Mag.FirstReading is then read regardless.
     /// </summary>
     public void UpdateSurveyDates()
     {
         if (Mag?.MagReadings?.Count != 0)
         {
-            StartTime = (DateTime)Mag.FirstReading.ReadingTime;
+            StartTime = Mag.FirstReading.ReadingTime;
             // With no last reading time the survey is treated as starting and ending at the same
             // moment.
             EndTime = Mag.LastReading?.ReadingTime ?? StartTime;
