@@ -100,16 +100,16 @@ public class MarkerExporter : Exporter, IMarkerExporter
 
     public virtual void ExportAsCsv(ExportObjectsArgs<MarkerVO> exportArgs)
     {
-        var List = new List<object>();
+        var records = new List<object>();
         // Records are expandos whose keys become the CSV columns, so column order follows the
         // order of the Add calls in ExportAsEssentialCsv.
-        ExportAsEssentialCsv(exportArgs.Objects.ToList(), List);
+        ExportAsEssentialCsv(exportArgs.Objects.ToList(), records);
 
         using var writer = new StreamWriter(exportArgs.FilePath);
         // The invariant culture keeps the decimal separator a dot, so it never clashes with the
         // comma delimiter.
         using var csv = new CsvWriter(writer, CultureInfo.InvariantCulture, false);
-        csv.WriteRecords(List);
+        csv.WriteRecords(records);
     }
 
     /// <summary>
