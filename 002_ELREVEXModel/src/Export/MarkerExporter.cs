@@ -173,7 +173,7 @@ public class MarkerExporter : Exporter, IMarkerExporter
                 }
             }
 
-            records.Add((object)exp);
+            records.Add(exp);
         }
     }
 
