@@ -634,10 +634,10 @@ namespace ELREVEX.Model
                 // index 0 from ever being used. With exactly two readings, both indexes are 1, so
                 // the bearing is taken from a point to itself, and a NaN result falls back to the
                 // current Track.
-                int previman = Math.Max(GPSReadings.Count - 2, 1);
+                int previousIndex = Math.Max(GPSReadings.Count - 2, 1);
                 var oldPosition = isFishTrack
-                    ? GPSReadings[previman].ToFishGeoPoint()
-                    : GPSReadings[previman].ToGeoPoint();
+                    ? GPSReadings[previousIndex].ToFishGeoPoint()
+                    : GPSReadings[previousIndex].ToGeoPoint();
                 track = GeoCalculator.Bearing(oldPosition, newPosition);
 
                 if (double.IsNaN(track))
