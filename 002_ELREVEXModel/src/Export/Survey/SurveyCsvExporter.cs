@@ -38,7 +38,7 @@ namespace ELREVEX.Model.Export.Survey
 
 		protected List<MagReadingVO> MagReadings;
 		protected GpsReadingList GpsReadings;
-		protected GpsReadingList GpsReadings2;
+		protected GpsReadingList SecondaryGpsReadings;
 		protected FieldAdjuster FieldAdjuster;
 		protected List<MarkerVO> Markers;
 
@@ -325,17 +325,17 @@ namespace ELREVEX.Model.Export.Survey
 		protected GpsReadingList GetGpsReadings()
 			{
 			GPSStorage gpsDB = _container.Resolve<GPSStorage>();
-			var listy = new GpsReadingList(Gps.GPSReadings.Readings, GeoCalculator);
+			var gpsReadings = new GpsReadingList(Gps.GPSReadings.Readings, GeoCalculator);
 
 			// If we are showing error data, we should also show the 'secondary' derived gps loc data
 			if (ShowSecondaryGpsData)
 			{
-				// GpsReadings2 is only filled when ShowSecondaryGpsData is set.
+				// SecondaryGpsReadings is only filled when ShowSecondaryGpsData is set.
 				// GetSecondaryFishPosition needs that flag on.
-				GpsReadings2 = new GpsReadingList(gpsDB.ReadGPSReadings(false), GeoCalculator);
+				SecondaryGpsReadings = new GpsReadingList(gpsDB.ReadGPSReadings(false), GeoCalculator);
 			}
 				
-			return listy;
+			return gpsReadings;
 			}
 
 		/// <summary>
@@ -657,7 +657,7 @@ namespace ELREVEX.Model.Export.Survey
 
 		protected GeoPoint GetSecondaryFishPosition(MagReadingVO mr)
 			{
-			return GpsReadings2.GetFishLocation(mr.ReadingTime);
+			return SecondaryGpsReadings.GetFishLocation(mr.ReadingTime);
 			}
 
 		protected double GetPositionChange(MagReadingVO mr)
