@@ -1197,11 +1197,10 @@ namespace ELREVEX.Model
 			try
 			{
 				var mw = new BinaryData(binaryData).ToObjectFromJson<MatrixWrapper<float>>();
-				var unpackedMatrix = Matrix<float>.Build.Dense(
+				return Matrix<float>.Build.Dense(
 					mw.Rows,
 					mw.Cols,
 					mw.Data);
-				return unpackedMatrix;
 			}
 			catch (Exception)
 			{

@@ -214,9 +214,7 @@ namespace ELREVEX.Model
             newLayback.Offset = offset;
             newLayback.InitPosition(firstReadings.First().ToGeoPoint(), initBearing);
             _cancellationToken.ThrowIfCancellationRequested();
-            var success = RecalcLaybackPositions(newLayback);
-
-            return success;
+            return RecalcLaybackPositions(newLayback);
         }
 
         private bool RecalcLaybackPositions(ILayback newLayback)

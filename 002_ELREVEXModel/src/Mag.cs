@@ -557,10 +557,9 @@ namespace ELREVEX.Model
 
       // The slot with the largest X minus the slot with the smallest X, over the width. Example:
       // 50010 nT and 50000 nT across 2 m give 5 nT/m.
-      double result = (mr.GetField(Structure.Frame.MaxXSlot.Id)
+      return (mr.GetField(Structure.Frame.MaxXSlot.Id)
                        - mr.GetField(Structure.Frame.MinXSlot.Id))
                       / Structure.Frame.Width;
-      return result;
     }
 
     protected double CalcVerticalGradient(MagReadingVO mr)
@@ -574,9 +573,7 @@ namespace ELREVEX.Model
       // Example: port 50000, starboard 50010, vertical 50020, height 2 give (50020-50005)/2 = 7.5.
       double midLevel = (mr.PortField + mr.StarboardField) / 2.0;
 
-      double result = (mr.VerticalField - midLevel) / Structure.Frame.Height;
-
-      return result;
+      return (mr.VerticalField - midLevel) / Structure.Frame.Height;
     }
 
     public void SetGradients(MagReadingVO mr)

@@ -85,14 +85,13 @@ public class SeriesController : ISeriesController {
    public AnalysisSeries GetMainSeriesForMag(MagStructure magStruc) {
       // The order sets priority: named gradients first, then any series in gradient units, then
       // the field, then any mag sensor series.
-      var result = SeriesList.FirstOrDefault(s => s.UniqueName == "TotalGradient") ??
+      return SeriesList.FirstOrDefault(s => s.UniqueName == "TotalGradient") ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "VerticalGradient") ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "HorizontalGradient") ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "LongitudinalGradient") ??
                    SeriesList.FirstOrDefault(s => s.Units == AnalysisSeries.GradientUnits) ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "MagneticField") ??
                    SeriesList.FirstOrDefault(s => s.SensorType == SensorType.Mag);
-      return result;
    }
 
    public AnalysisSeriesList GetAllSeries() {

@@ -275,9 +275,8 @@ public class Survey : DependencyObject, ISurvey
     }
     public SurveyVO ToSurveyVO()
     {
-        var svo = new SurveyVO(SurveyName, Location, StartTime, EndTime, 
+        return new SurveyVO(SurveyName, Location, StartTime, EndTime, 
             Surveyor, Notes, BOBDBConnection.GetDatabaseName(), Mag.MagReadings.Count);
-        return svo;
     }
 
     /// <summary>

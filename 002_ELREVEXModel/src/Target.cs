@@ -146,8 +146,7 @@ namespace ELREVEX.Model
 
         private int CompareTargetsByStartTime(TargetVO t1, TargetVO t2)
         {
-            int a = DateTime.Compare(t1.Start, t2.Start);
-            return a;
+            return DateTime.Compare(t1.Start, t2.Start);
         }
     }
 }

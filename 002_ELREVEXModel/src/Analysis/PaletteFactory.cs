@@ -245,8 +245,7 @@ namespace ELREVEX.Model.Analysis
             string lastColor = isContinuous ? ColorStops[i + 1] : ColorStops[i];
             double linearRangeStart = minZ + (i * linearStep);
             double linearRangeEnd = minZ + ((i + 1) * linearStep);
-            string returnValue = $"{linearRangeStart}\t{color}\t{linearRangeEnd}\t{lastColor}\r\n";
-            return returnValue;
+            return $"{linearRangeStart}\t{color}\t{linearRangeEnd}\t{lastColor}\r\n";
         }
 
         private string CalculateColorStopEntry(List<double> zValues, int i, int step, bool isContinuous = false)
@@ -262,8 +261,7 @@ namespace ELREVEX.Model.Analysis
                 startIndex = 0;
             if (endIndex >= zValues.Count)
                 endIndex = zValues.Count - 1;
-            string returnValue = $"{zValues[startIndex]}\t{color}\t{zValues[endIndex]}\t{lastColor}\r\n";
-            return returnValue;
+            return $"{zValues[startIndex]}\t{color}\t{zValues[endIndex]}\t{lastColor}\r\n";
         }
 
         /// <summary>

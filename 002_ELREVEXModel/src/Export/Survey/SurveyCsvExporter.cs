@@ -445,9 +445,7 @@ namespace ELREVEX.Model.Export.Survey
 			string delimiter = string.IsNullOrWhiteSpace(Options.Delimiter) ? ColumnGutter : Options.Delimiter;
 			string firstString = columnValues.FirstOrDefault();
 			// With no columns, firstString is null and the row is just the newline.
-			string output = columnValues.Skip(1).Aggregate(firstString, (string s, string c) => { return s + delimiter + c; });
-
-			return output;
+			return columnValues.Skip(1).Aggregate(firstString, (string s, string c) => { return s + delimiter + c; });
 			} //end FormatColumnValues()
 
 		protected static void WriteString(FileStream fs, string content)
@@ -463,9 +461,7 @@ namespace ELREVEX.Model.Export.Survey
 
 			// First() throws on an empty list, so a header needs at least one column.
 			var v = values.First();
-			string ret = values.Skip(1).Aggregate(v, (sum, val) => sum + delimiter + val);
-
-			return ret;
+			return values.Skip(1).Aggregate(v, (sum, val) => sum + delimiter + val);
 			}
 
 		/// <summary>
