@@ -574,7 +574,7 @@ namespace ELREVEX.Model.Export
             var meridian = UtmConvert.CentralMeridian(imageData.Region.NorthWest.Zone);
             // The sign of the zone number selects the false northing written at the end of the
             // Transverse Mercator line: zero for positive zones, 10000000 otherwise.
-            int falseEasting = imageData.Region.NorthWest.Zone > 0 ? 0 : 10000000;
+            int falseNorthing = imageData.Region.NorthWest.Zone > 0 ? 0 : 10000000;
 
 
             // The origin is the western easting and the southern northing, matching #SENSE 1 with
@@ -599,7 +599,7 @@ namespace ELREVEX.Model.Export
 #MAP_PROJECTION
 ""WGS 84 / UTM zone {imageData.Region.NorthWest.ZoneString}""                                                       
 ""WGS 84"",{ellipsoid.EquatorialRadius},{ellipsoid.Eccentricity},0  
-""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseEasting}  
+""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseNorthing}  
 
 #SENSE
 1
@@ -772,7 +772,7 @@ namespace ELREVEX.Model.Export
         {
             var ellipsoid = Ellipsoid.GetDefaultEllipsoid();
             var meridian = UtmConvert.CentralMeridian(imageData.Bounds.NorthWest.Zone);
-            int falseEasting = imageData.Bounds.NorthWest.Zone > 0 ? 0 : 1000000;
+            int falseNorthing = imageData.Bounds.NorthWest.Zone > 0 ? 0 : 1000000;
 
             return $@"#TITLE
 {imageData.ImageType}  
@@ -791,7 +791,7 @@ namespace ELREVEX.Model.Export
 #MAP_PROJECTION
 ""WGS 84 / UTM zone {imageData.Bounds.NorthWest.ZoneString}""                                                       
 ""WGS 84"",{ellipsoid.EquatorialRadius},{ellipsoid.Eccentricity},0  
-""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseEasting}  
+""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseNorthing}  
 
 #SENSE
 1
