@@ -306,26 +306,26 @@ public class SeriesController : ISeriesController {
    }
 
    private double[] CombineSeriesValues(IEnumerable<MagReadingVO> readings, int count, DeriveSeriesArgs args) {
-      Func<double, MagReadingVO, AnalysisSeries, double> add_op = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
-      Func<double, MagReadingVO, AnalysisSeries, double> subtract_op = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
-      Func<double, DeriveSeriesArgs, double> subtract_final = (sum, a) => sum;
+      Func<double, MagReadingVO, AnalysisSeries, double> firstOperandOp = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
+      Func<double, MagReadingVO, AnalysisSeries, double> laterOperandOp = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
+      Func<double, DeriveSeriesArgs, double> finalOp = (sum, a) => sum;
       switch(args.Operator.ToUpper()) {
       case "ADD":
          break;
       case "SUBTRACT":
-         subtract_op = (sum, mr, s) => sum - s.GetCorrectedReadingValue(mr);
+         laterOperandOp = (sum, mr, s) => sum - s.GetCorrectedReadingValue(mr);
          break;
       case "RSS":
          // Both delegates share one operation here, so operand order has no effect; e.g. 3 and 4
          // sum their squares to 25, and the final step gives 5.
-         subtract_op = add_op = (sum, mr, s) => sum + Math.Pow(s.GetCorrectedReadingValue(mr), 2);
-         subtract_final = (sum, a) => Math.Sqrt(sum);
+         laterOperandOp = firstOperandOp = (sum, mr, s) => sum + Math.Pow(s.GetCorrectedReadingValue(mr), 2);
+         finalOp = (sum, a) => Math.Sqrt(sum);
          break;
       case "AVERAGE":
-         subtract_op = add_op = (sum, mrs, s) => sum + s.GetCorrectedReadingValue(mrs);
+         laterOperandOp = firstOperandOp = (sum, mrs, s) => sum + s.GetCorrectedReadingValue(mrs);
          // The divisor is the count of operands, not of valid values, so a NaN in any operand
          // makes the average NaN.
-         subtract_final = (sum, a) => sum / a.Operands.Count;
+         finalOp = (sum, a) => sum / a.Operands.Count;
          break;
       default:
          User.Tell($"Unexpected operator ({args.Operator}) specified for combining series.");
@@ -339,11 +339,11 @@ public class SeriesController : ISeriesController {
       var smoothedSamples = new double[count];
       var i = 0;
       foreach(var mr in readings) {
-         // The first operand seeds the result through add_op and every later operand goes through
-         // subtract_op, so for SUBTRACT the result is first minus the rest; e.g. 10, 3, 2 gives 5.
-         var sum = add_op(0, mr, args.Operands[0]);
-         foreach(var s in args.Operands.Skip(1)) sum = subtract_op(sum, mr, s);
-         smoothedSamples[i] = subtract_final(sum, args);
+         // The first operand seeds the result through firstOperandOp and every later operand goes through
+         // laterOperandOp, so for SUBTRACT the result is first minus the rest; e.g. 10, 3, 2 gives 5.
+         var sum = firstOperandOp(0, mr, args.Operands[0]);
+         foreach(var s in args.Operands.Skip(1)) sum = laterOperandOp(sum, mr, s);
+         smoothedSamples[i] = finalOp(sum, args);
          ++i;
       }
 
@@ -394,7 +394,7 @@ public class SeriesController : ISeriesController {
          // readings.
          var count = this.Mag.MagReadings.Readings.Count(mr => !mr.Deleted.HasValue);
          var readings = this.Mag.MagReadings.Readings.Where(mr => !mr.Deleted.HasValue).ToList();
-         // This always combines, even for a single operand; with one operand only add_op and the
+         // This always combines, even for a single operand; with one operand only firstOperandOp and the
          // final step run.
          var smoothedSamples = CombineSeriesValues(readings, count, args);
          smoothedSamples = SmoothSeriesValues(args, originalSeries, smoothedSamples);
