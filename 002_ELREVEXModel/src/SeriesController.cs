@@ -300,9 +300,9 @@ public class SeriesController : ISeriesController {
 
       var count = this.Mag.MagReadings.Readings.Count(mr => !mr.Deleted.HasValue);
       var readings = this.Mag.MagReadings.Readings.Where(mr => !mr.Deleted.HasValue).ToList();
-      var smoothedSamples = CombineSeriesValues(readings, count, args);
+      var combinedSamples = CombineSeriesValues(readings, count, args);
       var magReadingStorage = new DataAccess.MagReadingStorage(Container);
-      magReadingStorage.BulkInsertSeriesValues(readings, smoothedSamples, newSeries.Id);
+      magReadingStorage.BulkInsertSeriesValues(readings, combinedSamples, newSeries.Id);
    }
 
    private double[] CombineSeriesValues(IEnumerable<MagReadingVO> readings, int count, DeriveSeriesArgs args) {
@@ -336,18 +336,18 @@ public class SeriesController : ISeriesController {
 
       // The array holds one value per non-deleted reading in the same order as readings, which
       // BulkInsertSeriesValues relies on to pair them up.
-      var smoothedSamples = new double[count];
+      var combinedSamples = new double[count];
       var i = 0;
       foreach(var mr in readings) {
          // The first operand seeds the result through firstOperandOp and every later operand goes through
          // laterOperandOp, so for SUBTRACT the result is first minus the rest; e.g. 10, 3, 2 gives 5.
          var sum = firstOperandOp(0, mr, args.Operands[0]);
          foreach(var s in args.Operands.Skip(1)) sum = laterOperandOp(sum, mr, s);
-         smoothedSamples[i] = finalOp(sum, args);
+         combinedSamples[i] = finalOp(sum, args);
          ++i;
       }
 
-      return smoothedSamples;
+      return combinedSamples;
    }
 
    protected void AddDerivedSeries(object? sArgs) {
