@@ -128,7 +128,7 @@ public class SeriesController : ISeriesController {
    private List<AnalysisSeries> GetSeriesFromDb() {
       var ss = new DataAccess.Storages.SeriesStorage(Container);
       var seriesList = ss.Read();
-      var resultList = seriesList
+      return seriesList
          .Select(s => {
             // Derived series read their stored per-reading values; other series compute values
             // from the reading's sensor fields.
@@ -149,7 +149,6 @@ public class SeriesController : ISeriesController {
             };
             return result;
          }).ToList();
-      return resultList;
    }
 
    private GetMagReadingValueDelegate GetFieldValueDelegate(Series series) {
