@@ -219,14 +219,14 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
 
     protected virtual void AddBottomSeries(List<SensorTypeSlotUsage> sensorSlotList)
     {
-        // The variable names are the reverse of their filters: this list holds Depth slots and the
-        // next one holds Altimeter slots. The join result does not depend on which is which.
-        var sortedAltSlotList = sensorSlotList.Where(s => (s.SensorType == SensorType.Pressure) && (s.Slot != null)).OrderBy(s => s.Slot.Id);
-        var sortedPressSlotList = sensorSlotList.Where(s => (s.SensorType == SensorType.Altimeter) && (s.Slot != null)).OrderBy(s => s.Slot.Id);
+        // This list holds the Depth (pressure) slots and the next one holds the Altimeter slots.
+        // The join result does not depend on which is which.
+        var sortedPressSlotList = sensorSlotList.Where(s => (s.SensorType == SensorType.Pressure) && (s.Slot != null)).OrderBy(s => s.Slot.Id);
+        var sortedAltSlotList = sensorSlotList.Where(s => (s.SensorType == SensorType.Altimeter) && (s.Slot != null)).OrderBy(s => s.Slot.Id);
         // The join keeps only slots that carry both a depth sensor and an altimeter, since the
         // bottom is computed as altitude plus depth on the same slot. A slot with only one of the
         // two gets no bottom series.
-        var slots = sortedAltSlotList.Join(sortedPressSlotList, p => p.Slot.Id, a => a.Slot.Id, (p, a) => p.Slot).Distinct().OrderBy(p => p.Id);
+        var slots = sortedPressSlotList.Join(sortedAltSlotList, p => p.Slot.Id, a => a.Slot.Id, (p, a) => p.Slot).Distinct().OrderBy(p => p.Id);
         foreach (var slot in slots)
         {
             AnalysisSeries series = new(mr =>
