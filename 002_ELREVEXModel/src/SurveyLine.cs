@@ -137,7 +137,7 @@ namespace ELREVEX.Model
             {
                 string prefix = args.LinePrefix;
                 int winSize = args.WindowSize;
-                double rhtTol = args.HeadingTolerance; // degrees
+                double headingTolerance = args.HeadingTolerance; // degrees
                 double minLineLength = args.MinLineLength; // meters (e.g. 200 m minimum line length)
                 double turnMargin = args.TurnMargin; // meters (e.g. 200 m margin beyond turn to end the line)
                 int currLineNo = args.FirstLineNumber;
@@ -168,7 +168,7 @@ namespace ELREVEX.Model
                     newLine = StartLine(prefix, currLineNo, pCurr, iCurr, iEnd, turnMargin);
 
                     // Advance as long as we haven’t turned
-                    while ((iCurr < iEnd) && (iCurr + winSize > iEnd || !IsTurning(initBearing, iCurr, rhtTol, winSize)))
+                    while ((iCurr < iEnd) && (iCurr + winSize > iEnd || !IsTurning(initBearing, iCurr, headingTolerance, winSize)))
                     {
                         iCurr++;
                     }
@@ -186,7 +186,7 @@ namespace ELREVEX.Model
                     }
 
                     // Skip past the remainder of the uptick
-                    while ((iCurr < iEnd) && iCurr + winSize <= iEnd && IsTurning(initBearing, iCurr, rhtTol, winSize))
+                    while ((iCurr < iEnd) && iCurr + winSize <= iEnd && IsTurning(initBearing, iCurr, headingTolerance, winSize))
                     {
                         iCurr++;
                     }
