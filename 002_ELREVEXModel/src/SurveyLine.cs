@@ -220,11 +220,10 @@ namespace ELREVEX.Model
             }
 
             // Start and end are both set to the start time here. EndLine sets the real end later.
-            SurveyLineVO ret = new(-1, $"{linePrefix}{lineNo:0000}", adjustedPos.ReadingTime, adjustedPos.ReadingTime)
+            return new SurveyLineVO(-1, $"{linePrefix}{lineNo:0000}", adjustedPos.ReadingTime, adjustedPos.ReadingTime)
             {
                 StartPosition = adjustedPos.FishGeoPoint
             };
-            return ret;
         }
 
         /// <summary>
