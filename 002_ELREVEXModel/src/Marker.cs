@@ -148,11 +148,11 @@ namespace ELREVEX.Model
                 return;
             }
 
-            var samplingChangedPosition = Mag.LastReading.ReadingTime;
-            var location = Gps.GPSReadings.GetFishLocation(samplingChangedPosition);
+            var samplingChangedTime = Mag.LastReading.ReadingTime;
+            var location = Gps.GPSReadings.GetFishLocation(samplingChangedTime);
             var markerVO = new MarkerVO()
             {
-                Time = samplingChangedPosition,
+                Time = samplingChangedTime,
                 GroupID = this.MarkerGroup.GetDefaultMarkerGroup().ID,
                 Label = SampleRateChangedLabelPrefix + " " + Mag.SampleRate + "Hz",
                 MarkerText = SampleRateChangedLabelPrefix + " " + Mag.SampleRate + "Hz",
