@@ -21,7 +21,7 @@ namespace ELREVEX.Model;
 /// </summary>
 public class MultiGeoImageModel : IMultiGeoImageModel
 {
-    const double π = 3.1415926535897931;
+    const double π = Math.PI;
 
     public List<IGeoImageModel> RemovedImages { get; set; } = new List<IGeoImageModel>();
 

@@ -22,7 +22,7 @@ namespace ELREVEX.Model.Analysis
     /// </summary>
     public class SurfacePlot
     {
-        private const double π = 3.141592653589793;
+        private const double π = Math.PI;
 
         #region ProgressReporting
         protected double PercentComplete;
