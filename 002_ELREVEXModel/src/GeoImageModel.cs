@@ -842,10 +842,10 @@ namespace ELREVEX.Model
 			Palette = new Palette(paletteDef);
 			if (paletteDef.IsLinear)
 			{
-				// The out parameters are declared (minZ, maxZ), so maxZ here receives the minimum
-				// and minZ the maximum. FillLinearPalette takes (maxZ, minZ), so the two swaps cancel.
-				CalcMaskedMaxMin(out var maxZ, out var minZ);
-				Palette.FillLinearPalette(minZ, maxZ);
+				// CalcMaskedMaxMin gives the minimum first, while FillLinearPalette takes the
+				// maximum first.
+				CalcMaskedMaxMin(out var minZ, out var maxZ);
+				Palette.FillLinearPalette(maxZ, minZ);
 			}
 			else
 			{
