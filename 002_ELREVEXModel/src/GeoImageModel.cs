@@ -849,8 +849,8 @@ namespace ELREVEX.Model
 			}
 			else
 			{
-				var sortedU = GetSortedZ();
-				Palette.FillPaletteFromDoubles(sortedU);
+				var sortedZ = GetSortedZ();
+				Palette.FillPaletteFromDoubles(sortedZ);
 			}
 
 			return Palette;
@@ -888,7 +888,7 @@ namespace ELREVEX.Model
 
 		public List<double> GetSortedZ()
 		{
-			var sortedU = new List<double>();
+			var sortedZ = new List<double>();
 			// Returns null, not an empty list, when there is no refined data.
 			if (RefinedData == null) return null;
 
@@ -899,14 +899,14 @@ namespace ELREVEX.Model
 					var z = RefinedData.Matrix[row, col];
 					if (IsIncludedInPalette(z, Mask[row, col]))
 					{
-						sortedU.Add(z);
+						sortedZ.Add(z);
 					}
 				}
 			}
 
 			Logger.WriteLine("Sorting xyz values...", LogCategory.TraceSurfacePlot);
-			sortedU.Sort();
-			return sortedU;
+			sortedZ.Sort();
+			return sortedZ;
 		}
 
 
