@@ -601,7 +601,7 @@ public class MultiGeoImageModel : IMultiGeoImageModel
         double overallMax = double.MinValue;
         double overallMin = double.MaxValue;
         // In order to apply a uniform fix, we must accumulate a SumOfSquares for all images
-        double average, sumOfSquares = 0, sumOfSquareDiffs = 0;
+        double σ, sumOfSquares = 0, sumOfSquareDiffs = 0;
         int count = 0;
         double runningTotal = 0;
 
@@ -630,11 +630,11 @@ public class MultiGeoImageModel : IMultiGeoImageModel
             count += gim.IlluminationData.RowCount * gim.IlluminationData.ColumnCount;
         });
         // The standard deviation is taken over every cell of all images, for example sqrt(800 /
-        // 200) = 2. It is stored in a variable named average.
-        average = Math.Sqrt(sumOfSquareDiffs / count);
+        // 200) = 2.
+        σ = Math.Sqrt(sumOfSquareDiffs / count);
         var mean = runningTotal / count;
         // Normalize the max & min to between 1 and -1, centering around zero, without
         // deforming the range.
-        this.ImageModels.ForEach(gim => gim.NormalizeIlluminationData(intensity, mean, average, overallMax, overallMin));
+        this.ImageModels.ForEach(gim => gim.NormalizeIlluminationData(intensity, mean, σ, overallMax, overallMin));
     }
 }
