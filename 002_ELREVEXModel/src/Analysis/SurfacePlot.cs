@@ -172,7 +172,7 @@ namespace ELREVEX.Model.Analysis
                 // The clone keeps the export result unchanged while the name and zone are edited
                 // below.
                 var exportedRegion = surfacePlotExportArgs.ExportedRegion.Clone();   // Has utmZone, rounded to m resolution, northern hemisphere
-                exportedRegion.UtmZone = args.SelectedRegion.UtmZone;                // Belt and suspenders for bug 221
+                exportedRegion.UtmZone = args.SelectedRegion.UtmZone;                // Belt and suspenders: the zone always comes from the selected region
                 exportedRegion.Name = "exported";
                 args.GeoRegion = exportedRegion.Clone(); //exportedRegion is the region from the tracks laterally and longitudinally
                 args.GeoRegion.Name = "Plotted";
