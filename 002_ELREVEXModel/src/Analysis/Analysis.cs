@@ -61,9 +61,9 @@ public class Analysis : IAnalysis
 
         // Path length is measured only for series that have samples, because an empty series has
         // no date range to measure.
-        foreach ( var calcSeriesResult1 in calcSeriesResults.Where( calcSeriesResult1 =>
-                      calcSeriesResult1.SampleCount != 0 ) )
-            calcSeriesResult1.MaxMinSeparation = Gps.GetPathLength( calcSeriesResult1.DateRange );
+        foreach ( var calcSeriesResult in calcSeriesResults.Where( calcSeriesResult =>
+                      calcSeriesResult.SampleCount != 0 ) )
+            calcSeriesResult.MaxMinSeparation = Gps.GetPathLength( calcSeriesResult.DateRange );
 
         return calcSeriesResults;
     }
