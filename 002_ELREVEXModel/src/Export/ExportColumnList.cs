@@ -220,10 +220,10 @@ namespace ELREVEX.Model.Export
         {
             foreach (var col in this)
             {
-                var col1 = theColumns.FirstOrDefault(c => c.Header == col.Header);
-                if (col1 != null)
+                var savedColumn = theColumns.FirstOrDefault(c => c.Header == col.Header);
+                if (savedColumn != null)
                 {
-                    col.Copy(col1, copyDelegates);
+                    col.Copy(savedColumn, copyDelegates);
                 }
             }
             return;
