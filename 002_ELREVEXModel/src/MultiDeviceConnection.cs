@@ -98,13 +98,12 @@ public class MultiDeviceConnection : List<IDeviceConnection>, IMultiDeviceConnec
         {
             // For example, two connections give "2 ports". The setter discards its value because
             // the name is derived from the list.
-            var result = Count switch
+            return Count switch
             {
                 0 => "none",
                 1 => this[0].ConnectionName,
                 _ => $"{Count} ports"
             };
-            return result;
         }
         set { }
     }
