@@ -189,7 +189,7 @@ namespace ELREVEX.Model
             // user picked.
             var markerGroupId = LaybackHistory.GetLaybackMarkerGroupId();
             var location = Gps.GPSReadings.GetFishLocation(lbChange.ChangeTime);
-            var marker = new MarkerVO()
+            return new MarkerVO()
             {
                 PayloadId = lbChange.Id,
                 Payload = lbChange,
@@ -201,7 +201,6 @@ namespace ELREVEX.Model
                 SnapToPath = true,
                 Location = location
             };
-            return marker;
         }
 
         public void UpdatePayloadMarker(IMarkerPayload payload)

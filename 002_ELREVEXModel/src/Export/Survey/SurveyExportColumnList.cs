@@ -497,7 +497,7 @@ namespace ELREVEX.Model.Export.Survey
                 // The gradient function is fetched once, when the column is built, and reused for
                 // every reading.
                 var calcGradient = struc.GetGradientFn(slotId1, slotId2);
-                var col = new SurveyExportColumn
+                return new SurveyExportColumn
                 {
                     ColumnId = columnId++,
                     Header = $"Gradient({sen1.SlotString}-{sen2.SlotString})",
@@ -506,7 +506,6 @@ namespace ELREVEX.Model.Export.Survey
                     Format = GradientFormat,
                     GetValue = mr => calcGradient(mr).ToString(GradientFormat)
                 };
-                return col;
             }
 
             return null;
