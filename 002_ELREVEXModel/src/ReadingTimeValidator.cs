@@ -107,8 +107,7 @@ public class ReadingTimeValidator
             elapsedΔt = readingTime - LastReading.ReadingTime;
             if (elapsedΔt < TimeSpan.Zero)
             {
-                var severeAheadFlag = TimeErrorFlag.Behind;
-                timeErrorFlag = severeAheadFlag;
+                timeErrorFlag = TimeErrorFlag.Behind;
                 return false;
             }
         }
@@ -117,8 +116,7 @@ public class ReadingTimeValidator
         elapsedΔt = SyncMaster.SurveyTime - readingTime;
         if (elapsedΔt > BehindThreshold)
         {
-            TimeErrorFlag aheadFlag = TimeErrorFlag.Behind;
-            timeErrorFlag = aheadFlag;
+            timeErrorFlag = TimeErrorFlag.Behind;
             return false;
         }
 
@@ -126,8 +124,7 @@ public class ReadingTimeValidator
         elapsedΔt = readingTime - SyncMaster.SurveyTime;
         if (elapsedΔt > AheadThreshold)
         {
-            TimeErrorFlag aheadFlag = TimeErrorFlag.Ahead;
-            timeErrorFlag = aheadFlag;
+            timeErrorFlag = TimeErrorFlag.Ahead;
             return false;
         }
 
