@@ -219,12 +219,12 @@ namespace ELREVEX.Model
 
         protected virtual bool IsFirstReadingOverdue(double sampleRate)
         {
-            var now = (DateTime.UtcNow - TimeStartRequested).TotalSeconds;
+            var elapsedSeconds = (DateTime.UtcNow - TimeStartRequested).TotalSeconds;
 
             // Allows two sample periods plus 4 seconds after the start request. At 1 Hz that is 6
             // seconds, and at 10 Hz it is 4.2 seconds.
             var maxTotalExpectedTimeSpan = ((1.0 / sampleRate) * 2.0) + 4.0;
-            if (now < maxTotalExpectedTimeSpan)
+            if (elapsedSeconds < maxTotalExpectedTimeSpan)
                 return false;
 
             return true;
@@ -239,16 +239,16 @@ namespace ELREVEX.Model
             // so we jump out fast after it should have arrived
             // with a little wiggle room
 
-            var now = (DateTime.UtcNow - TimeLastReadingReceived).TotalSeconds;
+            var elapsedSeconds = (DateTime.UtcNow - TimeLastReadingReceived).TotalSeconds;
             // Allows three sample periods plus 3 seconds since the last reading. At 1 Hz, On drops
             // to Off after more than 6 seconds with no reading.
             var maxTotalExpectedTimeSpan = ((1.0 / sampleRate) * 3.0) + 3.0;
             // With fewer than two readings counted while sampling, this early return gives the
             // same answer as the final comparison.
-            if (ReadingCountWhenSampling < 2 && now < maxTotalExpectedTimeSpan)
+            if (ReadingCountWhenSampling < 2 && elapsedSeconds < maxTotalExpectedTimeSpan)
                 return false;       // False = don't bail out
 
-            return now > maxTotalExpectedTimeSpan;
+            return elapsedSeconds > maxTotalExpectedTimeSpan;
         }
         public void SetSamplingState(SamplingState state)
         {
