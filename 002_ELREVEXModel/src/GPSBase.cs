@@ -598,15 +598,15 @@ namespace ELREVEX.Model
             if (GPSReadings.Count > 1)
             {
                 var newPosition = GPSReadings.LastReading.ToGeoPoint();
-                var newReading = GPSReadings.LastReading.ReadingTime;
+                var newReadingTime = GPSReadings.LastReading.ReadingTime;
                 // A calculated speed needs at least three stored readings. With two or fewer, the
                 // previous Speed is kept.
                 if (GPSReadings.Count <= 2)
                     return speed;
                 var oldPosition = GPSReadings[GPSReadings.Count - 2].ToGeoPoint();
-                var oldReading = GPSReadings[GPSReadings.Count - 2].ReadingTime;
+                var oldReadingTime = GPSReadings[GPSReadings.Count - 2].ReadingTime;
 
-                var dTime = newReading.Subtract(oldReading);
+                var dTime = newReadingTime.Subtract(oldReadingTime);
                 // A zero or backwards time step would divide by zero or give a negative speed, so
                 // the previous Speed is kept in that case.
                 if (dTime > TimeSpan.Zero)
