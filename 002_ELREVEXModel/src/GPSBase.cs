@@ -805,7 +805,7 @@ namespace ELREVEX.Model
             return bounds;
         }
 
-        #region Depth
+        #region FixQuality
 
         private static void OnFixQualityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -822,7 +822,7 @@ namespace ELREVEX.Model
             set { SetValue(FixQualityProperty, value); }
         }
 
-        #endregion Depth
+        #endregion FixQuality
 
         protected double FindDistanceBetweenReadings(DateTime t1, DateTime t2)
         {
