@@ -99,8 +99,8 @@ namespace ELREVEX.Model
             for (int i = 0; i < (SegmentCount + 1); i++)
             {
                 CablePoints.Add(startPoint);
-                double northing = (startPoint.Easting) + (SegmentLength * -(i % 2));
-                startPoint = new GeoPoint(startPoint.Zone, startPoint.IsNorth, northing, startPoint.Northing);
+                double easting = (startPoint.Easting) + (SegmentLength * -(i % 2));
+                startPoint = new GeoPoint(startPoint.Zone, startPoint.IsNorth, easting, startPoint.Northing);
             }
             _laidbackPosition = CalculateOffsetPositionFromEndPoint();
             IsInitialized = true;
