@@ -16,11 +16,11 @@ namespace ELREVEX.Model
         {
             try {
                 // Values that cannot convert, or that overflow UInt32, fall back to black.
-                UInt32 octal = System.Convert.ToUInt32(value);
-                byte a = (byte)((octal & 0xff000000) >> 24);
-                byte b = (byte)((octal & 0x00ff0000) >> 16);
-                byte g = (byte)((octal & 0x0000ff00) >> 8);
-                byte r = (byte)((octal & 0x000000ff));
+                UInt32 packedColor = System.Convert.ToUInt32(value);
+                byte a = (byte)((packedColor & 0xff000000) >> 24);
+                byte b = (byte)((packedColor & 0x00ff0000) >> 16);
+                byte g = (byte)((packedColor & 0x0000ff00) >> 8);
+                byte r = (byte)((packedColor & 0x000000ff));
                 // Color.FromArgb takes parameters (a, r, g, b); ConvertBack packs bytes in the
                 // same layout.
                 return new SolidColorBrush(Color.FromArgb(a, r, g, b));
