@@ -172,21 +172,21 @@ public class UserConfiguredSurveyCsvExporter : SurveyCsvExporter
         if (stru.SensorList.Count(s => s.Type == SensorType.Mag) < 2)
             return;
 
-        // max is the FieldMag with the lowest SlotId and min is the one with the highest.
-        Sensor max = stru.SensorList.OrderBy(s => s.SlotId).FirstOrDefault(s => s.Type == SensorType.Mag);
-        Sensor min = stru.SensorList.OrderBy(s => s.SlotId).LastOrDefault(s => s.Type == SensorType.Mag);
+        // lowMag is the FieldMag with the lowest SlotId and highMag is the one with the highest.
+        Sensor lowMag = stru.SensorList.OrderBy(s => s.SlotId).FirstOrDefault(s => s.Type == SensorType.Mag);
+        Sensor highMag = stru.SensorList.OrderBy(s => s.SlotId).LastOrDefault(s => s.Type == SensorType.Mag);
 
-        // The column is added only if a column for max with format F3 is already present.
+        // The column is added only if a column for lowMag with format F3 is already present.
         bool anyFieldSensor = ExportColumnList.Any(c => 
-            ReferenceEquals(c.Sensor, max) && c.Format=="F3");
+            ReferenceEquals(c.Sensor, lowMag) && c.Format=="F3");
         if (anyFieldSensor)
         {
-            var getAdjustedGradient = GetCorrectedGradientFn(max, min);
+            var getAdjustedGradient = GetCorrectedGradientFn(lowMag, highMag);
             ExportColumnList.Add(new SurveyExportColumn()
             {
                 ColumnId = ExportColumnList.Count,
-                Sensor = max,
-                Header = $"Corrected Gradient({max.SlotString}-{min.SlotString})",
+                Sensor = lowMag,
+                Header = $"Corrected Gradient({lowMag.SlotString}-{highMag.SlotString})",
                 Width = 13, 
                 Format = "F3",
                 AllowCorrection = false,
