@@ -69,23 +69,23 @@ public class SurveyExportOptions : BackgroundCommandArgs, IHeadingBiasOptions
                 using var fileStream = new FileStream(filePath, FileMode.Open);
 
                 var serializer = new XmlSerializer(typeof(SurveyExportOptions));
-                var extOpti = (SurveyExportOptions)serializer.Deserialize(fileStream);
+                var loadedOptions = (SurveyExportOptions)serializer.Deserialize(fileStream);
 
                 // Check if Preset is null - this occurs when the constructor has added or removed fields, making the Xml incompatible
-                if (extOpti == null)
+                if (loadedOptions == null)
                 {
                     User.Tell("Could not load last export settings. Check your export options.", false);
                 }
-                else if (extOpti.OptionsFileVersion == optionsVersion)
+                else if (loadedOptions.OptionsFileVersion == optionsVersion)
                 {
                     // The loaded file is used only when its version matches exactly; any other
                     // version keeps the defaults.
-                    newExportOptions = extOpti;
+                    newExportOptions = loadedOptions;
                 }
                 // Handle case wherethe options file has been saved with a different Version/Constructor
                 else
                 {
-                    User.Tell($"Last export settings were from a different version. Got v{extOpti.OptionsFileVersion} expected v{optionsVersion}" +
+                    User.Tell($"Last export settings were from a different version. Got v{loadedOptions.OptionsFileVersion} expected v{optionsVersion}" +
                                      "\nCheck export options and save as a new preset.", false);
                 }
             }
