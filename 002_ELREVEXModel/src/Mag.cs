@@ -1938,7 +1938,7 @@ namespace ELREVEX.Model
       // Pops the most recent hide so repeated undo restores hides in reverse order. An empty stack
       // is a no-op that still returns true.
       List<MagReadingVO> deletedReadings = DeletedReadingLists.Pop();
-      Action hideFromReadingsAndDB = () =>
+      Action addBackToReadings = () =>
       {
         MagReadings.Add(deletedReadings);
         if (onCompletion != null)
@@ -1948,7 +1948,7 @@ namespace ELREVEX.Model
       };
 
       MagReadingStorage.UnhideReadings(deletedReadings);
-      hideFromReadingsAndDB();
+      addBackToReadings();
       NotifyReadingsChanged();
       return true;
     }
