@@ -2173,21 +2173,21 @@ namespace ELREVEX.Model
       }
     }
 
-    private bool? _toggleRf;
+    private bool? _isRfOn;
 
     public bool? IsRfOn
     {
-      get { return _toggleRf; }
+      get { return _isRfOn; }
       set
       {
-        if (_toggleRf != value)
+        if (_isRfOn != value)
         {
-          _toggleRf = value;
+          _isRfOn = value;
           OnPropertyChanged("IsRfOn");
           // Clearing RF to unknown is announced to listeners but not logged.
           if (value.HasValue)
           {
-            LogStatusChange("RfOn", _toggleRf.ToSqlString());
+            LogStatusChange("RfOn", _isRfOn.ToSqlString());
           }
         }
       }
