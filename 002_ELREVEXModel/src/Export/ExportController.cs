@@ -666,11 +666,11 @@ namespace ELREVEX.Model.Export
                 InputRows = gridInfo.RowCount,
                 InputColumns = gridInfo.ColumnCount
             };
-            var escapeMtx = aSigCalc.LoadXyzToMatrix(aSigCalc.InputFilePath, out _, out _);
+            var sourceMtx = aSigCalc.LoadXyzToMatrix(aSigCalc.InputFilePath, out _, out _);
             // The search radius is stored in metres and converted to degrees, because this mask is
             // built in geographic coordinates.
             var searchRadiusDegrees = (sourceData.ExportOptions as SurfacePlotArgs).SearchRadius.MetersToDegrees();
-            var maskMtx = aSigCalc.LoadXyzMaskToMatrix(maskPath, escapeMtx, searchRadiusDegrees);
+            var maskMtx = aSigCalc.LoadXyzMaskToMatrix(maskPath, sourceMtx, searchRadiusDegrees);
 
             // Open file and write contents.
             using (StreamWriter writer = new StreamWriter(outPath))
@@ -680,9 +680,9 @@ namespace ELREVEX.Model.Export
                 int chars = 0;
                 int count = 0;
 
-                for (var i = 0; i < escapeMtx.RowCount; i++)
+                for (var i = 0; i < sourceMtx.RowCount; i++)
                 {
-                    for (var j = 0; j < escapeMtx.ColumnCount; j++)
+                    for (var j = 0; j < sourceMtx.ColumnCount; j++)
                     {
                         count += 1;
                         var sourceValue = maskMtx[i, j];
