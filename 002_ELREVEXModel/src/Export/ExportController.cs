@@ -142,8 +142,8 @@ namespace ELREVEX.Model.Export
                     // Files are named from image type and id, so exporting twice into the same
                     // folder overwrites the earlier files.
                     string fileName = $"{vo.ImageType}{vo.Id}.gxf";
-                    string tmpFilePathName = Path.Combine(filePath, fileName);
-                    ExportImageSourceData(tmpFilePathName, vo, progress, cancellationToken);
+                    string gridFilePath = Path.Combine(filePath, fileName);
+                    ExportImageSourceData(gridFilePath, vo, progress, cancellationToken);
                     imageNum += 1;
                     progress.Report(new ProgressReportArgs { Message = $"Saved {imageNum} of {count} grids" });
                 }
@@ -352,7 +352,7 @@ namespace ELREVEX.Model.Export
         {
             imageNum += 1;
             string fileName = $"{imageSourceDataVo.ImageType}{imageSourceDataVo.Id}.gxf";
-            string tmpFilePathName = Path.Combine(args.FilePath, fileName);
+            string gridFilePath = Path.Combine(args.FilePath, fileName);
 
             var options = SurfacePlotArgs.Copy((SurfacePlotArgs)imageSourceDataVo.ExportOptions);
 
@@ -372,7 +372,7 @@ namespace ELREVEX.Model.Export
             Matrix<float> maskMtx = surfacePlot.CreateMaskMatrix(geoMatrix, options);
 
             args.Progress.Report(new ProgressEventArgs($"Writing grid #{imageNum}/{imageCount}", (imageNum / imageCount) * 80));
-            WriteMaskedAsegFile(geoMatrix, maskMtx, tmpFilePathName);
+            WriteMaskedAsegFile(geoMatrix, maskMtx, gridFilePath);
             args.Progress.Report(new ProgressEventArgs($"Done {imageCount} grid files", (imageNum / imageCount) * 100));
 
             return imageNum;
