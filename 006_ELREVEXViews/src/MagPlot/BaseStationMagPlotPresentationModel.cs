@@ -8,6 +8,7 @@ using System.Windows.Shapes;
 
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Licensing;
+using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Model;
 using ELREVEX.Model.Analysis;
 using ELREVEX.Views.SeriesSelector;
@@ -107,7 +108,7 @@ public partial class BaseStationMagPlotPresentationModel : MagPlotPresentationMo
             PenBrush = Brushes.LimeGreen,
             IsVisible = true,
             Units = "nT",
-            SlotId = -1
+            SlotId = SlotId.None
         };
 
         // Inserted at index 0, so code that treats the first series as the base series sees the

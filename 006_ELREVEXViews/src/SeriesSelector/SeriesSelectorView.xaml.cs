@@ -9,6 +9,7 @@ using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Analysis;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Dialogs;
+using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Model.Analysis;
 using ELREVEX.Views.Analysis;
 
@@ -478,12 +479,12 @@ namespace ELREVEX.Views.SeriesSelector {
       {
         Series            = tempSeries,
         HasFilterParameters = false,
-        HasOffset         = tempSeries.SlotId != -1,
+        HasOffset         = tempSeries.SlotId != SlotId.None,
         DerivationVisibility  = tempSeries.IsDerived ? Visibility.Visible : Visibility.Collapsed,
         Slots              = Model.Mag.Structure.Frame.Slots
       };
 
-      if (tempSeries.SlotId != -1)
+      if (tempSeries.SlotId != SlotId.None)
         dlg.OffsetEditor.SetOffset(theSeries.Offset);
 
       if (dlg.ShowDialog() == false)

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.Events;
+using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Model;
 using ELREVEX.Views.Dialogs.MagArrayConfigurator;
 using Prism.Events;
@@ -203,7 +204,7 @@ namespace ELREVEX.Views.Setup.MagArrayConfigurator.MultiPortComposer
             }
             else
             {
-                DeviceConnection.DeviceDescriptor.SlotId = -1; // No Slot
+                DeviceConnection.DeviceDescriptor.SlotId = SlotId.None;
             }
         }
     }
