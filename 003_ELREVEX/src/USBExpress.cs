@@ -42,8 +42,6 @@ namespace ELREVEX
                 // must be at least as long as the longest string the driver returns.
                 byte[] strbuffer = new byte[MAX_DEVICE_STRLEN];
 
-                string output = "";
-
                 // Any non-SUCCESS status gives an empty string rather than an exception.
                 if (GetProductString(devnum, out strbuffer[0], RETURN_DESCRIPTION) != SUCCESS)
                 {
@@ -55,9 +53,7 @@ namespace ELREVEX
                 string s = System.Text.Encoding.ASCII.GetString(strbuffer);
                 // Cuts at the first NUL; if the driver filled all 256 bytes with no terminator,
                 // IndexOf returns -1 and Substring throws.
-                output = s.Substring(0, s.IndexOf("\x00"));
-
-                return output;
+                return s.Substring(0, s.IndexOf("\x00"));
             }
 
 
@@ -80,7 +76,7 @@ namespace ELREVEX
             static public int GetProductString(int dwDeviceNum, out byte lpvDeviceString, int dwFlags)
             {
 
-                return USBExpress64.SI_GetProductString(dwDeviceNum, out lpvDeviceString, (int)dwFlags);
+                return USBExpress64.SI_GetProductString(dwDeviceNum, out lpvDeviceString, dwFlags);
                 
             }
 
@@ -142,7 +138,7 @@ namespace ELREVEX
             static public int SetBaudRate(uint cyHandle, int dwBaudRate)
             {
 
-                return USBExpress64.SI_SetBaudRate(cyHandle, (int)dwBaudRate);
+                return USBExpress64.SI_SetBaudRate(cyHandle, dwBaudRate);
                 
             }
 
@@ -154,19 +150,19 @@ namespace ELREVEX
             {
 
 
-                return USBExpress64.SI_FlushBuffers(cyHandle, (byte)FlushTransmit,
-                                               (byte)FlushReceive);
+                return USBExpress64.SI_FlushBuffers(cyHandle, FlushTransmit,
+                                               FlushReceive);
                 
             }
 
             /// <summary>
-            /// Widened to long before reaching SI_SetLineControl, whose native parameter width must
+            /// Passed on as a long to SI_SetLineControl, whose native parameter width must
             /// match this declaration.
             /// </summary>
             static public int SetLineControl(uint cyHandle, long wLineControl)
             {
 
-                return USBExpress64.SI_SetLineControl(cyHandle, (long)wLineControl);
+                return USBExpress64.SI_SetLineControl(cyHandle, wLineControl);
                 
             }
 
