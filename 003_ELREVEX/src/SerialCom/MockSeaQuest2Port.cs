@@ -125,33 +125,33 @@ namespace ELREVEX.SerialCom
             int strength = GetSignalStrength();
             // The base measurement time comes from the survey file; a non-numeric value makes
             // int.Parse throw.
-            int cigar = int.Parse(SurveyFileSource.MeasurementTime) + (Random.Next(10) - 5);
+            int measurementTime = int.Parse(SurveyFileSource.MeasurementTime) + (Random.Next(10) - 5);
             string gradient = GetGradientCondition();
 
             result += String.Format(Utils.AppSettingsCulture, " V[{0:000000.000} {1:000} {2:0000} {3}]",
-                GetVerticalField(), Math.Abs(strength), Math.Abs(cigar), gradient);
+                GetVerticalField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             field += (Random.NextDouble() - 0.5);
             strength += Random.Next(10) - 5;
-            cigar += (Random.Next(10) - 5);
+            measurementTime += (Random.Next(10) - 5);
             gradient = GetGradientCondition();
 
             result += String.Format(Utils.AppSettingsCulture, " P[{0:000000.000} {1:000} {2:0000} {3}]", GetPortField(),
-                Math.Abs(strength), Math.Abs(cigar), gradient);
+                Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             field += (Random.NextDouble() - 0.5);
             strength += Random.Next(10) - 5;
-            cigar += (Random.Next(10) - 5);
+            measurementTime += (Random.Next(10) - 5);
             gradient = GetGradientCondition();
-            result += String.Format(Utils.AppSettingsCulture, " S[{0:000000.000} {1:000} {2:0000} {3}]", GetStarboardField(), Math.Abs(strength), Math.Abs(cigar), gradient);
+            result += String.Format(Utils.AppSettingsCulture, " S[{0:000000.000} {1:000} {2:0000} {3}]", GetStarboardField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             lastMagField = field;
 
             strength += Random.Next(10) - 5;
-            cigar += (Random.Next(10) - 5);
+            measurementTime += (Random.Next(10) - 5);
             gradient = GetGradientCondition();
 
-            result += String.Format(Utils.AppSettingsCulture, " R[{0:000000.000} {1:000} {2:0000} {3}]", GetAftField(), Math.Abs(strength), Math.Abs(cigar), gradient);
+            result += String.Format(Utils.AppSettingsCulture, " R[{0:000000.000} {1:000} {2:0000} {3}]", GetAftField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             int s = GetSignalStrength();
             result += String.Format(Utils.AppSettingsCulture, " A[{0:000.00} {1:000} 00.5 30]", GetAltitude(), s);

@@ -103,34 +103,34 @@ namespace ELREVEX.SerialCom
             double field = GetField();
             int strength = GetSignalStrength();
             // The absolute value is taken here, so later increments start from a non-negative
-            // count.
-            int cigar = Math.Abs(int.Parse(SurveyFileSource.MeasurementTime) + (Random.Next(10) - 5));
+            // measurement time.
+            int measurementTime = Math.Abs(int.Parse(SurveyFileSource.MeasurementTime) + (Random.Next(10) - 5));
             string gradient = GetGradientCondition();
 
-            result += String.Format(Utils.AppSettingsCulture, " V[{0:000000.000} {1:000} {2:0000} {3}]", GetVerticalField(), Math.Abs(strength), Math.Abs(cigar), gradient);
+            result += String.Format(Utils.AppSettingsCulture, " V[{0:000000.000} {1:000} {2:0000} {3}]", GetVerticalField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             field += (Random.NextDouble() - 0.5);
-            // Math.Abs makes each step 0 to 5, so strength and count only ever rise across the V,
-            // P, S and R groups.
+            // Math.Abs makes each step 0 to 5, so strength and measurement time only ever rise across
+            // the V, P, S and R groups.
             strength += Math.Abs(Random.Next(10) - 5);
-            cigar += Math.Abs(Random.Next(10) - 5);
+            measurementTime += Math.Abs(Random.Next(10) - 5);
             gradient = GetGradientCondition();
 
-            result += String.Format(Utils.AppSettingsCulture, " P[{0:000000.000} {1:000} {2:0000} {3}]", GetPortField(), Math.Abs(strength), Math.Abs(cigar), gradient);
+            result += String.Format(Utils.AppSettingsCulture, " P[{0:000000.000} {1:000} {2:0000} {3}]", GetPortField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             field += (Random.NextDouble() - 0.5);
             strength += Math.Abs(Random.Next(10) - 5);
-            cigar += Math.Abs(Random.Next(10) - 5);
+            measurementTime += Math.Abs(Random.Next(10) - 5);
             gradient = GetGradientCondition();
-            result += String.Format(Utils.AppSettingsCulture, " S[{0:000000.000} {1:000} {2:0000} {3}]", GetStarboardField(), Math.Abs(strength), Math.Abs(cigar), gradient);
+            result += String.Format(Utils.AppSettingsCulture, " S[{0:000000.000} {1:000} {2:0000} {3}]", GetStarboardField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             lastMagField = field;
 
             strength += Math.Abs(Random.Next(10) - 5);
-            cigar += Math.Abs(Random.Next(10) - 5);
+            measurementTime += Math.Abs(Random.Next(10) - 5);
             gradient = GetGradientCondition();
 
-            result += String.Format(Utils.AppSettingsCulture, " R[{0:000000.000} {1:000} {2:0000} {3}]", GetAftField(), Math.Abs(strength), Math.Abs(cigar), gradient);
+            result += String.Format(Utils.AppSettingsCulture, " R[{0:000000.000} {1:000} {2:0000} {3}]", GetAftField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
             int s = GetSignalStrength();
             // The "m" is a literal in the format, so altitude prints as, for example, "0080.0m".
