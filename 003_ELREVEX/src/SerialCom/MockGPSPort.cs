@@ -61,38 +61,38 @@ public class MockGPSPort : MockSerialPort
 		PortName = "Simulated GPS";
 		// 20 km/h at 110 km per degree comes to about 5.05e-5 degrees per second.
 		Speed_dps = TowSpeed / kmPerDegree / 3600.0;
-		double num = TowSpeed / 3.6;
+		double metresPerSecond = TowSpeed / 3.6;
 		// 20 km/h is about 5.56 m/s; over a 50 m radius that is about 0.111 rad/s, or 0.011 rad
 		// per 100 ms tick.
-		AngularSpeed = num / TurningRadius;
+		AngularSpeed = metresPerSecond / TurningRadius;
 		HeadingDelta = AngularSpeed * (double)SamplePeriod / 1000.0;
 	}
 
 	protected virtual string RandomReading()
 	{
 		GotoNextPosition();
-		string text = "$GPGGA," + CreateReadingTime() + "," + CreateLatitude() + "," + CreateLongitude() + ",1,08,0.9,2.1,M,46.9,M,0,0*";
-		string str = CalcChecksum(text);
-		string text2 = text + str + EOL;
-		text = "$GPRMC," + CreateReadingTime() + ",A" + "," + CreateLatitude() + "," + CreateLongitude() + ",022.4,084.4" + "," + DateTime.UtcNow.ToString("ddMMyy") + ",003.1,W*";
-		str = CalcChecksum(text);
-		_ = text + str + EOL;
-		return text2;
+		string sentence = "$GPGGA," + CreateReadingTime() + "," + CreateLatitude() + "," + CreateLongitude() + ",1,08,0.9,2.1,M,46.9,M,0,0*";
+		string checksum = CalcChecksum(sentence);
+		string ggaSentence = sentence + checksum + EOL;
+		sentence = "$GPRMC," + CreateReadingTime() + ",A" + "," + CreateLatitude() + "," + CreateLongitude() + ",022.4,084.4" + "," + DateTime.UtcNow.ToString("ddMMyy") + ",003.1,W*";
+		checksum = CalcChecksum(sentence);
+		_ = sentence + checksum + EOL;
+		return ggaSentence;
 	}
 
 	public static string CalcChecksum(string sentence)
 	{
 		// The XOR runs over every character between '$' and '*', both excluded; the sentence must
 		// contain a '*' after '$'.
-		int num = sentence.IndexOf('$') + 1;
-		int num2 = sentence.IndexOf('*');
-		char[] array = sentence.ToCharArray();
-		int num3 = array[num];
-		for (int i = num + 1; i < num2; i++)
+		int start = sentence.IndexOf('$') + 1;
+		int end = sentence.IndexOf('*');
+		char[] chars = sentence.ToCharArray();
+		int checksum = chars[start];
+		for (int i = start + 1; i < end; i++)
 		{
-			num3 ^= array[i];
+			checksum ^= chars[i];
 		}
-		return num3.ToString("X2");
+		return checksum.ToString("X2");
 	}
 
 	protected virtual string CreateReadingTime()
@@ -131,7 +131,7 @@ public class MockGPSPort : MockSerialPort
 	protected virtual void GotoNextPosition()
 	{
 		Random random = new Random();
-		double num = (double)SamplePeriod / 1000.0;
+		double seconds = (double)SamplePeriod / 1000.0;
 		if (CurrentLongitude > EastMost)
 		{
 			Heading -= HeadingDelta;
@@ -162,8 +162,8 @@ public class MockGPSPort : MockSerialPort
 		{
 			Heading -= Math.PI * 2.0;
 		}
-		CurrentLongitude += Speed_dps * num * Math.Cos(Heading);
-		CurrentLatitude += Speed_dps * num * Math.Sin(Heading);
+		CurrentLongitude += Speed_dps * seconds * Math.Cos(Heading);
+		CurrentLatitude += Speed_dps * seconds * Math.Sin(Heading);
 	}
 
 	protected string CreateLatitude()
@@ -193,11 +193,11 @@ public class MockGPSPort : MockSerialPort
 	private string DegreesToGPSString(double decimalDegrees)
 	{
 		decimalDegrees = Math.Abs(decimalDegrees);
-		double num = Math.Truncate(decimalDegrees);
-		double num2 = (decimalDegrees - num) * 60.0;
-		string text = num.ToString("000");
-		string text2 = num2.ToString("00.00000", Utils.AppSettingsCulture);
-		return text + text2;
+		double degrees = Math.Truncate(decimalDegrees);
+		double minutes = (decimalDegrees - degrees) * 60.0;
+		string degreesText = degrees.ToString("000");
+		string minutesText = minutes.ToString("00.00000", Utils.AppSettingsCulture);
+		return degreesText + minutesText;
 	}
 
 	public override bool OpenPort()
