@@ -65,7 +65,7 @@ public class MockGPSPort : MockSerialPort
 		// 20 km/h is about 5.56 m/s; over a 50 m radius that is about 0.111 rad/s, or 0.011 rad
 		// per 100 ms tick.
 		AngularSpeed = metresPerSecond / TurningRadius;
-		HeadingDelta = AngularSpeed * (double)SamplePeriod / 1000.0;
+		HeadingDelta = AngularSpeed * SamplePeriod / 1000.0;
 	}
 
 	protected virtual string RandomReading()
@@ -131,7 +131,7 @@ public class MockGPSPort : MockSerialPort
 	protected virtual void GotoNextPosition()
 	{
 		Random random = new Random();
-		double seconds = (double)SamplePeriod / 1000.0;
+		double seconds = SamplePeriod / 1000.0;
 		if (CurrentLongitude > EastMost)
 		{
 			Heading -= HeadingDelta;

@@ -77,7 +77,7 @@ public class MockMagArray : MockSeaQuest2Port
 				double depth = GetDepth();
 				depth = Math.Floor(depth);
 				// Each node's depth gets i/10 added, so the nodes can be told apart in the output.
-				depth += (double)i / 10.0;
+				depth += i / 10.0;
 				text += string.Create(Utils.AppSettingsCulture, $" {depth:+0000.0;-0000.0}");
 			}
 			if (sensorTypes.Contains(SensorType.Altimeter))
