@@ -41,12 +41,12 @@ public class MockGPSFilePort : MockGPSPort
 		GeoCalculator = container.Resolve<IGeoCalculator>();
 		EventAggregator.GetEvent<AppSettingChangedEvent>().Subscribe(OnAppSettingChanged);
 		ActualLocation = AppSettings.GpsStartLocation;
-		double num = double.Parse(SurveyFileSource.Longitude, Utils.MagCulture);
-		double num2 = double.Parse(SurveyFileSource.Latitude, Utils.MagCulture);
+		double longitude = double.Parse(SurveyFileSource.Longitude, Utils.MagCulture);
+		double latitude = double.Parse(SurveyFileSource.Latitude, Utils.MagCulture);
 		// The offset is taken from the reading current at construction, so the replay starts
 		// exactly at GpsStartLocation.
-		LatitudeOffset = ActualLocation.Latitude - num2;
-		LongitudeOffset = ActualLocation.Longitude - num;
+		LatitudeOffset = ActualLocation.Latitude - latitude;
+		LongitudeOffset = ActualLocation.Longitude - longitude;
 	}
 
 	private void OnAppSettingChanged(System.ComponentModel.PropertyChangedEventArgs args)
@@ -60,19 +60,19 @@ public class MockGPSFilePort : MockGPSPort
 	private void SetLocation()
 	{
 		ActualLocation = AppSettings.GpsStartLocation;
-		double num = double.Parse(SurveyFileSource.Longitude, Utils.MagCulture);
-		double num2 = double.Parse(SurveyFileSource.Latitude, Utils.MagCulture);
-		LatitudeOffset = ActualLocation.Latitude - num2;
-		LongitudeOffset = ActualLocation.Longitude - num;
+		double longitude = double.Parse(SurveyFileSource.Longitude, Utils.MagCulture);
+		double latitude = double.Parse(SurveyFileSource.Latitude, Utils.MagCulture);
+		LatitudeOffset = ActualLocation.Latitude - latitude;
+		LongitudeOffset = ActualLocation.Longitude - longitude;
 	}
 
 	private IGeoCalculator GeoCalculator { get; set; }
 
 	protected string BuildGpsEvtSentence()
 	{
-		string text = "$GPEVT," + DateTime.UtcNow.ToString("ddHHmmss*");
-		string str = CalcChecksum(text);
-		return text + str;
+		string sentence = "$GPEVT," + DateTime.UtcNow.ToString("ddHHmmss*");
+		string checksum = CalcChecksum(sentence);
+		return sentence + checksum;
 	}
 
 	protected override string RandomReading()
@@ -86,11 +86,11 @@ public class MockGPSFilePort : MockGPSPort
 		string speed = string.Create(Utils.AppSettingsCulture, $"{4.0 + random.NextDouble():000.0}");
 		// The easting difference is negated so that Atan2 plus a quarter turn gives a compass
 		// bearing measured clockwise from north.
-		double num = 0.0 - (lastPosition.Easting - currentPosition.Easting);
-		double num2 = lastPosition.Northing - currentPosition.Northing;
+		double eastward = 0.0 - (lastPosition.Easting - currentPosition.Easting);
+		double southward = lastPosition.Northing - currentPosition.Northing;
 		// With no movement between readings the bearing is undefined, so the previous heading is
 		// kept.
-		double degrees = ((!num.VirtuallyEquals(0.0, 1L) || !num2.VirtuallyEquals(0.0, 1L)) ? (Math.Atan2(num2, num) + Math.PI / 2.0).RadToDeg() : lastHeading);
+		double degrees = ((!eastward.VirtuallyEquals(0.0, 1L) || !southward.VirtuallyEquals(0.0, 1L)) ? (Math.Atan2(southward, eastward) + Math.PI / 2.0).RadToDeg() : lastHeading);
 		// Brings the bearing into the range 0 to 360; a NaN bearing survives this step and is
 		// replaced just below.
 		degrees = (degrees + 360.0) % 360.0;
@@ -100,15 +100,15 @@ public class MockGPSFilePort : MockGPSPort
 		}
 		lastHeading = degrees;
 		string readingTime = CreateReadingTime();
-		string text = BuildRMCSentence(readingTime, latitude, longitude, speed, degrees, isValid);
-		string str = BuildGGASentence(readingTime, latitude, longitude, isValid);
+		string rmcSentence = BuildRMCSentence(readingTime, latitude, longitude, speed, degrees, isValid);
+		string ggaSentence = BuildGGASentence(readingTime, latitude, longitude, isValid);
 		// GeneratedReadings is only incremented here, so the check is true on every 200th reading.
 		if (GeneratedReadings++ % 200 == 0)
 		{
 			BuildGpsEvtSentence();
 			_ = EOL;
 		}
-		return text + EOL + str + EOL;
+		return rmcSentence + EOL + ggaSentence + EOL;
 	}
 
 	private string BuildRMCSentence(string readingTime, string lat, string lng, string speed, double heading, bool isValid)
@@ -127,13 +127,12 @@ public class MockGPSFilePort : MockGPSPort
 		{
 			throw new ArgumentNullException("lng");
 		}
-		string empty = string.Empty;
 		// Seeded from the current millisecond, so calls within the same millisecond report the
 		// same satellite count.
 		Random random = new Random(DateTime.UtcNow.Millisecond);
-		string text = empty + "$GPGGA," + readingTime + "," + lat + "," + lng + (isValid ? ",1" : ",0") + ((random.Next(5) == 1) ? ",08" : ",07") + ",0.0,5.37,M,28.59,M,0,2*";
-		string str = CalcChecksum(text);
-		return text + str;
+		string sentence = "$GPGGA," + readingTime + "," + lat + "," + lng + (isValid ? ",1" : ",0") + ((random.Next(5) == 1) ? ",08" : ",07") + ",0.0,5.37,M,28.59,M,0,2*";
+		string checksum = CalcChecksum(sentence);
+		return sentence + checksum;
 	}
 
 	protected override void GotoNextPosition()
