@@ -53,9 +53,9 @@ public class MockMagArray : MockSeaQuest2Port
 
 	protected override string GetReading()
 	{
-		string text = "";
-		string text2 = $"~{DateTime.UtcNow + TimeOffset:HHmmss.fff}";
-		text += text2;
+		string reading = "";
+		string timeStamp = $"~{DateTime.UtcNow + TimeOffset:HHmmss.fff}";
+		reading += timeStamp;
 		for (int i = 0; i < Nodes.Count; i++)
 		{
 			string id = Nodes[i];
@@ -65,12 +65,12 @@ public class MockMagArray : MockSeaQuest2Port
 				// Because of operator precedence this adds 0.2 times a random value and then
 				// subtracts 1, so the field shifts by between -1 and -0.8.
 				double field = GetField() + 0.1 * Random.NextDouble() * 2.0 - 1.0;
-				int num = int.Parse(SurveyFileSource.MeasurementTime) + Random.Next(10) - 5;
+				int nodeNumber = int.Parse(SurveyFileSource.MeasurementTime) + Random.Next(10) - 5;
 				lastMagField = field;
 				// The node label comes from the id after its first two characters, so "10003" is
 				// shown as 003.
-				num = int.Parse(NodeIds[i].Substring(2));
-				text += string.Create(Utils.AppSettingsCulture, $" {Math.Abs(num):000}G {field:00000.000}");
+				nodeNumber = int.Parse(NodeIds[i].Substring(2));
+				reading += string.Create(Utils.AppSettingsCulture, $" {Math.Abs(nodeNumber):000}G {field:00000.000}");
 			}
 			if (sensorTypes.Contains(SensorType.Pressure))
 			{
@@ -78,62 +78,62 @@ public class MockMagArray : MockSeaQuest2Port
 				depth = Math.Floor(depth);
 				// Each node's depth gets i/10 added, so the nodes can be told apart in the output.
 				depth += i / 10.0;
-				text += string.Create(Utils.AppSettingsCulture, $" {depth:+0000.0;-0000.0}");
+				reading += string.Create(Utils.AppSettingsCulture, $" {depth:+0000.0;-0000.0}");
 			}
 			if (sensorTypes.Contains(SensorType.Altimeter))
 			{
-				text += string.Create(Utils.AppSettingsCulture, $" {createRandomAltitude():000.00 666 18.0 75}");
+				reading += string.Create(Utils.AppSettingsCulture, $" {createRandomAltitude():000.00 666 18.0 75}");
 			}
 			if (sensorTypes.Contains(SensorType.Tilt))
 			{
-				float num2 = 5f * (Random.NextSingle() - 0.5f);
-				float num3 = 5f * (Random.NextSingle() - 0.5f);
-				float num4 = 2f * Random.NextSingle();
-				text += string.Create(Utils.AppSettingsCulture, $" {num3:+00.0;-00.0} {num2:+000.0;-000.0} {num4:000.0}");
+				float roll = 5f * (Random.NextSingle() - 0.5f);
+				float pitch = 5f * (Random.NextSingle() - 0.5f);
+				float heading = 2f * Random.NextSingle();
+				reading += string.Create(Utils.AppSettingsCulture, $" {pitch:+00.0;-00.0} {roll:+000.0;-000.0} {heading:000.0}");
 			}
 		}
-		text = text + "*" + MockSeaQuest2Port.CalcChecksum(text, 1) + EOL;
-		return text;
+		reading = reading + "*" + MockSeaQuest2Port.CalcChecksum(reading, 1) + EOL;
+		return reading;
 	}
 
 	protected override string RespondToCommand(string command)
 	{
-		string[] array = command.Split(",");
-		string text = array[0];
-		if (string.IsNullOrWhiteSpace(text))
+		string[] fields = command.Split(",");
+		string name = fields[0];
+		if (string.IsNullOrWhiteSpace(name))
 		{
 			return "";
 		}
-		if (!text.StartsWith('$'))
+		if (!name.StartsWith('$'))
 		{
-			return "Don't understand command " + text;
+			return "Don't understand command " + name;
 		}
-		text = text.Trim('$');
-		string text2 = "#" + text;
-		string text3 = "";
-		if (array.Length > 1)
+		name = name.Trim('$');
+		string reply = "#" + name;
+		string nodeId = "";
+		if (fields.Length > 1)
 		{
-			text3 = array[1];
-			text2 = text2 + "," + text3 + ",";
+			nodeId = fields[1];
+			reply = reply + "," + nodeId + ",";
 		}
 		// The ack/nack suffix depends only on whether the second field is a known node id.
-		text2 += (NodeIds.Contains(text3) ? "ack\r\n" : "nack\r\n");
-		return text switch
+		reply += (NodeIds.Contains(nodeId) ? "ack\r\n" : "nack\r\n");
+		return name switch
 		{
-			"fver" => RespondToVersionCommand(text3),
-			"cksm" => text2, 
-			"copy" => RespondToCopyCommand(text3),
-			"eras" => RespondToEraseCommand(text3),
-			"load" => RespondToLoadCommand(text3),
-			"rstr" => "#rstr," + text3 + EOL, 
-			"smpl" => RespondToSampleCommand(command, array), 
-			"dzro" => RespondToZeroDepthCommand(array), 
-			"sled" => RespondToSetLedCommand(array), 
+			"fver" => RespondToVersionCommand(nodeId),
+			"cksm" => reply, 
+			"copy" => RespondToCopyCommand(nodeId),
+			"eras" => RespondToEraseCommand(nodeId),
+			"load" => RespondToLoadCommand(nodeId),
+			"rstr" => "#rstr," + nodeId + EOL, 
+			"smpl" => RespondToSampleCommand(command, fields), 
+			"dzro" => RespondToZeroDepthCommand(fields), 
+			"sled" => RespondToSetLedCommand(fields), 
 			"sync" => RespondToSyncCommand(), 
 			"clst" => RespondToGetListCommand(), 
-			"cmds" => RespondToSetMasterCommand(array), 
+			"cmds" => RespondToSetMasterCommand(fields), 
 			"cmdx" => RespondToClearMasterCommand(), 
-			"cons" => RespondToConfigSensorsCommand(array), 
+			"cons" => RespondToConfigSensorsCommand(fields), 
 			_ => base.RespondToCommand(command), 
 		};
 	}
