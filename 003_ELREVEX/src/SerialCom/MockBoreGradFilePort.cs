@@ -49,9 +49,8 @@ namespace ELREVEX.SerialCom
             //Record , bgrMagField , bgrSignalStrength , measurementTime , bgrGradientCondition 
             //'T[ 49000.000 321 0030 +00  0.75]
             
-            string th = String.Format(Utils.AppSettingsCulture,  " T[{0:000000.000} {1:000} {2:0000} {3}]",
+            readingString += String.Format(Utils.AppSettingsCulture,  " T[{0:000000.000} {1:000} {2:0000} {3}]",
                                         bgrMagField, bgrSignalStrength, measurementTime, bgrGradientCondition);
-            readingString += th;
 
             // The bottom reading adds fresh noise on top of the top reading's values, so the two
             // differ slightly.
@@ -61,9 +60,8 @@ namespace ELREVEX.SerialCom
             bgrGradientCondition = GetGradientCondition();
             //Bottom Mag:
             //'B[ 49000.391 321 0030 +00  0.75]
-            string bs = String.Format(Utils.AppSettingsCulture,  " B[{0:000000.000} {1:000} {2:0000} {3}]",
+            readingString += String.Format(Utils.AppSettingsCulture,  " B[{0:000000.000} {1:000} {2:0000} {3}]",
                                         bgrMagField, bgrSignalStrength, measurementTime, bgrGradientCondition);
-            readingString += bs;
 
 
             readingString += EOL;
