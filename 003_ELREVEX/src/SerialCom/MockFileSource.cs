@@ -313,13 +313,13 @@ public class MockFileSource : IMockFileSource
 			string poor = (flags.Contains("P") ? "P" : " ");
 			string mistuned = (flags.Contains("M") ? "M" : " ");
 			string gradient = (flags.Contains("G") ? "G" : " ");
-			double num = double.Parse(lat, Utils.MagCulture);
-			num += Offset.Latitude;
-			lat = num.ToString("F9", Utils.MagCulture);
-			double num2 = double.Parse(lon, Utils.MagCulture);
-			num2 += Offset.Longitude;
-			lon = num2.ToString("F9", Utils.MagCulture);
-			CurrentPlotPoint = new GeoPoint(num, num2);
+			double latitude = double.Parse(lat, Utils.MagCulture);
+			latitude += Offset.Latitude;
+			lat = latitude.ToString("F9", Utils.MagCulture);
+			double longitude = double.Parse(lon, Utils.MagCulture);
+			longitude += Offset.Longitude;
+			lon = longitude.ToString("F9", Utils.MagCulture);
+			CurrentPlotPoint = new GeoPoint(latitude, longitude);
 			Easting = CurrentPlotPoint.Easting.ToString(Utils.MagCulture);
 			Northing = CurrentPlotPoint.Northing.ToString(Utils.MagCulture);
 			if (Start == null)
