@@ -18,8 +18,8 @@ using Microsoft.EntityFrameworkCore;
 namespace ELREVEX.DataAccess.EFCore;
 
 public class BOBMigrationSqlGenerator(MigrationsSqlGeneratorDependencies dependencies,
-	ICommandBatchPreparer migrationsAnnotations)
-	: SqlServerMigrationsSqlGenerator(dependencies, migrationsAnnotations)
+	ICommandBatchPreparer commandBatchPreparer)
+	: SqlServerMigrationsSqlGenerator(dependencies, commandBatchPreparer)
 {
     /// <summary>
     /// Prefixes each create, added column or drop with an existence check, so rerunning a migration
