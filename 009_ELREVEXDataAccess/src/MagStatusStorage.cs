@@ -49,7 +49,7 @@ namespace ELREVEX.DataAccess
         {
             return new MagStatusVO()
             {
-                Voltage = (double)magStatus.Voltage.Value,
+                Voltage = magStatus.Voltage.Value,
                 Amperage = (int)magStatus.Amperage.Value,
                 UnitNumber = magStatus.UnitNumber,
                 AutoTuning = magStatus.AutoTuning,
@@ -57,11 +57,11 @@ namespace ELREVEX.DataAccess
                 LongDeflect = (LongDeflectSetting)Enum.Parse( typeof( LongDeflectSetting ), magStatus.LongDeflect, true ),
                 OverhauserSensor = magStatus.OverhauserSensorOn.Value,
                 CheckSum = magStatus.Checksum,
-                PressureZeroLevel = (double)magStatus.PressureZeroLevel.Value,
+                PressureZeroLevel = magStatus.PressureZeroLevel.Value,
                 ToggleRf = magStatus.Rfon.Value,
                 SetFor = magStatus.SelectedPortType,
-                PressureScale = (double)magStatus.PressureScale.Value,
-                Resolution = (double)magStatus.PressureResolution.Value
+                PressureScale = magStatus.PressureScale.Value,
+                Resolution = magStatus.PressureResolution.Value
             };
         }
 
@@ -77,7 +77,7 @@ namespace ELREVEX.DataAccess
                 AutoTuning= magStatusVO.AutoTuning,
                 TuningValue = magStatusVO.TuningValue,
                 Voltage = magStatusVO.Voltage,
-                Amperage = (double)magStatusVO.Amperage,
+                Amperage = magStatusVO.Amperage,
                 PressureZeroLevel = magStatusVO.PressureZeroLevel,
                 PressureScale = magStatusVO.PressureScale,
                 PressureResolution = magStatusVO.Resolution,

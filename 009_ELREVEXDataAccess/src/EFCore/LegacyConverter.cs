@@ -84,7 +84,7 @@ namespace ELREVEX.DataAccess.EFCore
 			vo.PortGradientCondition = mr.PortGradientCondition ?? false;
 			vo.PortMeasurementTime = mr.PortMeasurementTime ?? 0;
 			vo.PortSignalStrength = mr.PortSignalStrength ?? 0;
-			((ReadingVO)vo).ReadingTime = mr.ReadingTime;
+			vo.ReadingTime = mr.ReadingTime;
 			vo.Roll = mr.Roll ?? double.NaN;
 			vo.SignalQuality = mr.SignalQuality ?? 0;
 			vo.SignalStrength = mr.SignalStrength ?? 0;
@@ -94,7 +94,7 @@ namespace ELREVEX.DataAccess.EFCore
 			vo.StarboardGradientCondition = mr.StarboardGradientCondition ?? false;
 			vo.StarboardMeasurementTime = mr.StarboardMeasurementTime ?? 0;
 			vo.StarboardSignalStrength = mr.StarboardSignalStrength ?? 0;
-			((ReadingVO)vo).SystemTime = mr.SystemTime ?? mr.ReadingTime;
+			vo.SystemTime = mr.SystemTime ?? mr.ReadingTime;
 			vo.TotalGradient = mr.TotalGradient ?? double.NaN;
 			vo.VerticalField = mr.VerticalField ?? double.NaN;
 			vo.VerticalGradient = mr.VerticalGradient ?? double.NaN;
