@@ -168,17 +168,15 @@ namespace ELREVEX.DataAccess
             _ = db.PrimaryFilePath;
             string dbName = db.Name;
 
-            // Despite its name, strLogFile holds the data file path, and strDBFile holds the log
-            // path derived from it by the _log.ldf naming rule. The two are swapped back just
-            // below.
-            string strLogFile = db.FileGroups[0].Files[0].FileName;
-            string strDBFile = Path.Combine(Path.GetDirectoryName(strLogFile), Path.GetFileNameWithoutExtension(strLogFile) + "_log.ldf");
+            // The log path is derived from the data file path by the _log.ldf naming rule.
+            string strDBFile = db.FileGroups[0].Files[0].FileName;
+            string strLogFile = Path.Combine(Path.GetDirectoryName(strDBFile), Path.GetFileNameWithoutExtension(strDBFile) + "_log.ldf");
 
             string strNewDBFile = SurveyDatabaseFolder + "\\" + dbName + ".mdf";
             string strNewLogFile = SurveyDatabaseFolder + "\\" + dbName + "_log.LDF";
 
-            string dbFileName = strLogFile;
-            string logfileName = strDBFile;
+            string dbFileName = strDBFile;
+            string logfileName = strLogFile;
 
             if (!File.Exists(dbFileName))
             {
