@@ -318,8 +318,7 @@ namespace ELREVEX.DataAccess
         public static String[] ParseScriptToCommands(String scriptText)
         {
             const string regexpattern = @"GO\r\n";
-            String[] Commands = Regex.Split(scriptText, regexpattern, RegexOptions.IgnoreCase);
-            return Commands;
+            return Regex.Split(scriptText, regexpattern, RegexOptions.IgnoreCase);
         }
 
 
