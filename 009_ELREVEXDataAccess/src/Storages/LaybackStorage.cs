@@ -116,8 +116,7 @@ namespace ELREVEX.DataAccess.Storages
             {
                 // Rows are sorted by applied time, and the last one gives the newest stamp.
                 var lb = context.Layback.OrderBy(x => x.Applied).LastOrDefault();
-                var applied = lb?.Applied;
-                return applied;
+                return lb?.Applied;
             }
             catch (Exception e)
             {

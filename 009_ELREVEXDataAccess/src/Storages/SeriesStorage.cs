@@ -45,8 +45,7 @@ namespace ELREVEX.DataAccess.Storages
             var context = Container.Resolve<BOBDbContext>();
             // Untracked read; changes to the returned object are not saved unless it is passed to
             // Update.
-            var series = context.Series.AsNoTracking().FirstOrDefault(s => s.Id == seriesId.Value);
-            return series;
+            return context.Series.AsNoTracking().FirstOrDefault(s => s.Id == seriesId.Value);
         }
 
         public List<Series> Read()
