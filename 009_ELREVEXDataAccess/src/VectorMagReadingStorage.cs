@@ -30,8 +30,7 @@ namespace ELREVEX.DataAccess
             try
             {
                 context.VectorMagStatus.Add(vecEfCore);
-                var count = context.SaveChanges();
-                return count > 0;
+                return context.SaveChanges() > 0;
             }
             catch (Exception e)
             {
@@ -48,8 +47,7 @@ namespace ELREVEX.DataAccess
             try
             {
                 context.VectorMagReading.Add(vecEfCore);
-                var count = context.SaveChanges();
-                return count > 0;
+                return context.SaveChanges() > 0;
             }
             catch (Exception e)
             {
@@ -64,7 +62,7 @@ namespace ELREVEX.DataAccess
         /// </summary>
         private static VectorMagReadingVO VectorMagReadingToVO(VectorMagReading vmr)
         {
-            var vec = new VectorMagReadingVO
+            return new VectorMagReadingVO
             {
                 ReadingTime = vmr.ReadingTime,
                 SystemTime = vmr.SystemTime ?? DateTime.UtcNow,
@@ -88,14 +86,12 @@ namespace ELREVEX.DataAccess
                 TiltY = vmr.TiltY.DoubleOrNaN(),
                 SensorTemperature = vmr.SensorTemperature.DoubleOrNaN()
             };
-
-            return vec;
         }
 
         private static VectorMagStatusVO VectorMagStatusToVO(VectorMagStatus vms)
         {
             // The flag is always reported as 0 here, whatever is stored.
-            var vmsVO = new VectorMagStatusVO
+            return new VectorMagStatusVO
             {
                 ReadingTime = vms.ReadingTime,
                 SystemTime = vms.SystemTime ?? DateTime.UtcNow,
@@ -104,8 +100,6 @@ namespace ELREVEX.DataAccess
                 Roll = vms.Roll.DoubleOrNaN(),
                 Flag = 0
             };
-
-            return vmsVO;
         }
 
         private static VectorMagReading VectorMagReadingFromVO(VectorMagReadingVO vmrVO)
