@@ -58,9 +58,7 @@ namespace ELREVEX.DataAccess
 
             if (survey == null) return null;
 
-            var returnVo = EntityToVO(survey, dbName, magReadingCount);
-
-            return returnVo;
+            return EntityToVO(survey, dbName, magReadingCount);
         }
 
         /// <summary>

@@ -174,7 +174,7 @@ namespace ELREVEX.DataAccess
         {
             var context = Container.Resolve<BOBDbContext>();
 
-            var returnVO = new TargetVO
+            return new TargetVO
             {
                 Start = target.StartTime ?? DateTime.MinValue,
                 End = target.EndTime ?? DateTime.MaxValue,
@@ -185,8 +185,6 @@ namespace ELREVEX.DataAccess
                 Location = null,
                 DateRange = new DateRange(target.StartTime ?? DateTime.MinValue, target.EndTime ?? DateTime.MaxValue)
             };
-
-            return returnVO;
         }
 
         #endregion Conversion Methods
