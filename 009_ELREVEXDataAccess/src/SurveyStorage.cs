@@ -74,9 +74,9 @@ namespace ELREVEX.DataAccess
             // read.
             var query = context.Survey.Select(s => new { s.SurveyName, s.Location, s.StartDate, s.EndDate, s.Surveyor, s.Notes });
 
-            var surveyVO = query.FirstOrDefault();
+            var surveyHeader = query.FirstOrDefault();
 
-            if (surveyVO == null) return null;
+            if (surveyHeader == null) return null;
 
             int magReadingCount = 0;
             // Schema numbers below 100 mark the older layout, whose readings live in
@@ -91,13 +91,13 @@ namespace ELREVEX.DataAccess
                 magReadingCount = context.DeviceReading.Count();
             }
 
-            returnVo.SurveyName = surveyVO.SurveyName;
-            returnVo.Location = surveyVO.Location;
+            returnVo.SurveyName = surveyHeader.SurveyName;
+            returnVo.Location = surveyHeader.Location;
             // Missing dates fall back to the SQL minimum and maximum, giving an open-ended range.
-            returnVo.StartTime = surveyVO.StartDate ?? SQLUtils.SQLMinDate;
-            returnVo.EndTime = surveyVO.EndDate ?? SQLUtils.SQLMaxDate;
-            returnVo.Surveyor = surveyVO.Surveyor;
-            returnVo.Notes = surveyVO.Notes;
+            returnVo.StartTime = surveyHeader.StartDate ?? SQLUtils.SQLMinDate;
+            returnVo.EndTime = surveyHeader.EndDate ?? SQLUtils.SQLMaxDate;
+            returnVo.Surveyor = surveyHeader.Surveyor;
+            returnVo.Notes = surveyHeader.Notes;
             returnVo.DatabaseName = dbName;
             returnVo.MagReadingCount = magReadingCount;
             return returnVo;
