@@ -202,7 +202,7 @@ namespace ELREVEX.DataAccess
         private GuideGridVO ReadingToVO(GuideGrid guideGrid)
         {
             // Rebuilds Start as a GeoPoint from the two stored coordinates.
-            GuideGridVO newVO = new GuideGridVO()
+            return new GuideGridVO()
             {
                 Id = guideGrid.Id,
                 Name = guideGrid.Name,
@@ -213,8 +213,6 @@ namespace ELREVEX.DataAccess
                 Width = guideGrid.Width,
                 Height = guideGrid.Height,
             };
-            
-            return newVO;
         }
 
         /// <summary>

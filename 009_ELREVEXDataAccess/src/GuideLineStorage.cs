@@ -231,7 +231,7 @@ namespace ELREVEX.DataAccess
         private GuideLine EntityFromVO(GuideLineVO guideLineVo)
         {
             // The new entity has no Id, so the database assigns one on save.
-            GuideLine returnGuideLine = new GuideLine()
+            return new GuideLine()
             {
                 LineName = guideLineVo.LineName,
                 StartLatitude = guideLineVo.StartLatitude,
@@ -241,8 +241,6 @@ namespace ELREVEX.DataAccess
                 GridId = guideLineVo.GridId,
                 IsTie = guideLineVo.IsTie
             };
-
-            return returnGuideLine;
         }
 
         /// <summary>
@@ -254,7 +252,7 @@ namespace ELREVEX.DataAccess
         {
             // Null GridId or IsTie in storage become 0 and false in the VO, so a line without a
             // grid is indistinguishable from grid 0.
-            GuideLineVO returnVO = new GuideLineVO()
+            return new GuideLineVO()
             {
                 Id = guideLine.Id,
                 GridId = guideLine.GridId.GetValueOrDefault(),
@@ -265,8 +263,6 @@ namespace ELREVEX.DataAccess
                 EndLongitude = guideLine.EndLongitude,
                 IsTie = guideLine.IsTie.GetValueOrDefault()
             };
-
-            return returnVO;
         }
     }
     
