@@ -28,12 +28,12 @@ namespace ELREVEX.DataAccess
         /// <returns></returns>
         public int CreateGuideGrid(GuideGridVO guideGrid)
         {
-            // ReadingFromVO resolves its own context; if the container returns a different
+            // EntityFromVO resolves its own context; if the container returns a different
             // instance, an existing grid found there is added here as a new entity.
             BOBDbContext context = Container.Resolve<BOBDbContext>();
 
             // creates a new EFCore entity from the VO
-            GuideGrid storageGuideGrid = ReadingFromVO(guideGrid);
+            GuideGrid storageGuideGrid = EntityFromVO(guideGrid);
 
             // Add new grid to the context
             context.GuideGrid.Add(storageGuideGrid);
@@ -71,7 +71,7 @@ namespace ELREVEX.DataAccess
             if (guideGrid == null) return new GuideGridVO();
 
             // convert the gridId record to a GuideGridVO
-            return ReadingToVO(guideGrid);
+            return EntityToVO(guideGrid);
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace ELREVEX.DataAccess
             // Enumerates the whole table; an empty table gives an empty list, never null.
             context.GuideGrid.ForEach(x =>
             {
-                returnList.Add(ReadingToVO(x));
+                returnList.Add(EntityToVO(x));
             });
 
             return returnList;
@@ -195,11 +195,11 @@ namespace ELREVEX.DataAccess
         }
 
         /// <summary>
-        /// Converts From EFCore readings to VO
+        /// Converts From EFCore guide grid to VO
         /// </summary>
         /// <param name="guideGrid"></param>
         /// <returns></returns>
-        private GuideGridVO ReadingToVO(GuideGrid guideGrid)
+        private GuideGridVO EntityToVO(GuideGrid guideGrid)
         {
             // Rebuilds Start as a GeoPoint from the two stored coordinates.
             return new GuideGridVO()
@@ -216,10 +216,10 @@ namespace ELREVEX.DataAccess
         }
 
         /// <summary>
-        /// Returns the stored EFCore reading with the VO's id, or a new one generated from the VO if none exists.
+        /// Returns the stored EFCore guide grid with the VO's id, or a new one generated from the VO if none exists.
         /// </summary>
         /// <returns></returns>
-        private GuideGrid ReadingFromVO(GuideGridVO guideGridVO)
+        private GuideGrid EntityFromVO(GuideGridVO guideGridVO)
         {
             BOBDbContext context = Container.Resolve<BOBDbContext>();
 
