@@ -32,7 +32,7 @@ namespace ELREVEX.DataAccess
             {
                 // Id -1 means "let the database assign the key"; any other value, including 0 or
                 // negatives, takes the explicit-key path below.
-                if (markerVo.Id != -1)
+                if (markerVo.Id != MarkerVO.UnknownId)
                 {
                     // IDENTITY_INSERT is a per-session setting, so the connection is opened
                     // explicitly to keep the SET, the insert and the reset on the same session.
