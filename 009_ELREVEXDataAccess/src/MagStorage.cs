@@ -87,12 +87,12 @@ namespace ELREVEX.DataAccess
                 // Slot ids are matched against the first stored structure's frame; usages whose id
                 // has no slot in that frame are dropped below, so readings from slots no longer in
                 // the frame are not reported.
-                var freeStructure = context.Structure.FirstOrDefault();
-                if (freeStructure != null)
+                var storedStructure = context.Structure.FirstOrDefault();
+                if (storedStructure != null)
                 {
                     foreach (var sensorTypeSlotUsage in result)
                     {
-                        var slot = freeStructure.Frame.Slots.FirstOrDefault(s => s.Id == sensorTypeSlotUsage.SlotId);
+                        var slot = storedStructure.Frame.Slots.FirstOrDefault(s => s.Id == sensorTypeSlotUsage.SlotId);
                         if (slot != null)
                         {
                             sensorTypeSlotUsage.Slot = slot;
@@ -103,9 +103,9 @@ namespace ELREVEX.DataAccess
                 // on Slot holds here.
                 return result.Where(usage => usage.Slot is not null).Select(dto => new SensorTypeSlotUsage() { SensorType = dto.SensorType, Slot = dto.Slot! }).ToList();
             }
-            catch (Exception daa)
+            catch (Exception ex)
             {
-                Console.WriteLine(daa);
+                Console.WriteLine(ex);
             }
             return new List<SensorTypeSlotUsage>();
         }
