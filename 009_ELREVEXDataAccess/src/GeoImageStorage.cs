@@ -220,10 +220,9 @@ namespace ELREVEX.DataAccess
             var dbContext = Container.Resolve<BOBDbContext>();
             // GeoImageToCachedDataVO is not translatable to SQL. In this final Select it runs in
             // memory on each fetched row.
-            var result = dbContext.GeoImage
+            return dbContext.GeoImage
                 .Where(gi => gi.Id == imageId)
                 .Select(gi =>GeoImageToCachedDataVO(gi)).FirstOrDefault();
-            return result;
         }
 
         public static IEnumerable<GeoImageCachedDataVO> ReadGeoImageCachedData()
@@ -235,18 +234,15 @@ namespace ELREVEX.DataAccess
             IQueryable<GeoImage> iQueryable = dbContext.GeoImage
                                            .Where(gi => gi.SourceDataBin != null && gi.SourceDataBin.Length > 0);
 
-            var result = iQueryable.Select(gi => GeoImageToCachedDataVO(gi)).ToList();
-
-            return result;
+            return iQueryable.Select(gi => GeoImageToCachedDataVO(gi)).ToList();
         }
 
         public static IEnumerable<GeoImageCachedDataVO> ReadGeoImageCachedData(string imageType)
         {
             var dbContext = Container.Resolve<BOBDbContext>();
-            var result = dbContext.GeoImage
+            return dbContext.GeoImage
                 .Where(gi => gi.ImageType == imageType && gi.SourceDataBin != null && gi.SourceDataBin.Length > 0)
                 .Select(gi => GeoImageToCachedDataVO(gi)).ToList();
-            return result;
         }
 
         public int? ReadFirstUtmZone(string imageType = "Background")
@@ -256,8 +252,7 @@ namespace ELREVEX.DataAccess
             {
                 // Yields null when no image of this type exists, because the selected column is
                 // nullable.
-                var utmZone = dbContext.GeoImage.Where(gr => gr.ImageType == imageType).Select(gi => gi.UtmZone).FirstOrDefault();
-                return utmZone;
+                return dbContext.GeoImage.Where(gr => gr.ImageType == imageType).Select(gi => gi.UtmZone).FirstOrDefault();
             }
             catch(Exception ex)
             {
@@ -274,8 +269,7 @@ namespace ELREVEX.DataAccess
             var dbContext = Container.Resolve<BOBDbContext>();
             try
             {
-                var result = dbContext.GeoImage.FirstOrDefault(gi => gi.Id == imageId);
-                return result;
+                return dbContext.GeoImage.FirstOrDefault(gi => gi.Id == imageId);
             }
             catch (Exception ex)
             {
@@ -290,8 +284,7 @@ namespace ELREVEX.DataAccess
             var dbContext = Container.Resolve<BOBDbContext>();
             try
             {
-                var result = dbContext.GeoImage.ToList();
-                return result;
+                return dbContext.GeoImage.ToList();
             }
             catch (Exception ex)
             {
@@ -339,8 +332,7 @@ namespace ELREVEX.DataAccess
                     });
                 }
 
-                var result = iQueryable.ToList();
-                return result;
+                return iQueryable.ToList();
             }
             catch (Exception ex)
             {
@@ -445,8 +437,7 @@ namespace ELREVEX.DataAccess
 
             // BinaryData built from an object serializes it as JSON. LoadGeoMatrix and LoadMatrix
             // therefore read these payloads back with ToObjectFromJson.
-            var wrapperBytes = new BinaryData(srcMtxBin).ToArray();
-            return wrapperBytes;
+            return new BinaryData(srcMtxBin).ToArray();
         }
 
         private static byte[] ConvertToByteArray(MathNet.Numerics.LinearAlgebra.Matrix<float> floatMtx)
@@ -458,8 +449,7 @@ namespace ELREVEX.DataAccess
                 Data = floatMtx.ToColumnMajorArray()
             };
 
-            var wrapperBytes = new BinaryData(srcMtxBin).ToArray();
-            return wrapperBytes;
+            return new BinaryData(srcMtxBin).ToArray();
         }
 
         private static GeoMatrix LoadGeoMatrix(GeoMatrix geoMatrix, byte[] mtxWrapperBytes) 
@@ -501,9 +491,7 @@ namespace ELREVEX.DataAccess
 
                 var rowCount = srcMtxBin.Rows;
                 var colCount = srcMtxBin.Cols;
-                var matrix = MathNet.Numerics.LinearAlgebra.Matrix<float>.Build.Dense(rowCount, colCount, srcMtxBin.Data);
-
-                return matrix;
+                return MathNet.Numerics.LinearAlgebra.Matrix<float>.Build.Dense(rowCount, colCount, srcMtxBin.Data);
             }
             catch (Exception ex)
             {
