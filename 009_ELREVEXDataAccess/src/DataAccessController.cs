@@ -214,8 +214,7 @@ public class DataAccessController : IDataAccessController
     private static Server GetTheServer()
     {
         var masterCon =  BOBDBConnection.GetMasterDBConnection()!;
-        var theServer = new Server(new ServerConnection(masterCon));
-        return theServer;
+        return new Server(new ServerConnection(masterCon));
     }
 
     private List<Database> GetValidSurveyDatabases(ref Server theServer,

@@ -405,7 +405,7 @@ namespace ELREVEX.DataAccess
 
         private static GPSReadingVO EntityToVO(EFCore.GpsReading gpsReading)
         {
-            GPSReadingVO readingVo = new GPSReadingVO
+            return new GPSReadingVO
             {
                 ReadingId = gpsReading.ReadingId,
                 ReadingTime = gpsReading.ReadingTime,
@@ -416,13 +416,11 @@ namespace ELREVEX.DataAccess
                 FishLongitude = gpsReading.FishLongitude,
                 FixQuality = gpsReading.FixQuality ?? 0
             };
-
-            return readingVo;
         }
 
         private static GPSReadingVO EntityToVO(EFCore.SecondaryGpsReading gpsReading)
         {
-            GPSReadingVO readingVo = new GPSReadingVO
+            return new GPSReadingVO
             {
                 ReadingId = gpsReading.ReadingId,
                 ReadingTime = gpsReading.ReadingTime,
@@ -433,8 +431,6 @@ namespace ELREVEX.DataAccess
                 FishLongitude = gpsReading.FishLongitude ?? 0.0d,
                 FixQuality = gpsReading.FixQuality ?? 0
             };
-
-            return readingVo;
         }
 
         private static EFCore.GpsReading EntityFromVO(GPSReadingVO gpsReadingVo, int flag)
