@@ -180,7 +180,7 @@ public class DataAccessController : IDataAccessController
                 token.ThrowIfCancellationRequested();
 
                 // This placeholder database is never shown as a survey.
-                if (db.Name == "Null_Survey2022") continue;
+                if (db.Name == BOBDBConnection.NullDatabaseName) continue;
                 try
                 {
                     var surveyVO = surveyStorage.ReadSurveyVO(db.Name);
@@ -242,7 +242,7 @@ public class DataAccessController : IDataAccessController
             {
                 // Inaccessible, system and placeholder databases are skipped. Reading these
                 // properties can itself throw on a broken database, so it is guarded separately.
-                if (!db.IsAccessible || db.IsSystemObject || db.Name == "Null_Survey2022") continue;
+                if (!db.IsAccessible || db.IsSystemObject || db.Name == BOBDBConnection.NullDatabaseName) continue;
             }
             catch (Exception e)
             {
