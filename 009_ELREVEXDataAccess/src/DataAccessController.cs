@@ -465,18 +465,18 @@ public class DataAccessController : IDataAccessController
             // against saved data.
             db.MarkerGroup.Add(new EFCore.MarkerGroup
             {
-                MarkerGroupName = "User Markers",
+                MarkerGroupName = MarkerGroupVO.UserMarkersGroupName,
                 IsUserEditable = 0,
                 MarkerGroupColor = System.Windows.Media.Colors.Blue.ToInt64()
             });
             db.SaveChanges();
 
             if (db.MarkerGroup
-                .FirstOrDefault(mg => mg.MarkerGroupName == "Layback Changes") == null)
+                .FirstOrDefault(mg => mg.MarkerGroupName == MarkerGroupVO.LaybackMarkerGroupName) == null)
             {
                 db.MarkerGroup.Add(new MarkerGroup
                 {
-                    MarkerGroupName = "Layback Changes",
+                    MarkerGroupName = MarkerGroupVO.LaybackMarkerGroupName,
                     IsUserEditable = 0,
                     MarkerGroupColor = System.Windows.Media.Colors.Yellow.ToInt64()
                 });
