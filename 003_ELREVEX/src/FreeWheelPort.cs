@@ -353,9 +353,7 @@ namespace ELREVEX.SerialCom
             try
             {
 
-                IAsyncResult ar1 = TcpSocket.BeginConnect(HostIP, FreeWheelTCPPortNumber, OnSocketConnected, null);
-
-                return ar1;
+                return TcpSocket.BeginConnect(HostIP, FreeWheelTCPPortNumber, OnSocketConnected, null);
             }
             catch (Exception ex)
             {

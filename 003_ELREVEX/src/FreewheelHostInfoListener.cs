@@ -61,8 +61,7 @@ namespace ELREVEX.SerialCom
         /// </summary>
         public FreeWheelHostIPListener()
         {
-            int listenPort = Convert.ToInt32(Utils.SafeGetAppSetting("FreeWheel.UDPPortNumber", "50045"));
-            ListenPort = listenPort;
+            ListenPort = Convert.ToInt32(Utils.SafeGetAppSetting("FreeWheel.UDPPortNumber", "50045"));
         }
 
         public FreeWheelHostIPListener(int udpPort) 
