@@ -235,7 +235,7 @@ namespace ELREVEX.SerialCom
             if (IsOpen)
             {
                 // Sends a single ESC byte.
-                byte[] writeRequest = new byte[] { (byte)(char)0x1B };
+                byte[] writeRequest = new byte[] { 0x1B };
 
                 FreeWheelStream.Write(writeRequest, 0, writeRequest.Length);
                 FreeWheelStream.Flush();
