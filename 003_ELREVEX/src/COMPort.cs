@@ -166,13 +166,11 @@ namespace ELREVEX.SerialCom
         {
             // Code page 1252 keeps bytes above 127 as single characters instead of replacing them,
             // and the 64 KiB read buffer holds bursts between polls.
-            SerialPort port = new()
+            return new()
             {
                 Encoding = CodePagesEncodingProvider.Instance.GetEncoding(1252),
                 ReadBufferSize = 65536
             };
-
-            return port;
         }
 
         //close port on destruct
