@@ -97,11 +97,11 @@ namespace ELREVEX.SerialCom
 
         protected string GetMagVector(int baseReading)
         {
-            int value = Random.Next(-15, 15) + baseReading;
-            int value2 = Random.Next(-15, 15) + baseReading;
-            int value3 = -(Random.Next(-15, 15) + baseReading);
+            int x = Random.Next(-15, 15) + baseReading;
+            int y = Random.Next(-15, 15) + baseReading;
+            int z = -(Random.Next(-15, 15) + baseReading);
 
-            return PackIntVectorToBase64(value, value2, value3);
+            return PackIntVectorToBase64(x, y, z);
         }
 
         protected string GetAngles()
