@@ -16,7 +16,7 @@ namespace ELREVEX.SerialCom
         protected System.Timers.Timer CycleTimer;
 
         /// <summary>
-        /// Not read by the shown members.
+        /// Upper bound of each random draw in MockMagPort.createRandomFieldStrength.
         /// </summary>
         protected int AvgDelta = 23;
 

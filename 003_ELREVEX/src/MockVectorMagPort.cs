@@ -10,7 +10,7 @@ namespace ELREVEX.SerialCom
     public class MockVectorMagPort : MockMagFilePort
     {
         /// <summary>
-        /// Not read by the shown members.
+        /// Not read by any member of the mock ports.
         /// </summary>
         protected const double MagScaleFactor = 0.0077486038;
 
