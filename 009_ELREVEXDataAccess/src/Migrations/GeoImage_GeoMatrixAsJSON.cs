@@ -71,7 +71,7 @@ namespace ELREVEX.DataAccess.Migrations
                 oldNullable: true);
             // This has to run after the five AlterColumn calls. The binary content from before is
             // not JSON text, so readers would get text they cannot parse. Setting the columns to
-            // null is the only state the shown code guarantees. The statement has no WHERE clause,
+            // null is the only state this migration guarantees. The statement has no WHERE clause,
             // so it touches every GeoImage row, including ones whose matrix columns were already
             // null.
             migrationBuilder.Sql(
@@ -201,7 +201,7 @@ namespace ELREVEX.DataAccess.Migrations
                     b.Property<double?>("MagneticField")
                         .HasColumnType("float");
 
-                    // Modified gets the UTC time only on insert. Nothing shown here updates it
+                    // Modified gets the UTC time only on insert. Nothing in this model updates it
                     // when a row changes.
                     b.Property<DateTime>("Modified")
                         .ValueGeneratedOnAdd()
