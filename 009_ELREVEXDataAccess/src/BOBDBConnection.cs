@@ -32,7 +32,7 @@ namespace ELREVEX.DataAccess
             //we don't want survey databases lying around
             _connectedDatabaseName = NullDatabaseName;
             // The connection string has to exist before BOBDbContext is created below, which
-            // presumably reads it.
+            // reads it through GetDBConnection.
             _connectionString = GetDatabaseConnectionString(_connectedDatabaseName);
             _initialized = true;
             // Uses the master connection because the null survey database cannot be dropped while

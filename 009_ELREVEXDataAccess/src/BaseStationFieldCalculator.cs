@@ -55,7 +55,7 @@ namespace ELREVEX.DataAccess
                 }
 
                 // For example, readings at 10:00 = 50000 and 10:10 = 50020 give 50010 at 10:05,
-                // assuming Interpolate is linear.
+                // as Interpolate is linear.
                 BaseStationField = magReadingTime.Interpolate(
                     PrevReading.ReadingTime,
                     NextReading.ReadingTime,

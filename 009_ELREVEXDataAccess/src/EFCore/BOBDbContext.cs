@@ -393,7 +393,7 @@ namespace ELREVEX.DataAccess.EFCore
                 entity.Navigation(e => e.SeriesValues)
                     .AutoInclude();
 
-                // These are per-reading convenience values, presumably worked out from the child
+                // These are per-reading convenience values that read and write the first mag of the child
                 // sensor collections. They have no columns of their own.
                 entity.Ignore(e => e.MagneticField);
                 entity.Ignore(e => e.WeakSignal);
