@@ -79,7 +79,7 @@ namespace ELREVEX.Parsing.Responses.Original
 					break;
 				case "VerticalMagneticField":
 					VerticalField = Parser.DoubleParse(r.StringValue);
-					SensorSlotList.Add(new SensorSlotVO(5, Infrastructure.Mag.SensorType.Mag));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Vertical, Infrastructure.Mag.SensorType.Mag));
 					break;
 				case "VerticalSignalStrength":
 					VerticalSignalStrength = Convert.ToInt32(r.StringValue);
@@ -94,7 +94,7 @@ namespace ELREVEX.Parsing.Responses.Original
 				// instead of 5.
 				case "TopMagneticField":
 					VerticalField = Parser.DoubleParse(r.StringValue);
-					SensorSlotList.Add(new SensorSlotVO(6, Infrastructure.Mag.SensorType.Mag));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Top, Infrastructure.Mag.SensorType.Mag));
 					break;
 				case "TopSignalStrength":
 					VerticalSignalStrength = Convert.ToInt32(r.StringValue);
@@ -108,7 +108,7 @@ namespace ELREVEX.Parsing.Responses.Original
 				// Bottom values are stored in the Aft properties, with slot 7 instead of 4.
 				case "BottomMagneticField":
 					AftField = Parser.DoubleParse(r.StringValue);
-					SensorSlotList.Add(new SensorSlotVO(7, Infrastructure.Mag.SensorType.Mag));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Bottom, Infrastructure.Mag.SensorType.Mag));
 					break;
 				case "BottomSignalStrength":
 					AftSignalStrength = Convert.ToInt32(r.StringValue);
@@ -121,7 +121,7 @@ namespace ELREVEX.Parsing.Responses.Original
 					break;
 				case "PortMagneticField":
 					PortField = Parser.DoubleParse(r.StringValue);
-					SensorSlotList.Add(new SensorSlotVO(2, Infrastructure.Mag.SensorType.Mag));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Port, Infrastructure.Mag.SensorType.Mag));
 					break;
 				case "PortSignalStrength":
 					PortSignalStrength = Convert.ToInt32(r.StringValue);
@@ -134,7 +134,7 @@ namespace ELREVEX.Parsing.Responses.Original
 					break;
 				case "StarboardMagneticField":
 					StarboardField = Parser.DoubleParse(r.StringValue);
-					SensorSlotList.Add(new SensorSlotVO(1, Infrastructure.Mag.SensorType.Mag));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Starboard, Infrastructure.Mag.SensorType.Mag));
 					break;
 				case "StarboardSignalStrength":
 					StarboardSignalStrength = Convert.ToInt32(r.StringValue);
@@ -147,7 +147,7 @@ namespace ELREVEX.Parsing.Responses.Original
 					break;
 				case "AftMagneticField":
 					AftField = Parser.DoubleParse(r.StringValue);
-					SensorSlotList.Add(new SensorSlotVO(4, Infrastructure.Mag.SensorType.Mag));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Aft, Infrastructure.Mag.SensorType.Mag));
 					break;
 				case "AftSignalStrength":
 					AftSignalStrength = Convert.ToInt32(r.StringValue);
@@ -162,12 +162,12 @@ namespace ELREVEX.Parsing.Responses.Original
 					Depth = Parser.DoubleParse(r.StringValue);
 					// Depth, altitude, pitch and GPS use slot 0 and are told apart only by sensor
 					// type.
-					SensorSlotList.Add(new SensorSlotVO(0, Infrastructure.Mag.SensorType.Pressure));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Default, Infrastructure.Mag.SensorType.Pressure));
 					break;
 				case "Altitude":
 					// Invalid altitude markers become NaN, but a slot is added anyway.
 					Altitude = MagReadingRO.InterpretAltitude(r.StringValue);
-					SensorSlotList.Add(new SensorSlotVO(0, Infrastructure.Mag.SensorType.Altimeter));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Default, Infrastructure.Mag.SensorType.Altimeter));
 					break;
 				case "AltitudeSignalStrength":
 					AltitudeSignalStrength = Convert.ToInt32(r.StringValue);
@@ -175,7 +175,7 @@ namespace ELREVEX.Parsing.Responses.Original
 				case "Pitch":
 					Pitch = Parser.DoubleParse(r.StringValue);
 					// Only Pitch adds the pitch-roll slot. Roll and heading add none.
-					SensorSlotList.Add(new SensorSlotVO(0, Infrastructure.Mag.SensorType.Tilt));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Default, Infrastructure.Mag.SensorType.Tilt));
 					break;
 				case "Roll":
 					Roll = Parser.DoubleParse(r.StringValue);
@@ -190,7 +190,7 @@ namespace ELREVEX.Parsing.Responses.Original
 				case "Latitude":
 					Latitude = Parser.DoubleParse(r.StringValue);
 					// Only Latitude adds the GPS slot. Longitude and fix quality add none.
-					SensorSlotList.Add(new SensorSlotVO(0, Infrastructure.Mag.SensorType.GPS));
+					SensorSlotList.Add(new SensorSlotVO(SlotId.Default, Infrastructure.Mag.SensorType.GPS));
 					break;
 				case "Longitude":
 					Longitude = Parser.DoubleParse(r.StringValue);
