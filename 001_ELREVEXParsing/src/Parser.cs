@@ -247,7 +247,7 @@ namespace ELREVEX.Parsing
             if (str == null || str.Length < 3) { return InvalidChecksum; }
 
             ushort checkSum = (ushort)str[checkSumStart];
-            for (int i = checkSumStart + 1; i < str.Length && str[i] != '*'; i++)
+            for (int i = checkSumStart + 1; i < str.Length && str[i] != ChecksumDelimiter; i++)
             {
                 checkSum = (ushort)(checkSum ^ (ushort)str[i]);
             }

@@ -23,8 +23,8 @@ namespace ELREVEX.Parsing.Base
         public override bool CanParse(string line)
         {
             // There's really no good way to tell if a line can be parsed by
-            // a delimited parser, except that the parser returns -1.
-            return Parse(line) == -1;
+            // a delimited parser, except that the parser returns OK.
+            return Parse(line) == OK;
         }
 
         /// <summary>
