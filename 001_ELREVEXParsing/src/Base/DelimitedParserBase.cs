@@ -7,7 +7,7 @@ namespace ELREVEX.Parsing.Base
     /// <summary>
     /// Base class for parsers that parser delimited data.
     /// </summary>
-    /// <seealso cref="ELREVEX.Infrastructure.Parsing.MagReadingParserBase" />
+    /// <seealso cref="ELREVEX.Parsing.MagReadingParserBase" />
     public abstract class DelimitedParserBase : MagReadingParserBase
     {
         /// <summary>

@@ -5,7 +5,7 @@ namespace ELREVEX.Parsing.Base
     /// <summary>
     /// Base class for Fixed Length column definitions
     /// </summary>
-    /// <seealso cref="ELREVEX.Parsing.Base.ColumnDefinition" />
+    /// <seealso cref="ELREVEX.Parsing.ColumnDefinition" />
     public abstract class FixedLengthColumnDefinition : ColumnDefinition
     {
         /// <summary>

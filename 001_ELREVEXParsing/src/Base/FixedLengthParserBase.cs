@@ -6,7 +6,7 @@ namespace ELREVEX.Parsing.Base
     /// <summary>
     /// Base class for parsers that parse fixed length data.
     /// </summary>
-    /// <seealso cref="ELREVEX.Infrastructure.Parsing.MagReadingParserBase" />
+    /// <seealso cref="ELREVEX.Parsing.MagReadingParserBase" />
     public abstract class FixedLengthParserBase : MagReadingParserBase
     {
         /// <summary>

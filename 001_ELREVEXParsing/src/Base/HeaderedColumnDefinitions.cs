@@ -6,7 +6,7 @@ namespace ELREVEX.Parsing.Base
     /// <summary>
     /// Base class for column definition that parse from headered parsers.
     /// </summary>
-    /// <seealso cref="ELREVEX.Parsing.Base.ColumnDefinition" />
+    /// <seealso cref="ELREVEX.Parsing.ColumnDefinition" />
     public abstract class HeaderedColumnDefinition : ColumnDefinition
     {
         /// <summary>
