@@ -45,8 +45,7 @@ namespace ELREVEX.Parsing
 
             // Only complete lines are taken; the remainder stays in CurrentLine until its line
             // break arrives.
-            var leftoverCharacters = Parser.BreakIntoLines(CurrentLine, ref Lines);
-            CurrentLine = leftoverCharacters;
+            CurrentLine = Parser.BreakIntoLines(CurrentLine, ref Lines);
 
             return ParseLinesIntoResponses(timeReceived, Lines);
         }

@@ -291,9 +291,7 @@ namespace ELREVEX.Parsing
                 return false;
             }
 
-            var match = IdentifyingRegEx.IsMatch(input);
-
-            return match;
+            return IdentifyingRegEx.IsMatch(input);
         }
 
     }
