@@ -145,7 +145,7 @@ public class MagTemplateList
         span[23] = SetSeaQuestPressureSensorCalibrateForCurrentDepthPromptTemplate();
         span[24] = SetSeaQuestPressureSensorMenuPromptTemplate();
         span[25] = SetSeaQuestScanSensorsTemplate();
-        span[26] = SetTxcvrTimePromptTemplate2();
+        span[26] = SetTxcvrArrowPromptTemplate();
         span[27] = SetStopSamplingTemplate();
         span[28] = SetTextFromBinaryTemplate();
         span[29] = SetToggleRFTemplate();
@@ -158,8 +158,8 @@ public class MagTemplateList
         span[36] = SetZeroPressurePromptResponseTemplate();
         span[37] = SetZeroPressureTemplate();
         span[38] = SetTimeTemplate();
-        span[39] = SetTimeTemplate2();
-        span[40] = SetTimeTemplate3();
+        span[39] = SetTransceiverTimeTemplate();
+        span[40] = SetTransceiverTimeSetTemplate();
         span[41] = SetExplorerScanSensorsTemplate();
         span[42] = SetScanSensorsTemplate();
         span[43] = SetNodeVersionTemplate();
@@ -889,7 +889,7 @@ public class MagTemplateList
         return couldNotFindTowfishTemplate;
     }
 
-    private static Template SetTxcvrTimePromptTemplate2()
+    private static Template SetTxcvrArrowPromptTemplate()
     {
         // Matches any line that starts with "->". The prompt field is those two characters.
         var timePrompt = new Template(new TxcvrTimePromptRO())
@@ -1531,7 +1531,7 @@ public class MagTemplateList
         return timeObject;
     }
 
-    private static Template SetTimeTemplate2()
+    private static Template SetTransceiverTimeTemplate()
     {
         // Line format "yyyy-MM-dd(ddd) HH:mm:ss.fff": 10 + 5 + 1 + 12 = 28 characters, read
         // from index 0.
@@ -1552,7 +1552,7 @@ public class MagTemplateList
         return timeObject;
     }
 
-    private static Template SetTimeTemplate3()
+    private static Template SetTransceiverTimeSetTemplate()
     {
         var timeObject = new Template(new TransceiverTimeRO())
         {
