@@ -1117,7 +1117,6 @@ public class MagTemplateList
         };
 
         var maxDisplayableField = new TemplateField();
-        maxDisplayableField = new TemplateField();
         maxDisplayableField.IsFixedLength = false;
         maxDisplayableField.StartString = "Current FS:";
         maxDisplayableField.EndString = "m";
@@ -1583,7 +1582,6 @@ public class MagTemplateList
         };
 
         var autoTuning = new TemplateField();
-        autoTuning = new TemplateField();
         autoTuning.IsFixedLength = false;
         autoTuning.StartString = "^Autotuning is ";
         autoTuning.EndString = "$";
@@ -1784,7 +1782,6 @@ public class MagTemplateList
         scanSensorsObject.TemplateFields.Add(amperage);
 
         var wattage = new TemplateField();
-        wattage = new TemplateField();
         wattage.IsFixedLength = false;
         wattage.StartString = "mA,.";
         wattage.EndString = "W";
