@@ -648,12 +648,12 @@ public class MagTemplateList
         };
 
         // Characters 1 to 17 are the reading time. Index 0 holds the leading '*'.
-        var nextIndex = new TemplateField();
-        nextIndex.IsFixedLength = true;
-        nextIndex.StartIndex = 1;
-        nextIndex.FieldLength = 17;
-        nextIndex.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
-        longReadingTemplate.TemplateFields.Add(nextIndex);
+        var readingTimeField = new TemplateField();
+        readingTimeField.IsFixedLength = true;
+        readingTimeField.StartIndex = 1;
+        readingTimeField.FieldLength = 17;
+        readingTimeField.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
+        longReadingTemplate.TemplateFields.Add(readingTimeField);
         var magneticField = new TemplateField();
         magneticField.IsFixedLength = false;
         magneticField.StartString = "F:";
@@ -733,12 +733,12 @@ public class MagTemplateList
             TemplateFields = new List<TemplateField>(),
         };
 
-        var nextIndex = new TemplateField();
-        nextIndex.IsFixedLength = true;
-        nextIndex.StartIndex = 1;
-        nextIndex.FieldLength = 17;
-        nextIndex.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
-        longReadingTemplate.TemplateFields.Add(nextIndex);
+        var readingTimeField = new TemplateField();
+        readingTimeField.IsFixedLength = true;
+        readingTimeField.StartIndex = 1;
+        readingTimeField.FieldLength = 17;
+        readingTimeField.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
+        longReadingTemplate.TemplateFields.Add(readingTimeField);
         var magneticField = new TemplateField();
         magneticField.IsFixedLength = false;
         magneticField.StartString = "F:";
@@ -1016,7 +1016,7 @@ public class MagTemplateList
     {
         // Reads an 8-line block. The identifying pattern is identical to the change-gain prompt's.
         // Only the field start strings differ: this one starts at "X - cancel".
-        var changeGainVO = new Template(new PressureSensorMenuPromptVO())
+        var menuPrompt = new Template(new PressureSensorMenuPromptVO())
         {
             TemplateName = "CalibratePressureSensorMenuPromptVO",
             NumberOfLines = 8,
@@ -1028,9 +1028,9 @@ public class MagTemplateList
         promptField.StartString = "X - cancel";
         promptField.EndString = "";
         promptField.ResponseField = new ResponseField("Prompt", "string", "");
-        changeGainVO.TemplateFields.Add(promptField);
+        menuPrompt.TemplateFields.Add(promptField);
 
-        return changeGainVO;
+        return menuPrompt;
     }
 
     private static Template SetPressureSensorChangeGainPromptTemplate()
@@ -1670,12 +1670,12 @@ public class MagTemplateList
             TemplateFields = new List<TemplateField>(),
         };
 
-        var signalSignalStrength = new TemplateField();
-        signalSignalStrength.IsFixedLength = false;
-        signalSignalStrength.StartString = "S:";
-        signalSignalStrength.EndString = "B:";
-        signalSignalStrength.ResponseField = new ResponseField("SignalStrength", "int", "");
-        scanSensorsObject.TemplateFields.Add(signalSignalStrength);
+        var signalStrength = new TemplateField();
+        signalStrength.IsFixedLength = false;
+        signalStrength.StartString = "S:";
+        signalStrength.EndString = "B:";
+        signalStrength.ResponseField = new ResponseField("SignalStrength", "int", "");
+        scanSensorsObject.TemplateFields.Add(signalStrength);
 
         var voltage = new TemplateField();
         voltage.IsFixedLength = false;
