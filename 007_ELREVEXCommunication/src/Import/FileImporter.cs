@@ -245,7 +245,7 @@
           // dividing by zero. Example: 512 of 2048 bytes gives 25. BytesRead only grows through
           // Read, so the base ParseNextLine alone leaves it at 0.
           var percentDone = FileSize == 0 ? 100 : (int)(BytesRead * 100 / FileSize);
-          var progressArgs = new FileImportProgressEventArgs(ImportFileType, (double)percentDone);
+          var progressArgs = new FileImportProgressEventArgs(ImportFileType, percentDone);
           BgWorker.ReportProgress(percentDone, progressArgs);
         }
 
