@@ -80,16 +80,16 @@ public class MarkerCsvImporter : CsvImporter<MarkerVO>
 
         // Latitude/longitude wins when both parse. Zone/easting/northing is only tried as the
         // fallback, and it also needs a non-empty zone.
-        if (double.TryParse(latField, out var cvtResult) &&
-            double.TryParse(lonField, out var cvtResult2) &&
-            !cvtResult.IsNaN() && !cvtResult2.IsNaN())
+        if (double.TryParse(latField, out var latitude) &&
+            double.TryParse(lonField, out var longitude) &&
+            !latitude.IsNaN() && !longitude.IsNaN())
         {
-            location = new GeoPoint(cvtResult, cvtResult2);
+            location = new GeoPoint(latitude, longitude);
         }
-        else if (double.TryParse(eastField, out var cvtResult3) && double.TryParse(northField, out var cvtResult4) &&
-                 !zone.IsNullOrEmpty() && !cvtResult3.IsNaN() && !cvtResult4.IsNaN())
+        else if (double.TryParse(eastField, out var easting) && double.TryParse(northField, out var northing) &&
+                 !zone.IsNullOrEmpty() && !easting.IsNaN() && !northing.IsNaN())
         {
-            location = new GeoPoint(zone!, cvtResult3, cvtResult4);
+            location = new GeoPoint(zone!, easting, northing);
         }
 
         // A path marker is placed by its time, so a missing date or time rejects the row, even
