@@ -145,15 +145,15 @@ public abstract class ReadingImporterBase<T>
         ErrorReporter.TellUserSummary(result);
 
         //let the status bar know the progress bar is done.
-        var status2 = EventAggregator.GetEvent<FileImportProgressEvent>();
-        var progress2 = new FileImportProgressEventArgs(FileType, 0)
+        var completedStatus = EventAggregator.GetEvent<FileImportProgressEvent>();
+        var completedProgress = new FileImportProgressEventArgs(FileType, 0)
                            {
                                Percent = 100,
                                Completed = true,
                                FileName = result.FileName,
                                ImportedLines = result.ImportedLineCount
                            };
-        status2.Publish(progress2);
+        completedStatus.Publish(completedProgress);
     }
 
     /// <summary>
