@@ -22,7 +22,7 @@ using Xunit;
 namespace ELREVEX.Tests.Communication;
 
 /// <summary>
-/// The device side of the program (J3 to J5) over the project's own simulators: what a port
+/// The device side of the program over the project's own simulators: what a port
 /// reports is parsed with the templates the proxy is given for its Api, as DeviceReader does, and
 /// handed to the responder or validator that would receive it. The proxy and reader themselves
 /// run on the WPF dispatcher, so the tests stand in for them.
@@ -30,7 +30,7 @@ namespace ELREVEX.Tests.Communication;
 public class DeviceTests
 {
     [Fact]
-    public void MockMagReadingsArriveAsSeaSpyReadings() // J3
+    public void MockMagReadingsArriveAsSeaSpyReadings()
     {
         var (port, parser, received) = OpenMockMag();
         port.Send("1"); // sample at 4 Hz
@@ -43,7 +43,7 @@ public class DeviceTests
     }
 
     [Fact]
-    public void MagCommandGetTimeIsSentByTheCommanderAndAnswered() // J4
+    public void MagCommandGetTimeIsSentByTheCommanderAndAnswered()
     {
         var (port, parser, received) = OpenMockMag();
         var proxy = Fake<IDeviceProxy>.Create().On(nameof(IDeviceProxy.Send), a => port.Send((string)a[0]));
@@ -67,7 +67,7 @@ public class DeviceTests
     }
 
     [Fact]
-    public void MockGpsSentencesBecomePositions() // J5
+    public void MockGpsSentencesBecomePositions()
     {
         var port = new MockGPSPort();
         var parser = new Parser { Templates = GPSTemplateList.GetTemplateList() };

@@ -8,13 +8,13 @@ using Xunit;
 namespace ELREVEX.Tests.Communication;
 
 /// <summary>
-/// The importers behind SurveyCommands (J10, J12) reading files written here. The models they
+/// The importers behind SurveyCommands reading files written here. The models they
 /// hand their objects to are stood in for, and the report is kept instead of offered to the user.
 /// </summary>
 public class ImportTests
 {
     [Fact]
-    public void CsvGuideLineFileGivesLinesAndTieSegments() // J10
+    public void CsvGuideLineFileGivesLinesAndTieSegments()
     {
         var reporter = new KeptImportReporter();
         var file = Write("L1,45.1,-63.2,45.2,-63.1",
@@ -30,7 +30,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void CsvGuideLineShortRowIsReportedAndTheNextLinesRead() // J10
+    public void CsvGuideLineShortRowIsReportedAndTheNextLinesRead()
     {
         var reporter = new KeptImportReporter();
         var file = Write("L1,45.1,-63.2,45.2,-63.1",
@@ -44,7 +44,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void TargetAndSurveyLineListsImportIntoTheirModels() // J12
+    public void TargetAndSurveyLineListsImportIntoTheirModels()
     {
         var targets = Fake<ITarget>.Create().On(nameof(ITarget.Add), _ => true);
         var surveyLines = Fake<ISurveyLine>.Create().On(nameof(ISurveyLine.Add), a => a[0] is SurveyLineVO vo && vo.LineName != "Overlap");
@@ -67,7 +67,7 @@ public class ImportTests
     }
 
     [Fact]
-    public void ListImportWithBadRowsCountsTheRowsRead() // J12
+    public void ListImportWithBadRowsCountsTheRowsRead()
     {
         var targets = Fake<ITarget>.Create().On(nameof(ITarget.Add), _ => true);
         var reporter = new KeptImportReporter();

@@ -11,7 +11,7 @@ using Xunit;
 namespace ELREVEX.Tests.DataAccess;
 
 /// <summary>
-/// J19, database upgrade: the migrations EF Core finds and applies in order, and what each one's
+/// Database upgrade: the migrations EF Core finds and applies in order, and what each one's
 /// Up does against its Down.
 /// </summary>
 public class MigrationTests
@@ -58,7 +58,7 @@ public class MigrationTests
 }
 
 /// <summary>
-/// J19, upgrade of surveys from releases before 1.1: LegacyConverter turns a MagReading row into a
+/// Upgrade of surveys from releases before 1.1: LegacyConverter turns a MagReading row into a
 /// device reading.
 /// </summary>
 public class LegacyConverterTests
@@ -95,7 +95,7 @@ public class LegacyConverterTests
 }
 
 /// <summary>
-/// J20, base station correction: the base field at a survey reading's time, from the base station
+/// Base station correction: the base field at a survey reading's time, from the base station
 /// readings on either side of it.
 /// </summary>
 public class BaseStationFieldCalculatorTests

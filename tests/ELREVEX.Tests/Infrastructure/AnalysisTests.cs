@@ -5,7 +5,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure;
 
 /// <summary>
-/// J17, the surface plot's grids: the statistics its illumination is normalised with.
+/// The surface plot's grids: the statistics its illumination is normalised with.
 /// </summary>
 public class AnalysisTests
 {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure
 {
     /// <summary>
-    /// The buffers live readings (J3) pass through: sensors of one time merged into one reading,
+    /// The buffers live readings pass through: sensors of one time merged into one reading,
     /// late arrivals put in order, the oldest released once over capacity.
     /// </summary>
     public class BufferTests

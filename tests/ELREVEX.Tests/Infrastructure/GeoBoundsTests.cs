@@ -5,7 +5,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure
 {
     /// <summary>
-    /// The bounds the geo plot (J15) frames tracks and background images with.
+    /// The bounds the geo plot frames tracks and background images with.
     /// </summary>
     public class GeoBoundsTests
     {

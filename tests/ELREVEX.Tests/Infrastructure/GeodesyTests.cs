@@ -7,7 +7,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure
 {
     /// <summary>
-    /// UTM both ways (J15 geo plot, J5 positions) through the converter InfrastructureModule registers,
+    /// UTM both ways (geo plot, positions) through the converter InfrastructureModule registers,
     /// and the geo maths layback rests on.
     /// </summary>
     public class GeodesyTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure
 {
     /// <summary>
-    /// The device lines the simulators and repeater write from a reading (J3 with the mock ports).
+    /// The device lines the simulators and repeater write from a reading.
     /// </summary>
     public class MagReadingExtensionsTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure
 {
     /// <summary>
-    /// A survey's stored mag structure from before sensor lists and nodes still loads (J6 selecting
+    /// A survey's stored mag structure from before sensor lists and nodes still loads (selecting
     /// an old survey): sensors become nodes in the slots of the matching frame.
     /// </summary>
     public class MagStructureTests

@@ -6,7 +6,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure
 {
     /// <summary>
-    /// The timeline the mag plot, overview and time scale (J16) map positions through: logged time
+    /// The timeline the mag plot, overview and time scale map positions through: logged time
     /// only, gaps collapsed.
     /// </summary>
     public class TimelineTests

@@ -10,7 +10,7 @@ namespace ELREVEX.Tests.Model;
 /// </summary>
 public class DerivedSeriesTests
 {
-    /// <summary>J16: a noisy field with one spike comes out close to the underlying curve.</summary>
+    /// <summary>A noisy field with one spike comes out close to the underlying curve.</summary>
     [Fact]
     public void DespikedAndSavitzkyGolaySmoothed_FollowsTheUnderlyingField()
     {

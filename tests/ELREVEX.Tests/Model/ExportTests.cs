@@ -17,7 +17,7 @@ using static ELREVEX.Model.Export.GuideGridExporter;
 namespace ELREVEX.Tests.Model;
 
 /// <summary>
-/// J14 for guide lines: KML, GPX and CSV read back. GuideGridExporter.Export reads the grids and
+/// Guide line export: KML, GPX and CSV read back. GuideGridExporter.Export reads the grids and
 /// lines from SQL Server, so the format writers are called with the grids it would have built.
 /// The GeoJSON writers open their file through Utils.GetFileStream, which shows a WPF message box
 /// on failure; target exports carry AnalysisSeries (WPF brushes) and markers a WPF Color, so those
@@ -98,7 +98,7 @@ public class ExportTests : IDisposable
     }
 
     /// <summary>
-    /// J13 line levelling, for the pod array the export window offers it for: each sensor's field
+    /// Line levelling, for the pod array the export window offers it for: each sensor's field
     /// is shifted onto its line's mean over all sensors.
     /// </summary>
     [Fact]

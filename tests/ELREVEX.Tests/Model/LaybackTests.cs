@@ -26,7 +26,7 @@ public class LaybackTests
             yield return Calc.PointAtADistanceAlongABearing(start, 0, i * step);
     }
 
-    /// <summary>J5: the fish trails the GPS by the cable length once the cable has been towed straight.</summary>
+    /// <summary>The fish trails the GPS by the cable length once the cable has been towed straight.</summary>
     [Fact]
     public void FishPosition_FromGpsTrack_TrailsByTheCableLength()
     {

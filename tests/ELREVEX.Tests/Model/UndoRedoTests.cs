@@ -11,7 +11,7 @@ namespace ELREVEX.Tests.Model;
 public class UndoRedoTests
 {
     /// <summary>
-    /// J7: an edit sent through the static command that ModelController registers a
+    /// An edit sent through the static command that ModelController registers a
     /// ReversibleUpdateCommand into is applied, undone and redone.
     /// </summary>
     [Fact]

@@ -14,7 +14,7 @@ using Xunit;
 namespace ELREVEX.Tests.Parsing
 {
     /// <summary>
-    /// Device input (J3 magnetometer, J5 GPS) through the parser the program resolves from
+    /// Device input (magnetometer, GPS) through the parser the program resolves from
     /// ParsingModule, with the template lists the device proxies give it.
     /// </summary>
     public class DeviceLineParsingTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace ELREVEX.Tests.Parsing
 {
     /// <summary>
-    /// Imported files (J11 mag files, J20 base station files): the first line picks the parser from
+    /// Imported files (mag files, base station files): the first line picks the parser from
     /// the list the importers build, as the importers do, and the next line is parsed by it.
     /// </summary>
     public class FileParsingTests

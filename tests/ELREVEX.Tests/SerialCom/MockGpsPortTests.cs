@@ -10,7 +10,7 @@ using Xunit;
 namespace ELREVEX.Tests.SerialCom
 {
     /// <summary>
-    /// The GPS stand-in SerialComModule registers for SerialPortFactory's MockGPSPort (J5): it
+    /// The GPS stand-in SerialComModule registers for SerialPortFactory's MockGPSPort: it
     /// replays the survey file's track as NMEA sentences, moved to start at the configured start
     /// location, read back through the parser with the GPS templates as the GPS proxy reads them.
     /// </summary>

@@ -12,7 +12,7 @@ namespace ELREVEX.Tests.SerialCom
 {
     /// <summary>
     /// The magnetometer stand-in SerialComModule registers for SerialPortFactory's MockMagPort: the
-    /// readings it replays from the survey file (J3) and its answers to commands (J4), read back
+    /// readings it replays from the survey file and its answers to commands, read back
     /// through the parser with the Original templates, as the mag proxy reads them.
     /// </summary>
     [Collection("Mock ports")]

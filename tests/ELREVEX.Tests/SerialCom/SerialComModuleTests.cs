@@ -8,7 +8,7 @@ namespace ELREVEX.Tests.SerialCom
 {
     /// <summary>
     /// Which stand-in SerialComModule registers under the names SerialPortFactory resolves, as the
-    /// simulator settings choose (J1 start, J2 ports). Only the registrations are read: most
+    /// simulator settings choose. Only the registrations are read: most
     /// simulators can't be built where WPF isn't, nor can an unknown type be told to the user.
     /// </summary>
     [Collection("Mock ports")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace ELREVEX.Tests.SerialCom
 {
     /// <summary>
-    /// SerialPortFactory, which the device proxies get their port from (J2): each port type the
+    /// SerialPortFactory, which the device proxies get their port from: each port type the
     /// program offers is made, with the settings CommunicationController registers for the device.
     /// </summary>
     [Collection("Mock ports")]

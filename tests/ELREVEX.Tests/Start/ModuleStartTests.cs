@@ -10,7 +10,7 @@ using Xunit;
 namespace ELREVEX.Tests.Start;
 
 /// <summary>
-/// J1, start: App's module catalog initialised through the module manager against the Unity
+/// Start: App's module catalog initialised through the module manager against the Unity
 /// container. Only the modules of App's catalog whose start loads no WPF and needs no SQL Server run
 /// here: Parsing and SerialCom. Infrastructure's start validates the licence, whose error path shows a
 /// MessageBox; DataAccess's opens the database; Model's Survey and the Views are WPF objects.

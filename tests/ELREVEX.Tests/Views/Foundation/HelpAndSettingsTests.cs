@@ -10,7 +10,7 @@ using Xunit;
 namespace ELREVEX.Tests.Views.Foundation;
 
 /// <summary>
-/// Help (J27) and the suppressed-dialog settings (J23), on the paths that load no WPF. The settings
+/// Help and the suppressed-dialog settings, on the paths that load no WPF. The settings
 /// model writes each value it sets into the shared user settings and saves them, so this class
 /// puts them back (the test classes run one after another: TestSettings).
 /// </summary>

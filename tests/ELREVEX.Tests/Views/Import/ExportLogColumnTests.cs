@@ -5,7 +5,7 @@ using Xunit;
 namespace ELREVEX.Tests.Views.Import;
 
 /// <summary>
-/// The export log window's column choice (J13): each column is wanted or not, a group shows all,
+/// The export log window's column choice: each column is wanted or not, a group shows all,
 /// some (null) or none, and the grouped list follows its groups.
 /// </summary>
 public class ExportLogColumnTests

@@ -13,7 +13,7 @@ using Xunit;
 namespace ELREVEX.Tests.Views.Import;
 
 /// <summary>
-/// The universal import wizard's destinations, formats, class maps and built-in templates (J11), on
+/// The universal import wizard's destinations, formats, class maps and built-in templates, on
 /// the paths that load no WPF.
 /// </summary>
 public class ImportWizardTests
@@ -47,7 +47,7 @@ public class ImportWizardTests
     [Theory]
     [InlineData("Decimal Degrees (+/-dd.ddd)", "49.274166", "-123.185333", 49.274166, -123.185333)]
     [InlineData("Degrees Decimal Minutes (ddmm.mmmm)", "4916.45", "-12311.12", 49.274166, -123.185333)]
-    public void J11_GpsFileIsReadThroughTheWizardsLatLonMapInTheChosenFormat(string formatName, string lat, string lon, double expectedLat, double expectedLon)
+    public void GpsFileIsReadThroughTheWizardsLatLonMapInTheChosenFormat(string formatName, string lat, string lon, double expectedLat, double expectedLon)
     {
         var file = Path.Combine(Path.GetTempPath(), $"gps-{Guid.NewGuid():N}.csv");
         File.WriteAllText(file, $"Latitude,Longitude\n{lat},{lon}\n");
@@ -74,13 +74,13 @@ public class ImportWizardTests
     /// NMEA coordinates are written with a decimal point whatever the culture the import runs under.
     /// </summary>
     [Fact]
-    public void J11_NmeaGpsFileIsReadUnderACommaDecimalCulture()
+    public void NmeaGpsFileIsReadUnderACommaDecimalCulture()
     {
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         try
         {
-            J11_GpsFileIsReadThroughTheWizardsLatLonMapInTheChosenFormat("Degrees Decimal Minutes (ddmm.mmmm)", "4916.45", "-12311.12", 49.274166, -123.185333);
+            GpsFileIsReadThroughTheWizardsLatLonMapInTheChosenFormat("Degrees Decimal Minutes (ddmm.mmmm)", "4916.45", "-12311.12", 49.274166, -123.185333);
         }
         finally
         {
