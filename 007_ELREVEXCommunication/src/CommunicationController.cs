@@ -462,7 +462,7 @@ namespace ELREVEX.Communication
         {
             foreach (var proxy in magProxies)
             {
-                proxy.DeviceDescriptor.SlotId = -1;
+                proxy.DeviceDescriptor.SlotId = SlotId.None;
             }
         }
 

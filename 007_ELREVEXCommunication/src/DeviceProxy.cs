@@ -103,7 +103,7 @@ namespace ELREVEX.Communication
         {
             // A SlotId of -1 tells viewmodels to drop the device from their lists.
             DeviceConnection.ConnectionStatus = DeviceConnectionStatus.Disconnected;
-            DeviceDescriptor.SlotId = -1;
+            DeviceDescriptor.SlotId = Infrastructure.Mag.SlotId.None;
             Commander?.ReleaseResources();
             SetCommander(null);
             TxcvrCommander?.ReleaseResources();
@@ -510,7 +510,7 @@ namespace ELREVEX.Communication
             SerialPort?.ClosePort();
             NotifyPortMsg("Closed", DateTime.UtcNow);
             DeviceConnection.ConnectionStatus = DeviceConnectionStatus.Disconnected;
-            DeviceDescriptor.SlotId = -1; // tell viewmodels to remove this device from their lists/displays.
+            DeviceDescriptor.SlotId = Infrastructure.Mag.SlotId.None; // tell viewmodels to remove this device from their lists/displays.
             // Must follow the port close so the aggregator drops this proxy's handler after
             // traffic stops.
             _multiPortAggregator.DisconnectHandler(Id);

@@ -70,7 +70,7 @@ public class MagSyn2MpResponder : MagSyn2Responder, IDeviceResponder
     {
         // A proxy with slot -1 is not bound to a slot, so its readings cannot be matched to a node
         // and are dropped.
-        if (Proxy.DeviceDescriptor.SlotId == -1)
+        if (Proxy.DeviceDescriptor.SlotId == SlotId.None)
         {
             return;
         }

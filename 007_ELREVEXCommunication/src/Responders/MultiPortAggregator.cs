@@ -203,7 +203,7 @@ public class MultiPortAggregator : IMultiPortAggregator
         var masterNode = Mag.Structure.NodeList.FirstOrDefault(node => node.SerialNumber == masterIdFromResponse);
         if (masterNode != null)
         {
-            if (proxy?.DeviceDescriptor.SlotId != -1 && proxy?.DeviceDescriptor.SlotId != masterNode.SlotId)
+            if (proxy?.DeviceDescriptor.SlotId != SlotId.None && proxy?.DeviceDescriptor.SlotId != masterNode.SlotId)
             {
                 var slot = Mag.Structure.Frame.Slots.FirstOrDefault(s => s.Id == proxy.DeviceDescriptor.SlotId);
                 if (slot != null)
