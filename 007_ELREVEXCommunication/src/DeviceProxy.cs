@@ -247,7 +247,7 @@ namespace ELREVEX.Communication
             {
                 // Open state is captured before the old port is closed, so the replacement port is
                 // opened only if the old one was open.
-                var splitOpen = IsPortOpen;
+                var wasOpen = IsPortOpen;
                 if (_serialPort != null)
                 {
                     
@@ -264,7 +264,7 @@ namespace ELREVEX.Communication
                     DeviceReader.SerialPort = _serialPort;
                 }
 
-                if (splitOpen && _serialPort != null)
+                if (wasOpen && _serialPort != null)
                 {  // it was already open so try to open the new one
                     try
                     {
