@@ -142,7 +142,7 @@ internal sealed class OasisGuideLineImporter : GuideLineImporter, IGuideLineImpo
     {
         if (!Read(Reader, ref line))
             return false;
-        var points1 = new List<GeoPoint>();
+        var tiePoints = new List<GeoPoint>();
         // Points are read until a line fails to parse as a position. That line stays in line,
         // because ParseGeoPoint only clears it on success.
         do
@@ -150,17 +150,17 @@ internal sealed class OasisGuideLineImporter : GuideLineImporter, IGuideLineImpo
             var point = ParseGeoPoint(ref line);
             if (point == null)
                 break;
-            points1.Add(point);
+            tiePoints.Add(point);
         } while (Read(Reader, ref line));
 
         // One point cannot form a segment, so a tie needs at least two.
-        if (points1.Count < 2)
+        if (tiePoints.Count < 2)
         {
             Reporter.ReportLineError("Expected tie position.", CurrentLineNumber);
             return false;
         }
 
-        points = points1;
+        points = tiePoints;
         return true;
     }
 
