@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Windows.Input;
 using Prism.Commands;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events.Errors;
@@ -92,7 +91,7 @@ namespace ELREVEX.Communication.Commanders
             {
                 // Every item is registered with its shared CompositeCommand, so invoking the
                 // shared command runs this instance's delegate too.
-                cmd.Command.RegisterCommand((ICommand)cmd.Delegate);
+                cmd.Command.RegisterCommand(cmd.Delegate);
             }
         }
 
