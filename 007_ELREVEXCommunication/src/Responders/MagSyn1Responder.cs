@@ -529,21 +529,21 @@ namespace ELREVEX.Communication.Responders
                     var snr = block[j++];
                     // The quality byte counts up from 'A': 0 gives 'A', 2 gives 'C'.
                     var quality = (char)(block[j++] + 65);
-                    var mr1 = mr.GetMag(id, false);
+                    var magSensorReading = mr.GetMag(id, false);
                     // The field comes in thousandths: a raw 48123456 becomes 48123.456.
-                    mr1.Field = field / 1000.0;
-                    mr1.SignalStrength = snr;
-                    mr1.SetStatus(quality);
+                    magSensorReading.Field = field / 1000.0;
+                    magSensorReading.SignalStrength = snr;
+                    magSensorReading.SetStatus(quality);
                 }
 
                 if (sensorTypes.Contains(SensorType.Pressure))
                 {
                     var depth = BytesToUint16(block, j);
                     j += 2;
-                    var mr2 = mr.GetDepth(id, false);
+                    var depthSensorReading = mr.GetDepth(id, false);
                     // The depth comes in tenths with a 0.5 offset: a raw 125 becomes 12.5 - 0.5 =
                     // 12.0.
-                    mr2.Depth = (depth / 10.0) - 0.5;
+                    depthSensorReading.Depth = (depth / 10.0) - 0.5;
                 }
 
                 if (sensorTypes.Contains(SensorType.Altimeter))
