@@ -34,37 +34,37 @@ namespace ELREVEX.Parsing
             };
 
             //23/07/24:00:14 51798.8242 1 ZZ
-            TemplateField templateField = new TemplateField();
-            templateField.IsFixedLength = true;
-            templateField.StartIndex = 0;
+            TemplateField readingTime = new TemplateField();
+            readingTime.IsFixedLength = true;
+            readingTime.StartIndex = 0;
             // The first 17 characters hold the date and time; the field value then starts at index
             // 18, past the separating space.
-            templateField.FieldLength = 17;
-            templateField.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
-            template.TemplateFields.Add(templateField);
+            readingTime.FieldLength = 17;
+            readingTime.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
+            template.TemplateFields.Add(readingTime);
 
-            TemplateField templateField2 = new TemplateField();
-            templateField2.IsFixedLength = true;
-            templateField2.StartIndex = 18;
-            templateField2.FieldLength = 9;
-            templateField2.ResponseField = new ResponseField("MagneticField", "double", "");
-            template.TemplateFields.Add(templateField2);
+            TemplateField magneticField = new TemplateField();
+            magneticField.IsFixedLength = true;
+            magneticField.StartIndex = 18;
+            magneticField.FieldLength = 9;
+            magneticField.ResponseField = new ResponseField("MagneticField", "double", "");
+            template.TemplateFields.Add(magneticField);
 
-            TemplateField templateField3 = new TemplateField();
-            templateField3.IsFixedLength = true;
-            templateField3.StartIndex = 28;
+            TemplateField weakSignal = new TemplateField();
+            weakSignal.IsFixedLength = true;
+            weakSignal.StartIndex = 28;
             // The two single-character flags sit after the field value and its separating space at
             // indexes 28 and 29, so a field value wider than 9 characters would shift them.
-            templateField3.FieldLength = 1;
-            templateField3.ResponseField = new ResponseField("WeakSignal", "bool", "");
-            template.TemplateFields.Add(templateField3);
+            weakSignal.FieldLength = 1;
+            weakSignal.ResponseField = new ResponseField("WeakSignal", "bool", "");
+            template.TemplateFields.Add(weakSignal);
 
-            TemplateField templateField4 = new TemplateField();
-            templateField4.IsFixedLength = true;
-            templateField4.StartIndex = 29;
-            templateField4.FieldLength = 1;
-            templateField4.ResponseField = new ResponseField("GradientCondition", "bool", "");
-            template.TemplateFields.Add(templateField4);
+            TemplateField gradientCondition = new TemplateField();
+            gradientCondition.IsFixedLength = true;
+            gradientCondition.StartIndex = 29;
+            gradientCondition.FieldLength = 1;
+            gradientCondition.ResponseField = new ResponseField("GradientCondition", "bool", "");
+            template.TemplateFields.Add(gradientCondition);
             return template;
         }
     }
