@@ -13,8 +13,7 @@ namespace ELREVEX.Parsing
         {
             List<Template> templateLists = new List<Template>();
 
-            Template temp = SetBaseStationReadingTemplate();
-            templateLists.Add(temp);
+            templateLists.Add(SetBaseStationReadingTemplate());
 
             return templateLists;
         }

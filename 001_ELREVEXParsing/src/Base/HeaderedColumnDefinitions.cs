@@ -253,8 +253,7 @@ namespace ELREVEX.Parsing.Base
         public override bool Parse(string s)
         {
             // The result is always applied, because BoolParse has no failure return here.
-            var value = Parser.BoolParse(s);
-            return Apply(value);
+            return Apply(Parser.BoolParse(s));
         }
     }
 
