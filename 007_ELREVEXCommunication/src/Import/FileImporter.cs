@@ -329,8 +329,7 @@
         }
         else
         {
-          var result = (FileImportResult<T>)e.Result;
-          ApplyResult(result);
+          ApplyResult((FileImportResult<T>)e.Result);
           ProgressEvent.Publish(new FileImportProgressEventArgs(ImportFileType, 100, false));
           Reporter.Write("");
           Reporter.Write("Import completed.");
