@@ -310,9 +310,9 @@ namespace ELREVEX.Communication.Import
 
 		gpsReadingRec.SystemTime = DateTime.UtcNow;
 
-		// When a previous item is still pending it is handled first and cleared, and this row's
-		// reading is dropped.
-		if (IsCurrentItemValid(ref results))
+		// When a filter result discards the reading or the line, the current item is cleared and
+		// this row's reading is dropped.
+		if (IsCurrentItemDiscarded(ref results))
 		{
 			ClearCurrentItem();
 			return results;

@@ -191,10 +191,9 @@ namespace ELREVEX.Communication.Import
         }
 
         /// <summary>
-        /// True when any result asks to discard the reading or the line, which means it reports an
-        /// invalid item even though the name says valid.
+        /// True when any result asks to discard the reading or the line.
         /// </summary>
-        protected virtual bool IsCurrentItemValid(ref List<FilterResult> filterResults)
+        protected virtual bool IsCurrentItemDiscarded(ref List<FilterResult> filterResults)
         {
             return filterResults.Any(fr => fr.ImportFilterBehavior.CompareTo(ImportFilterBehavior.DiscardReading()) == 0 
                 || fr.ImportFilterBehavior.CompareTo(ImportFilterBehavior.DiscardLine()) == 0);
