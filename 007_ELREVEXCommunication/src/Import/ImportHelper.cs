@@ -23,7 +23,7 @@ namespace ELREVEX.Communication.Import
     /// </summary>
     abstract class ImportHelper<T, TEntity> : ReadingImporterBase<T>, IImportHelper where T : class where TEntity : class
 	{
-	    #region IImportHandler
+	    #region IImportHelper
 
         public string ImportTypeName { get; set; }
 
