@@ -23,7 +23,7 @@ namespace ELREVEX.Communication.Import
 
                 // Offsets are fixed columns; Substring throws on short fields, which is caught and
                 // logged.
-                var vals = line.Substring(1, 17);
+                var stringTime = line.Substring(1, 17);
                 var stringVfld = line.Substring(21, 10);
                 var stringVsig = line.Substring(32, 3);
                 var stringVcond = line.Substring(41, 1);
@@ -33,7 +33,7 @@ namespace ELREVEX.Communication.Import
                 var stringAcond = line.Substring(66, 1);
                 var stringAt = line.Substring(61, 4);
 
-                reading.ReadingTime = Parser.ConvertMagDateStringToDateTime(vals, false);
+                reading.ReadingTime = Parser.ConvertMagDateStringToDateTime(stringTime, false);
                 reading.VerticalField = Parser.DoubleParse(stringVfld);
                 reading.AftField = Parser.DoubleParse(stringAfld);
                 reading.VerticalSignalStrength = int.Parse(stringVsig);
