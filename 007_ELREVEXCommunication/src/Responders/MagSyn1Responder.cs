@@ -801,7 +801,7 @@ namespace ELREVEX.Communication.Responders
             }
         }
 
-        private void SynClearMasterRO(SynClearMasterRO magArrayClearMasterRO)
+        private void HandleMagArrayClearMasterRO(SynClearMasterRO magArrayClearMasterRO)
         {
             if (magArrayClearMasterRO.Success)
             {
