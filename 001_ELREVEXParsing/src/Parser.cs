@@ -120,8 +120,7 @@ namespace ELREVEX.Parsing
             {
                 if ((i < lines.Length - 1) | endsWithReturn)
                 {
-                    var str = TrimGradiometerPrefix(lines[i]).Trim('\r', '\n');
-                    lineList.Add(str);
+                    lineList.Add(TrimGradiometerPrefix(lines[i]).Trim('\r', '\n'));
                 }
 
                 //last element is missing return, so leave that as leftover characters
