@@ -117,9 +117,7 @@ namespace ELREVEX.Communication
             if (sender is not ISerialPort port) return;
             if (eventArgs is not ErrorEventArgs comArgs) return;
 
-            var str = comArgs.Message;
-
-            var args = new SerialPortWarningEventArgs(str, MessageTypes.SerialPortError, DeviceDescriptor, port.PortName, comArgs.SerialError);
+            var args = new SerialPortWarningEventArgs(comArgs.Message, MessageTypes.SerialPortError, DeviceDescriptor, port.PortName, comArgs.SerialError);
             EventAggregator.GetEvent<WarningEvent>().Publish(args);
         }
 

@@ -111,8 +111,7 @@ namespace ELREVEX.Communication.Import
 				return false;
 			}
 
-		    var gl = new GuideLineVO(lineName, p1, p2);
-		    guideLines.Add(gl);
+		    guideLines.Add(new GuideLineVO(lineName, p1, p2));
 			return true;
 		}
 

@@ -159,8 +159,7 @@
           // Fields are split on every comma; quoted commas are not honoured, so LoadObject gets
           // the raw pieces.
           var fields = line.Split(',');
-          var obj = LoadObject(fields);
-          ImportedObjects.Add(obj);
+          ImportedObjects.Add(LoadObject(fields));
         }
         catch
         {
@@ -395,8 +394,7 @@
         try
         {
           Reader = new StreamReader(DataFileName);
-          var info = new FileInfo(DataFileName);
-          FileSize = info.Length;
+          FileSize = new FileInfo(DataFileName).Length;
         }
         catch (Exception e)
         {

@@ -225,8 +225,7 @@ public abstract class ReadingImporterBase<T>
 
         // This is the read position as a percentage of the stream length. For example, 2,500 bytes
         // into a 10,000-byte file gives 25.
-        var cvt = Convert.ToInt16(((Convert.ToDouble(reader.BaseStream.Position) / (Convert.ToDouble(reader.BaseStream.Length) )) * 100));
-        worker.ReportProgress(cvt);
+        worker.ReportProgress(Convert.ToInt16(((Convert.ToDouble(reader.BaseStream.Position) / (Convert.ToDouble(reader.BaseStream.Length) )) * 100)));
         progressTimer.Restart();
     }
 
