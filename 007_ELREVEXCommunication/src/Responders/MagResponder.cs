@@ -593,12 +593,12 @@ namespace ELREVEX.Communication.Responders
 
         public void CreateMagReadingFromResponse(ref MagReadingVO mr, LongReadingRO rsp)
         {
-            mr.SetMagField(0, rsp.MagneticField);
+            mr.SetMagField(SlotId.Default, rsp.MagneticField);
             mr.SignalStrength = rsp.SignalStrength;
-            mr.SetDepth(0, rsp.Depth);
+            mr.SetDepth(SlotId.Default, rsp.Depth);
             // 999 is passed as the altitude signal strength, because this response does not carry
             // one.
-            mr.SetAltitude(0, rsp.Altitude, 999);
+            mr.SetAltitude(SlotId.Default, rsp.Altitude, 999);
             mr.LeakSensor = rsp.LeakSensor;
             mr.MeasurementTime = rsp.MeasurementTime;
             mr.SignalQuality = rsp.SignalQuality;
@@ -684,7 +684,7 @@ namespace ELREVEX.Communication.Responders
                                            rsp.VerticalGradientCondition ||
                                            rsp.AftGradientCondition;
             magReading.SetDepth(rsp.Depth);
-            magReading.SetAltitude(0, rsp.Altitude, rsp.AltitudeSignalStrength);
+            magReading.SetAltitude(SlotId.Default, rsp.Altitude, rsp.AltitudeSignalStrength);
             magReading.PortField = rsp.PortField;
             magReading.StarboardField = rsp.StarboardField;
             magReading.AftField = rsp.AftField;
