@@ -130,7 +130,7 @@ public class MultiPortAggregator : IMultiPortAggregator
     /// Returns true when the list was handled here and false when the caller should handle it. An
     /// empty list is treated as handled and changes nothing.
     /// </summary>
-    public bool HandleIdListRO_SYN2(SynNodeListRO rsp, IDeviceProxy proxy)
+    public bool HandleSyn2NodeListRO(SynNodeListRO rsp, IDeviceProxy proxy)
     {
         if (rsp.Ids.Count == 0)
         {
@@ -243,7 +243,7 @@ public class MultiPortAggregator : IMultiPortAggregator
 
     public bool HandleNodeListResponse(SynNodeListRO rsp, IDeviceProxy proxy)
     {
-        return HandleIdListRO_SYN2(rsp, proxy);
+        return HandleSyn2NodeListRO(rsp, proxy);
     }
 
     public void HandleSynTimeResponse(Syn2TimeRO stro, IDeviceProxy proxy)
