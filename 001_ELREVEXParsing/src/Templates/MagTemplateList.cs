@@ -1350,7 +1350,7 @@ public class MagTemplateList
 
     public static Template SetNodeVersionTemplate()
     {
-        var nodeVersionRo = new Template(new NodeVersionRO())
+        return new Template(new NodeVersionRO())
         {
             TemplateName = "Node Firmware Version",
             NumberOfLines = 1,
@@ -1366,8 +1366,6 @@ public class MagTemplateList
                 }
             },
         };
-
-        return nodeVersionRo;
     }
 
 

@@ -93,7 +93,7 @@ public class TxcvrSyn1TemplateList
     /// </summary>
     public static Template SetSyn1VersionResponseTemplate()
     {
-        var t = new Template(new SynVersionRO())
+        return new Template(new SynVersionRO())
         {
             TemplateName = "Txcvr SYN Version Response",
             IsDelimited = true,
@@ -107,7 +107,5 @@ public class TxcvrSyn1TemplateList
                 new("FirmwareChecksum", typeof(string).ToString(), false)
             }
         };
-
-        return t;
     }
 }

@@ -108,7 +108,7 @@ public class TxcvrSyn2TemplateList
 
     private static Template SetSyn2TxcvrStatusTemplate()
     {
-        var t = new Template(new SynStatusRO())
+        return new Template(new SynStatusRO())
         {
             TemplateName = "SYN 2 Transceiver Status Response",
             IsDelimited = true,
@@ -123,6 +123,5 @@ public class TxcvrSyn2TemplateList
                 new("Power", typeof(double).ToString(), false)
             }
         };
-        return t;
     }
 }
