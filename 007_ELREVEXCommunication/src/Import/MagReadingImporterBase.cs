@@ -170,7 +170,7 @@ public abstract class MagReadingImporterBase : ReadingImporterBase<MagReadingVO>
             }
 
 
-            var result = new FileImportResult<MagReadingVO>
+            e.Result = new FileImportResult<MagReadingVO>
             {
                 FileName = ImportSettings!.FileName,
                 LineCount = LineCount,
@@ -179,7 +179,6 @@ public abstract class MagReadingImporterBase : ReadingImporterBase<MagReadingVO>
                 ParsedLineCount = ParsedLineCount,
                 ErrorCount = ErrorCount
             };
-            e.Result = result;
         }
         finally
         {

@@ -51,7 +51,7 @@ public sealed class TargetImporter : FileImporter<TargetVO>, ITargetImporter
     {
         // The fixed column order is name, target time, start, end, notes. The three times are
         // converted to UTC.
-        var target = new TargetVO
+        return new TargetVO
         {
             Name = fields[0].CsvUnescape(),
             TargetTime = fields[1].ToUtc(),
@@ -59,8 +59,6 @@ public sealed class TargetImporter : FileImporter<TargetVO>, ITargetImporter
             End = fields[3].ToUtc(),
             Notes = fields[4].CsvUnescape()
         };
-
-        return target;
     }
 
     protected override string PrettyPrintObject(TargetVO targetVo)
