@@ -40,7 +40,7 @@ public class TxcvrSyn1TemplateList
     /// </summary>
     private static Template SetSyn1TimeTemplate()
     {
-        var t = new Template(new SynTimeRO())
+        return new Template(new SynTimeRO())
         {
             TemplateName = "SYN 1.4 Time Template",
             IsDelimited = true,
@@ -56,8 +56,6 @@ public class TxcvrSyn1TemplateList
                 new("Time", typeof(System.DateTime).ToString(), false),
             }
         };
-
-        return t;
     }
 
     /// <summary>
@@ -66,7 +64,7 @@ public class TxcvrSyn1TemplateList
     /// </summary>
     private static Template SetTxcrStatusResponseTemplate()
     {
-        var t = new Template(new SynPowerAndGpsStatusRO())
+        return new Template(new SynPowerAndGpsStatusRO())
         {
             TemplateName = "SYN 1 Transceiver Status Response",
             IsDelimited = true,
@@ -84,8 +82,6 @@ public class TxcvrSyn1TemplateList
                 new("SyncPrecision", typeof(int).ToString(), false)
             }
         };
-
-        return t;
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ public class TxcvrSyn2TemplateList
     /// </summary>
     public static Template SetSyn2TxcvrVersionResponseTemplate()
     {
-        var t = new Template(new Syn2VersionRO())
+        return new Template(new Syn2VersionRO())
         {
             TemplateName = "Txcvr SYN2 Version Response",
             IsDelimited = true,
@@ -51,7 +51,6 @@ public class TxcvrSyn2TemplateList
                 new("ProtocolVersion", typeof(System.Version).ToString(), false)
             }
         };
-        return t;
     }
 
     /// <summary>
@@ -60,7 +59,7 @@ public class TxcvrSyn2TemplateList
     /// </summary>
     private static Template SetSyn2TimeTemplate()
     {
-        var t = new Template(new Syn2TimeRO())
+        return new Template(new Syn2TimeRO())
         {
             TemplateName = "SYN 2.0 Time Template",
             IsDelimited = true,
@@ -75,8 +74,6 @@ public class TxcvrSyn2TemplateList
                 new("Time", typeof(System.DateTime).ToString(), false),
             }
         };
-
-        return t;
     }
 
     /// <summary>
@@ -85,7 +82,7 @@ public class TxcvrSyn2TemplateList
     /// </summary>
     private static Template SetSyn2TxcvrGpsSyncTemplate()
     {
-        var t = new Template(new SynTxcvrGpsStatusRO())
+        return new Template(new SynTxcvrGpsStatusRO())
         {
             TemplateName = "SYN Transceiver Gps Status Response",
             IsDelimited = true,
@@ -102,8 +99,6 @@ public class TxcvrSyn2TemplateList
                 new("SyncPrecision", typeof(int).ToString(), false)
             }
         };
-
-        return t;
     }
 
     private static Template SetSyn2TxcvrStatusTemplate()
