@@ -126,7 +126,7 @@ namespace ELREVEX.Communication
         /// </summary>
         protected IDeviceConnection CreateConnection(IDeviceDescriptor descriptor)
         {
-            var connection = new DeviceConnection
+            return new DeviceConnection
             {
                 DeviceDescriptor = descriptor,
                 ConnectionStatus = DeviceConnectionStatus.Disconnected,
@@ -137,7 +137,6 @@ namespace ELREVEX.Communication
                     SerialPortType.USB
                 }
             };
-            return connection;
         }
 
         protected IDeviceProxy SetupGpsProxy(IDeviceProxy devProxy)

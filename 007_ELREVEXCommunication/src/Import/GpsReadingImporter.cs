@@ -360,7 +360,7 @@ namespace ELREVEX.Communication.Import
 	}
 	protected override DataAccess.EFCore.GpsReading ConvertToEntity(GPSReadingVO gpsReadingVo)
 	{
-		var gpsReading = new DataAccess.EFCore.GpsReading()
+		return new DataAccess.EFCore.GpsReading()
 		{
 			ReadingTime = gpsReadingVo.ReadingTime,
 			Latitude = gpsReadingVo.Latitude,
@@ -372,7 +372,6 @@ namespace ELREVEX.Communication.Import
 			Flag = gpsReadingVo.IsValid ? ReadingFlags.Ok : ReadingFlags.Error,
 			Modified = DateTime.UtcNow
 		};
-		return gpsReading;
 	}
 
 	protected override bool Filter(GPSReadingVO gpsReading, string line)

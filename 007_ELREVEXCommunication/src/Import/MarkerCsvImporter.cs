@@ -128,7 +128,7 @@ public class MarkerCsvImporter : CsvImporter<MarkerVO>
 
         // Missing text columns fall back to defaults ("Marker" for the label, empty text
         // otherwise). A marker with no time gets DateTime.MinValue.
-        var marker = new MarkerVO()
+        return new MarkerVO()
         {
             Time = start ?? DateTime.MinValue,
             Label = label ?? "Marker",
@@ -139,8 +139,6 @@ public class MarkerCsvImporter : CsvImporter<MarkerVO>
             Location = location,
             Payload = layback
         };
-
-        return marker;
     }
 
     /// <summary>

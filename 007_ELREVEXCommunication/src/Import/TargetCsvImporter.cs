@@ -44,7 +44,7 @@ public class TargetCsvImporter : CsvImporter<TargetVO>
     {
         // Every column is mandatory. GetField throws when a header is missing, which fails the
         // row.
-        var target = new TargetVO
+        return new TargetVO
         {
             Name = csv.GetField<string>("Target"),
             TargetTime = csv.GetField<DateTime>("Target_Time"),
@@ -52,8 +52,6 @@ public class TargetCsvImporter : CsvImporter<TargetVO>
             End = csv.GetField<DateTime>("End"),
             Notes = csv.GetField<string>("Notes")
         };
-
-        return target;
     }
 
     /// <summary>
