@@ -26,7 +26,6 @@ namespace ELREVEX.Communication.Responders
             : base(container, mag, fishGps, boatGps, null, null, protocolDetector)
         {
             LastMagReading = MagReadingVO.Null;
-            LastMagReading = MagReadingVO.Null; 
             LastGpsReading = GPSGGAReadingVO.Null;
         }
 
