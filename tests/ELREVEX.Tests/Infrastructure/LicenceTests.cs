@@ -4,7 +4,7 @@ using Xunit;
 namespace ELREVEX.Tests.Infrastructure
 {
     /// <summary>
-    /// The licence check (J18) stays in force: QLM.LicenseValidator, over the licence server
+    /// The licence check stays in force: QLM.LicenseValidator, over the licence server
     /// stand-in, refuses every key. (Licence.Validate itself loads WPF: its catch shows a MessageBox.)
     /// </summary>
     public class LicenceTests
