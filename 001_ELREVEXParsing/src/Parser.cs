@@ -45,8 +45,7 @@ namespace ELREVEX.Parsing
 
             // Only complete lines are taken; the remainder stays in CurrentLine until its line
             // break arrives.
-            var leftoverCharacters = Parser.BreakIntoLines(CurrentLine, ref Lines);
-            CurrentLine = leftoverCharacters;
+            CurrentLine = Parser.BreakIntoLines(CurrentLine, ref Lines);
 
             return ParseLinesIntoResponses(timeReceived, Lines);
         }
@@ -121,8 +120,7 @@ namespace ELREVEX.Parsing
             {
                 if ((i < lines.Length - 1) | endsWithReturn)
                 {
-                    var str = TrimGradiometerPrefix(lines[i]).Trim('\r', '\n');
-                    lineList.Add(str);
+                    lineList.Add(TrimGradiometerPrefix(lines[i]).Trim('\r', '\n'));
                 }
 
                 //last element is missing return, so leave that as leftover characters
@@ -247,7 +245,7 @@ namespace ELREVEX.Parsing
             if (str == null || str.Length < 3) { return InvalidChecksum; }
 
             ushort checkSum = (ushort)str[checkSumStart];
-            for (int i = checkSumStart + 1; i < str.Length && str[i] != '*'; i++)
+            for (int i = checkSumStart + 1; i < str.Length && str[i] != ChecksumDelimiter; i++)
             {
                 checkSum = (ushort)(checkSum ^ (ushort)str[i]);
             }

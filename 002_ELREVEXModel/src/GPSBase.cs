@@ -598,15 +598,15 @@ namespace ELREVEX.Model
             if (GPSReadings.Count > 1)
             {
                 var newPosition = GPSReadings.LastReading.ToGeoPoint();
-                var newReading = GPSReadings.LastReading.ReadingTime;
+                var newReadingTime = GPSReadings.LastReading.ReadingTime;
                 // A calculated speed needs at least three stored readings. With two or fewer, the
                 // previous Speed is kept.
                 if (GPSReadings.Count <= 2)
                     return speed;
                 var oldPosition = GPSReadings[GPSReadings.Count - 2].ToGeoPoint();
-                var oldReading = GPSReadings[GPSReadings.Count - 2].ReadingTime;
+                var oldReadingTime = GPSReadings[GPSReadings.Count - 2].ReadingTime;
 
-                var dTime = newReading.Subtract(oldReading);
+                var dTime = newReadingTime.Subtract(oldReadingTime);
                 // A zero or backwards time step would divide by zero or give a negative speed, so
                 // the previous Speed is kept in that case.
                 if (dTime > TimeSpan.Zero)
@@ -634,10 +634,10 @@ namespace ELREVEX.Model
                 // index 0 from ever being used. With exactly two readings, both indexes are 1, so
                 // the bearing is taken from a point to itself, and a NaN result falls back to the
                 // current Track.
-                int previman = Math.Max(GPSReadings.Count - 2, 1);
+                int previousIndex = Math.Max(GPSReadings.Count - 2, 1);
                 var oldPosition = isFishTrack
-                    ? GPSReadings[previman].ToFishGeoPoint()
-                    : GPSReadings[previman].ToGeoPoint();
+                    ? GPSReadings[previousIndex].ToFishGeoPoint()
+                    : GPSReadings[previousIndex].ToGeoPoint();
                 track = GeoCalculator.Bearing(oldPosition, newPosition);
 
                 if (double.IsNaN(track))
@@ -746,7 +746,7 @@ namespace ELREVEX.Model
                     // is NaN and the segment is skipped by the check below.
                     var elapsedTime = gpsReading.ReadingTime - firstReading.ReadingTime;
                     var dTime = range.End - firstReading.ReadingTime;
-                    var percRemaining = (dTime.TotalMilliseconds) / ((double)elapsedTime.TotalMilliseconds);
+                    var percRemaining = (dTime.TotalMilliseconds) / (elapsedTime.TotalMilliseconds);
                     lenPartial *= percRemaining;
                 }
 
@@ -805,7 +805,7 @@ namespace ELREVEX.Model
             return bounds;
         }
 
-        #region Depth
+        #region FixQuality
 
         private static void OnFixQualityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -822,7 +822,7 @@ namespace ELREVEX.Model
             set { SetValue(FixQualityProperty, value); }
         }
 
-        #endregion Depth
+        #endregion FixQuality
 
         protected double FindDistanceBetweenReadings(DateTime t1, DateTime t2)
         {

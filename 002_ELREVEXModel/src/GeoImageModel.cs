@@ -842,15 +842,15 @@ namespace ELREVEX.Model
 			Palette = new Palette(paletteDef);
 			if (paletteDef.IsLinear)
 			{
-				// The out parameters are declared (minZ, maxZ), so maxZ here receives the minimum
-				// and minZ the maximum. FillLinearPalette takes (maxZ, minZ), so the two swaps cancel.
-				CalcMaskedMaxMin(out var maxZ, out var minZ);
-				Palette.FillLinearPalette(minZ, maxZ);
+				// CalcMaskedMaxMin gives the minimum first, while FillLinearPalette takes the
+				// maximum first.
+				CalcMaskedMaxMin(out var minZ, out var maxZ);
+				Palette.FillLinearPalette(maxZ, minZ);
 			}
 			else
 			{
-				var sortedU = GetSortedZ();
-				Palette.FillPaletteFromDoubles(sortedU);
+				var sortedZ = GetSortedZ();
+				Palette.FillPaletteFromDoubles(sortedZ);
 			}
 
 			return Palette;
@@ -888,7 +888,7 @@ namespace ELREVEX.Model
 
 		public List<double> GetSortedZ()
 		{
-			var sortedU = new List<double>();
+			var sortedZ = new List<double>();
 			// Returns null, not an empty list, when there is no refined data.
 			if (RefinedData == null) return null;
 
@@ -899,14 +899,14 @@ namespace ELREVEX.Model
 					var z = RefinedData.Matrix[row, col];
 					if (IsIncludedInPalette(z, Mask[row, col]))
 					{
-						sortedU.Add(z);
+						sortedZ.Add(z);
 					}
 				}
 			}
 
 			Logger.WriteLine("Sorting xyz values...", LogCategory.TraceSurfacePlot);
-			sortedU.Sort();
-			return sortedU;
+			sortedZ.Sort();
+			return sortedZ;
 		}
 
 
@@ -1197,11 +1197,10 @@ namespace ELREVEX.Model
 			try
 			{
 				var mw = new BinaryData(binaryData).ToObjectFromJson<MatrixWrapper<float>>();
-				var unpackedMatrix = Matrix<float>.Build.Dense(
+				return Matrix<float>.Build.Dense(
 					mw.Rows,
 					mw.Cols,
 					mw.Data);
-				return unpackedMatrix;
 			}
 			catch (Exception)
 			{

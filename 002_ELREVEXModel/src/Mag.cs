@@ -557,10 +557,9 @@ namespace ELREVEX.Model
 
       // The slot with the largest X minus the slot with the smallest X, over the width. Example:
       // 50010 nT and 50000 nT across 2 m give 5 nT/m.
-      double result = (mr.GetField(Structure.Frame.MaxXSlot.Id)
+      return (mr.GetField(Structure.Frame.MaxXSlot.Id)
                        - mr.GetField(Structure.Frame.MinXSlot.Id))
                       / Structure.Frame.Width;
-      return result;
     }
 
     protected double CalcVerticalGradient(MagReadingVO mr)
@@ -574,9 +573,7 @@ namespace ELREVEX.Model
       // Example: port 50000, starboard 50010, vertical 50020, height 2 give (50020-50005)/2 = 7.5.
       double midLevel = (mr.PortField + mr.StarboardField) / 2.0;
 
-      double result = (mr.VerticalField - midLevel) / Structure.Frame.Height;
-
-      return result;
+      return (mr.VerticalField - midLevel) / Structure.Frame.Height;
     }
 
     public void SetGradients(MagReadingVO mr)
@@ -1941,7 +1938,7 @@ namespace ELREVEX.Model
       // Pops the most recent hide so repeated undo restores hides in reverse order. An empty stack
       // is a no-op that still returns true.
       List<MagReadingVO> deletedReadings = DeletedReadingLists.Pop();
-      Action hideFromReadingsAndDB = () =>
+      Action addBackToReadings = () =>
       {
         MagReadings.Add(deletedReadings);
         if (onCompletion != null)
@@ -1951,7 +1948,7 @@ namespace ELREVEX.Model
       };
 
       MagReadingStorage.UnhideReadings(deletedReadings);
-      hideFromReadingsAndDB();
+      addBackToReadings();
       NotifyReadingsChanged();
       return true;
     }
@@ -2176,21 +2173,21 @@ namespace ELREVEX.Model
       }
     }
 
-    private bool? _toggleRf;
+    private bool? _isRfOn;
 
     public bool? IsRfOn
     {
-      get { return _toggleRf; }
+      get { return _isRfOn; }
       set
       {
-        if (_toggleRf != value)
+        if (_isRfOn != value)
         {
-          _toggleRf = value;
+          _isRfOn = value;
           OnPropertyChanged("IsRfOn");
           // Clearing RF to unknown is announced to listeners but not logged.
           if (value.HasValue)
           {
-            LogStatusChange("RfOn", _toggleRf.ToSqlString());
+            LogStatusChange("RfOn", _isRfOn.ToSqlString());
           }
         }
       }

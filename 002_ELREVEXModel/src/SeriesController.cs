@@ -85,14 +85,13 @@ public class SeriesController : ISeriesController {
    public AnalysisSeries GetMainSeriesForMag(MagStructure magStruc) {
       // The order sets priority: named gradients first, then any series in gradient units, then
       // the field, then any mag sensor series.
-      var result = SeriesList.FirstOrDefault(s => s.UniqueName == "TotalGradient") ??
+      return SeriesList.FirstOrDefault(s => s.UniqueName == "TotalGradient") ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "VerticalGradient") ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "HorizontalGradient") ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "LongitudinalGradient") ??
                    SeriesList.FirstOrDefault(s => s.Units == AnalysisSeries.GradientUnits) ??
                    SeriesList.FirstOrDefault(s => s.UniqueName == "MagneticField") ??
                    SeriesList.FirstOrDefault(s => s.SensorType == SensorType.Mag);
-      return result;
    }
 
    public AnalysisSeriesList GetAllSeries() {
@@ -129,7 +128,7 @@ public class SeriesController : ISeriesController {
    private List<AnalysisSeries> GetSeriesFromDb() {
       var ss = new DataAccess.Storages.SeriesStorage(Container);
       var seriesList = ss.Read();
-      var resultList = seriesList
+      return seriesList
          .Select(s => {
             // Derived series read their stored per-reading values; other series compute values
             // from the reading's sensor fields.
@@ -150,7 +149,6 @@ public class SeriesController : ISeriesController {
             };
             return result;
          }).ToList();
-      return resultList;
    }
 
    private GetMagReadingValueDelegate GetFieldValueDelegate(Series series) {
@@ -301,32 +299,32 @@ public class SeriesController : ISeriesController {
 
       var count = this.Mag.MagReadings.Readings.Count(mr => !mr.Deleted.HasValue);
       var readings = this.Mag.MagReadings.Readings.Where(mr => !mr.Deleted.HasValue).ToList();
-      var smoothedSamples = CombineSeriesValues(readings, count, args);
+      var combinedSamples = CombineSeriesValues(readings, count, args);
       var magReadingStorage = new DataAccess.MagReadingStorage(Container);
-      magReadingStorage.BulkInsertSeriesValues(readings, smoothedSamples, newSeries.Id);
+      magReadingStorage.BulkInsertSeriesValues(readings, combinedSamples, newSeries.Id);
    }
 
    private double[] CombineSeriesValues(IEnumerable<MagReadingVO> readings, int count, DeriveSeriesArgs args) {
-      Func<double, MagReadingVO, AnalysisSeries, double> add_op = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
-      Func<double, MagReadingVO, AnalysisSeries, double> subtract_op = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
-      Func<double, DeriveSeriesArgs, double> subtract_final = (sum, a) => sum;
+      Func<double, MagReadingVO, AnalysisSeries, double> firstOperandOp = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
+      Func<double, MagReadingVO, AnalysisSeries, double> laterOperandOp = (sum, mr, s) => sum + s.GetCorrectedReadingValue(mr);
+      Func<double, DeriveSeriesArgs, double> finalOp = (sum, a) => sum;
       switch(args.Operator.ToUpper()) {
       case "ADD":
          break;
       case "SUBTRACT":
-         subtract_op = (sum, mr, s) => sum - s.GetCorrectedReadingValue(mr);
+         laterOperandOp = (sum, mr, s) => sum - s.GetCorrectedReadingValue(mr);
          break;
       case "RSS":
          // Both delegates share one operation here, so operand order has no effect; e.g. 3 and 4
          // sum their squares to 25, and the final step gives 5.
-         subtract_op = add_op = (sum, mr, s) => sum + Math.Pow(s.GetCorrectedReadingValue(mr), 2);
-         subtract_final = (sum, a) => Math.Sqrt(sum);
+         laterOperandOp = firstOperandOp = (sum, mr, s) => sum + Math.Pow(s.GetCorrectedReadingValue(mr), 2);
+         finalOp = (sum, a) => Math.Sqrt(sum);
          break;
       case "AVERAGE":
-         subtract_op = add_op = (sum, mrs, s) => sum + s.GetCorrectedReadingValue(mrs);
+         laterOperandOp = firstOperandOp = (sum, mrs, s) => sum + s.GetCorrectedReadingValue(mrs);
          // The divisor is the count of operands, not of valid values, so a NaN in any operand
          // makes the average NaN.
-         subtract_final = (sum, a) => sum / a.Operands.Count;
+         finalOp = (sum, a) => sum / a.Operands.Count;
          break;
       default:
          User.Tell($"Unexpected operator ({args.Operator}) specified for combining series.");
@@ -337,18 +335,18 @@ public class SeriesController : ISeriesController {
 
       // The array holds one value per non-deleted reading in the same order as readings, which
       // BulkInsertSeriesValues relies on to pair them up.
-      var smoothedSamples = new double[count];
+      var combinedSamples = new double[count];
       var i = 0;
       foreach(var mr in readings) {
-         // The first operand seeds the result through add_op and every later operand goes through
-         // subtract_op, so for SUBTRACT the result is first minus the rest; e.g. 10, 3, 2 gives 5.
-         var sum = add_op(0, mr, args.Operands[0]);
-         foreach(var s in args.Operands.Skip(1)) sum = subtract_op(sum, mr, s);
-         smoothedSamples[i] = subtract_final(sum, args);
+         // The first operand seeds the result through firstOperandOp and every later operand goes through
+         // laterOperandOp, so for SUBTRACT the result is first minus the rest; e.g. 10, 3, 2 gives 5.
+         var sum = firstOperandOp(0, mr, args.Operands[0]);
+         foreach(var s in args.Operands.Skip(1)) sum = laterOperandOp(sum, mr, s);
+         combinedSamples[i] = finalOp(sum, args);
          ++i;
       }
 
-      return smoothedSamples;
+      return combinedSamples;
    }
 
    protected void AddDerivedSeries(object? sArgs) {
@@ -395,7 +393,7 @@ public class SeriesController : ISeriesController {
          // readings.
          var count = this.Mag.MagReadings.Readings.Count(mr => !mr.Deleted.HasValue);
          var readings = this.Mag.MagReadings.Readings.Where(mr => !mr.Deleted.HasValue).ToList();
-         // This always combines, even for a single operand; with one operand only add_op and the
+         // This always combines, even for a single operand; with one operand only firstOperandOp and the
          // final step run.
          var smoothedSamples = CombineSeriesValues(readings, count, args);
          smoothedSamples = SmoothSeriesValues(args, originalSeries, smoothedSamples);

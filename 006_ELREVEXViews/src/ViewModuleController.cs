@@ -489,7 +489,7 @@ namespace ELREVEX.Views
 
         private SaveFileDialog GetExportMarkersDialog()
         {
-            var dlg = new SaveFileDialog
+            return new SaveFileDialog
             {
                 Title = "Export File",
                 Filter = "CSV Files (*.csv)|*.csv|All Files (*.*)|*.*",
@@ -499,7 +499,6 @@ namespace ELREVEX.Views
                 OverwritePrompt = true,
                 FileName = "MarkerExport.csv"
             };
-            return dlg;
         }
 
         private void exportMarkers(object param)
@@ -886,28 +885,28 @@ namespace ELREVEX.Views
 
         private void editHelpSource(string helpId)
         {
-            var view = Container.Resolve<Help.HelpController>();
-            view.EditHelpSource(helpId);
+            var helpController = Container.Resolve<Help.HelpController>();
+            helpController.EditHelpSource(helpId);
         }
 
         private void editHelp(string helpId)
         {
-            var view = Container.Resolve<Help.HelpController>();
-            view.EditHelp(helpId);
+            var helpController = Container.Resolve<Help.HelpController>();
+            helpController.EditHelp(helpId);
         }
 
         private void showHelp(string helpId)
         {
-            var view = Container.Resolve<Help.HelpController>();
-            view.ShowHelp(helpId);
+            var helpController = Container.Resolve<Help.HelpController>();
+            helpController.ShowHelp(helpId);
         }
 
         private void showSyncDetailsWindow(object obj)
         {
-            var view = Container.Resolve<ITimeViewPresentationModel>();
-            if (view != null)
+            var presentationModel = Container.Resolve<ITimeViewPresentationModel>();
+            if (presentationModel != null)
             {
-                var window = view.View as Window;
+                var window = presentationModel.View as Window;
                 window.ShowActivated = true;
                 window.Show();
             }
@@ -1289,8 +1288,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var win = Container.Resolve<Views.FirmwareFlasher.IFirmwareFlasherPresentationModel>();
-                win.View.ShowDialog();
+                var presentationModel = Container.Resolve<Views.FirmwareFlasher.IFirmwareFlasherPresentationModel>();
+                presentationModel.View.ShowDialog();
             }
             catch (Exception e)
             {
@@ -1308,17 +1307,17 @@ namespace ELREVEX.Views
                     return;
                 }
 
-                var ctrl = Container.Resolve<IAnalysisPresentationModel>();
+                var analysis = Container.Resolve<IAnalysisPresentationModel>();
                 if (param is TargetVO target)
                 {
-                    ctrl.Target = target;
-                    ctrl.SelectionRange = target.DateRange;
-                    ctrl.ShowDialog();
+                    analysis.Target = target;
+                    analysis.SelectionRange = target.DateRange;
+                    analysis.ShowDialog();
                 }
                 else if (param is DateRange range)
                 {
-                    ctrl.SelectionRange = range;
-                    ctrl.ShowDialog();
+                    analysis.SelectionRange = range;
+                    analysis.ShowDialog();
                 }
             }
             catch (Exception e)
@@ -1331,8 +1330,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var view = Container.Resolve<IGeoPlotPresentationModel>();
-                view.Goto(geoPoint);
+                var geoPlot = Container.Resolve<IGeoPlotPresentationModel>();
+                geoPlot.Goto(geoPoint);
             }
             catch (Exception e)
             {
@@ -1408,8 +1407,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var dlg = Container.Resolve<UniversalImportViewModel>();
-                dlg.SetGuideLineImportMode();
+                var importViewModel = Container.Resolve<UniversalImportViewModel>();
+                importViewModel.SetGuideLineImportMode();
 
                 // The import mode is set on the shared view model before the window check. An
                 // already open wizard therefore switches mode without being reopened.
@@ -1430,8 +1429,8 @@ namespace ELREVEX.Views
         {
             try
             {
-                var dlg = Container.Resolve<UniversalImportViewModel>();
-                dlg.SetMagAndGpsImportMode();
+                var importViewModel = Container.Resolve<UniversalImportViewModel>();
+                importViewModel.SetMagAndGpsImportMode();
 
                 if (OpenExistingWindow<UniversalImportWizardWindow>() == false)
                 {
@@ -2103,7 +2102,7 @@ namespace ELREVEX.Views
                 }
             }
 
-            var dlg = new SaveFileDialog
+            return new SaveFileDialog
             {
                 Title = "Export " + suggestedName + " File",
                 Filter = filter.ToString().TrimEnd('|'),
@@ -2111,7 +2110,6 @@ namespace ELREVEX.Views
                 FileName = suggestedName + fileExt.ToString(),
                 OverwritePrompt = true
             };
-            return dlg;
         }
 
         private void SelectGuideGridImportFile(object param)
@@ -2176,8 +2174,8 @@ namespace ELREVEX.Views
 
         private void OnImportGuideLineFileFinished(object o, EventArgs eventArgs)
         {
-            var guideGridNav = Container.Resolve<IGuideLine>();
-            guideGridNav.Load();
+            var guideLine = Container.Resolve<IGuideLine>();
+            guideLine.Load();
         }
 
         private void showSyncOptionsWindow(object param)
@@ -2267,23 +2265,23 @@ namespace ELREVEX.Views
 
         private void showStatusView(object param)
         {
-            var view = Container.Resolve<IMagStatusPresentationModel>();
+            var statusModel = Container.Resolve<IMagStatusPresentationModel>();
 
-            if (view.View is FrameworkElement viewAsFramwork)
+            if (statusModel.View is FrameworkElement viewAsFramwork)
             {
                 // The status view is capped at 750 wide, because AddWindowToApp sizes the window
                 // to its content and takes this value as the window's MaxWidth.
                 viewAsFramwork.MaxWidth = 750;
             }
 
-            AddWindowToApp(view.View);
+            AddWindowToApp(statusModel.View);
         }
 
         private void showGPSStatusView(object param)
         {
-            var view = Container.Resolve<GPSPanelPresentationModel>();
+            var gpsPanelModel = Container.Resolve<GPSPanelPresentationModel>();
 
-            AddWindowToApp(view.View);
+            AddWindowToApp(gpsPanelModel.View);
         }
 
         private void showManualTuningWindow(object param)
@@ -2352,8 +2350,8 @@ namespace ELREVEX.Views
 
         private void showCalibratePressureWindow(object param)
         {
-            var view = Container.Resolve<Dialogs.SetPressureSensor.ISetPressureSensorDialogVM>();
-            view.View.ShowDialog();
+            var dialogModel = Container.Resolve<Dialogs.SetPressureSensor.ISetPressureSensorDialogVM>();
+            dialogModel.View.ShowDialog();
         }
 
         private void showSendDiagnosticsView(object param)

@@ -103,7 +103,7 @@ namespace ELREVEX.Communication
         {
             // A SlotId of -1 tells viewmodels to drop the device from their lists.
             DeviceConnection.ConnectionStatus = DeviceConnectionStatus.Disconnected;
-            DeviceDescriptor.SlotId = -1;
+            DeviceDescriptor.SlotId = Infrastructure.Mag.SlotId.None;
             Commander?.ReleaseResources();
             SetCommander(null);
             TxcvrCommander?.ReleaseResources();
@@ -247,7 +247,7 @@ namespace ELREVEX.Communication
             {
                 // Open state is captured before the old port is closed, so the replacement port is
                 // opened only if the old one was open.
-                var splitOpen = IsPortOpen;
+                var wasOpen = IsPortOpen;
                 if (_serialPort != null)
                 {
                     
@@ -264,7 +264,7 @@ namespace ELREVEX.Communication
                     DeviceReader.SerialPort = _serialPort;
                 }
 
-                if (splitOpen && _serialPort != null)
+                if (wasOpen && _serialPort != null)
                 {  // it was already open so try to open the new one
                     try
                     {
@@ -510,7 +510,7 @@ namespace ELREVEX.Communication
             SerialPort?.ClosePort();
             NotifyPortMsg("Closed", DateTime.UtcNow);
             DeviceConnection.ConnectionStatus = DeviceConnectionStatus.Disconnected;
-            DeviceDescriptor.SlotId = -1; // tell viewmodels to remove this device from their lists/displays.
+            DeviceDescriptor.SlotId = Infrastructure.Mag.SlotId.None; // tell viewmodels to remove this device from their lists/displays.
             // Must follow the port close so the aggregator drops this proxy's handler after
             // traffic stops.
             _multiPortAggregator.DisconnectHandler(Id);

@@ -58,7 +58,7 @@ namespace ELREVEX.Infrastructure
             {
                 return count;
             }
-            foreach (var node in NodeList.OnlineNodes.Where(n => n.SlotId != -1))
+            foreach (var node in NodeList.OnlineNodes.Where(n => n.SlotId != SlotId.None))
             {
                 count += SensorList.AddDistinct(node.Sensors);
             }
@@ -78,9 +78,9 @@ namespace ELREVEX.Infrastructure
 
         public static Mag.Frame GetLastFrameFromFile()
         {
-            var xmlStructure = new XmlFileStorage<Mag.Frame>();
+            var frameStorage = new XmlFileStorage<Mag.Frame>();
             var filePath = Path.Combine(AppPath.GetMagArraySettingsFolder(), "LastFrameConfig.xml");
-            var frame = xmlStructure.LoadFromFile(filePath);
+            var frame = frameStorage.LoadFromFile(filePath);
             // A loaded frame with no slots is treated as having no saved frame, so the caller gets
             // null.
             if (!frame.Slots.Any())
@@ -275,9 +275,9 @@ namespace ELREVEX.Infrastructure
 
         [XmlIgnore] public bool HasCalculatedLongitudinalGradient { get; set; }
 
-        public int LastMainDepthSensorSlotId { get; set; } = -1;
+        public int LastMainDepthSensorSlotId { get; set; } = SlotId.None;
 
-        public int LastMainAltimeterSlotId { get; set; } = -1;
+        public int LastMainAltimeterSlotId { get; set; } = SlotId.None;
 
         #endregion properties
 
@@ -368,8 +368,7 @@ namespace ELREVEX.Infrastructure
                 xmlStructure = Mag.Legacy.SensorsToSensorList.MagStructure_SensorToSensorList.AddSensorList(xmlStructure);
                 xmlStructure = Mag.Legacy.SetFrameSlotNodes.MagStructure_SetFrameSlotNodes.AddSlotsAndNodes(xmlStructure);
                 var xs = new XmlSerializer(typeof(MagStructure));
-                var struc = (MagStructure)xs.Deserialize(new StringReader(xmlStructure.ToString()));
-                return struc;
+                return (MagStructure)xs.Deserialize(new StringReader(xmlStructure.ToString()));
             }
             catch (Exception)
             {
@@ -486,7 +485,7 @@ namespace ELREVEX.Infrastructure
                 BaseStation.Frame = new Frame()
                 {
                     Description = "Base Station",
-                    Slots = new List<Slot> { new Slot(0, 0, 0) { Id = 0 } },
+                    Slots = new List<Slot> { new Slot(0, 0, 0) { Id = SlotId.Default } },
                 };
                 BaseStation.AddNode(0);
             }
@@ -531,7 +530,7 @@ namespace ELREVEX.Infrastructure
         protected void InitSensorListFromNodes()
         {
             // This reads node.Slot.Id directly, so a node whose Slot is null throws here.
-            foreach (var node in NodeList.Where(n => n.Slot.Id != -1))
+            foreach (var node in NodeList.Where(n => n.Slot.Id != SlotId.None))
             {
                 SensorList.AddDistinct(node.Sensors);
             }
@@ -666,7 +665,7 @@ namespace ELREVEX.Infrastructure
         {
             // Only online nodes with a slot are used, and each yields one usage per enabled sensor
             // type.
-            return (NodeList.OnlineNodes.Where(n => (n.SlotId != -1))
+            return (NodeList.OnlineNodes.Where(n => (n.SlotId != SlotId.None))
                 .SelectMany(n => n.EnabledSensorTypes, (node, sensorType) => new SensorTypeSlotUsage { Slot = node.Slot, SensorType = sensorType }));
         }
 
@@ -710,7 +709,7 @@ namespace ELREVEX.Infrastructure
             // The preference order is the current slot if its sensor is enabled, then the last
             // used slot, then the first node with an enabled sensor of this type, then any node
             // with the type, and finally -1.
-            slotId = NodeList.FirstWith(sensorType, true)?.SlotId ?? NodeList.FirstWith(sensorType)?.SlotId ?? -1;
+            slotId = NodeList.FirstWith(sensorType, true)?.SlotId ?? NodeList.FirstWith(sensorType)?.SlotId ?? SlotId.None;
         }
     }
 }

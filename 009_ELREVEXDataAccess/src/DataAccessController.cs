@@ -180,7 +180,7 @@ public class DataAccessController : IDataAccessController
                 token.ThrowIfCancellationRequested();
 
                 // This placeholder database is never shown as a survey.
-                if (db.Name == "Null_Survey2022") continue;
+                if (db.Name == BOBDBConnection.NullDatabaseName) continue;
                 try
                 {
                     var surveyVO = surveyStorage.ReadSurveyVO(db.Name);
@@ -214,8 +214,7 @@ public class DataAccessController : IDataAccessController
     private static Server GetTheServer()
     {
         var masterCon =  BOBDBConnection.GetMasterDBConnection()!;
-        var theServer = new Server(new ServerConnection(masterCon));
-        return theServer;
+        return new Server(new ServerConnection(masterCon));
     }
 
     private List<Database> GetValidSurveyDatabases(ref Server theServer,
@@ -243,7 +242,7 @@ public class DataAccessController : IDataAccessController
             {
                 // Inaccessible, system and placeholder databases are skipped. Reading these
                 // properties can itself throw on a broken database, so it is guarded separately.
-                if (!db.IsAccessible || db.IsSystemObject || db.Name == "Null_Survey2022") continue;
+                if (!db.IsAccessible || db.IsSystemObject || db.Name == BOBDBConnection.NullDatabaseName) continue;
             }
             catch (Exception e)
             {
@@ -466,18 +465,18 @@ public class DataAccessController : IDataAccessController
             // against saved data.
             db.MarkerGroup.Add(new EFCore.MarkerGroup
             {
-                MarkerGroupName = "User Markers",
+                MarkerGroupName = MarkerGroupVO.UserMarkersGroupName,
                 IsUserEditable = 0,
                 MarkerGroupColor = System.Windows.Media.Colors.Blue.ToInt64()
             });
             db.SaveChanges();
 
             if (db.MarkerGroup
-                .FirstOrDefault(mg => mg.MarkerGroupName == "Layback Changes") == null)
+                .FirstOrDefault(mg => mg.MarkerGroupName == MarkerGroupVO.LaybackMarkerGroupName) == null)
             {
                 db.MarkerGroup.Add(new MarkerGroup
                 {
-                    MarkerGroupName = "Layback Changes",
+                    MarkerGroupName = MarkerGroupVO.LaybackMarkerGroupName,
                     IsUserEditable = 0,
                     MarkerGroupColor = System.Windows.Media.Colors.Yellow.ToInt64()
                 });

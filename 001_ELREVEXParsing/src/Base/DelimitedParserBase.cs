@@ -7,7 +7,7 @@ namespace ELREVEX.Parsing.Base
     /// <summary>
     /// Base class for parsers that parser delimited data.
     /// </summary>
-    /// <seealso cref="ELREVEX.Infrastructure.Parsing.MagReadingParserBase" />
+    /// <seealso cref="ELREVEX.Parsing.MagReadingParserBase" />
     public abstract class DelimitedParserBase : MagReadingParserBase
     {
         /// <summary>
@@ -23,8 +23,8 @@ namespace ELREVEX.Parsing.Base
         public override bool CanParse(string line)
         {
             // There's really no good way to tell if a line can be parsed by
-            // a delimited parser, except that the parser returns -1.
-            return Parse(line) == -1;
+            // a delimited parser, except that the parser returns OK.
+            return Parse(line) == OK;
         }
 
         /// <summary>

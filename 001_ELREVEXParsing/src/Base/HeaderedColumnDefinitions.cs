@@ -6,7 +6,7 @@ namespace ELREVEX.Parsing.Base
     /// <summary>
     /// Base class for column definition that parse from headered parsers.
     /// </summary>
-    /// <seealso cref="ELREVEX.Parsing.Base.ColumnDefinition" />
+    /// <seealso cref="ELREVEX.Parsing.ColumnDefinition" />
     public abstract class HeaderedColumnDefinition : ColumnDefinition
     {
         /// <summary>
@@ -253,8 +253,7 @@ namespace ELREVEX.Parsing.Base
         public override bool Parse(string s)
         {
             // The result is always applied, because BoolParse has no failure return here.
-            var value = Parser.BoolParse(s);
-            return Apply(value);
+            return Apply(Parser.BoolParse(s));
         }
     }
 

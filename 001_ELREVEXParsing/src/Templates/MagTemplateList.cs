@@ -145,7 +145,7 @@ public class MagTemplateList
         span[23] = SetSeaQuestPressureSensorCalibrateForCurrentDepthPromptTemplate();
         span[24] = SetSeaQuestPressureSensorMenuPromptTemplate();
         span[25] = SetSeaQuestScanSensorsTemplate();
-        span[26] = SetTxcvrTimePromptTemplate2();
+        span[26] = SetTxcvrArrowPromptTemplate();
         span[27] = SetStopSamplingTemplate();
         span[28] = SetTextFromBinaryTemplate();
         span[29] = SetToggleRFTemplate();
@@ -158,8 +158,8 @@ public class MagTemplateList
         span[36] = SetZeroPressurePromptResponseTemplate();
         span[37] = SetZeroPressureTemplate();
         span[38] = SetTimeTemplate();
-        span[39] = SetTimeTemplate2();
-        span[40] = SetTimeTemplate3();
+        span[39] = SetTransceiverTimeTemplate();
+        span[40] = SetTransceiverTimeSetTemplate();
         span[41] = SetExplorerScanSensorsTemplate();
         span[42] = SetScanSensorsTemplate();
         span[43] = SetNodeVersionTemplate();
@@ -648,12 +648,12 @@ public class MagTemplateList
         };
 
         // Characters 1 to 17 are the reading time. Index 0 holds the leading '*'.
-        var nextIndex = new TemplateField();
-        nextIndex.IsFixedLength = true;
-        nextIndex.StartIndex = 1;
-        nextIndex.FieldLength = 17;
-        nextIndex.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
-        longReadingTemplate.TemplateFields.Add(nextIndex);
+        var readingTimeField = new TemplateField();
+        readingTimeField.IsFixedLength = true;
+        readingTimeField.StartIndex = 1;
+        readingTimeField.FieldLength = 17;
+        readingTimeField.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
+        longReadingTemplate.TemplateFields.Add(readingTimeField);
         var magneticField = new TemplateField();
         magneticField.IsFixedLength = false;
         magneticField.StartString = "F:";
@@ -733,12 +733,12 @@ public class MagTemplateList
             TemplateFields = new List<TemplateField>(),
         };
 
-        var nextIndex = new TemplateField();
-        nextIndex.IsFixedLength = true;
-        nextIndex.StartIndex = 1;
-        nextIndex.FieldLength = 17;
-        nextIndex.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
-        longReadingTemplate.TemplateFields.Add(nextIndex);
+        var readingTimeField = new TemplateField();
+        readingTimeField.IsFixedLength = true;
+        readingTimeField.StartIndex = 1;
+        readingTimeField.FieldLength = 17;
+        readingTimeField.ResponseField = new ResponseField("ReadingTime", "DateTime", "");
+        longReadingTemplate.TemplateFields.Add(readingTimeField);
         var magneticField = new TemplateField();
         magneticField.IsFixedLength = false;
         magneticField.StartString = "F:";
@@ -889,7 +889,7 @@ public class MagTemplateList
         return couldNotFindTowfishTemplate;
     }
 
-    private static Template SetTxcvrTimePromptTemplate2()
+    private static Template SetTxcvrArrowPromptTemplate()
     {
         // Matches any line that starts with "->". The prompt field is those two characters.
         var timePrompt = new Template(new TxcvrTimePromptRO())
@@ -1016,7 +1016,7 @@ public class MagTemplateList
     {
         // Reads an 8-line block. The identifying pattern is identical to the change-gain prompt's.
         // Only the field start strings differ: this one starts at "X - cancel".
-        var changeGainVO = new Template(new PressureSensorMenuPromptVO())
+        var menuPrompt = new Template(new PressureSensorMenuPromptVO())
         {
             TemplateName = "CalibratePressureSensorMenuPromptVO",
             NumberOfLines = 8,
@@ -1028,9 +1028,9 @@ public class MagTemplateList
         promptField.StartString = "X - cancel";
         promptField.EndString = "";
         promptField.ResponseField = new ResponseField("Prompt", "string", "");
-        changeGainVO.TemplateFields.Add(promptField);
+        menuPrompt.TemplateFields.Add(promptField);
 
-        return changeGainVO;
+        return menuPrompt;
     }
 
     private static Template SetPressureSensorChangeGainPromptTemplate()
@@ -1117,7 +1117,6 @@ public class MagTemplateList
         };
 
         var maxDisplayableField = new TemplateField();
-        maxDisplayableField = new TemplateField();
         maxDisplayableField.IsFixedLength = false;
         maxDisplayableField.StartString = "Current FS:";
         maxDisplayableField.EndString = "m";
@@ -1351,7 +1350,7 @@ public class MagTemplateList
 
     public static Template SetNodeVersionTemplate()
     {
-        var nodeVersionRo = new Template(new NodeVersionRO())
+        return new Template(new NodeVersionRO())
         {
             TemplateName = "Node Firmware Version",
             NumberOfLines = 1,
@@ -1367,8 +1366,6 @@ public class MagTemplateList
                 }
             },
         };
-
-        return nodeVersionRo;
     }
 
 
@@ -1531,7 +1528,7 @@ public class MagTemplateList
         return timeObject;
     }
 
-    private static Template SetTimeTemplate2()
+    private static Template SetTransceiverTimeTemplate()
     {
         // Line format "yyyy-MM-dd(ddd) HH:mm:ss.fff": 10 + 5 + 1 + 12 = 28 characters, read
         // from index 0.
@@ -1552,7 +1549,7 @@ public class MagTemplateList
         return timeObject;
     }
 
-    private static Template SetTimeTemplate3()
+    private static Template SetTransceiverTimeSetTemplate()
     {
         var timeObject = new Template(new TransceiverTimeRO())
         {
@@ -1583,7 +1580,6 @@ public class MagTemplateList
         };
 
         var autoTuning = new TemplateField();
-        autoTuning = new TemplateField();
         autoTuning.IsFixedLength = false;
         autoTuning.StartString = "^Autotuning is ";
         autoTuning.EndString = "$";
@@ -1672,12 +1668,12 @@ public class MagTemplateList
             TemplateFields = new List<TemplateField>(),
         };
 
-        var signalSignalStrength = new TemplateField();
-        signalSignalStrength.IsFixedLength = false;
-        signalSignalStrength.StartString = "S:";
-        signalSignalStrength.EndString = "B:";
-        signalSignalStrength.ResponseField = new ResponseField("SignalStrength", "int", "");
-        scanSensorsObject.TemplateFields.Add(signalSignalStrength);
+        var signalStrength = new TemplateField();
+        signalStrength.IsFixedLength = false;
+        signalStrength.StartString = "S:";
+        signalStrength.EndString = "B:";
+        signalStrength.ResponseField = new ResponseField("SignalStrength", "int", "");
+        scanSensorsObject.TemplateFields.Add(signalStrength);
 
         var voltage = new TemplateField();
         voltage.IsFixedLength = false;
@@ -1784,7 +1780,6 @@ public class MagTemplateList
         scanSensorsObject.TemplateFields.Add(amperage);
 
         var wattage = new TemplateField();
-        wattage = new TemplateField();
         wattage.IsFixedLength = false;
         wattage.StartString = "mA,.";
         wattage.EndString = "W";

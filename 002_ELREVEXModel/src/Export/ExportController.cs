@@ -142,8 +142,8 @@ namespace ELREVEX.Model.Export
                     // Files are named from image type and id, so exporting twice into the same
                     // folder overwrites the earlier files.
                     string fileName = $"{vo.ImageType}{vo.Id}.gxf";
-                    string tmpFilePathName = Path.Combine(filePath, fileName);
-                    ExportImageSourceData(tmpFilePathName, vo, progress, cancellationToken);
+                    string gridFilePath = Path.Combine(filePath, fileName);
+                    ExportImageSourceData(gridFilePath, vo, progress, cancellationToken);
                     imageNum += 1;
                     progress.Report(new ProgressReportArgs { Message = $"Saved {imageNum} of {count} grids" });
                 }
@@ -352,7 +352,7 @@ namespace ELREVEX.Model.Export
         {
             imageNum += 1;
             string fileName = $"{imageSourceDataVo.ImageType}{imageSourceDataVo.Id}.gxf";
-            string tmpFilePathName = Path.Combine(args.FilePath, fileName);
+            string gridFilePath = Path.Combine(args.FilePath, fileName);
 
             var options = SurfacePlotArgs.Copy((SurfacePlotArgs)imageSourceDataVo.ExportOptions);
 
@@ -372,7 +372,7 @@ namespace ELREVEX.Model.Export
             Matrix<float> maskMtx = surfacePlot.CreateMaskMatrix(geoMatrix, options);
 
             args.Progress.Report(new ProgressEventArgs($"Writing grid #{imageNum}/{imageCount}", (imageNum / imageCount) * 80));
-            WriteMaskedAsegFile(geoMatrix, maskMtx, tmpFilePathName);
+            WriteMaskedAsegFile(geoMatrix, maskMtx, gridFilePath);
             args.Progress.Report(new ProgressEventArgs($"Done {imageCount} grid files", (imageNum / imageCount) * 100));
 
             return imageNum;
@@ -574,7 +574,7 @@ namespace ELREVEX.Model.Export
             var meridian = UtmConvert.CentralMeridian(imageData.Region.NorthWest.Zone);
             // The sign of the zone number selects the false northing written at the end of the
             // Transverse Mercator line: zero for positive zones, 10000000 otherwise.
-            int falseEasting = imageData.Region.NorthWest.Zone > 0 ? 0 : 10000000;
+            int falseNorthing = imageData.Region.NorthWest.Zone > 0 ? 0 : 10000000;
 
 
             // The origin is the western easting and the southern northing, matching #SENSE 1 with
@@ -599,7 +599,7 @@ namespace ELREVEX.Model.Export
 #MAP_PROJECTION
 ""WGS 84 / UTM zone {imageData.Region.NorthWest.ZoneString}""                                                       
 ""WGS 84"",{ellipsoid.EquatorialRadius},{ellipsoid.Eccentricity},0  
-""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseEasting}  
+""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseNorthing}  
 
 #SENSE
 1
@@ -666,11 +666,11 @@ namespace ELREVEX.Model.Export
                 InputRows = gridInfo.RowCount,
                 InputColumns = gridInfo.ColumnCount
             };
-            var escapeMtx = aSigCalc.LoadXyzToMatrix(aSigCalc.InputFilePath, out _, out _);
+            var sourceMtx = aSigCalc.LoadXyzToMatrix(aSigCalc.InputFilePath, out _, out _);
             // The search radius is stored in metres and converted to degrees, because this mask is
             // built in geographic coordinates.
             var searchRadiusDegrees = (sourceData.ExportOptions as SurfacePlotArgs).SearchRadius.MetersToDegrees();
-            var maskMtx = aSigCalc.LoadXyzMaskToMatrix(maskPath, escapeMtx, searchRadiusDegrees);
+            var maskMtx = aSigCalc.LoadXyzMaskToMatrix(maskPath, sourceMtx, searchRadiusDegrees);
 
             // Open file and write contents.
             using (StreamWriter writer = new StreamWriter(outPath))
@@ -680,9 +680,9 @@ namespace ELREVEX.Model.Export
                 int chars = 0;
                 int count = 0;
 
-                for (var i = 0; i < escapeMtx.RowCount; i++)
+                for (var i = 0; i < sourceMtx.RowCount; i++)
                 {
-                    for (var j = 0; j < escapeMtx.ColumnCount; j++)
+                    for (var j = 0; j < sourceMtx.ColumnCount; j++)
                     {
                         count += 1;
                         var sourceValue = maskMtx[i, j];
@@ -772,7 +772,7 @@ namespace ELREVEX.Model.Export
         {
             var ellipsoid = Ellipsoid.GetDefaultEllipsoid();
             var meridian = UtmConvert.CentralMeridian(imageData.Bounds.NorthWest.Zone);
-            int falseEasting = imageData.Bounds.NorthWest.Zone > 0 ? 0 : 1000000;
+            int falseNorthing = imageData.Bounds.NorthWest.Zone > 0 ? 0 : 1000000;
 
             return $@"#TITLE
 {imageData.ImageType}  
@@ -791,7 +791,7 @@ namespace ELREVEX.Model.Export
 #MAP_PROJECTION
 ""WGS 84 / UTM zone {imageData.Bounds.NorthWest.ZoneString}""                                                       
 ""WGS 84"",{ellipsoid.EquatorialRadius},{ellipsoid.Eccentricity},0  
-""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseEasting}  
+""Transverse Mercator"",0.0,{meridian},0.9996,500000,{falseNorthing}  
 
 #SENSE
 1

@@ -132,8 +132,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
                 }
                 testChars++;
                 // Padded to at least two digits: 4 becomes "04", 123 stays "123".
-                string name = $"Test{LoggedDevice.DisplayName}{DateTime.UtcNow:yyyy-MM-dd}({testChars:00}).log";
-                return name;
+                return $"Test{LoggedDevice.DisplayName}{DateTime.UtcNow:yyyy-MM-dd}({testChars:00}).log";
             }
             catch (System.Exception)
             {
@@ -428,7 +427,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         /// </summary>
         protected void SetLoggedDeviceOptions(DeviceType deviceType)
         {
-            var nonEmvStringDeviceDescriptors    = _container
+            var deviceDescriptors    = _container
                 .ResolveAll<IDeviceDescriptor>()
                 .Where(di => di.DeviceType == deviceType)
                 .ToList();
@@ -436,17 +435,17 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             // registered.
             if (deviceType == DeviceType.Mag && 
                 !_isMultiportMag && 
-                nonEmvStringDeviceDescriptors.Count() > 1)
+                deviceDescriptors.Count() > 1)
             {
-                nonEmvStringDeviceDescriptors = new List<IDeviceDescriptor>() { nonEmvStringDeviceDescriptors.First() };
+                deviceDescriptors = new List<IDeviceDescriptor>() { deviceDescriptors.First() };
             }
              // Captured before Clear, which may reset LoggedDevice through binding.
              var existingSelectedDevice = LoggedDevice?.DeviceDescriptor?.ProxyId ?? System.Guid.Empty;
 
             LoggedDeviceOptions.Clear();
 
-            if (nonEmvStringDeviceDescriptors.Any())
-                foreach (var deviceDescriptor in nonEmvStringDeviceDescriptors)
+            if (deviceDescriptors.Any())
+                foreach (var deviceDescriptor in deviceDescriptors)
                     AddLoggedDeviceOption(deviceDescriptor);
             // A single choice is always selected, whatever was chosen before.
             if (LoggedDeviceOptions.Count == 1)
@@ -482,8 +481,8 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             if (!string.IsNullOrEmpty(deviceDescriptor.PortName))
                 portName = deviceDescriptor.PortName;
             var displayName = portName;
-            // A slot name equal to SlotId.ToString(-1) is left out of the display name.
-            if (!string.IsNullOrEmpty(deviceDescriptor.SlotName) && deviceDescriptor.SlotName != SlotId.ToString(-1))
+            // A slot name equal to SlotId.ToString(SlotId.None) is left out of the display name.
+            if (!string.IsNullOrEmpty(deviceDescriptor.SlotName) && deviceDescriptor.SlotName != SlotId.ToString(SlotId.None))
                 displayName += " (" + deviceDescriptor.SlotName + ")";
             // Falls back to the descriptor name when there is neither a port nor a slot.
             if (string.IsNullOrEmpty(displayName))

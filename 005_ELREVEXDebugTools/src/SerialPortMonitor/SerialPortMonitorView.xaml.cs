@@ -58,9 +58,9 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         private static void OnCheckBoxVisibilityChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var p = (SerialPortMonitorView)d;
-            var oldIsTwoWay = (Visibility)e.OldValue;
-            var newIsTwoWay = p.CheckBoxVisibility;
-            p.OnCheckBoxVisibilityChanged(oldIsTwoWay, newIsTwoWay);
+            var oldCheckBoxVisibility = (Visibility)e.OldValue;
+            var newCheckBoxVisibility = p.CheckBoxVisibility;
+            p.OnCheckBoxVisibilityChanged(oldCheckBoxVisibility, newCheckBoxVisibility);
         }
 
         protected virtual void OnCheckBoxVisibilityChanged(Visibility oldCheckBoxVisibility,
@@ -142,10 +142,9 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
         {
             if (IsLogging != true)
                 return;
-            var displayString = rawMsg;
             // Trailing CR/LF is stripped before display, so each sent message shows as one list
             // line. EndedOnLineBreak below still records whether the raw text ended in one.
-            displayString = displayString.TrimEnd('\r', '\n').ConvertControlCharacters();
+            var displayString = rawMsg.TrimEnd('\r', '\n').ConvertControlCharacters();
 
             AddLine($"{prefix}{displayString}"); //adds msg to LogListBox
             // For sent data, either a lone '\n' or a lone '\r' at the end counts as a line break.
@@ -182,14 +181,13 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
             // break, a short gap and no send in between) is the chunk joined onto the last line.
             // For example, "12" then "34\r\n" 50 ms apart show as one line "1234" if 50 ms is
             // under the setting.
-            var appendToPrevLine = EndedOnLineBreak || enoughTimePassed ||
+            var startNewLine = EndedOnLineBreak || enoughTimePassed ||
                                    LastTimeLoggedSentData > LastTimeLoggedReceivedData;
-            var displayString = rawMsg;
-            displayString = displayString.TrimEnd('\r', '\n').ConvertControlCharacters();
+            var displayString = rawMsg.TrimEnd('\r', '\n').ConvertControlCharacters();
 
             // Only a new line gets the prefix. Appended chunks are added bare, so a joined reply
             // carries one prefix.
-            if (appendToPrevLine)
+            if (startNewLine)
                 AddLine($"{prefix}{displayString}");
             else
                 AppendToLastLine(displayString);
@@ -354,7 +352,7 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
 
             // Maps Ctrl+A..Ctrl+Z to ASCII 1..26. Key.A is 44 in the WPF Key enum, so A gives 44 -
             // 44 + 1 = 1 and Z gives 26.
-            char c = (char)((int)key - 44 + 1);
+            char c = (char)((int)key - (int)Key.A + 1);
             return new string(c, 1);
         }
 

@@ -12,7 +12,7 @@ using ELREVEX.Infrastructure.Extensions;
 using ELREVEX.Model;
 using Prism.Events;
 using Unity;
-using WindowService = System.Windows.Window;
+using Window = System.Windows.Window;
 
 namespace ELREVEX.Views.Error
 {
@@ -384,18 +384,16 @@ namespace ELREVEX.Views.Error
         private void ShowFadingMessage(WarningEventArgs args)
         {
             // find parent window of view
-            WindowService parent = System.Windows.Application.Current.Windows.OfType<WindowService>()
+            Window parent = System.Windows.Application.Current.Windows.OfType<Window>()
                 .Where(w => w.GetType().ToString().Contains("Shell") ||
                             w.GetType().ToString().Contains("GPSWindowView")).FirstOrDefault();
 
             if (parent == null)
             {
                 // Falls back to the single active window, then to the application's main window.
-                parent = System.Windows.Application.Current.Windows.OfType<WindowService>()
+                parent = System.Windows.Application.Current.Windows.OfType<Window>()
                     .SingleOrDefault(x => x.IsActive) ?? System.Windows.Application.Current.MainWindow;
             }
-
-            WindowService parentWindow = parent;
 
             // create new window
             FadingMessageBox fadingMessageBox =
@@ -407,7 +405,7 @@ namespace ELREVEX.Views.Error
             // The pop-up sits 20 units below the anchor's top, unless the anchor is itself the
             // fading window, in which case it keeps the same top.
             fadingMessageBox.Top =
-                parentWindow.Name == "FadingMessageWindow" ? parentWindow.Top : parentWindow.Top + 20;
+                parent.Name == "FadingMessageWindow" ? parent.Top : parent.Top + 20;
             fadingMessageBox.ShowActivated = false;
             try
             {
@@ -421,7 +419,7 @@ namespace ELREVEX.Views.Error
 
             // Left is set after Show because ActualWidth is only measured once the window is
             // shown. This right-aligns the pop-up with the anchor's right edge.
-            fadingMessageBox.Left = parentWindow.Left + parentWindow.ActualWidth - fadingMessageBox.ActualWidth;
+            fadingMessageBox.Left = parent.Left + parent.ActualWidth - fadingMessageBox.ActualWidth;
 
             // Opacity is restored before the fader restarts, so a box that had already faded
             // becomes visible again.

@@ -93,7 +93,7 @@ namespace ELREVEX.Views.Shared
         public static readonly DependencyProperty FlagSizeProperty = 
             DependencyProperty.Register("FlagSize",
             typeof(double), typeof(LaybackMarkerControl),
-            new FrameworkPropertyMetadata((double)1.0,
+            new FrameworkPropertyMetadata(1.0,
                 OnFlagSizeChanged
            )
         );
@@ -154,7 +154,7 @@ namespace ELREVEX.Views.Shared
         /// </summary>
         private Shape RenderNormalMarker()
         {
-            Path flag = new()
+            return new Path()
             {
                 Width = 12,
                 Height = 12,
@@ -164,7 +164,6 @@ namespace ELREVEX.Views.Shared
                 Stretch = Stretch.Uniform,
                 Data = (Geometry)FindResource("LaybackMarkerGeometry")
             };
-            return flag;
         }
 
         /// <summary>

@@ -159,8 +159,7 @@
           // Fields are split on every comma; quoted commas are not honoured, so LoadObject gets
           // the raw pieces.
           var fields = line.Split(',');
-          var obj = LoadObject(fields);
-          ImportedObjects.Add(obj);
+          ImportedObjects.Add(LoadObject(fields));
         }
         catch
         {
@@ -245,7 +244,7 @@
           // dividing by zero. Example: 512 of 2048 bytes gives 25. BytesRead only grows through
           // Read, so the base ParseNextLine alone leaves it at 0.
           var percentDone = FileSize == 0 ? 100 : (int)(BytesRead * 100 / FileSize);
-          var progressArgs = new FileImportProgressEventArgs(ImportFileType, (double)percentDone);
+          var progressArgs = new FileImportProgressEventArgs(ImportFileType, percentDone);
           BgWorker.ReportProgress(percentDone, progressArgs);
         }
 
@@ -329,8 +328,7 @@
         }
         else
         {
-          var result = (FileImportResult<T>)e.Result;
-          ApplyResult(result);
+          ApplyResult((FileImportResult<T>)e.Result);
           ProgressEvent.Publish(new FileImportProgressEventArgs(ImportFileType, 100, false));
           Reporter.Write("");
           Reporter.Write("Import completed.");
@@ -396,8 +394,7 @@
         try
         {
           Reader = new StreamReader(DataFileName);
-          var info = new FileInfo(DataFileName);
-          FileSize = info.Length;
+          FileSize = new FileInfo(DataFileName).Length;
         }
         catch (Exception e)
         {

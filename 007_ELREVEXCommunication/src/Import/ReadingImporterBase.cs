@@ -145,15 +145,15 @@ public abstract class ReadingImporterBase<T>
         ErrorReporter.TellUserSummary(result);
 
         //let the status bar know the progress bar is done.
-        var status2 = EventAggregator.GetEvent<FileImportProgressEvent>();
-        var progress2 = new FileImportProgressEventArgs(FileType, 0)
+        var completedStatus = EventAggregator.GetEvent<FileImportProgressEvent>();
+        var completedProgress = new FileImportProgressEventArgs(FileType, 0)
                            {
                                Percent = 100,
                                Completed = true,
                                FileName = result.FileName,
                                ImportedLines = result.ImportedLineCount
                            };
-        status2.Publish(progress2);
+        completedStatus.Publish(completedProgress);
     }
 
     /// <summary>
@@ -225,8 +225,7 @@ public abstract class ReadingImporterBase<T>
 
         // This is the read position as a percentage of the stream length. For example, 2,500 bytes
         // into a 10,000-byte file gives 25.
-        var cvt = Convert.ToInt16(((Convert.ToDouble(reader.BaseStream.Position) / (Convert.ToDouble(reader.BaseStream.Length) )) * 100));
-        worker.ReportProgress(cvt);
+        worker.ReportProgress(Convert.ToInt16(((Convert.ToDouble(reader.BaseStream.Position) / (Convert.ToDouble(reader.BaseStream.Length) )) * 100)));
         progressTimer.Restart();
     }
 

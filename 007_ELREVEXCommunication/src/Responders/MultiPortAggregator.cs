@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using ELREVEX.Infrastructure.Buffer;
-using ELREVEX.Infrastructure.Buffer.ELREVEX.Infrastructure.Buffer;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
@@ -131,7 +130,7 @@ public class MultiPortAggregator : IMultiPortAggregator
     /// Returns true when the list was handled here and false when the caller should handle it. An
     /// empty list is treated as handled and changes nothing.
     /// </summary>
-    public bool HandleIdListRO_SYN2(SynNodeListRO rsp, IDeviceProxy proxy)
+    public bool HandleSyn2NodeListRO(SynNodeListRO rsp, IDeviceProxy proxy)
     {
         if (rsp.Ids.Count == 0)
         {
@@ -204,7 +203,7 @@ public class MultiPortAggregator : IMultiPortAggregator
         var masterNode = Mag.Structure.NodeList.FirstOrDefault(node => node.SerialNumber == masterIdFromResponse);
         if (masterNode != null)
         {
-            if (proxy?.DeviceDescriptor.SlotId != -1 && proxy?.DeviceDescriptor.SlotId != masterNode.SlotId)
+            if (proxy?.DeviceDescriptor.SlotId != SlotId.None && proxy?.DeviceDescriptor.SlotId != masterNode.SlotId)
             {
                 var slot = Mag.Structure.Frame.Slots.FirstOrDefault(s => s.Id == proxy.DeviceDescriptor.SlotId);
                 if (slot != null)
@@ -244,7 +243,7 @@ public class MultiPortAggregator : IMultiPortAggregator
 
     public bool HandleNodeListResponse(SynNodeListRO rsp, IDeviceProxy proxy)
     {
-        return HandleIdListRO_SYN2(rsp, proxy);
+        return HandleSyn2NodeListRO(rsp, proxy);
     }
 
     public void HandleSynTimeResponse(Syn2TimeRO stro, IDeviceProxy proxy)

@@ -38,7 +38,7 @@ namespace ELREVEX.Model.Export.Survey
 
 		protected List<MagReadingVO> MagReadings;
 		protected GpsReadingList GpsReadings;
-		protected GpsReadingList GpsReadings2;
+		protected GpsReadingList SecondaryGpsReadings;
 		protected FieldAdjuster FieldAdjuster;
 		protected List<MarkerVO> Markers;
 
@@ -325,17 +325,17 @@ namespace ELREVEX.Model.Export.Survey
 		protected GpsReadingList GetGpsReadings()
 			{
 			GPSStorage gpsDB = _container.Resolve<GPSStorage>();
-			var listy = new GpsReadingList(Gps.GPSReadings.Readings, GeoCalculator);
+			var gpsReadings = new GpsReadingList(Gps.GPSReadings.Readings, GeoCalculator);
 
 			// If we are showing error data, we should also show the 'secondary' derived gps loc data
 			if (ShowSecondaryGpsData)
 			{
-				// GpsReadings2 is only filled when ShowSecondaryGpsData is set.
+				// SecondaryGpsReadings is only filled when ShowSecondaryGpsData is set.
 				// GetSecondaryFishPosition needs that flag on.
-				GpsReadings2 = new GpsReadingList(gpsDB.ReadGPSReadings(false), GeoCalculator);
+				SecondaryGpsReadings = new GpsReadingList(gpsDB.ReadGPSReadings(false), GeoCalculator);
 			}
 				
-			return listy;
+			return gpsReadings;
 			}
 
 		/// <summary>
@@ -445,9 +445,7 @@ namespace ELREVEX.Model.Export.Survey
 			string delimiter = string.IsNullOrWhiteSpace(Options.Delimiter) ? ColumnGutter : Options.Delimiter;
 			string firstString = columnValues.FirstOrDefault();
 			// With no columns, firstString is null and the row is just the newline.
-			string output = columnValues.Skip(1).Aggregate(firstString, (string s, string c) => { return s + delimiter + c; });
-
-			return output;
+			return columnValues.Skip(1).Aggregate(firstString, (string s, string c) => { return s + delimiter + c; });
 			} //end FormatColumnValues()
 
 		protected static void WriteString(FileStream fs, string content)
@@ -463,9 +461,7 @@ namespace ELREVEX.Model.Export.Survey
 
 			// First() throws on an empty list, so a header needs at least one column.
 			var v = values.First();
-			string ret = values.Skip(1).Aggregate(v, (sum, val) => sum + delimiter + val);
-
-			return ret;
+			return values.Skip(1).Aggregate(v, (sum, val) => sum + delimiter + val);
 			}
 
 		/// <summary>
@@ -657,7 +653,7 @@ namespace ELREVEX.Model.Export.Survey
 
 		protected GeoPoint GetSecondaryFishPosition(MagReadingVO mr)
 			{
-			return GpsReadings2.GetFishLocation(mr.ReadingTime);
+			return SecondaryGpsReadings.GetFishLocation(mr.ReadingTime);
 			}
 
 		protected double GetPositionChange(MagReadingVO mr)
