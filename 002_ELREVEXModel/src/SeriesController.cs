@@ -338,8 +338,9 @@ public class SeriesController : ISeriesController {
       var combinedSamples = new double[count];
       var i = 0;
       foreach(var mr in readings) {
-         // The first operand seeds the result through firstOperandOp and every later operand goes through
-         // laterOperandOp, so for SUBTRACT the result is first minus the rest; e.g. 10, 3, 2 gives 5.
+         // The first operand seeds the result through firstOperandOp and every later operand goes
+         // through laterOperandOp, so for SUBTRACT the result is first minus the rest; e.g. 10, 3,
+         // 2 gives 5.
          var sum = firstOperandOp(0, mr, args.Operands[0]);
          foreach(var s in args.Operands.Skip(1)) sum = laterOperandOp(sum, mr, s);
          combinedSamples[i] = finalOp(sum, args);
@@ -393,8 +394,8 @@ public class SeriesController : ISeriesController {
          // readings.
          var count = this.Mag.MagReadings.Readings.Count(mr => !mr.Deleted.HasValue);
          var readings = this.Mag.MagReadings.Readings.Where(mr => !mr.Deleted.HasValue).ToList();
-         // This always combines, even for a single operand; with one operand only firstOperandOp and the
-         // final step run.
+         // This always combines, even for a single operand; with one operand only firstOperandOp and
+         // the final step run.
          var smoothedSamples = CombineSeriesValues(readings, count, args);
          smoothedSamples = SmoothSeriesValues(args, originalSeries, smoothedSamples);
          // Scaling is applied after despiking and smoothing, so the despike tolerance is in the
