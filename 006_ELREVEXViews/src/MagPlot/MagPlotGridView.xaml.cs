@@ -53,18 +53,18 @@ public partial class MagPlotGridView : UserControl, IMagPlotGridView
     private void DrawHorizontalLines(double centerline)
     {
         DrawHorizontalLine(centerline);
-        var num = 1;
-        var num2 = centerline + num * VerticalSpacing;
-        var num3 = centerline - num * VerticalSpacing;
+        var step = 1;
+        var belowY = centerline + step * VerticalSpacing;
+        var aboveY = centerline - step * VerticalSpacing;
         // Lines are added in pairs, one above and one below the centre, and the loop stops once
         // either side leaves the control.
-        while (num2 < ActualHeight && num3 > 0.0)
+        while (belowY < ActualHeight && aboveY > 0.0)
         {
-            DrawHorizontalLine(num2);
-            DrawHorizontalLine(num3);
-            num++;
-            num2 = centerline + num * VerticalSpacing;
-            num3 = centerline - num * VerticalSpacing;
+            DrawHorizontalLine(belowY);
+            DrawHorizontalLine(aboveY);
+            step++;
+            belowY = centerline + step * VerticalSpacing;
+            aboveY = centerline - step * VerticalSpacing;
         }
     }
 
