@@ -225,14 +225,14 @@ namespace ELREVEX.Views.GPS.GeoPlot
 			var isSelected = ReferenceEquals(guideLine, this.Model.ViewSelectionModel.SelectedGuideLine);
 			// Labels are drawn only on full draws, and then for the selected line or for all lines
 			// when the setting is on.
-			bool flag = !isFastDraw && (isSelected || this.IsDrawAllLabelsEnabled);
+			bool showLabels = !isFastDraw && (isSelected || this.IsDrawAllLabelsEnabled);
 			GuideLineControl element = _factory.GetGuideLine(guideLine, " " + guideLine.LineName + " ", GetLabelToolTip(guideLine));
 			panel.Children.Add(element);
 			element.IsSelected = isSelected;
 			// The selected line sits above others (100 against 10).
 			Panel.SetZIndex(element, isSelected ? 100 : 10);
-			element.Place(start, end, LabelsRotate, flag);
-			if (flag)
+			element.Place(start, end, LabelsRotate, showLabels);
+			if (showLabels)
 			{
 				SetRotationTransformation(element.LineDirection, element.StartLabel, element.EndLabel);
 			}
