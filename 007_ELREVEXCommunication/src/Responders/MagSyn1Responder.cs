@@ -293,7 +293,7 @@ namespace ELREVEX.Communication.Responders
             }
             else
             {
-                var num = Mag.Structure.NodeList.OnlineNodes.Count();
+                var onlineNodeCount = Mag.Structure.NodeList.OnlineNodes.Count();
             }
         }
 
