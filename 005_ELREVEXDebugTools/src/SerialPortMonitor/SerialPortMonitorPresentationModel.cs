@@ -126,8 +126,8 @@ namespace ELREVEX.DebugTools.SerialPortMonitor
                     {
                         // The capture allows an empty match, as in "()", which makes int.Parse
                         // throw and drops to the catch below.
-                        var num = int.Parse(match.Groups[1].Value);
-                        testChars = System.Math.Max(testChars, num);
+                        var fileNumber = int.Parse(match.Groups[1].Value);
+                        testChars = System.Math.Max(testChars, fileNumber);
                     }
                 }
                 testChars++;
