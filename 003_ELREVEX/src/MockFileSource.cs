@@ -208,31 +208,31 @@ public class MockFileSource : IMockFileSource
 		if (line != null)
 		{
 			LastLine = line;
-			string[] array = line.Split(',');
-			if (array.Length < 18)
+			string[] fields = line.Split(',');
+			if (fields.Length < 18)
 			{
 				return false;
 			}
 			ReadingTime = DateTime.UtcNow + TimeOffset;
-			string field = array[1];
-			string signal = array[2];
-			string depth = array[3];
-			string altitude = array[4];
-			string leak = array[5];
-			string measurementTime = array[6];
-			string quality = array[7];
-			string flags = array[8];
-			string lat = array[9];
-			string lon = array[10];
-			string aft = array[11];
-			string starboard = array[12];
-			string port = array[13];
-			string vertical = array[14];
-			string pitch = array[15];
-			string roll = array[16];
-			string heading = array[17];
-			string depth2 = ((array.Length > 18) ? array[18] : "0");
-			string altitude2 = ((array.Length > 19) ? array[19] : "0");
+			string field = fields[1];
+			string signal = fields[2];
+			string depth = fields[3];
+			string altitude = fields[4];
+			string leak = fields[5];
+			string measurementTime = fields[6];
+			string quality = fields[7];
+			string flags = fields[8];
+			string lat = fields[9];
+			string lon = fields[10];
+			string aft = fields[11];
+			string starboard = fields[12];
+			string port = fields[13];
+			string vertical = fields[14];
+			string pitch = fields[15];
+			string roll = fields[16];
+			string heading = fields[17];
+			string depth2 = ((fields.Length > 18) ? fields[18] : "0");
+			string altitude2 = ((fields.Length > 19) ? fields[19] : "0");
 			// Each flag becomes its letter or a single space, so the flag fields always keep a
 			// width of one character.
 			string weak = (flags.Contains("W") ? "W" : " ");
@@ -297,18 +297,18 @@ public class MockFileSource : IMockFileSource
 			LastLine = line;
 			// Unlike ParseSQ, this method does not check the field count, so a line with fewer
 			// than 11 fields throws an index exception.
-			string[] array = line.Split(',');
+			string[] fields = line.Split(',');
 			ReadingTime = DateTime.UtcNow + TimeOffset;
-			string field = array[1];
-			string signal = array[2];
-			string depth = array[3];
-			string altitude = array[4];
-			string leak = array[5];
-			string measurementTime = array[6];
-			string quality = array[7];
-			string flags = array[8];
-			string lat = array[9];
-			string lon = array[10];
+			string field = fields[1];
+			string signal = fields[2];
+			string depth = fields[3];
+			string altitude = fields[4];
+			string leak = fields[5];
+			string measurementTime = fields[6];
+			string quality = fields[7];
+			string flags = fields[8];
+			string lat = fields[9];
+			string lon = fields[10];
 			string weak = (flags.Contains("W") ? "W" : " ");
 			string poor = (flags.Contains("P") ? "P" : " ");
 			string mistuned = (flags.Contains("M") ? "M" : " ");
