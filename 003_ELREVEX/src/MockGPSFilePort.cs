@@ -113,12 +113,12 @@ public class MockGPSFilePort : MockGPSPort
 
 	private string BuildRMCSentence(string readingTime, string lat, string lng, string speed, double heading, bool isValid)
 	{
-		string text = "$GPRMC," + readingTime + (isValid ? ",A" : ",V") + "," + lat + "," + lng + "," + speed + string.Create(Utils.AppSettingsCulture, $",{heading:000.0}") + ",";
+		string sentenceStart = "$GPRMC," + readingTime + (isValid ? ",A" : ",V") + "," + lat + "," + lng + "," + speed + string.Create(Utils.AppSettingsCulture, $",{heading:000.0}") + ",";
 		DateTime dateTime = DateTime.UtcNow;
 		dateTime = dateTime.Add(TimeOffset);
-		string text2 = text + dateTime.ToString("ddMMyy") + ",003.1,W*";
-		string str = CalcChecksum(text2);
-		return text2 + str;
+		string sentence = sentenceStart + dateTime.ToString("ddMMyy") + ",003.1,W*";
+		string checksum = CalcChecksum(sentence);
+		return sentence + checksum;
 	}
 
 	private static string BuildGGASentence(string readingTime, string lat, string lng, bool isValid)
