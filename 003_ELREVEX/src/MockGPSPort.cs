@@ -168,22 +168,22 @@ public class MockGPSPort : MockSerialPort
 
 	protected string CreateLatitude()
 	{
-		string text = DegreesToGPSString(CurrentLatitude);
+		string degreesMinutes = DegreesToGPSString(CurrentLatitude);
 		if (CurrentLatitude >= 0.0)
 		{
-			return text + ",N";
+			return degreesMinutes + ",N";
 		}
-		return text + ",S";
+		return degreesMinutes + ",S";
 	}
 
 	protected string CreateLongitude()
 	{
-		string text = DegreesToGPSString(CurrentLongitude);
+		string degreesMinutes = DegreesToGPSString(CurrentLongitude);
 		if (CurrentLongitude >= 0.0)
 		{
-			return text + ",E";
+			return degreesMinutes + ",E";
 		}
-		return text + ",W";
+		return degreesMinutes + ",W";
 	}
 
 	/// <summary>
@@ -212,8 +212,8 @@ public class MockGPSPort : MockSerialPort
 	{
 		// The timer is stopped while the reading is built, so slow ticks cannot overlap.
 		base.CycleTimer.Stop();
-		string text = RandomReading();
-		OnDataReceived(text);
+		string reading = RandomReading();
+		OnDataReceived(reading);
 		base.CycleTimer.Start();
 	}
 
