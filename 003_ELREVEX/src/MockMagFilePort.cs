@@ -101,14 +101,14 @@ public class MockMagFilePort : MockMagPort
         // A fresh Random each call; each flag slot is always one character wide, a space when
         // unset.
         var r = new Random();
-        var str = "";
+        var flags = "";
         // W and P each appear about 1 time in 30, G about 1 in 100.
-        str += r.Next(0, 30) < 1 ? "W" : " ";
-        str += r.Next(0, 30) < 1 ? "P" : " ";
+        flags += r.Next(0, 30) < 1 ? "W" : " ";
+        flags += r.Next(0, 30) < 1 ? "P" : " ";
 
-        str += SurveyFileSource.Mistuned;
-        str += r.Next(0, 100) < 1 ? "G" : " ";
+        flags += SurveyFileSource.Mistuned;
+        flags += r.Next(0, 100) < 1 ? "G" : " ";
 
-        return str;
+        return flags;
     }
 }
