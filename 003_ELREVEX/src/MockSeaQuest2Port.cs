@@ -76,10 +76,10 @@ namespace ELREVEX.SerialCom
 
                 case "D":
                 {
-                    string result2 = (Random.Next(3) == 1) ? "NoPos" : "Lock(10ms)";
+                    string gpsStatus = (Random.Next(3) == 1) ? "NoPos" : "Lock(10ms)";
 
                     string current = (Random.Next(10) + 30).ToString("000");
-                    result = $"Output 31.8V, {current}mA, 01.9W {result2}{EOL}S:006 B:+31.8V T:+028.9C D:+000.8m L0";
+                    result = $"Output 31.8V, {current}mA, 01.9W {gpsStatus}{EOL}S:006 B:+31.8V T:+028.9C D:+000.8m L0";
                 }
                     break;
 
@@ -153,8 +153,8 @@ namespace ELREVEX.SerialCom
 
             result += String.Format(Utils.AppSettingsCulture, " R[{0:000000.000} {1:000} {2:0000} {3}]", GetAftField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
-            int s = GetSignalStrength();
-            result += String.Format(Utils.AppSettingsCulture, " A[{0:000.00} {1:000} 00.5 30]", GetAltitude(), s);
+            int altimeterStrength = GetSignalStrength();
+            result += String.Format(Utils.AppSettingsCulture, " A[{0:000.00} {1:000} 00.5 30]", GetAltitude(), altimeterStrength);
 
             result += String.Format(Utils.AppSettingsCulture, " D{0:+0000.0;-0000.0}", GetDepth());
 
