@@ -58,8 +58,8 @@ public class MockMagArray : MockSeaQuest2Port
 		reading += timeStamp;
 		for (int i = 0; i < Nodes.Count; i++)
 		{
-			string id = Nodes[i];
-			List<SensorType> sensorTypes = MagArraySensorFlag.GetSensorTypes(byte.Parse(id.Substring(id.Length - 1), System.Globalization.NumberStyles.HexNumber));
+			string nodeEntry = Nodes[i];
+			List<SensorType> sensorTypes = MagArraySensorFlag.GetSensorTypes(byte.Parse(nodeEntry.Substring(nodeEntry.Length - 1), System.Globalization.NumberStyles.HexNumber));
 			if (sensorTypes.Contains(SensorType.Mag))
 			{
 				// Because of operator precedence this adds 0.2 times a random value and then
@@ -140,16 +140,16 @@ public class MockMagArray : MockSeaQuest2Port
 
 	private static string RespondToLoadCommand(string nodeId)
 	{
-		string text = "#load," + nodeId;
-		bool flag = new Random().Next(20) > 1;
-		return text + (flag ? ",ack\r\n" : ",nack\r\n");
+		string replyStart = "#load," + nodeId;
+		bool loaded = new Random().Next(20) > 1;
+		return replyStart + (loaded ? ",ack\r\n" : ",nack\r\n");
 	}
 
 	private static string RespondToEraseCommand(string nodeId)
 	{
-		string result = "#eras," + nodeId + ",DE,ack\r\n";
+		string reply = "#eras," + nodeId + ",DE,ack\r\n";
 		Thread.Sleep(3000);
-		return result;
+		return reply;
 	}
 
 	private string RespondToCopyCommand(string nodeId)
@@ -166,22 +166,22 @@ public class MockMagArray : MockSeaQuest2Port
 
 	private string RespondToConfigSensorsCommand(string[] parms)
 	{
-		string text = "";
+		string newEntry = "";
 		// Replaces the last flag character of the node's entry with the requested value; First
 		// throws if no entry contains the id.
-		text = NodeWithAllFlags.First((string n) => n.Contains(parms[1]));
-		text = text.Remove(text.Length - 1);
-		text += parms[2];
-		string item = Nodes.FirstOrDefault((string x) => x.Contains(parms[1]));
-		int index = Nodes.IndexOf(item);
-		Nodes.Remove(item);
-		Nodes.Insert(index, text);
-		string text2 = "#cons," + parms[1] + "," + parms[2];
+		newEntry = NodeWithAllFlags.First(entry => entry.Contains(parms[1]));
+		newEntry = newEntry.Remove(newEntry.Length - 1);
+		newEntry += parms[2];
+		string oldEntry = Nodes.FirstOrDefault(entry => entry.Contains(parms[1]));
+		int index = Nodes.IndexOf(oldEntry);
+		Nodes.Remove(oldEntry);
+		Nodes.Insert(index, newEntry);
+		string reply = "#cons," + parms[1] + "," + parms[2];
 		if (MasterId == parms[1])
 		{
-			text2 = text2 + EOL + RespondToGetListCommand();
+			reply = reply + EOL + RespondToGetListCommand();
 		}
-		return text2;
+		return reply;
 	}
 
 	private string RespondToClearMasterCommand()
@@ -194,9 +194,9 @@ public class MockMagArray : MockSeaQuest2Port
 		if (parms.Length > 1)
 		{
 			string newMasterId = parms[1];
-			string node = NodeIds.FirstOrDefault((string n) => n == newMasterId);
-			string item = Nodes.FirstOrDefault((string n) => n.StartsWith(newMasterId));
-			if (item == null || node == null)
+			string knownId = NodeIds.FirstOrDefault(id => id == newMasterId);
+			string masterEntry = Nodes.FirstOrDefault(entry => entry.StartsWith(newMasterId));
+			if (masterEntry == null || knownId == null)
 			{
 				return "#cmds," + MasterId + ",1\r\n";
 			}
@@ -207,8 +207,8 @@ public class MockMagArray : MockSeaQuest2Port
 			NodeIds.Remove(newMasterId);
 			NodeIds.Insert(0, newMasterId);
 			Nodes.Sort();
-			Nodes.Remove(item);
-			Nodes.Insert(0, item);
+			Nodes.Remove(masterEntry);
+			Nodes.Insert(0, masterEntry);
 		}
 		return "#cmds," + MasterId + ",1\r\n" + RespondToGetListCommand();
 	}
@@ -220,10 +220,10 @@ public class MockMagArray : MockSeaQuest2Port
 
 	private string RespondToGetListCommand()
 	{
-		string text = Nodes.Aggregate($"#clst,00,{Nodes.Count:00}", (string sum, string n) => sum + "," + n);
-		text = text + "*" + MockSeaQuest2Port.CalcChecksum(text, 0);
-		text += EOL;
-		return text;
+		string reply = Nodes.Aggregate($"#clst,00,{Nodes.Count:00}", (list, entry) => list + "," + entry);
+		reply = reply + "*" + MockSeaQuest2Port.CalcChecksum(reply, 0);
+		reply += EOL;
+		return reply;
 	}
 
 	private static string RespondToSetLedCommand(string[] parms)
@@ -232,9 +232,9 @@ public class MockMagArray : MockSeaQuest2Port
 		{
 			return "Led command missing parameters: Please specify node id and state (1/0 for on/off)";
 		}
-		string text = parms[1];
-		string text2 = parms[2];
-		return "#sled," + text + "," + text2;
+		string nodeId = parms[1];
+		string state = parms[2];
+		return "#sled," + nodeId + "," + state;
 	}
 
 	private string RespondToZeroDepthCommand(string[] parms)
@@ -244,9 +244,9 @@ public class MockMagArray : MockSeaQuest2Port
 			return "Zero depth command missing parameters: Please specify node id and 1";
 		}
 		lastDepth = 0.0;
-		string text = parms[1];
-		string text2 = parms[2];
-		return "#dzro," + text + "," + text2;
+		string nodeId = parms[1];
+		string value = parms[2];
+		return "#dzro," + nodeId + "," + value;
 	}
 
 	private string RespondToSampleCommand(string command, string[] parms)
@@ -255,21 +255,21 @@ public class MockMagArray : MockSeaQuest2Port
 		{
 			return "Sample command missing parameters: Please specify sample rate in Hz and '1'";
 		}
-		if (double.TryParse(parms[1], out var result))
+		if (double.TryParse(parms[1], out var requestedRate))
 		{
-			if (result == 0.0)
+			if (requestedRate == 0.0)
 			{
 				base.CycleTimer.Stop();
 			}
 			else
 			{
 				// A 50 Hz request is run at 10 Hz, which gives a 100 ms period.
-				double num = ((result == 50.0) ? 10.0 : result);
-				SamplePeriod = (int)(1000.0 / num);
+				double rate = ((requestedRate == 50.0) ? 10.0 : requestedRate);
+				SamplePeriod = (int)(1000.0 / rate);
 				DelayedCycleTimerStart(1000);
 			}
 			// The reply echoes the requested rate, not the rate actually used.
-			return $"#smpl,{result:00}\r\n";
+			return $"#smpl,{requestedRate:00}\r\n";
 		}
 		return "Can't interpret command " + command;
 	}
