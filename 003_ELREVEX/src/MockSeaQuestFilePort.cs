@@ -132,9 +132,9 @@ namespace ELREVEX.SerialCom
 
             result += String.Format(Utils.AppSettingsCulture, " R[{0:000000.000} {1:000} {2:0000} {3}]", GetAftField(), Math.Abs(strength), Math.Abs(measurementTime), gradient);
 
-            int s = GetSignalStrength();
+            int altimeterStrength = GetSignalStrength();
             // The "m" is a literal in the format, so altitude prints as, for example, "0080.0m".
-            result += String.Format(Utils.AppSettingsCulture, " A[{0:0000.0m} {1:000}]", GetAltitude(), s);
+            result += String.Format(Utils.AppSettingsCulture, " A[{0:0000.0m} {1:000}]", GetAltitude(), altimeterStrength);
 
             result += String.Format(Utils.AppSettingsCulture, " D{0:+0000.0;-0000.0}", GetDepth());
 
