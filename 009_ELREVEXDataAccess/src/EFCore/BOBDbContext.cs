@@ -393,8 +393,8 @@ namespace ELREVEX.DataAccess.EFCore
                 entity.Navigation(e => e.SeriesValues)
                     .AutoInclude();
 
-                // These are per-reading convenience values that read and write the first mag of the child
-                // sensor collections. They have no columns of their own.
+                // These are per-reading convenience values that read and write one slot's sensor in the
+                // child sensor collections. They have no columns of their own.
                 entity.Ignore(e => e.MagneticField);
                 entity.Ignore(e => e.WeakSignal);
                 entity.Ignore(e => e.GradientCondition);
