@@ -239,7 +239,8 @@ namespace ELREVEX.Views.FirmwareFlasher {
 
         /// <summary>
         /// Rebuilds LastPacket from the bytes actually written. Sending stops early as soon as any
-        /// reply byte is waiting, yet the checksum of the full packet is still sent.
+        /// reply byte is waiting; a packet cut short goes out without its checksum, and the reply
+        /// decides what follows (a '*' resends it whole).
         /// </summary>
         private void SendPacket()
         {
@@ -260,9 +261,11 @@ namespace ELREVEX.Views.FirmwareFlasher {
             }
             
 
-            SendChecksum();
+            if (count == CurrentPacket.Count)
+                SendChecksum();
 
-            // Only first transmissions advance the count. Example: 3 packets of a 65536-byte file
+            // Only first transmissions advance the count, so a packet cut short counts here: the
+            // resend its reply asks for does not. Example: 3 packets of a 65536-byte file
             // give 3*16384*100/65536 = 75%. The file size counts hex characters, so the value
             // stays far below 100.
             if (!IsResending)
