@@ -169,6 +169,8 @@ namespace ELREVEX.Views.SensorSelector
             // Setting Mag.Structure raises PropertyChanged, which calls LoadFromMag. IsSaving
             // stops that reload, and a second Save, until the structure and layback are both set.
             if (IsSaving) return;
+            // With no preset there is nothing to build, so the device keeps its structure.
+            if (SelectedMagPreset == null) return;
             IsSaving = true;
 
             Mag.Structure = CreateStructureFromProperties();
@@ -882,7 +884,7 @@ namespace ELREVEX.Views.SensorSelector
 
         public MagStructure CreateStructureFromProperties()
         {
-            // With no preset there is nothing to build, and Save then sets Mag.Structure to null.
+            // With no preset there is nothing to build, so Save leaves Mag.Structure as it is.
             if (SelectedMagPreset == null)
                 return null;
 
