@@ -30,12 +30,12 @@ namespace ELREVEX.Infrastructure
             double lat = (my / CircumEarth) * 360;
 
             lon = lon.WrapLongitude();
-            // The wrap is applied before the inverse Mercator step, so y values beyond ±90
-            // "degrees" are folded before the conversion.
-            lat = lat.WrapLatitude();
 
             // Inverse of the Mercator y formula, e.g. y = 0 gives latitude 0.
             lat = 180 / Math.PI * (2 * Math.Atan(Math.Exp(lat * Math.PI / 180.0)) - Math.PI / 2.0);
+            // The wrap comes after the inverse Mercator step: y values beyond ±90 "degrees" are
+            // latitudes above about 66° and are not folded.
+            lat = lat.WrapLatitude();
             return new GeoPoint(lat, lon);
         }
 
