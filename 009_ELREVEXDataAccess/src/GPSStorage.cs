@@ -376,7 +376,7 @@ namespace ELREVEX.DataAccess
             try
             {
                 var context = Container.Resolve<BOBDbContext>();
-                var gpsReading = await context.GpsReading.FirstOrDefaultAsync(x => x.ReadingTime == gpsReadingVo.ReadingTime);
+                var gpsReading = await context.SecondaryGpsReading.FirstOrDefaultAsync(x => x.ReadingTime == gpsReadingVo.ReadingTime);
                 if (gpsReading == null)
                     return false;
                 gpsReading.Flag = flag;
