@@ -62,15 +62,19 @@ namespace ELREVEX.Model.Export
 
         public bool SkipGPSReadingsTillTime(DateTime readingTime)
         {
-            // Advances until the current fix is at or after the reading time. A gap of more than
-            // 10 seconds between fixes stops early and returns false, leaving the positions
-            // unchanged.
+            // Advances until the current fix is at or after the reading time; the last and current
+            // positions move with the fix times. A gap of more than 10 seconds between fixes stops
+            // early and returns false, leaving Position and FishPosition unchanged.
             while (DateTime.Compare(CurrentGPSTime, readingTime) < 0)
             {
                 LastGPSTime = CurrentGPSTime;
+                LastPosition = CurrentPosition;
+                LastFishPosition = CurrentFishPosition;
                 if (_gpsReadingsDR.Read())
                 {
                     CurrentGPSTime = Utils.ConvertToUtc(_gpsReadingsDR[0]);
+                    CurrentPosition = GetPosition();
+                    CurrentFishPosition = GetFishPosition();
                     if (CurrentGPSTime.Subtract(LastGPSTime) > TimeSpan.FromSeconds(10))
                     {
                         return false;
@@ -179,11 +183,6 @@ namespace ELREVEX.Model.Export
                     // values, and the caller still writes them.
                     return false;
                 }
-
-                LastPosition = CurrentPosition;
-                CurrentPosition = GetPosition();
-                LastFishPosition = CurrentFishPosition;
-                CurrentFishPosition = GetFishPosition();
             }
 
             if (DateTime.Compare(time, CurrentGPSTime) == 0)
