@@ -3,6 +3,7 @@ using ELREVEX.Infrastructure.ExtensionMethods;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.VO;
 using System;
+using System.Globalization;
 
 namespace ELREVEX.Model
 {
@@ -17,10 +18,10 @@ namespace ELREVEX.Model
 
         public void InitLayback()
         {
-            // Settings are parsed with the current culture here but written with InvariantCulture,
-            // so a comma-decimal culture can misread them.
-            double cableLength = double.Parse(Utils.SafeGetAppSetting(settingKey: "Mag.CableLength", "10.0"));
-            double offset = double.Parse(Utils.SafeGetAppSetting(settingKey: "Mag.LaybackOffset", "0.0"));
+            // Settings are parsed with InvariantCulture, as WriteToConfig writes them, so a
+            // comma-decimal culture reads them the same.
+            double cableLength = double.Parse(Utils.SafeGetAppSetting(settingKey: "Mag.CableLength", "10.0"), CultureInfo.InvariantCulture);
+            double offset = double.Parse(Utils.SafeGetAppSetting(settingKey: "Mag.LaybackOffset", "0.0"), CultureInfo.InvariantCulture);
             // SQLMinDate marks this as the starting layback rather than a timed change.
             SetLayback(new LaybackChangeVO(Utils.SQLMinDate, cableLength, offset));
         }

@@ -92,6 +92,29 @@ public class LaybackTests
         Assert.Equal(0, changes);
     }
 
+    [Fact]
+    public void InitLayback_UnderACommaCulture_ReadsTheSavedLayback()
+    {
+        var saved = new Layback(Calc);
+        saved.SetLayback(new LaybackChangeVO(DateTime.UtcNow, 10.5, 1.5));
+        saved.WriteToConfig();
+
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            var layback = new Layback(Calc);
+            layback.InitLayback();
+
+            Assert.Equal(10.5, layback.CableLength);
+            Assert.Equal(1.5, layback.Offset);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     /// <summary>Past the last fix the heading export projects the fish forward along the track.</summary>
     [Fact]
     public void FishBearing_AfterTheLastFix_KeepsTheTrackHeading()
