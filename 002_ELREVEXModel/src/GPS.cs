@@ -142,7 +142,7 @@ namespace ELREVEX.Model
             // This overwrites the newest accumulator entry, which is assumed to be the reading
             // that shares this reading's time.
             GPSReadings[GPSReadings.Count - 1] = gpsReading;
-            GpsStorage.UpdateGGAMetaDataAsync(gpsReading);
+            GpsStorage.UpdateGGAMetaDataAsync(gpsReading, isMainGps: IsMainGps);
         }
         #endregion
 

@@ -767,12 +767,12 @@ namespace ELREVEX.DataAccess
             {
                 return;
             }
-            //get all the reading
-            foreach (var readingVO in context.DeviceReading)
+            //get all the reading; they are loaded first, so the query below runs on a free connection
+            foreach (var readingVO in context.DeviceReading.ToList())
             {
                 var magTime = readingVO.ReadingTime ;
-                //find a location at or after the reading time
-                var gps = context.GpsReading.FirstOrDefault(x => x.ReadingTime >= magTime);
+                //find the first location at or after the reading time
+                var gps = context.GpsReading.OrderBy(x => x.ReadingTime).FirstOrDefault(x => x.ReadingTime >= magTime);
                 if(gps == null)
                 {
                     readingVO.GpsReadingId = -1;
@@ -780,6 +780,7 @@ namespace ELREVEX.DataAccess
                 }
               readingVO.GpsReadingId = gps.ReadingId;
             }
+            context.SaveChanges();
         }
 
         public static int GetZoneOfFirstValidReading()
