@@ -360,6 +360,11 @@ public class MagReadingImportViewModel : BaseViewModel
         _magDataImportArgs.ExpectHeader = _structure.Vehicle.IsAutonomous;
         _magDataImportArgs.IsCommaSeparated = _structure.Vehicle.IsAutonomous;
         _magDataImportArgs.MagStructure = _structure;
+        // The exclusion flags count only while flag filters are ticked, as the view enables them.
+        _magDataImportArgs.ExcludeGradientConditionFlag = _useFlagFilters && _excludeGradientConditionFlag;
+        _magDataImportArgs.ExcludePoorReadingFlag = _useFlagFilters && _excludePoorReadingFlag;
+        _magDataImportArgs.ExcludeWeakSignalFlag = _useFlagFilters && _excludeWeakSignalFlag;
+        _magDataImportArgs.ExcludeMistunedFlag = _useFlagFilters && _excludeMistunedFlag;
 
         _magReadingImportProgressDialog = new ProgressDialog
         {
