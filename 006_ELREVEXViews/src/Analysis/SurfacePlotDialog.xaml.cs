@@ -166,9 +166,20 @@ public partial class SurfacePlotDialog
 
     private void UpdateSelectAllCheckbox()
     {
-        AllReadingsRadioButton.IsChecked = SurfacePlotArgs.ReadingFilter == ReadingFilter.All;
-        WithinLinesRadioButton.IsChecked = SurfacePlotArgs.ReadingFilter == ReadingFilter.LinesOnly &&
+        AllReadingsRadioButton.IsChecked = ViewModel.ReadingFilter == ReadingFilter.All;
+        WithinLinesRadioButton.IsChecked = ViewModel.ReadingFilter == ReadingFilter.LinesOnly &&
                                            ViewModel.AllowSurveyLineSelection;
+    }
+
+    /// <summary>
+    /// Keeps the view model's filter, which its line check and levelling read, on the chosen radio
+    /// button. As when loading, lines count only while line selection is allowed.
+    /// </summary>
+    private void ReadingFilterRadioButton_OnChecked(object sender, RoutedEventArgs e)
+    {
+        ViewModel.ReadingFilter = sender == WithinLinesRadioButton && ViewModel.AllowSurveyLineSelection
+            ? ReadingFilter.LinesOnly
+            : ReadingFilter.All;
     }
 
     private void CopyFromArgsToDialog(SurfacePlotArgs args)
