@@ -1006,8 +1006,8 @@ namespace ELREVEX.Views
                 });
                 // The UI thread blocks for at most 10 seconds. A write still running after that
                 // keeps going in the background and shows no message. Only a fault seen within the
-                // wait reports "Could not save image".
-                task.Wait(10 * 1000);
+                // wait reports "Could not save image"; WaitAny does not rethrow it, as Wait would.
+                Task.WaitAny(new[] { task }, 10 * 1000);
                 if (task.IsFaulted)
                 {
                     MessageBox.Show("Could not save image");
