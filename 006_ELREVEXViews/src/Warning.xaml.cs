@@ -48,6 +48,11 @@ namespace ELREVEX.Views
 			{
 				this.trianglePath.Stroke = Brushes.Lime;
 			}
+			else
+			{
+				// Back to the stroke Warning.xaml gives the triangle.
+				this.trianglePath.Stroke = Brushes.Black;
+			}
 		}
 
 		public int Severity
