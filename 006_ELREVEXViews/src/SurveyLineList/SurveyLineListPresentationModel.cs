@@ -165,6 +165,12 @@ namespace ELREVEX.Views.SurveyLineList
                 return;
             }
             var startIndex = Math.Min(Gps.GPSReadings.FindIndexAtTime(surveyLine.Start), Gps.GPSReadings.Count - 2);
+            // FindIndexAtTime gives -1 for a start before the first fix or after the last one.
+            if (startIndex < 0)
+            {
+                User.ShowMessageBox("The line does not start within the GPS fixes", "Line Splitting Error");
+                return;
+            }
             Gps.GPSReadings.FindIndexAtTime(surveyLine.End);
             var p1 = Gps.GPSReadings[startIndex].ToGeoPlotPoint();
             // When the start fix is the last reading, the last two fixes are used; the bearing from
