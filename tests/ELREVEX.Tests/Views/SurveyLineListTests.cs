@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using ELREVEX.Infrastructure;
+using ELREVEX.Infrastructure.Commands.Survey;
 using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
@@ -51,5 +52,18 @@ public class SurveyLineListTests
         var bearing = Assert.Single(calculator.CallsTo(nameof(IGeoCalculator.Bearing)));
         Assert.Equal(49.0, ((GeoPoint)bearing[0]).Latitude, 6);
         Assert.Equal(49.001, ((GeoPoint)bearing[1]).Latitude, 6);
+    }
+
+    [Fact]
+    public void NewSplitArgsTakeTheSavedSettingsButKeepTheirLineAndHeading()
+    {
+        var line = new SurveyLineVO(1, "L1", Fix, Fix.AddMinutes(5));
+        var viewModel = new LineSplitterViewModel();
+
+        viewModel.Args = new SplitSurveyLineArgs { Line = line, LineHeading = 45, LinePrefix = "X", FirstLineNumber = 7, WindowSize = 3, MinLineLength = 1, TurnMargin = 2, HeadingTolerance = 5 };
+
+        Assert.Equal(("L", 1, 10, 75.0, 10.0, 20.0), (viewModel.Args.LinePrefix, viewModel.Args.FirstLineNumber, viewModel.Args.WindowSize, viewModel.Args.MinLineLength, viewModel.Args.TurnMargin, viewModel.Args.HeadingTolerance));
+        Assert.Same(line, viewModel.Args.Line);
+        Assert.Equal(45, viewModel.Args.LineHeading);
     }
 }
