@@ -69,6 +69,9 @@ namespace ELREVEX.Model.Analysis
             // Window size 2 * sidePoints + 1.
             var kernelSize = (sidePoints << 1) + 1;
             var coefficientsKernel = new double[kernelSize];
+            // A series shorter than the window has no full window to fit, so it is left as it is.
+            if (sampleCount < kernelSize)
+                return (double[])samples.Clone();
 
             // Initial points: fill the first side points with fixed source elements:
             Array.Copy(samples, coefficientsKernel, kernelSize);

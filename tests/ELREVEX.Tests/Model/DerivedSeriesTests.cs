@@ -36,6 +36,15 @@ public class DerivedSeriesTests
             Assert.Equal(samples[i], smoothed[i], 6);
     }
 
+    /// <summary>A series shorter than the window has nothing to fit and comes back as it was.</summary>
+    [Fact]
+    public void SavitzkyGolay_SeriesShorterThanTheWindow_IsLeftAsItIs()
+    {
+        var samples = new[] { 1.0, 5, 2, 4 };
+
+        Assert.Equal(samples, new SavitzkyGolayFilter2(7, 2).Process(samples));
+    }
+
     [Fact]
     public void MovingAverage_UsesOnlyTheSamplesInsideTheSeriesAtItsEnds()
     {
