@@ -138,6 +138,7 @@ namespace ELREVEX.Model.Analysis
             double minZ = 0.0;
             double linearStep = 100.0 / ColorStops.Count;
             int step = 10;
+            int minIndex = 0;
             Logger.WriteLine("Get all field.xyz files...", LogCategory.TraceSurfacePlot);
             List<double> zValues = new List<double>();
 
@@ -165,7 +166,7 @@ namespace ELREVEX.Model.Analysis
                 // limit is not present, and that is turned back into an index below. The sort
                 // above is required for this.
                 int maxIndex = IsConstrained && !isLinearScale ? zValues.BinarySearch(MaxZ) : zValues.Count - 1;
-                int minIndex = IsConstrained && !isLinearScale ? zValues.BinarySearch(MinZ) : 0;
+                minIndex = IsConstrained && !isLinearScale ? zValues.BinarySearch(MinZ) : 0;
                 if (maxIndex < 0)
                     maxIndex = ~maxIndex;
                 if (minIndex < 0)
@@ -185,7 +186,7 @@ namespace ELREVEX.Model.Analysis
                 {
                     string line = isLinearScale
                         ? CalculateLinearColorStopEntry(minZ, i, linearStep)
-                        : CalculateColorStopEntry(zValues, i, step);
+                        : CalculateColorStopEntry(zValues, i, step, minIndex);
                     // The byte count uses the string length, so the line is taken to be one byte
                     // per character.
                     eraseStream.Write(line.ToAsciiByteArray(), 0, line.Length);
@@ -229,7 +230,7 @@ namespace ELREVEX.Model.Analysis
                 {
                     string line = isLinearScale
                         ? CalculateLinearColorStopEntry(minZ, i, linearStep)
-                        : CalculateColorStopEntry(zValues, i, step);
+                        : CalculateColorStopEntry(zValues, i, step, minIndex);
                    
                     eraseStream.Write(line.ToAsciiByteArray(), 0, line.Length);
                 }
@@ -248,13 +249,13 @@ namespace ELREVEX.Model.Analysis
             return $"{linearRangeStart}\t{color}\t{linearRangeEnd}\t{lastColor}\r\n";
         }
 
-        private string CalculateColorStopEntry(List<double> zValues, int i, int step, bool isContinuous = false)
+        private string CalculateColorStopEntry(List<double> zValues, int i, int step, int minIndex, bool isContinuous = false)
         {
             string color = ColorStops[i];
             string lastColor = isContinuous ? ColorStops[i + 1] : ColorStops[i];
-            // Band indices start at zero, not at the minIndex of the constrained range. An
+            // Band indices start at minIndex, the first value inside the constrained range. An
             // out-of-range start becomes 0, and the end is capped at the last value.
-            int startIndex = i * step;
+            int startIndex = minIndex + i * step;
             int endIndex = startIndex + step;            
 
             if (startIndex < 0 || startIndex >= zValues.Count)
