@@ -69,7 +69,7 @@ public class Palette
 	/// <summary>
 	///     Gets or sets the number of colors that will be included in the color palette.
 	/// </summary>
-	private int ColorCount { get; set; }
+	public int ColorCount { get; set; }
 	public bool IsDiscrete { get; set; } = true;
 
 	public double IlluminationAngle { get; set; } = 315;
