@@ -121,9 +121,9 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
         var storedSeries = this.FirstOrDefault(s => s.Equals(series) || (!series.IsDerived && s.HasSameProperty(series)));
         if (storedSeries == null)
         {
-            // The series is written to storage before it joins the list. Callers that read
-            // series.Id right after this call (Altitude, Depth, Bottom, TotalGradient) depend on
-            // this write having set it.
+            // The series is written to storage before it joins the list. Callers that read the
+            // returned series' Id (Altitude, Depth, Bottom, TotalGradient) depend on this write
+            // having set it.
             new SeriesStorage().UpdateOrCreate(series);
             Add(series);
             return series;
@@ -190,7 +190,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
             PenBrush = BrushSets.AltitudePenBrushes.NextBrush(),
         };
         SetNameProperties(series, slot, "Altitude");
-        AddDistinct(series);
+        series = AddDistinct(series);
         AnalysisSeriesId.Altitude = series.Id;
     }
 
@@ -213,7 +213,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
             PenBrush = BrushSets.DepthPenBrushes.NextBrush(),
         };
         SetNameProperties(series, slot, "Depth");
-        AddDistinct(series);
+        series = AddDistinct(series);
         AnalysisSeriesId.Depth = series.Id;
     }
 
@@ -252,7 +252,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
                 IsInverted = true,
                 PenBrush = BrushSets.BottomPenBrushes.NextBrush(),
             };
-            AddDistinct(series);
+            series = AddDistinct(series);
             AnalysisSeriesId.Bottom = series.Id;
         }
     }
@@ -391,7 +391,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
                 IsVisible = true
             };
             SetGradientProperties(series);
-            AddDistinct(series);
+            series = AddDistinct(series);
             AnalysisSeriesId.TotalGradient = series.Id;
         }
     }
