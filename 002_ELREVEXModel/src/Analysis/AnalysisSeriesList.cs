@@ -420,7 +420,9 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
                 PropertyName = AnalysisSeriesList.DefaultGradientSeriesPropertyName
             };
             SetGradientProperties(series);
-            AddDistinct(series);
+            // A stored default gradient is rebuilt without its mags and reads NaN, so it takes
+            // the accessor built here.
+            AddDistinct(series).GetValue = series.GetValue;
         }
     }
 
