@@ -456,7 +456,9 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
                 scaledValueDelegate = mr => mr.GetSeriesValue(s.Id, Double.NaN).Value;
             else
                 scaledValueDelegate = GetFieldValueDelegate(s);
-            return new AnalysisSeries(s) { GetValue = scaledValueDelegate };
+            // Built from the accessor, the series also gets the aggregator that sums its values;
+            // copying a stored Series brings none, and the default one always gives NaN.
+            return new AnalysisSeries(scaledValueDelegate).Copy(s);
         }).ToList();
     }
 
