@@ -210,9 +210,11 @@ namespace ELREVEX.Model.Analysis
 
             Logger.WriteLine("Sorting xyz values...", LogCategory.TraceSurfacePlot);
             zValues.Sort();
-            // With no values at all, zValues[0] throws.
-            double minZ = IsConstrained ? MinZ : zValues[0];
-            double linearStep = ((IsConstrained ? MaxZ : zValues.Last()) - minZ) / (ColorStops.Count - 1);
+            // With no values the palette falls back to even steps of 100 / stop count from zero.
+            if (zValues.Count == 0)
+                isLinearScale = true;
+            double minZ = zValues.Count == 0 ? 0.0 : IsConstrained ? MinZ : zValues[0];
+            double linearStep = zValues.Count == 0 ? 100.0 / ColorStops.Count : ((IsConstrained ? MaxZ : zValues.Last()) - minZ) / (ColorStops.Count - 1);
             int maxIndex = IsConstrained && !isLinearScale ? zValues.BinarySearch(MaxZ) : zValues.Count - 1;
             int minIndex = IsConstrained && !isLinearScale ? zValues.BinarySearch(MinZ) : 0;
 

@@ -74,4 +74,32 @@ public class AnalysisFaultTests
             File.Delete(path);
         }
     }
+
+    /// <summary>With no xyz value inside the limits, the palette falls back to even steps from zero.</summary>
+    [Fact]
+    public void PaletteFromXyzFiles_NoValueInsideTheLimits_EvenStepsFromZero()
+    {
+        var (xyz, current, path) = (Path.GetTempFileName(), Path.GetTempFileName(), Path.GetTempFileName());
+        File.WriteAllText(xyz, "20,10,5\n21,11,7\n");
+        var factory = (PaletteFactory)Activator.CreateInstance(typeof(PaletteFactory), nonPublic: true);
+        factory.IsConstrained = true;
+        factory.MinZ = 50;
+        factory.MaxZ = 89;
+        factory.CurrentFilePath = current;
+        try
+        {
+            typeof(PaletteFactory).GetMethod("CreateCptFromXyzFiles", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(factory, new object[] { new List<string> { xyz }, path, false });
+
+            var bands = File.ReadAllLines(path).TakeWhile(line => char.IsDigit(line[0])).ToList();
+            Assert.Equal(39, bands.Count);
+            Assert.StartsWith("0\t", bands[0]);
+        }
+        finally
+        {
+            File.Delete(xyz);
+            File.Delete(current);
+            File.Delete(path);
+        }
+    }
 }
