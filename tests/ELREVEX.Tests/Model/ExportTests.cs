@@ -3,11 +3,13 @@ using System.Reflection;
 using System.Xml.Linq;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Export;
+using ELREVEX.Infrastructure.Geodesy;
 using ELREVEX.Infrastructure.Mag;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
 using ELREVEX.Model.Export;
 using ELREVEX.Model.Export.Survey;
+using ELREVEX.Model.Export.Survey.SurfacePlot;
 using ELREVEX.Tests.Communication;
 using Prism.Events;
 using Unity;
@@ -127,5 +129,26 @@ public class ExportTests : IDisposable
 
         Assert.Equal(5, adjuster.GetMagLineLevellingCorrection(readings[1], SlotId.A), 9);
         Assert.Equal(106, adjuster.AdjustForSlot(readings[1], SlotId.B), 9);
+    }
+
+    /// <summary>Surface plot gradient export for a mag with no gradient: every value is NaN.</summary>
+    [Fact]
+    public void SurfacePlotGradient_MagWithoutGradient_ValuesAreNaN()
+    {
+        var mag = Fake<IMag>.Create().With(nameof(IMag.Structure), new MagStructure()).Object;
+        var container = new UnityContainer();
+        container.RegisterInstance<IEventAggregator>(new EventAggregator());
+        container.RegisterInstance(Fake<IGeoCalculator>.Create().Object);
+        container.RegisterInstance(mag);
+        container.RegisterInstance(Fake<IGPS>.Create().Object);
+        var exporter = new GradientCsvExporter(container, null, null, null);
+        typeof(SurveyCsvExporter).GetField("FieldAdjuster", BindingFlags.Instance | BindingFlags.NonPublic)!
+            .SetValue(exporter, new FieldAdjuster(new SurveyExportOptions(), mag, new(), null));
+
+        Invoke(exporter, "SetDelegates");
+
+        var z = (Func<MagReadingVO, double>)typeof(SurfacePlotCsvExporter)
+            .GetField("CalcCorrectedZFunction", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(exporter)!;
+        Assert.Equal(double.NaN, z(new MagReadingVO()));
     }
 }

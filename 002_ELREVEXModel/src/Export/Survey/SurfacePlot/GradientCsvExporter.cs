@@ -9,7 +9,7 @@ public class GradientCsvExporter(IUnityContainer container, IBaseStation baseSta
 
     /// <summary>
     /// Prefers total, then horizontal, then longitudinal, then vertical gradient. If none is
-    /// present, ZGetter is not set here.
+    /// present, every reading yields NaN.
     /// </summary>
     protected override void SetZGetter()
     {
@@ -34,6 +34,7 @@ public class GradientCsvExporter(IUnityContainer container, IBaseStation baseSta
             return;
         }
 
+        ZGetter = mr => Double.NaN;
     }
 
 }
