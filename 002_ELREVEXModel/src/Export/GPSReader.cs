@@ -231,11 +231,12 @@ namespace ELREVEX.Model.Export
             TimeSpan intervalFromLastGPSReadingToMag = magReadingTime - LastGPSTime;
             TimeSpan intervalGpsBetweenConsecutiveReadings = CurrentGPSTime - LastGPSTime;
 
-            // Intervals of 1 ms or less return the end point, which avoids dividing by a zero
-            // interval.
-            if (intervalGpsBetweenConsecutiveReadings.TotalMilliseconds <= 1 ||
-                intervalFromLastGPSReadingToMag.TotalMilliseconds <= 1)
+            // A fix interval of 1 ms or less returns the end point, which avoids dividing by a zero
+            // interval; a reading within 1 ms of the last fix returns that fix's position.
+            if (intervalGpsBetweenConsecutiveReadings.TotalMilliseconds <= 1)
                 return position;
+            if (intervalFromLastGPSReadingToMag.TotalMilliseconds <= 1)
+                return lastPosition;
             double segmentOfInterval = intervalFromLastGPSReadingToMag.TotalMilliseconds /
                                        intervalGpsBetweenConsecutiveReadings.TotalMilliseconds;
             return GeoCalculator.IntermediatePoint(segmentOfInterval, lastPosition, position);

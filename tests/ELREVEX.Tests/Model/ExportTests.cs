@@ -1,5 +1,6 @@
 using System.Globalization;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Export;
@@ -150,5 +151,20 @@ public class ExportTests : IDisposable
         var z = (Func<MagReadingVO, double>)typeof(SurfacePlotCsvExporter)
             .GetField("CalcCorrectedZFunction", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(exporter)!;
         Assert.Equal(double.NaN, z(new MagReadingVO()));
+    }
+
+    /// <summary>GPSReader: a reading at the last fix's time takes that fix's position.</summary>
+    [Fact]
+    public void GpsReader_ReadingAtTheLastFix_TakesItsPosition()
+    {
+        // The constructor opens a SQL Server reader; interpolation reads only the two fixes.
+        var reader = (GPSReader)RuntimeHelpers.GetUninitializedObject(typeof(GPSReader));
+        var start = new DateTime(2024, 1, 1);
+        reader.LastGPSTime = start;
+        reader.CurrentGPSTime = start.AddSeconds(1);
+        reader.LastPosition = new GeoPoint(10.0, 20.0);
+        reader.CurrentPosition = new GeoPoint(10.001, 20.0);
+
+        Assert.Same(reader.LastPosition, reader.InterpolatedPosition(start));
     }
 }
