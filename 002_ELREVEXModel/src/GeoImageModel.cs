@@ -1102,9 +1102,9 @@ namespace ELREVEX.Model
 					var pixel = new Int32Rect(x, y, 1, 1);
 					var z = mtx[row, col];
 					((z - minZ) / (maxZ - minZ) * 0.7).ToRgb(out byte r, out byte g, out byte b);
-					newPixel[0] = r;
+					newPixel[0] = b;
 					newPixel[1] = g;
-					newPixel[2] = b;
+					newPixel[2] = r;
 					newPixel[3] = 255;
 					bmp.WritePixels(pixel, newPixel, 4, 0);
 				}
@@ -1143,9 +1143,9 @@ namespace ELREVEX.Model
 					{
 						newPixel[3] = 255;
 						((z - minZ) / (maxZ - minZ) * 0.7).ToRgb(out  r, out byte g, out byte b);
-						newPixel[0] = r;
+						newPixel[0] = b;
 						newPixel[1] = g;
-						newPixel[2] = b;
+						newPixel[2] = r;
 					}
 
 					bmp.WritePixels(pixel, newPixel, 4, 0);
