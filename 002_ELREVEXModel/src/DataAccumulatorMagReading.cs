@@ -101,7 +101,16 @@ namespace ELREVEX.Model
         {
             var first = IndexAt(start);
             var second = IndexAt(end);
-            DeleteRange(first,second);
+            // IndexAt gives the reading after end when end falls between two readings; that
+            // reading lies outside the range, so the span stops at the one before it.
+            if (second >= 0 && Readings[second].ReadingTime > end)
+            {
+                second--;
+            }
+            if (first <= second)
+            {
+                DeleteRange(first,second);
+            }
         }
 
 
