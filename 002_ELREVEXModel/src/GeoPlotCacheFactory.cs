@@ -58,7 +58,7 @@ namespace ELREVEX.Model
             Thread.CurrentThread.CurrentCulture = Utils.MagCulture;
 
             var args = (CacheArgs)e.Argument;
-            IGeoPlotCache newCache = new GeoPlotCache();
+            IGeoPlotCache newCache = new GeoPlotCache { Scale = args.Scale };
             // attempt to estimate whether we already have the points we need. We can't assume anything if the
             // current scale is NaN
             var ratio = args.Scale / args.Cache.Scale;
