@@ -1101,10 +1101,10 @@ namespace ELREVEX.Views.SensorSelector
 
             if (SelectedFrame == null)
             {
-                // The fallback reads the device's current structure, not the one being loaded.
-                // When a preset is applied, that can differ from stru.
-                if (this.Mag.Structure.MagType == MagType.SeaQuest)  SelectedFrame = FramePreset.SeaQuestStandard;
-                else if (Mag.Structure.MagType == MagType.SeaQuest2) SelectedFrame = FramePreset.SeaQuest2;        
+                // The fallback follows the structure being loaded, which is the picked preset
+                // when a preset is applied.
+                if (stru.MagType == MagType.SeaQuest)  SelectedFrame = FramePreset.SeaQuestStandard;
+                else if (stru.MagType == MagType.SeaQuest2) SelectedFrame = FramePreset.SeaQuest2;        
             }
         }
         #endregion
