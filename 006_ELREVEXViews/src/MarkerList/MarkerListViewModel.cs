@@ -378,8 +378,9 @@ namespace ELREVEX.Views.MarkerList
                         {
                             var newGroupVM = new MarkerGroupViewModel(mgVO, _marker, _viewSelectionModel);
                             // A group id not yet shown gets a fresh view model. A known id keeps
-                            // its deleted, selected, visible and expanded flags, so after the next
-                            // refresh a deleted group is again found by GetDeletedMarkerGroupVMs.
+                            // its selected, visible and expanded flags. A deleted flag is not kept,
+                            // as the group was saved into the undo list above; the model may still
+                            // hold it while it deletes the group's markers one by one.
                             if (MarkerVMsGrouped.All(vm => vm.GroupID != newGroupVM.GroupID)) //just add - doesn't exist yet
                             {
                                 returnList.Add(newGroupVM);
@@ -389,7 +390,6 @@ namespace ELREVEX.Views.MarkerList
                                 //get existing group based on group id
                                 var existingGroup = MarkerVMsGrouped.First(g => g.GroupID == newGroupVM.GroupID);
 
-                                newGroupVM.IsDeleted = existingGroup.IsDeleted;
                                 newGroupVM.IsSelected = existingGroup.IsSelected;
                                 newGroupVM.IsVisible = existingGroup.IsVisible;
                                 newGroupVM.IsExpanded = existingGroup.IsExpanded;
