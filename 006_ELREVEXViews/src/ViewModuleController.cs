@@ -547,10 +547,10 @@ namespace ELREVEX.Views
 
         private ExportFormat GetExportFormatFromFilePath(string saveDlgFileName)
         {
-            // The match is exact and case-sensitive. Only these lower-case extensions are
+            // The match ignores case, as Windows file names do. Only these extensions are
             // accepted, and anything else throws ArgumentException. Callers without their own try
             // let the exception propagate to the command.
-            switch (Path.GetExtension(saveDlgFileName))
+            switch (Path.GetExtension(saveDlgFileName).ToLowerInvariant())
             {
                 case ".csv": return ExportFormat.Csv;
                 case ".gpx": return ExportFormat.Gpx;
