@@ -456,8 +456,9 @@ namespace ELREVEX.Views
         public void ShowProgressDialog(ProgressReportSetupArgs args)
         {
             // The dialog must be created and shown on the UI thread, because this command can be
-            // executed from a worker thread. Invoke blocks the caller until the modal dialog
-            // closes.
+            // executed from a worker thread. Invoke blocks the caller only until the args hold the
+            // dialog's token and progress sink; the modal dialog is shown after that, so the
+            // caller can report to it while it is open.
             Application.Current.Dispatcher.Invoke(() =>
             {
                 var dlg = Container.Resolve<ProgressReporterDialog>();
@@ -465,7 +466,7 @@ namespace ELREVEX.Views
                 // dialog exists. The caller reads them from the same args object.
                 args.CancellationToken = dlg.CancellationTokenSource.Token;
                 args.Progress = dlg.Progress;
-                dlg.ShowDialog();
+                Application.Current.Dispatcher.BeginInvoke(new Action(() => dlg.ShowDialog()));
             });
         }
 
