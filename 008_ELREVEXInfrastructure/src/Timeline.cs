@@ -587,11 +587,11 @@ namespace ELREVEX.Infrastructure
 			int startIx = FindSegmentOnOrAfter(startTime);
 			int endIx = FindSegmentOnOrBefore(endTime);
 
-			// When both times fall in the same gap, this keeps one segment so Segments[0] below
-			// exists.
+			// When both times fall in the same gap, no logged time lies in the window, so the
+			// copy is empty.
 			if (endIx < startIx)
 			{
-				endIx = startIx;
+				return ret;
 			}
 
 			for (int i = startIx; i <= endIx; ++i)

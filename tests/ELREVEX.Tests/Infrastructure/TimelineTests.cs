@@ -149,6 +149,12 @@ namespace ELREVEX.Tests.Infrastructure
         }
 
         [Fact]
+        public void CopyOfAWindowInsideAGapIsEmpty()
+        {
+            Assert.True(TwoRuns().Copy(At(20), At(90)).IsEmpty);
+        }
+
+        [Fact]
         public void GetGapsListsTheGapsBetweenRuns()
         {
             var gaps = TwoRuns().GetGaps();
