@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Serialization;
@@ -543,8 +544,8 @@ namespace ELREVEX.Infrastructure.Geodesy
                     }
 
                     try {
-                        var rawX = double.Parse( parts[ 0 ] );
-                        var rawY = double.Parse( parts[ 1 ] );
+                        var rawX = double.Parse( parts[ 0 ] , CultureInfo.InvariantCulture );
+                        var rawY = double.Parse( parts[ 1 ] , CultureInfo.InvariantCulture );
                         // Ceiling maps a point to a cell, with rows counted from MinY upward.
                         var x    = ( int )Math.Ceiling( ( rawX - MinX ) / XStep );
                         var y    = ( int )Math.Ceiling( ( rawY - MinY ) / YStep );
@@ -614,8 +615,8 @@ namespace ELREVEX.Infrastructure.Geodesy
                     }
 
                     try {
-                        var rawX = double.Parse( parts[ 0 ] );
-                        var rawY = double.Parse( parts[ 1 ] );
+                        var rawX = double.Parse( parts[ 0 ] , CultureInfo.InvariantCulture );
+                        var rawY = double.Parse( parts[ 1 ] , CultureInfo.InvariantCulture );
                         var x    = ( int )Math.Ceiling( ( rawX - MinX ) / XStep );
                         var y    = ( int )Math.Ceiling( ( rawY - MinY ) / YStep );
                         // Only points at least two radii inside the grid bounds get a stamp.
@@ -778,9 +779,9 @@ namespace ELREVEX.Infrastructure.Geodesy
                     }
 
                     try {
-                        var x = double.Parse( parts[ 0 ] );
-                        var y = double.Parse( parts[ 1 ] );
-                        var z = double.Parse( parts[ 2 ] );
+                        var x = double.Parse( parts[ 0 ] , CultureInfo.InvariantCulture );
+                        var y = double.Parse( parts[ 1 ] , CultureInfo.InvariantCulture );
+                        var z = double.Parse( parts[ 2 ] , CultureInfo.InvariantCulture );
                         // MinZ and MaxZ are taken from the raw z before zTransform is applied.
                         // They also include points that fall outside the grid.
                         if( !z.IsNaN() ) {

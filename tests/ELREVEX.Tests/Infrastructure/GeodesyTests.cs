@@ -192,5 +192,24 @@ namespace ELREVEX.Tests.Infrastructure
         {
             Assert.Equal(1.0, new GeoCalculator().MetersPerSecondToKnots(1852.0 / 3600.0), 12);
         }
+
+        [Fact]
+        public void LoadXyzReadsDecimalPointsUnderACommaCulture()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            var path = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(path, "0.25\t0.25\t3.25\n");
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+
+                Assert.Equal(3.25, new GeoMatrix().LoadXyz(path, 1, 1, 0, 0, 1, 1, out _, out _)[0, 0]);
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+                System.IO.File.Delete(path);
+            }
+        }
     }
 }
