@@ -275,7 +275,9 @@ public class BaseStationReadingStorage(IUnityContainer? container) : StorageBase
 
     try
     {
-      context.BaseStationReading.UpdateRange(entities);
+      // Only Deleted is written, so the rows keep their Created and Modified times.
+      context.BaseStationReading.AttachRange(entities);
+      entities.ForEach(x => context.Entry(x).Property(p => p.Deleted).IsModified = true);
       context.SaveChanges();
     }
     catch (Exception e)
