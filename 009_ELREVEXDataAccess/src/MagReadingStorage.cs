@@ -246,7 +246,7 @@ namespace ELREVEX.DataAccess
       var deleteTime = dbContext.DeviceReading.Max( x => x.Deleted );
       try
       {
-        return dbContext.DeviceReading.Where( mr => mr.Deleted == deleteTime && mr.Flag == 0 ).ToList();
+        return dbContext.DeviceReading.Where( mr => deleteTime != null && mr.Deleted == deleteTime && mr.Flag == 0 ).ToList();
       }
       catch( Exception ex )
       {
