@@ -455,7 +455,8 @@ namespace ELREVEX.DataAccess
       {
         cancellationToken.ThrowIfCancellationRequested();
         magReadingsCount = context.DeviceReading.Count();
-        context.DeviceReading.ForEach( mr =>
+        // The readings are loaded first, so the saves below run on a free connection.
+        context.DeviceReading.ToList().ForEach( mr =>
         {
           cancellationToken.ThrowIfCancellationRequested();
           var bzBase = bsCalculator.CalcBaseMagField( mr.ReadingTime ) - averageBaseMagField;
