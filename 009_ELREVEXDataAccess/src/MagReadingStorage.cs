@@ -246,7 +246,7 @@ namespace ELREVEX.DataAccess
       var deleteTime = dbContext.DeviceReading.Max( x => x.Deleted );
       try
       {
-        return dbContext.DeviceReading.Where( mr => mr.Deleted == deleteTime && mr.Flag == 0 ).ToList();
+        return dbContext.DeviceReading.Where( mr => deleteTime != null && mr.Deleted == deleteTime && mr.Flag == 0 ).ToList();
       }
       catch( Exception ex )
       {
@@ -455,7 +455,8 @@ namespace ELREVEX.DataAccess
       {
         cancellationToken.ThrowIfCancellationRequested();
         magReadingsCount = context.DeviceReading.Count();
-        context.DeviceReading.ForEach( mr =>
+        // The readings are loaded first, so the saves below run on a free connection.
+        context.DeviceReading.ToList().ForEach( mr =>
         {
           cancellationToken.ThrowIfCancellationRequested();
           var bzBase = bsCalculator.CalcBaseMagField( mr.ReadingTime ) - averageBaseMagField;
