@@ -5,12 +5,15 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Microsoft.Data.SqlClient;
+using Microsoft.EntityFrameworkCore;
 
 using ELREVEX.Communication.Responders;
 using ELREVEX.DataAccess;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
+using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.ExtensionMethods;
+using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
@@ -158,7 +161,32 @@ namespace ELREVEX.Communication.Import
           GpsReading.FishLatitude = GpsReading.Latitude;
           GpsReading.FishLongitude = GpsReading.Longitude;
 
-          GpsStorage.CreateGPSReading(ref GpsReading, ReadingFlags.Ok, true);
+          // Stored through a context on the import's connection and transaction, so a cancel or a
+          // refused error rolls it back with the rest of the file.
+          var context = new DataAccess.EFCore.BOBDbContext(cnxn);
+          context.Database.UseTransaction(txn);
+          context.GpsReading.Add(new DataAccess.EFCore.GpsReading
+          {
+            ReadingTime = GpsReading.ReadingTime,
+            Latitude = GpsReading.Latitude,
+            Longitude = GpsReading.Longitude,
+            FixQuality = GpsReading.FixQuality,
+            FishLatitude = GpsReading.FishLatitude,
+            FishLongitude = GpsReading.FishLongitude,
+            SystemTime = GpsReading.SystemTime,
+            Flag = ReadingFlags.Ok,
+            Modified = DateTime.UtcNow
+          });
+          try
+          {
+            context.SaveChanges();
+          }
+          catch (Exception ex)
+          {
+            // As in the storage, a failed insert is logged and told, and the import goes on.
+            Logger.WriteLine("Exception: " + ex.StackTrace + " - " + ex.Message, LogCategory.Error);
+            User.Tell("Exception: " + ex.Message, MessageTypes.Error, false);
+          }
 
           // Cleared so a later non-RMC response in the same line cannot store this reading twice.
           GpsReading = null;
