@@ -181,6 +181,9 @@ internal class UniversalImporter
                                 // caught by the per-line handlers below. It reaches the outer
                                 // catch, which rolls back the whole transaction.
                                 hasMoreRecords = await csvReader.ReadAsync(); // read a line from the file using CsvHelper
+                                // A false read means no record is left, so there is no line to process.
+                                if (!hasMoreRecords)
+                                    break;
 
                                 if (csvReader.Configuration.HasHeaderRecord)  // If the file has a header row, parse it
                                     if (csvReader.HeaderRecord == null)
