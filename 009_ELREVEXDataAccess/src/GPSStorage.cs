@@ -433,7 +433,7 @@ namespace ELREVEX.DataAccess
             };
         }
 
-        private static EFCore.GpsReading EntityFromVO(GPSReadingVO gpsReadingVo, int flag)
+        public static EFCore.GpsReading EntityFromVO(GPSReadingVO gpsReadingVo, int flag)
         {
             return new EFCore.GpsReading
             {

@@ -165,18 +165,7 @@ namespace ELREVEX.Communication.Import
           // refused error rolls it back with the rest of the file.
           var context = new DataAccess.EFCore.BOBDbContext(cnxn);
           context.Database.UseTransaction(txn);
-          context.GpsReading.Add(new DataAccess.EFCore.GpsReading
-          {
-            ReadingTime = GpsReading.ReadingTime,
-            Latitude = GpsReading.Latitude,
-            Longitude = GpsReading.Longitude,
-            FixQuality = GpsReading.FixQuality,
-            FishLatitude = GpsReading.FishLatitude,
-            FishLongitude = GpsReading.FishLongitude,
-            SystemTime = GpsReading.SystemTime,
-            Flag = ReadingFlags.Ok,
-            Modified = DateTime.UtcNow
-          });
+          context.GpsReading.Add(GPSStorage.EntityFromVO(GpsReading, ReadingFlags.Ok));
           try
           {
             context.SaveChanges();
