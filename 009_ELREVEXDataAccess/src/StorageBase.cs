@@ -23,7 +23,7 @@ namespace ELREVEX.DataAccess
         /// Always logs the stack trace and message; shows the message to the user only when
         /// informUser is true.
         /// </summary>
-        protected static void LogException(Exception e, bool informUser = true)
+        public static void LogException(Exception e, bool informUser = true)
         {
             Logger.WriteLine("Exception: " + e.StackTrace + " - " + e.Message, Infrastructure.Logging.LogCategory.Error);
 

@@ -11,9 +11,7 @@ using ELREVEX.Communication.Responders;
 using ELREVEX.DataAccess;
 using ELREVEX.Infrastructure;
 using ELREVEX.Infrastructure.Events;
-using ELREVEX.Infrastructure.Events.Errors;
 using ELREVEX.Infrastructure.ExtensionMethods;
-using ELREVEX.Infrastructure.Logging;
 using ELREVEX.Infrastructure.Commands;
 using ELREVEX.Infrastructure.VO;
 using ELREVEX.Model;
@@ -173,8 +171,7 @@ namespace ELREVEX.Communication.Import
           catch (Exception ex)
           {
             // As in the storage, a failed insert is logged and told, and the import goes on.
-            Logger.WriteLine("Exception: " + ex.StackTrace + " - " + ex.Message, LogCategory.Error);
-            User.Tell("Exception: " + ex.Message, MessageTypes.Error, false);
+            StorageBase.LogException(ex);
           }
 
           // Cleared so a later non-RMC response in the same line cannot store this reading twice.
