@@ -365,10 +365,9 @@ namespace ELREVEX.DataAccess
 
       try
       {
-        // ExecuteSqlRaw runs straight away and bypasses change tracking. SaveChanges then has
-        // nothing pending, so this returns false even when rows were updated.
-        dbContext.Database.ExecuteSqlRaw( "Update [DevReading] Set [BaseStationCorrection] = 0" );
-        return dbContext.SaveChanges() > 0;
+        // ExecuteSqlRaw runs straight away and bypasses change tracking, so its own row count
+        // tells whether any reading was cleared.
+        return dbContext.Database.ExecuteSqlRaw( "Update [DevReading] Set [BaseStationCorrection] = 0" ) > 0;
       }
       catch( Exception ex )
       {
