@@ -122,7 +122,7 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
         if (storedSeries == null)
         {
             // The series is written to storage before it joins the list. Callers that read the
-            // returned series' Id (Altitude, Depth, Bottom, TotalGradient) depend on this write
+            // returned series' Id (Altitude, Depth, Bottom, tilt, TotalGradient) depend on this write
             // having set it.
             new SeriesStorage().UpdateOrCreate(series);
             Add(series);
@@ -279,24 +279,20 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
 
     protected virtual void AddTiltSeries(Slot slot, ref int id)
     {
-        // Pitch, Roll and Heading are all given the same id value, and id is never advanced here.
-        AnalysisSeriesId.Pitch = id;
         var pitchSeries = new AnalysisSeries(mr => mr.GetTilt(slot.Id).Pitch);
         SetNameProperties(pitchSeries, slot, "Pitch");
         SetTiltProperties(pitchSeries, slot);
-        AddDistinct(pitchSeries);
+        AnalysisSeriesId.Pitch = AddDistinct(pitchSeries).Id;
 
-        AnalysisSeriesId.Roll = id;
         var rollSeries = new AnalysisSeries(mr => mr.GetTilt(slot.Id).Roll);
         SetNameProperties(rollSeries, slot, "Roll");
         SetTiltProperties(rollSeries, slot);
-        AddDistinct(rollSeries);
+        AnalysisSeriesId.Roll = AddDistinct(rollSeries).Id;
 
-        AnalysisSeriesId.Heading = id;
         var headingSeries = new AnalysisSeries(mr => mr.GetTilt(slot.Id).Heading);
         SetNameProperties(headingSeries, slot, "Heading");
         SetTiltProperties(headingSeries, slot);
-        AddDistinct(headingSeries);
+        AnalysisSeriesId.Heading = AddDistinct(headingSeries).Id;
     }
 
     [Obsolete]
