@@ -52,7 +52,7 @@ namespace ELREVEX.DataAccess
         public List<GPSReadingVO> ReadGPSReadings(GeoBounds bounds, bool isMainGps = true)
 
         {
-            return isMainGps ? ReadPrimaryGPSReadings() : ReadSecondaryGPSReadings();
+            return ReadGPSReadings(isMainGps).Where(gr => bounds.Contains(gr.ToGeoPoint())).ToList();
         }
 
         public static List<GeoPlotPoint> ReadGeoPlotPoints(out GeoBounds bounds, bool isSecondary = false)
@@ -185,10 +185,11 @@ namespace ELREVEX.DataAccess
             var context = Container.Resolve<BOBDbContext>();
             try
             {
-                UpdatePrimaryReading(ref gpsReadingVo, flag, ensureCreated, context);
-                // The true from the inner overload is ignored; success is whether any row was
-                // saved.
-                return context.SaveChanges() > 0;
+                if (!UpdatePrimaryReading(ref gpsReadingVo, flag, ensureCreated, context))
+                    return false;
+                // A reading with no stored row was inserted through its own context, so this one
+                // has nothing to save. Otherwise success is whether any row was saved.
+                return (ensureCreated && !context.ChangeTracker.HasChanges()) || context.SaveChanges() > 0;
             }
             catch (Exception ex)
             {
@@ -583,11 +584,9 @@ namespace ELREVEX.DataAccess
                 return null;
             try
             {
-                var maxTime = context.GpsReading.Max(maxGr => maxGr.ReadingTime);
-                // This takes the reading at the latest time overall and returns it only if it
-                // passes the filter. If the latest reading is filtered out, FirstOrDefault yields
-                // null and the method ends with null through the catch.
-                return EntityToVO(context.GpsReading.Where(gr => (gr.FixQuality != 0 && gr.Flag == 0) || gr.Flag == null).FirstOrDefault(gr => gr.ReadingTime == maxTime));
+                // This takes the latest reading that passes the filter. If none does,
+                // FirstOrDefault yields null and the method ends with null through the catch.
+                return EntityToVO(context.GpsReading.Where(gr => (gr.FixQuality != 0 && gr.Flag == 0) || gr.Flag == null).OrderByDescending(gr => gr.ReadingTime).FirstOrDefault());
             }
             catch (Exception ex)
             {
@@ -620,6 +619,10 @@ namespace ELREVEX.DataAccess
             try
             {
                 // This returns 0 when the table is empty.
+                if (!isMainGPS)
+                {
+                    return context.SecondaryGpsReading.Any() ? context.SecondaryGpsReading.Max(x => x.ReadingId) : 0;
+                }
                 if (context.GpsReading.Any())
                 {
                     return context.GpsReading.Max(x => x.ReadingId);
@@ -697,8 +700,8 @@ namespace ELREVEX.DataAccess
             var geoCalc = Container.Resolve<IGeoCalculator>();
             GPSReadingVO lastReading = null;
             // The readings come from the main receiver, ordered by ReadingTime, so each segment
-            // joins neighbours in time.
-            foreach (var reading in ReadGPSReadings())
+            // joins neighbours in time. Only readings inside the range, both ends included, count.
+            foreach (var reading in ReadGPSReadings().Where(gr => range.Contains(gr.ReadingTime)))
             {
                 if (lastReading != null)
                 {
@@ -786,9 +789,9 @@ namespace ELREVEX.DataAccess
         public static int GetZoneOfFirstValidReading()
         {
             var context = Container.Resolve<EFCore.BOBDbContext>();
-            // This returns 0 when there are no readings; otherwise it gives the zone of the fish
-            // position of the first row returned.
-            var first = context.GpsReading.FirstOrDefault();
+            // This returns 0 when there is no valid reading; otherwise it gives the zone of the
+            // fish position of the earliest unflagged, nonzero-quality fix.
+            var first = context.GpsReading.Where(g => (g.Flag == 0 || g.Flag == null) && g.FixQuality != 0).OrderBy(g => g.ReadingTime).FirstOrDefault();
             if (first != null)
             {
                 return EntityToVO(first).ToFishGeoPoint().Zone;
