@@ -122,8 +122,8 @@ public class AnalysisSeriesList : ObservableCollection<AnalysisSeries>
         if (storedSeries == null)
         {
             // The series is written to storage before it joins the list. Callers that read the
-            // returned series' Id (Altitude, Depth, Bottom, tilt, TotalGradient) depend on this write
-            // having set it.
+            // returned series' Id (Altitude, Depth, Bottom, tilt, TotalGradient) depend on this
+            // write having set it.
             new SeriesStorage().UpdateOrCreate(series);
             Add(series);
             return series;
